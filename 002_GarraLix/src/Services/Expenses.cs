@@ -1,0 +1,14 @@
+using GarraLix.Database;
+using GarraLix.Models;
+using GarraLix.Interfaces;
+using Newtonsoft.Json;
+
+namespace GarraLix.Services
+{
+	class Expenses
+	{
+  	    public Expenses()
+		{
+		}
+	}
+}

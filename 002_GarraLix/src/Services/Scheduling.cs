@@ -1,0 +1,17 @@
+using GarraLix.Database;
+using GarraLix.Models;
+using GarraLix.Interfaces;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Security.Cryptography;
+
+namespace GarraLix.Services
+{
+    class Scheduling
+    {
+        public Scheduling()
+        {
+        }
+
+    }
+}
