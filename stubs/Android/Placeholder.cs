@@ -1,0 +1,2 @@
+// Stand-in for Mono.Android: placeholder until the surface is written.
+namespace Android.Runtime { }
