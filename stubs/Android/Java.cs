@@ -1,0 +1,68 @@
+// Stand-in for the Java runtime classes of Mono.Android (Java.Lang, Java.Util) that the app calls.
+using System;
+using System.Diagnostics;
+
+namespace Java.Lang
+{
+    public class Object
+    {
+        readonly object value;
+        public Object() { }
+        public Object(object value) { this.value = value; }
+        public static implicit operator Object(string s) { return s == null ? null : new Object(s); }
+        public override string ToString() { return value != null ? value.ToString() : base.ToString(); }
+    }
+
+    public class Runtime
+    {
+        static readonly Runtime runtime = new Runtime();
+        public static Runtime GetRuntime() { return runtime; }
+
+        // Starts the program the command names; throws when there is no such program, as on a device.
+        public Process Exec(string command)
+        {
+            string[] parts = command.Split(' ', 2);
+            return Process.Start(new ProcessStartInfo(parts[0], parts.Length > 1 ? parts[1] : "") { UseShellExecute = false });
+        }
+    }
+}
+
+namespace Java.Util
+{
+    public class Date : Java.Lang.Object
+    {
+        public Date(long time) { Time = time; }
+        // Milliseconds since 1970-01-01 UTC.
+        public long Time { get; set; }
+        internal DateTime Utc { get { return DateTime.UnixEpoch.AddMilliseconds(Time); } }
+    }
+
+    public class TimeZone : Java.Lang.Object
+    {
+        readonly TimeZoneInfo zone;
+        TimeZone(TimeZoneInfo zone) { this.zone = zone; }
+
+        public static TimeZone Default { get { return new TimeZone(TimeZoneInfo.Local); } }
+
+        public static TimeZone GetTimeZone(string id)
+        {
+            try { return new TimeZone(TimeZoneInfo.FindSystemTimeZoneById(id)); }
+            catch (TimeZoneNotFoundException) { return new TimeZone(TimeZoneInfo.Utc); }
+        }
+
+        public int RawOffset { get { return (int)zone.BaseUtcOffset.TotalMilliseconds; } }
+
+        public int DSTSavings
+        {
+            get
+            {
+                foreach (TimeZoneInfo.AdjustmentRule rule in zone.GetAdjustmentRules())
+                    if (rule.DateEnd >= DateTime.Today && rule.DaylightDelta != TimeSpan.Zero)
+                        return (int)rule.DaylightDelta.TotalMilliseconds;
+                return 0;
+            }
+        }
+
+        public bool InDaylightTime(Date date) { return zone.IsDaylightSavingTime(date.Utc); }
+    }
+}
