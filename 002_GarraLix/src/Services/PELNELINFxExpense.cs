@@ -249,11 +249,13 @@ namespace GarraLix.Services
                 {
                     errors.Append("?The sales tax paid cannot be more than the expense amount;");
                 }
-                if (expenseCurrency.ErrorStatus > 0)
+                // Status 2 is an exchange rate missing for the date; a currency without a record of
+                // its own (status 1) still converts at 1.
+                if (expenseCurrency.ErrorStatus == 2)
                 {
                     errors.Append("?" + expenseCurrency.ErrorMessage + ";");
                 }
-                if (homeCurrencyID != expenseCurrencyID && homeCurrency.ErrorStatus > 0)
+                if (homeCurrencyID != expenseCurrencyID && homeCurrency.ErrorStatus == 2)
                 {
                     errors.Append("?" + homeCurrency.ErrorMessage + ";");
                 }
