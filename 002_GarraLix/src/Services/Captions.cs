@@ -4,7 +4,6 @@ using System.Data;
 using Newtonsoft.Json;
 using GarraLix.Interfaces;
 using GarraLix.Database;
-using GarraLix.Models;
 
 namespace GarraLix.Services
 {

@@ -1,5 +1,4 @@
 using GarraLix.Database;
-using GarraLix.Models;
 using GarraLix.Interfaces;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

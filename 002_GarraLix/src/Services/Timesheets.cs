@@ -4,12 +4,7 @@ using System.Data;
 using System.Xml;
 using System.IO;
 
-using Android.Graphics;
-using SQLite;
-
 using GarraLix.Database;
-using Org.Json;
-using Java.Util;
 
 namespace GarraLix.Services
 {

@@ -1,7 +1,8 @@
 using System;
 using System.Data;
 
-using GarraLix.Services.Timesheets;
+using GarraLix.Services;
+using static GarraLix.Services.Timesheets;
 
 namespace GarraLix.ViewModels
 {

@@ -3,7 +3,7 @@ using System.Data;
 using System.Collections.Generic;
 using GarraLix.ViewModels;
 using GarraLix.Services;
-using GarraLix.Services.Timesheets;
+using static GarraLix.Services.Timesheets;
 
 namespace GarraLix.ViewModels
 {

@@ -3,7 +3,6 @@ using System;
 using System.Data;
 using System.Linq;
 using static GarraLix.Services.Timesheets;
-using GarraLix.Model.Timesheets;
 #endregion
 
 namespace GarraLix.ViewModels

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Net.Http;
 using GarraLix.Services;
-using GarraLix.Services.Timesheets;
+using static GarraLix.Services.Timesheets;
 
 
 namespace GarraLix.ViewModels
