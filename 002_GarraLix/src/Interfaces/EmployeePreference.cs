@@ -184,5 +184,20 @@ namespace GarraLix.Interfaces
         /// </summary>
         ObraVexPreferenceList, 
         ObraVexStartTimeRequired,
+        /// <summary>
+        /// Nonzero when an expense must be on a job. 178 and 179 are the mobile home buttons and
+        /// the number of past timesheets held locally.
+        /// </summary>
+        ExpenseMandateJob = 177,
+
+        /// <summary>
+        /// The mobile screens' names for preferences above. ObraVexPreferenceList's default
+        /// '4,36,176,10,179,14,65,34' lists the preferences the mobile app offers.
+        /// </summary>
+        AllowStageSelection = DefaultSingleStageOnly,
+        ShowStartTime = ObraVexStartTimeRequired,
+        TimeTableInterval = DiaryViewTimeSlot,
+        CoreTimesheetWorkdayStart = DiaryViewCoreTimeStart,
+        JobstageIdIsMandatory = ShowWoktypeColumn,
     }
 }

@@ -103,7 +103,9 @@ namespace GarraLix.Services
             User,
             RefreshData,
             Timesheet,
-            General
+            General,
+            AutomaticSync,
+            ManualSync
         }
         public static volatile BackgroundSyncType BackgoundSync = BackgroundSyncType.Unspecified;
 
@@ -141,6 +143,21 @@ namespace GarraLix.Services
 
         private static string expensesFolder = "";
         private static string expenseFilenamePrefix = "IOSRCPT";
+
+        /// Expense charge types (tt_ChargeTypeID): 25 is an expense on a job, 5 an expense with no job.
+        public const int CHARGEABLE = 25;
+        public const int NON_CHARGEABLE = 5;
+
+        /// <summary>
+        /// Values of tt_status. Rows above 2 are pushed to the server by the sync; 20 marks a
+        /// deleted row.
+        /// </summary>
+        public enum TimesheetStatusEnum
+        {
+            SentToServer = 3,
+            ApprovedSubmitted = 19,
+            Deleted = 20
+        }
 
         public static string QRCodeGenerationInfo = "QR Code image has been generated but NOT saved anywhere. You should now either email it or screen capture it & distribute.";
 

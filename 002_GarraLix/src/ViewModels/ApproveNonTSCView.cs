@@ -102,11 +102,11 @@ namespace GarraLix.ViewModels
                             // unchanged.
                             if (Convert.ToInt32(dr["tt_Approved"]) == 1)
                             {
-                                dr["tt_status"] = DataRowStatus.Approved;
+                                dr["tt_status"] = TimesheetStatusEnum.ApprovedSubmitted;
                             }
                             else if (Convert.ToInt32(dr["tt_status"]) == 0 && Convert.ToInt32(dr["tt_WIPID"]) > 0 && Convert.ToInt32(dr["tt_ModifiedOffline"]) == 0)
                             {
-                                dr["tt_status"] = DataRowStatus.Pending;
+                                dr["tt_status"] = TimesheetStatusEnum.SentToServer;
                             }
                         }
                         catch { }
@@ -172,7 +172,7 @@ namespace GarraLix.ViewModels
                 if (PELNELINLocalSQL.ExecuteNonQuery(deletePELNELINTimeTransStatus, dt.Rows[Index]["tt_WIPID"]) == 1)
                 {
                     dt.Rows[Index]["tt_ModifiedOffline"] = 3;
-                    dt.Rows[Index]["tt_Status"] = DataRowStatus.Deleted;
+                    dt.Rows[Index]["tt_Status"] = TimesheetStatusEnum.Deleted;
                     dt.Rows[Index].Delete();
                     dt.AcceptChanges();
                 }

@@ -54,7 +54,11 @@ namespace GarraLix.ViewModels
 			Chargeable,
 			Minimum,
 			Difference,
-			All
+			All,
+			// The day view's names for the totals above.
+			CalendarTime = Minimum,
+			ChargedTime = All,
+			TargetTime = Difference
 		}
 
 		public JobTotalView(int StaffID, DateTime StartDate, DateTime EndDate)

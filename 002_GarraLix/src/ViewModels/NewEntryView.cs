@@ -10,6 +10,18 @@ namespace GarraLix.ViewModels
     /// </summary>
     public class NewEntryView
     {
+        /// <summary>
+        /// Values of the InitialTimesheetDate preference: the date a new entry starts on. Any
+        /// other value keeps the latest day already in the timesheet.
+        /// </summary>
+        public enum NewEntryDateDefaultEnum
+        {
+            Today = 1,
+            NextDay,
+            TSCStartDate,
+            TSCEndDate
+        }
+
         DataTable dt;
         DateTime startDate;
         DateTime endDate;
@@ -100,7 +112,7 @@ namespace GarraLix.ViewModels
                     StagePickerView stageView = new StagePickerView(jobID);
                     // One stage is always preselected; with several, the first is taken only when
                     // the preference forbids multiple stages.
-                    if ((stageView.Count == 1) || (stageView.Count > 1 && !Convert.ToBoolean(Timesheets.CurrentUser.GetEmpprefOption((int)PreferenceEnum.MultipleStagesAllowed))))
+                    if ((stageView.Count == 1) || (stageView.Count > 1 && !Convert.ToBoolean(Timesheets.CurrentUser.GetEmpprefOption((int)Interfaces.EmployeePreference.AllowStageSelection))))
                     {
                         defaultStageID = stageView.GetKey(0);
                     }
@@ -129,7 +141,7 @@ namespace GarraLix.ViewModels
             }
             else
             {
-                switch (Convert.ToInt32(Timesheets.CurrentUser.GetEmpprefOption((int)PreferenceEnum.NewEntryDateDefault)))
+                switch (Convert.ToInt32(Timesheets.CurrentUser.GetEmpprefOption((int)Interfaces.EmployeePreference.InitialTimesheetDate)))
                 {
                     case (int)NewEntryDateDefaultEnum.Today:
                         defaultTransactionDate = Timesheets.GetLocalTimezoneDate();
@@ -502,7 +514,7 @@ namespace GarraLix.ViewModels
                 bool retVar = false;
                 try
                 {
-                    retVar = Convert.ToBoolean(Timesheets.CurrentUser.GetEmpprefOption((int)PreferenceEnum.UseStartandEndTimes));
+                    retVar = Convert.ToBoolean(Timesheets.CurrentUser.GetEmpprefOption((int)Interfaces.EmployeePreference.ShowStartTime));
                 }
                 catch
                 {
@@ -519,7 +531,7 @@ namespace GarraLix.ViewModels
                 int retVar = 1;
                 try
                 {
-                    retVar = Convert.ToInt32(Timesheets.CurrentUser.GetEmpprefOption((int)PreferenceEnum.StartAndEndTimeIncrement));
+                    retVar = Convert.ToInt32(Timesheets.CurrentUser.GetEmpprefOption((int)Interfaces.EmployeePreference.TimeTableInterval));
                 }
                 catch
                 {
@@ -538,7 +550,7 @@ namespace GarraLix.ViewModels
                 int retVar = 1;
                 try
                 {
-                    string[] timeString = Convert.ToString(Timesheets.CurrentUser.GetEmpprefOption((int)PreferenceEnum.StartAndEndTimeDefault)).Split(':');
+                    string[] timeString = Convert.ToString(Timesheets.CurrentUser.GetEmpprefOption((int)Interfaces.EmployeePreference.CoreTimesheetWorkdayStart)).Split(':');
                     if (timeString.Length == 2)
                     {
                         if (timeString[1].ToLower().Contains("pm"))
