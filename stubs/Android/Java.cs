@@ -22,8 +22,16 @@ namespace Java.Lang
         public Process Exec(string command)
         {
             string[] parts = command.Split(' ', 2);
-            return Process.Start(new ProcessStartInfo(parts[0], parts.Length > 1 ? parts[1] : "") { UseShellExecute = false });
+            return new Process(System.Diagnostics.Process.Start(new ProcessStartInfo(parts[0], parts.Length > 1 ? parts[1] : "") { UseShellExecute = false }));
         }
+    }
+
+    // The started program; WaitFor waits for it and gives its exit code.
+    public class Process
+    {
+        readonly System.Diagnostics.Process process;
+        public Process(System.Diagnostics.Process process) { this.process = process; }
+        public int WaitFor() { process.WaitForExit(); return process.ExitCode; }
     }
 }
 

@@ -69,7 +69,9 @@ namespace GarraLix.Database
 
             public int ShowPmsErrorMessage(object ex)
             {
-               return -1;
+               if (bypassErrorHandler)
+                   return -1;
+               return PELNELINGlobal.ShowPmsErrorMessage(ex);
             }
 
             public void BypassErrorHandler(bool value)
@@ -326,9 +328,8 @@ namespace GarraLix.Database
                 ds = GetDataFromHTTPClient(pmsInfo);
                 if (PmsServerIO.httpErrorCode == 401)
                 {
-                    if (reAuthenticate)
-                        if (RefreshAccessToken() >= 0)
-                            reAuthenticated = true;
+                    // One refresh per call: a 401 after a good refresh ends the loop.
+                    reAuthenticated = reAuthenticate && !reAuthenticated && RefreshAccessToken() >= 0;
                 }
             } while (reAuthenticate &&
                      (PmsServerIO.httpErrorCode == 401) &&
@@ -365,9 +366,8 @@ namespace GarraLix.Database
                 val = GetScalarFromHTTPClient(pmsInfo, timeoutInSeconds);
                 if (PmsServerIO.httpErrorCode == 401)
                 {
-                    if (reAuthenticate)
-                        if (RefreshAccessToken() >= 0)
-                            reAuthenticated = true;
+                    // One refresh per call: a 401 after a good refresh ends the loop.
+                    reAuthenticated = reAuthenticate && !reAuthenticated && RefreshAccessToken() >= 0;
                 }
             } while (reAuthenticate &&
                      (PmsServerIO.httpErrorCode == 401) &&
@@ -403,9 +403,8 @@ namespace GarraLix.Database
                 rows = ExecuteNonQueryFromHTTPClient(pmsInfo);
                 if (PmsServerIO.httpErrorCode == 401)
                 {
-                    if (reAuthenticate)
-                        if (RefreshAccessToken() >= 0)
-                            reAuthenticated = true;
+                    // One refresh per call: a 401 after a good refresh ends the loop.
+                    reAuthenticated = reAuthenticate && !reAuthenticated && RefreshAccessToken() >= 0;
                 }
             } while (reAuthenticate &&
                      (PmsServerIO.httpErrorCode == 401) &&
@@ -813,9 +812,8 @@ namespace GarraLix.Database
                 ds = ReceiptsHTTPClientCall(jsonData);
                 if (PmsServerIO.httpErrorCode == 401)
                 {
-                    if (reAuthenticate)
-                        if (RefreshAccessToken() >= 0)
-                            reAuthenticated = true;
+                    // One refresh per call: a 401 after a good refresh ends the loop.
+                    reAuthenticated = reAuthenticate && !reAuthenticated && RefreshAccessToken() >= 0;
                 }
             } while (reAuthenticate &&
                      (PmsServerIO.httpErrorCode == 401) &&
@@ -1158,7 +1156,7 @@ namespace GarraLix.Database
             {
                 WebConnectionOptions(httpClient, "");
                 string requestPathQuery = string.Format("api/Account/ObtainLocalAccessToken?provider={0}&externalAccessToken={1}&staffEmail={2}",
-                    model.Provider, model.ExternalAccessToken, model.StaffRef);
+                    WebUtility.UrlEncode(model.Provider), WebUtility.UrlEncode(model.ExternalAccessToken), WebUtility.UrlEncode(model.StaffRef));
 
                 HttpResponseMessage response = await httpClient.GetAsync(requestPathQuery);
 
@@ -1227,8 +1225,8 @@ namespace GarraLix.Database
                 WebConnectionOptions(httpClient);
                 HttpContent content = new StringContent(
                     string.Format("grant_type=authorization_code&code={0}&redirect_uri={1}",
-                    WebUtility.HtmlEncode(exchangeCode),
-                    WebUtility.HtmlEncode(redirect)), System.Text.Encoding.UTF8, "application/json");
+                    WebUtility.UrlEncode(exchangeCode),
+                    WebUtility.UrlEncode(redirect)), System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
 
                 HttpResponseMessage response = httpClient.PostAsync("Token", content).Result;
                 if (response.IsSuccessStatusCode)
@@ -1252,8 +1250,8 @@ namespace GarraLix.Database
             {
                 WebConnectionOptions(httpClient);
                 HttpContent content = new StringContent(
-                    string.Format("username={0}&password={1}&grant_type=password", WebUtility.HtmlEncode(username), WebUtility.HtmlEncode(password)),
-                    System.Text.Encoding.UTF8, "application/json");
+                    string.Format("username={0}&password={1}&grant_type=password", WebUtility.UrlEncode(username), WebUtility.UrlEncode(password)),
+                    System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
 
                 HttpResponseMessage response = httpClient.PostAsync("Token", content).Result;
                 if (response.IsSuccessStatusCode)

@@ -64,6 +64,7 @@ namespace GarraLix.Services
 				if (replace.Tables.Count>0 && replace.Tables[0].Rows.Count>0)
 				{
 					replacements = replace.Tables[0].Rows[0];
+					moreReplacements.Clear();
 					foreach (DataColumn column in replace.Tables[0].Columns)
 					{
 						switch (column.ColumnName.ToLower())

@@ -217,9 +217,9 @@ namespace GarraLix.Services
 					{
 						string stuff = p.Decrypt(value.Substring(pos+16), wisw);
 
-						if (stuff.Substring(0, 15) == "OBRAVEX:url:")
+						if (stuff.Substring(0, 12) == "OBRAVEX:url:")
 						{
-							pos=15;
+							pos=12;
 							string newServer="";
 							string newADFS="";
 							string newClient="";

@@ -1178,10 +1178,8 @@ namespace GarraLix.Services
         {
             try
             {
-                // Exec succeeds whenever the which binary can be started; its output and exit code
-                // are not checked, so the result reports only that the command could be launched.
-                Java.Lang.Runtime.GetRuntime().Exec(command);
-                return true;
+                // which exits with 0 only when it finds the program, so success means su is there.
+                return Java.Lang.Runtime.GetRuntime().Exec(command).WaitFor() == 0;
             }
             catch (Exception)
             {
