@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Text;
-using Bricks.SQLite.Net;
-using SQLite.Net;
 
 namespace GarraLix.Database
 {
