@@ -128,7 +128,8 @@ namespace Mono.Data.Sqlcipher
                     continue;
                 translated[keyword] = given[keyword];
             }
-            if (password != null)
+            // An in-memory database has no file to encrypt, and SQLite3MC refuses a key for it.
+            if (password != null && translated.DataSource != ":memory:" && translated.DataSource != "")
                 translated.Password = password;
             return translated.ConnectionString;
         }
