@@ -285,7 +285,7 @@ namespace GarraLix.Services
                             // The version table is left out of the summary because it is expected
                             // to hold a row after every rebuild, so it is not reported as leftover
                             // data.
-                            if ((rows > 0) && (dr[2].ToString().ToLower() != "astlocaldbversion"))
+                            if ((rows > 0) && (dr[2].ToString().ToLower() != "pelnelinlocaldbversion"))
                             {
                                 if (rows > 1)
                                 {

@@ -498,7 +498,7 @@ namespace GarraLix.Services
                     }
                     else
                     {
-                        expChargeAcList = " tt_WIPID in (select WIPID from  " + timeTransTablePrefix + "PELNELINWipExpenses  where ClaimPeriodID = 0) ";
+                        expChargeAcList = " tt_WIPID in (select WIPID from  " + timeTransTablePrefix + "ASTWIPExpenses  where ClaimPeriodID = 0) ";
                         extraClause = "select 0 as tsx_exp_seq_no,* from " + timeTransTablePrefix + "ASTWIPExpenses WHERE " + showValuePlus +
                                         " ClaimPeriodID = 0 AND WIPID IN (SELECT tt_WIPID FROM " + timeTransTablePrefix + "PELNELINTimeTrans " +
                                                     " WHERE tt_StaffID = ? AND " + eChargeAcList + " AND tt_Status < 20)";

@@ -29,7 +29,7 @@ namespace GarraLix.ViewModels
                         +"tt_Status,tt_CreatedOffline,tt_ModifiedOffline,tt_ParentWIPID,tt_PostingDate,tt_StateID, "
                         +"tt_CCImportID,tt_Submitted,tt_SubmittedByID,tt_WIPStatusID,tt_WIPLastStatusProcessedByID, "
                         +"tt_WIPStatusAssignedToID,tt_WIPRejectionID, Description as TaskDescription, "
-                        + "0 as SelectedForApproval from PELNELINTimeTrans left join astchargeaccs on ChargeAcID = tt_ChargeAcID " 
+                        + "0 as SelectedForApproval from PELNELINTimeTrans left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " 
                         + "where tt_StaffID = ? and tt_status <> 20 and tt_date between ? and ? and tt_clientID = ? and tt_jobID = ? and tt_ChargeTypeID in (4,24) " 
                         + "and tt_WIPID > 0 and tt_Approved <> 1 order by tt_TSDay, Description ";
         /// <summary>
@@ -41,7 +41,7 @@ namespace GarraLix.ViewModels
                         +"tt_Status,tt_CreatedOffline,tt_ModifiedOffline,tt_ParentWIPID,tt_PostingDate,tt_StateID, "
                         +"tt_CCImportID,tt_Submitted,tt_SubmittedByID,tt_WIPStatusID,tt_WIPLastStatusProcessedByID, "
                         +"tt_WIPStatusAssignedToID,tt_WIPRejectionID, Description as TaskDescription, "
-                        +"0 as SelectedForApproval ,cl_ClientName,job_JobName from PELNELINTimeTrans left join astchargeaccs on ChargeAcID = tt_ChargeAcID " 
+                        +"0 as SelectedForApproval ,cl_ClientName,job_JobName from PELNELINTimeTrans left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " 
                         +"left join PELNELINJobs on job_jobID = tt_jobID left join PELNELINClients on cl_clientID = ifnull(tt_ClientID,'0') "
                         +"where tt_StaffID = ? and tt_status <> 20 and tt_date between ? and ? and tt_TSDay = ? and tt_ChargeTypeID in (4,24) " 
                         + "and tt_WIPID > 0 and tt_Approved <> 1 order by cl_ClientName, job_JobName, Description ";

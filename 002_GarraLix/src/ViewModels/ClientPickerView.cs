@@ -20,7 +20,7 @@ namespace GarraLix.ViewModels
 
         public ClientPickerView()
         {
-            DataSet ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select cl_ClientID ,cl_ClientName from astclients where cl_ClientID <> 0 AND ifnull(cl_suspended,0) = 0 order by cl_ClientName");
+            DataSet ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select cl_ClientID ,cl_ClientName from PELNELINClients where cl_ClientID <> 0 AND ifnull(cl_suspended,0) = 0 order by cl_ClientName");
             // An empty result leaves pickerData null, so Count is 0 and the getters return null or
             // -1.
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)

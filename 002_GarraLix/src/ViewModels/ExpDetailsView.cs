@@ -42,7 +42,7 @@ using GarraLix.Services;
             "Description as TaskDescription " +
             ",(select ExpenseDesc from PELNELINExpenses x1 where x1.ExpenseID = astwipexpenses.ExpenseID) as ExpenseDesc " +
             ",ifnull((tt_units * tt_rate),0) as tsx_value,ifnull(GrossAmount,0) as GrossAmount, ifnull(ReceiptFile,'') as ReceiptFile " +
-            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join astchargeaccs on ChargeAcID = tt_ChargeAcID " +
+            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " +
             "where tt_StaffID = ? and tt_status <> 20 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and " +
             "((tt_ChargeTypeID = 25 and ifnull(tt_clientID,'0') like ? and tt_jobID = ?) or (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) " +
             "order by tt_StageID, tt_TSDay, Description ";
@@ -59,7 +59,7 @@ using GarraLix.Services;
             "Description as TaskDescription " +
             ",(select ExpenseDesc from PELNELINExpenses x1 where x1.ExpenseID = astwipexpenses.ExpenseID) as ExpenseDesc " +
             ",ifnull((tt_units * tt_rate),0) as tsx_value,ifnull(GrossAmount,0) as GrossAmount, ifnull(ReceiptFile,'') as ReceiptFile " +
-            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join astchargeaccs on ChargeAcID = tt_ChargeAcID " +
+            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " +
             "where tt_StaffID = ? and tt_status <> 20 and ifnull(ClaimPeriodID,0) = 0 and " +
             "((tt_ChargeTypeID = 25 and ifnull(tt_clientID,'0') like ? and tt_jobID = ?) or (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) " +
             "order by tt_StageID, tt_TSDay, Description ";
@@ -77,7 +77,7 @@ using GarraLix.Services;
             "Description as TaskDescription " +
             ",(select ExpenseDesc from PELNELINExpenses x1 where x1.ExpenseID = astwipexpenses.ExpenseID) as ExpenseDesc " +
             ",ifnull((tt_units * tt_rate),0) as tsx_value,ifnull(GrossAmount,0) as GrossAmount, ifnull(ReceiptFile,'') as ReceiptFile " +
-            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join astchargeaccs on ChargeAcID = tt_ChargeAcID " +
+            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " +
             "where tt_StaffID = ? and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and " +
             "((tt_ChargeTypeID = 25 and ifnull(tt_clientID,'0') like ? and tt_jobID = ?) or (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) " +
             "order by tt_StageID, tt_TSDay, Description ";
@@ -90,7 +90,7 @@ using GarraLix.Services;
             "Description as TaskDescription " +
             ",(select ExpenseDesc from PELNELINExpenses x1 where x1.ExpenseID = astwipexpenses.ExpenseID) as ExpenseDesc " +
             ",ifnull((tt_units * tt_rate),0) as tsx_value,ifnull(GrossAmount,0) as GrossAmount, ifnull(ReceiptFile,'') as ReceiptFile " +
-            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join astchargeaccs on ChargeAcID = tt_ChargeAcID " +
+            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " +
             "where tt_StaffID = ? and tt_status <> 20 and ifnull(ClaimPeriodID,0) = 0 and ifnull(tt_approved,0) = 0 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and " +
             "((tt_ChargeTypeID = 25 and ifnull(tt_clientID,'0') like ? and tt_jobID = ?) or (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) " +
             "order by tt_StageID, tt_TSDay, Description ";
@@ -108,7 +108,7 @@ using GarraLix.Services;
             "Description as TaskDescription " +
             ",(select ExpenseDesc from PELNELINExpenses x1 where x1.ExpenseID = astwipexpenses.ExpenseID) as ExpenseDesc " +
             ",ifnull((tt_units * tt_rate),0) as tsx_value,ifnull(GrossAmount,0) as GrossAmount, ifnull(ReceiptFile,'') as ReceiptFile " +
-            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join astchargeaccs on ChargeAcID = tt_ChargeAcID " +
+            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " +
             "where tt_StaffID = ? and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and " +
             "((tt_ChargeTypeID = 25 and ifnull(tt_clientID,'0') like ? and tt_jobID = ?) or (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) " +
             "and ifnull(tt_Submitted,0) = ? order by tt_StageID, tt_TSDay, Description ";
@@ -121,7 +121,7 @@ using GarraLix.Services;
             "Description as TaskDescription " +
             ",(select ExpenseDesc from PELNELINExpenses x1 where x1.ExpenseID = astwipexpenses.ExpenseID) as ExpenseDesc " +
             ",ifnull((tt_units * tt_rate),0) as tsx_value,ifnull(GrossAmount,0) as GrossAmount, ifnull(ReceiptFile,'') as ReceiptFile " +
-            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join astchargeaccs on ChargeAcID = tt_ChargeAcID " +
+            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " +
             "where tt_StaffID = ? and tt_status <> 20 and ifnull(ClaimPeriodID,0) = 0 and ifnull(tt_approved,0) = 0 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and " +
             "((tt_ChargeTypeID = 25 and ifnull(tt_clientID,'0') like ? and tt_jobID = ?) or (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) " +
             "and ifnull(tt_Submitted,0) = ? order by tt_StageID, tt_TSDay, Description ";
@@ -135,7 +135,7 @@ using GarraLix.Services;
             "Description as TaskDescription " +
             ",(select ExpenseDesc from PELNELINExpenses x1 where x1.ExpenseID = astwipexpenses.ExpenseID) as ExpenseDesc " +
             ",ifnull((tt_units * tt_rate),0) as tsx_value,ifnull(GrossAmount,0) as GrossAmount, ifnull(ReceiptFile,'') as ReceiptFile " +
-            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join astchargeaccs on ChargeAcID = tt_ChargeAcID " +
+            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " +
             "where tt_StaffID = ? and tt_status <> 20 and ifnull(tt_approved,0) = 1 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and " +
             "((tt_ChargeTypeID = 25 and ifnull(tt_clientID,'0') like ? and tt_jobID = ?) or (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) " +
             "order by tt_StageID, tt_TSDay, Description ";
@@ -148,7 +148,7 @@ using GarraLix.Services;
             "Description as TaskDescription " +
             ",(select ExpenseDesc from PELNELINExpenses x1 where x1.ExpenseID = astwipexpenses.ExpenseID) as ExpenseDesc " +
             ",ifnull((tt_units * tt_rate),0) as tsx_value,ifnull(GrossAmount,0) as GrossAmount, ifnull(ReceiptFile,'') as ReceiptFile " +
-            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join astchargeaccs on ChargeAcID = tt_ChargeAcID " +
+            "from PELNELINTimeTrans join astwipexpenses on WIPID = tt_WIPID left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " +
             "where tt_StaffID = ? and tt_status <> 20 and ifnull(ClaimPeriodID,0) = 0 and ifnull(tt_approved,0) = 1 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and " +
             "((tt_ChargeTypeID = 25 and ifnull(tt_clientID,'0') like ? and tt_jobID = ?) or (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) " +
             "order by tt_StageID, tt_TSDay, Description ";
@@ -166,12 +166,12 @@ using GarraLix.Services;
             /// affected-row count only grows for real changes. A row qualifies if it is synced and
             /// untouched, or already pending with status 3.
             /// </summary>
-            string updateSubmitted = "update asttimetrans set tt_submitted = ?, tt_ModifiedOffline = 3, tt_Status = 3 where tt_WipID = ? and ifnull(tt_approved,0) <> 1 and tt_submitted <> ? and ((tt_WIPID > 0 and tt_ModifiedOffline = 0) or (tt_ModifiedOffline > 0 and tt_status = 3)) ";
+            string updateSubmitted = "update PELNELINTimeTrans set tt_submitted = ?, tt_ModifiedOffline = 3, tt_Status = 3 where tt_WipID = ? and ifnull(tt_approved,0) <> 1 and tt_submitted <> ? and ((tt_WIPID > 0 and tt_ModifiedOffline = 0) or (tt_ModifiedOffline > 0 and tt_status = 3)) ";
             /// <summary>
             /// This does the same as updateSubmitted and also sets the approval workflow status,
             /// assignee, rejection and last processor.
             /// </summary>
-            string updateCanadianSubmitted = "update asttimetrans set tt_submitted = ?, tt_WIPStatusID = ?, tt_WIPStatusAssignedToID = ?,  tt_WIPRejectionID = ?,  tt_WIPLastStatusProcessedByID = ?, tt_ModifiedOffline = 3, tt_Status = 3 where tt_WipID = ? and ifnull(tt_approved,0) <> 1 and tt_submitted <> ? and ((tt_WIPID > 0 and tt_ModifiedOffline = 0) or (tt_ModifiedOffline > 0 and tt_status = 3)) ";
+            string updateCanadianSubmitted = "update PELNELINTimeTrans set tt_submitted = ?, tt_WIPStatusID = ?, tt_WIPStatusAssignedToID = ?,  tt_WIPRejectionID = ?,  tt_WIPLastStatusProcessedByID = ?, tt_ModifiedOffline = 3, tt_Status = 3 where tt_WipID = ? and ifnull(tt_approved,0) <> 1 and tt_submitted <> ? and ((tt_WIPID > 0 and tt_ModifiedOffline = 0) or (tt_ModifiedOffline > 0 and tt_status = 3)) ";
 	
             string totalColumn = "tsx_value";
 

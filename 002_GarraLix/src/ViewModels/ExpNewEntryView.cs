@@ -20,11 +20,11 @@ namespace GarraLix.ViewModels
         private PELNELINFxExpense expenseObject;
         private string lastErrorOnSave = "";
         /// <summary>
-        /// The join on PELNELINWipExpenses means a timesheet row with no expense row returns nothing.
+        /// The join on ASTWIPExpenses means a timesheet row with no expense row returns nothing.
         /// Rows with status 20 are excluded as well. The tsx_ columns are aliases of tt_ columns,
         /// so they only match at load time; after that they must be kept in step through SetColumn.
         /// </summary>
-        private string data = "select tt_WIPID,tt_StaffID,tt_Date,tt_TSDay,tt_ClientID,tt_JobID,tt_ChargeAcID,tt_StageID, tt_Rate,tt_Units,tt_Amount,tt_NonChargeable,tt_Detail,tt_RateType,tt_Approved,tt_ChargeTypeID, tt_Status,tt_CreatedOffline,tt_ModifiedOffline,tt_ParentWIPID,tt_PostingDate,tt_StateID, tt_CCImportID,tt_Submitted,tt_SubmittedByID,tt_WIPStatusID,tt_WIPLastStatusProcessedByID, tt_WIPStatusAssignedToID,tt_WIPRejectionID,ifnull(tt_ErrorMessage,'') as tt_ErrorMessage ,datetime(tt_StartDateTime) as tt_StartDateTime, ifnull(GrossAmount,0) as GrossAmount ,ExpenseID, ifnull(CountryID,0) as CountryID ,tt_WIPID as tsx_exp_seq_no, tt_postingdate as tsx_trans_date, tt_Detail as tsx_text, tt_Units as tsx_quantity, tt_Rate as tsx_rate, ExpenseID as tsx_ExpenseID, tt_Status as tsx_tran_status, 1 as tsx_tran_type, tt_ChargeAcID as tsx_exp_type, (tt_units * tt_rate) as tsx_value, tt_JobID as tsx_job_no from PELNELINTimeTrans join PELNELINWipExpenses ON WIPID = tt_WIPID where tt_WIPID = ? and tt_status <> 20 ";
+        private string data = "select tt_WIPID,tt_StaffID,tt_Date,tt_TSDay,tt_ClientID,tt_JobID,tt_ChargeAcID,tt_StageID, tt_Rate,tt_Units,tt_Amount,tt_NonChargeable,tt_Detail,tt_RateType,tt_Approved,tt_ChargeTypeID, tt_Status,tt_CreatedOffline,tt_ModifiedOffline,tt_ParentWIPID,tt_PostingDate,tt_StateID, tt_CCImportID,tt_Submitted,tt_SubmittedByID,tt_WIPStatusID,tt_WIPLastStatusProcessedByID, tt_WIPStatusAssignedToID,tt_WIPRejectionID,ifnull(tt_ErrorMessage,'') as tt_ErrorMessage ,datetime(tt_StartDateTime) as tt_StartDateTime, ifnull(GrossAmount,0) as GrossAmount ,ExpenseID, ifnull(CountryID,0) as CountryID ,tt_WIPID as tsx_exp_seq_no, tt_postingdate as tsx_trans_date, tt_Detail as tsx_text, tt_Units as tsx_quantity, tt_Rate as tsx_rate, ExpenseID as tsx_ExpenseID, tt_Status as tsx_tran_status, 1 as tsx_tran_type, tt_ChargeAcID as tsx_exp_type, (tt_units * tt_rate) as tsx_value, tt_JobID as tsx_job_no from PELNELINTimeTrans join ASTWIPExpenses ON WIPID = tt_WIPID where tt_WIPID = ? and tt_status <> 20 ";
         private string insertPELNELINTimeTrans = "INSERT INTO PELNELINTimeTrans (tt_WIPID, tt_StaffID, tt_Date, tt_TSDay, tt_PostingDate, tt_ClientID, tt_JobID, tt_ChargeAcID, tt_StageID, tt_Rate, tt_Units, tt_NonChargeable, tt_Detail, tt_RateType, tt_Approved, tt_ChargeTypeID, tt_Status, tt_CreatedOffline, tt_ModifiedOffline, tt_StateID, tt_Submitted, tt_StartDateTime, tt_WIPStatusID, tt_WIPLastStatusProcessedByID, tt_WIPStatusAssignedToID, tt_WIPRejectionID, tt_ParentWIPID, tt_ErrorMessage) VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
         /// <summary>
         /// The tt_Approved &lt;&gt; 1 guard means an approved row updates zero rows. SaveData then
@@ -134,7 +134,7 @@ namespace GarraLix.ViewModels
                 // returns a row with the full column set. They are deleted again straight after
                 // loading, so only the in-memory row remains until SaveData inserts it.
                 Timesheets.PELNELINLocalSQL.ExecuteNonQuery("insert into PELNELINTimeTrans (tt_WIPID, tt_StaffID, tt_TSDay, tt_Date, tt_PostingDate) values (?,?,?,?,?)", new object[] { wipID, staffID, defaultTransactionDate, defaultPostingDate, defaultPostingDate });
-                Timesheets.PELNELINLocalSQL.ExecuteNonQuery("insert into PELNELINWipExpenses (WIPID,ExpenseID) values (?,?)", new object[] { wipID, 0 });
+                Timesheets.PELNELINLocalSQL.ExecuteNonQuery("insert into ASTWIPExpenses (WIPID,ExpenseID) values (?,?)", new object[] { wipID, 0 });
                 hasChanges = true;
             }
             else if (Timesheets.CurrentUser.CanadianExpensesStyle > 1 && wipID > 0 && Convert.ToInt32(Timesheets.PELNELINLocalSQL.SelectScalar("select ifnull(tt_Approved,0) from PELNELINTimeTrans where tt_WIPID = ?", new object[] { wipID })) != 1)
@@ -145,7 +145,7 @@ namespace GarraLix.ViewModels
             if (newEntry)
             {
 		        Timesheets.PELNELINLocalSQL.ExecuteNonQuery("delete from PELNELINTimeTrans where tt_WIPID = ?", new object[] { wipID });
-                Timesheets.PELNELINLocalSQL.ExecuteNonQuery("delete from PELNELINWipExpenses where WIPID = ?", new object[] { wipID });
+                Timesheets.PELNELINLocalSQL.ExecuteNonQuery("delete from ASTWIPExpenses where WIPID = ?", new object[] { wipID });
                 // The expense table row came from the placeholder. It is cleared and accepted so
                 // it is not treated as a pending change.
                 dtx.Rows.Clear();
@@ -656,7 +656,7 @@ namespace GarraLix.ViewModels
             try
             {
 
-                int h = Convert.ToDateTime(Timesheets.PELNELINLocalSQL.SelectDataSet("select tt_StartDateTime from asttimetrans where tt_WIPID = ?", new object[] { 8922210 }).Tables[0].Rows[0][0]).TimeOfDay.Hours;
+                int h = Convert.ToDateTime(Timesheets.PELNELINLocalSQL.SelectDataSet("select tt_StartDateTime from PELNELINTimeTrans where tt_WIPID = ?", new object[] { 8922210 }).Tables[0].Rows[0][0]).TimeOfDay.Hours;
                 if (h == 14)
                 {
                     PELNELINGlobal.InfoMessage("Test 1 ok");
@@ -668,7 +668,7 @@ namespace GarraLix.ViewModels
             try
             {
 
-                string ns = Convert.ToString(Timesheets.PELNELINLocalSQL.SelectDataSet("select ifnull(tt_StartDateTime,'empty') from asttimetrans where tt_WIPID = ?", new object[] { 8922210 }).Tables[0].Rows[0][0]);
+                string ns = Convert.ToString(Timesheets.PELNELINLocalSQL.SelectDataSet("select ifnull(tt_StartDateTime,'empty') from PELNELINTimeTrans where tt_WIPID = ?", new object[] { 8922210 }).Tables[0].Rows[0][0]);
                 if (ns == "empty")
                 {
                     PELNELINGlobal.InfoMessage("its null");
@@ -766,7 +766,7 @@ namespace GarraLix.ViewModels
         public void RemoveAttachment(string attachment)
         {
             hasChanges = true;
-            if (Convert.ToInt32(Timesheets.PELNELINLocalSQL.SelectScalar("select count (*) from PELNELINWipExpenses WHERE WIPID <> ?", new object[] { wipID })) == 0) //Check if others still use the file
+            if (Convert.ToInt32(Timesheets.PELNELINLocalSQL.SelectScalar("select count (*) from ASTWIPExpenses WHERE WIPID <> ?", new object[] { wipID })) == 0) //Check if others still use the file
             {
                 string fileName = Path.Combine(Timesheets.ExpensesFolder, attachment);
                 if (File.Exists(fileName))

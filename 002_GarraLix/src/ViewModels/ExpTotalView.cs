@@ -33,13 +33,13 @@ namespace GarraLix.ViewModels
         /// </summary>
         private string dataWithNoClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and WIPID = tt_wipid and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and tt_ChargeTypeID in (5) and WIPID = tt_wipid and ChargeAcID = tt_ChargeAcID " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
@@ -52,13 +52,13 @@ namespace GarraLix.ViewModels
         /// </summary>
         private string dataWithClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and tt_ChargeTypeID in (5) and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and ChargeAcID = tt_ChargeAcID " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
@@ -71,13 +71,13 @@ namespace GarraLix.ViewModels
         /// </summary>
         private string unapprovedSubmittedDataWithNoClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) and ifnull(tt_submitted,0) = 1 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and tt_ChargeTypeID in (5) and WIPID = tt_wipid and ChargeAcID = tt_ChargeAcID and ifnull(tt_submitted,0) = 1 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
@@ -85,13 +85,13 @@ namespace GarraLix.ViewModels
 
         private string unapprovedSubmittedDataWithClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) and ifnull(tt_submitted,0) = 1 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID,tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and tt_ChargeTypeID in (5) and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and ChargeAcID = tt_ChargeAcID and ifnull(tt_submitted,0) = 1 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
@@ -106,14 +106,14 @@ namespace GarraLix.ViewModels
         /// </summary>
         private string unapprovedAndErrorsDataWithNoClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 0 as HasErrors " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) " +
             "and ifnull(tt_submitted,0) = 0 and ifnull(tt_WIPRejectionID,0) = 0 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as HasErrors from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as HasErrors from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and tt_ChargeTypeID in (5) and WIPID = tt_wipid and ChargeAcID = tt_ChargeAcID and ifnull(tt_submitted,0) = 0 " +
             "and ifnull(tt_WIPRejectionID,0) = 0 " +
@@ -121,7 +121,7 @@ namespace GarraLix.ViewModels
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 1 as HasErrors " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 " +
             "and WIPID = tt_wipid and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) " +
@@ -129,7 +129,7 @@ namespace GarraLix.ViewModels
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t2 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as HasErrors from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as HasErrors from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid <= 0 and tt_ChargeTypeID in (5) "+
             "and WIPID = tt_wipid and ChargeAcID = tt_ChargeAcID " +
@@ -142,14 +142,14 @@ namespace GarraLix.ViewModels
         /// </summary>
         private string unapprovedAndErrorsDataWithClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 0 as HasErrors " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) " +
             "and ifnull(tt_submitted,0) = 0 and ifnull(tt_WIPRejectionID,0) = 0 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as HasErrors from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as HasErrors from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and tt_ChargeTypeID in (5) and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and ChargeAcID = tt_ChargeAcID and ifnull(tt_submitted,0) = 0 " +
             "and ifnull(tt_WIPRejectionID,0) = 0 " +
@@ -157,7 +157,7 @@ namespace GarraLix.ViewModels
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 1 as HasErrors " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 " +
             "and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) " +
@@ -165,7 +165,7 @@ namespace GarraLix.ViewModels
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t2 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as HasErrors from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as HasErrors from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and tt_ChargeTypeID in (5) and ifnull(tt_approved,0) = 0 " +
             "and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and ChargeAcID = tt_ChargeAcID " +
@@ -181,26 +181,26 @@ namespace GarraLix.ViewModels
         /// </summary>
         private string canadianUnapprovedSubmittedDataWithNoClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 1 as CanRecall " +
             " FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and ifnull(tt_Submitted,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) and ifnull(tt_WIPStatusID, 0) = {1} " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as CanRecall  from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as CanRecall  from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and ifnull(tt_Submitted,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and tt_ChargeTypeID in (5) and WIPID = tt_wipid and ChargeAcID = tt_ChargeAcID and ifnull(tt_WIPStatusID, 0) = {1} " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 0 as CanRecall " +
             " FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName,  " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and ifnull(tt_Submitted,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) and ifnull(tt_WIPStatusID, 0) <> {1} " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t2 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as CanRecall  from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as CanRecall  from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and ifnull(tt_Submitted,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and tt_ChargeTypeID in (5) and WIPID = tt_wipid and ChargeAcID = tt_ChargeAcID and ifnull(tt_WIPStatusID, 0) <> {1} " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
@@ -211,26 +211,26 @@ namespace GarraLix.ViewModels
         /// </summary>
         private string canadianUnapprovedSubmittedDataWithClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 1 as CanRecall " +
             " FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and ifnull(tt_Submitted,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) and ifnull(tt_WIPStatusID, 0) = {1} " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as CanRecall from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as CanRecall from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and tt_ChargeTypeID in (5) and ifnull(tt_approved,0) = 0 and ifnull(tt_Submitted,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and ChargeAcID = tt_ChargeAcID and ifnull(tt_WIPStatusID, 0) = {1} " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 0 as CanRecall " +
             " FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and ifnull(tt_Submitted,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) and ifnull(tt_WIPStatusID, 0) <> {1} " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t2 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as CanRecall  from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as CanRecall  from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and tt_ChargeTypeID in (5) and ifnull(tt_approved,0) = 0 and ifnull(tt_Submitted,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and ChargeAcID = tt_ChargeAcID and ifnull(tt_WIPStatusID, 0) <> {1} " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
@@ -241,13 +241,13 @@ namespace GarraLix.ViewModels
         /// </summary>
         private string approvedDataWithNoClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and tt_ChargeTypeID in (5) and WIPID = tt_wipid and ChargeAcID = tt_ChargeAcID " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
@@ -255,13 +255,13 @@ namespace GarraLix.ViewModels
 
         private string approvedDataWithClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and tt_ChargeTypeID in (5) and ifnull(tt_approved,0) = 1 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and ChargeAcID = tt_ChargeAcID " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
@@ -274,45 +274,45 @@ namespace GarraLix.ViewModels
         /// account is 0, so only job lines count. Parameter order is staff, job, start, end,
         /// account.
         /// </summary>
-        private string jobErrorCheckNoClaimPeriods = "select count(*) from asttimetrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
-        private string jobErrorCheckWithClaimPeriods = "select count(*) from asttimetrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
+        private string jobErrorCheckNoClaimPeriods = "select count(*) from PELNELINTimeTrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
+        private string jobErrorCheckWithClaimPeriods = "select count(*) from PELNELINTimeTrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
         /// <summary>
         /// Like the error check above, but a line with a rejection id also counts as an error.
         /// </summary>
-        private string jobErrorRejectCheckNoClaimPeriods =  "select count(*) from asttimetrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and (ifnull(tt_WIPRejectionID,0) > 0 or tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
-        private string jobErrorRejectCheckWithClaimPeriods = "select count(*) from asttimetrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and (ifnull(tt_WIPRejectionID,0) > 0 or tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
-        private string canadianJobErrorRejectCheckNoClaimPeriods = "select count(*) from asttimetrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
-        private string canadianJobErrorRejectCheckWithClaimPeriods = "select count(*) from asttimetrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
+        private string jobErrorRejectCheckNoClaimPeriods =  "select count(*) from PELNELINTimeTrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and (ifnull(tt_WIPRejectionID,0) > 0 or tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
+        private string jobErrorRejectCheckWithClaimPeriods = "select count(*) from PELNELINTimeTrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and (ifnull(tt_WIPRejectionID,0) > 0 or tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
+        private string canadianJobErrorRejectCheckNoClaimPeriods = "select count(*) from PELNELINTimeTrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
+        private string canadianJobErrorRejectCheckWithClaimPeriods = "select count(*) from PELNELINTimeTrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) <> 1 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
 
         /// <summary>
         /// Counts synced lines for the job or account whose tt_submitted equals the last parameter.
         /// Used to tell whether a row is fully submitted or fully unsubmitted.
         /// </summary>
-        private string jobSubmitCheckNoClaimPeriods = "select count(*) from asttimetrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and tt_WIPID > 0 and tt_ModifiedOffline = 0 and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) and tt_submitted = ? and ifnull(tt_approved,0) = 0 ";
-        private string jobSubmitCheckWithClaimPeriods = "select count(*) from asttimetrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) and tt_submitted = ? and ifnull(tt_approved,0) = 0 ";
+        private string jobSubmitCheckNoClaimPeriods = "select count(*) from PELNELINTimeTrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and tt_WIPID > 0 and tt_ModifiedOffline = 0 and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) and tt_submitted = ? and ifnull(tt_approved,0) = 0 ";
+        private string jobSubmitCheckWithClaimPeriods = "select count(*) from PELNELINTimeTrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) and tt_submitted = ? and ifnull(tt_approved,0) = 0 ";
         /// <summary>
         /// Lists the WIP ids whose tt_submitted differs from the last parameter, which are the
         /// lines that still need changing to reach that state. It also picks up lines already
         /// marked offline at status 3, so a re-toggle before sync is still reachable.
         /// </summary>
-        private string jobSubmitListNoClaimPeriods = "select tt_WipID, ifnull(tt_WIPStatusID,0) as tt_WIPStatusID, ifnull(tt_WIPRejectionID,0) as tt_WIPRejectionID  from asttimetrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and ((tt_WIPID > 0 and tt_ModifiedOffline = 0) or (tt_ModifiedOffline > 0 and tt_status = 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) and tt_submitted <> ? ";
-        private string jobSubmitListWithClaimPeriods = "select tt_WipID, ifnull(tt_WIPStatusID,0) as tt_WIPStatusID, ifnull(tt_WIPRejectionID,0) as tt_WIPRejectionID from asttimetrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and ((tt_WIPID > 0 and tt_ModifiedOffline = 0) or (tt_ModifiedOffline > 0 and tt_status = 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) and tt_submitted <> ? ";
+        private string jobSubmitListNoClaimPeriods = "select tt_WipID, ifnull(tt_WIPStatusID,0) as tt_WIPStatusID, ifnull(tt_WIPRejectionID,0) as tt_WIPRejectionID  from PELNELINTimeTrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and (ifnull(tt_approved,0) = 0 or tt_date between ? and ?) and ((tt_WIPID > 0 and tt_ModifiedOffline = 0) or (tt_ModifiedOffline > 0 and tt_status = 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) and tt_submitted <> ? ";
+        private string jobSubmitListWithClaimPeriods = "select tt_WipID, ifnull(tt_WIPStatusID,0) as tt_WIPStatusID, ifnull(tt_WIPRejectionID,0) as tt_WIPRejectionID from PELNELINTimeTrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and ((tt_WIPID > 0 and tt_ModifiedOffline = 0) or (tt_ModifiedOffline > 0 and tt_status = 3)) and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) and tt_submitted <> ? ";
 
-        private string jobUnapprovedListNoClaimPeriods = "select tt_WipID, tt_ChargeTypeID,tt_PostingDate,tt_ChargeAcID,tt_StageID,tt_RateType,(tt_units * tt_rate) as tsx_value,tt_Amount,tt_NonChargeable from asttimetrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
-        private string jobUnapprovedListWithClaimPeriods = "select tt_WipID, tt_ChargeTypeID,tt_PostingDate,tt_ChargeAcID,tt_StageID,tt_RateType,(tt_units * tt_rate) as tsx_value,tt_Amount,tt_NonChargeable from asttimetrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
+        private string jobUnapprovedListNoClaimPeriods = "select tt_WipID, tt_ChargeTypeID,tt_PostingDate,tt_ChargeAcID,tt_StageID,tt_RateType,(tt_units * tt_rate) as tsx_value,tt_Amount,tt_NonChargeable from PELNELINTimeTrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
+        private string jobUnapprovedListWithClaimPeriods = "select tt_WipID, tt_ChargeTypeID,tt_PostingDate,tt_ChargeAcID,tt_StageID,tt_RateType,(tt_units * tt_rate) as tsx_value,tt_Amount,tt_NonChargeable from PELNELINTimeTrans, astwipexpenses where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and ifnull(tt_approved,0) = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and tt_WIPID > 0 and tt_ModifiedOffline = 0 and (tt_ChargeTypeID = 25 OR (tt_ChargeTypeID = 5 and tt_ChargeAcID = ?)) ";
 
         /// <summary>
         /// Sets the submit flag and marks the line as modified offline at status 3 so the next sync
         /// sends it. The guards skip approved lines and lines already at the target value, so
         /// running the same update twice changes nothing the second time.
         /// </summary>
-        private string updateSubmitted = "update asttimetrans set tt_submitted = ?, tt_ModifiedOffline = 3, tt_Status = 3 where tt_WipID = ? and ifnull(tt_approved,0) <> 1 and tt_submitted <> ? and ((tt_WIPID > 0 and tt_ModifiedOffline = 0) or (tt_ModifiedOffline > 0 and tt_status = 3)) ";
+        private string updateSubmitted = "update PELNELINTimeTrans set tt_submitted = ?, tt_ModifiedOffline = 3, tt_Status = 3 where tt_WipID = ? and ifnull(tt_approved,0) <> 1 and tt_submitted <> ? and ((tt_WIPID > 0 and tt_ModifiedOffline = 0) or (tt_ModifiedOffline > 0 and tt_status = 3)) ";
         /// <summary>
         /// Regional version. Together with the submit flag it writes the workflow status, the
         /// assigned approver, the rejection id and who processed the line. Parameter order is
         /// submitted, status, assignee, rejection, processed-by, WIP id, submitted.
         /// </summary>
-        private string updateCanadianSubmitted = "update asttimetrans set tt_submitted = ?, tt_WIPStatusID = ?, tt_WIPStatusAssignedToID = ?,  tt_WIPRejectionID = ?,  tt_WIPLastStatusProcessedByID = ?, " +
+        private string updateCanadianSubmitted = "update PELNELINTimeTrans set tt_submitted = ?, tt_WIPStatusID = ?, tt_WIPStatusAssignedToID = ?,  tt_WIPRejectionID = ?,  tt_WIPLastStatusProcessedByID = ?, " +
             "tt_ModifiedOffline = 3, tt_Status = 3 where tt_WipID = ? and ifnull(tt_approved,0) <> 1 and tt_submitted <> ? and ((tt_WIPID > 0 and tt_ModifiedOffline = 0) or (tt_ModifiedOffline > 0 and tt_status = 3)) ";
 
         int totalColumn = 6;
@@ -325,28 +325,28 @@ namespace GarraLix.ViewModels
         /// </summary>
         private string NordaVoUnapprovedAndErrorsDataWithNoClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 0 as HasErrors " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) " +
             "and ifnull(tt_submitted,0) = 0 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as HasErrors from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as HasErrors from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and tt_ChargeTypeID in (5) and WIPID = tt_wipid and ChargeAcID = tt_ChargeAcID and ifnull(tt_submitted,0) = 0 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 1 as HasErrors " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 " +
             "and WIPID = tt_wipid and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) and tt_wipid <= 0 and tt_modifiedoffline > 0 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t2 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as HasErrors from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as HasErrors from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid <= 0 and tt_ChargeTypeID in (5) "+
             "and WIPID = tt_wipid and ChargeAcID = tt_ChargeAcID " +
@@ -359,28 +359,28 @@ namespace GarraLix.ViewModels
         /// </summary>
         private string NordaVoUnapprovedAndErrorsDataWithClaimPeriods = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 0 as HasErrors " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) " +
             "and ifnull(tt_submitted,0) = 0 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as HasErrors from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 0 as HasErrors from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid > 0 and tt_modifiedoffline = 0 and tt_ChargeTypeID in (5) and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and ChargeAcID = tt_ChargeAcID and ifnull(tt_submitted,0) = 0 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units, GrossAmount, 1 as HasErrors " +
             "FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from asttimetrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount from PELNELINTimeTrans, astwipexpenses, PELNELINJobs, PELNELINClients " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and ifnull(tt_approved,0) = 0 " +
             "and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (25) and tt_wipid <= 0 and tt_modifiedoffline > 0 " +
             "group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t2 " +
             "UNION ALL " +
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
-            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as HasErrors from asttimetrans, astwipexpenses, PELNELINChargeAccs " +
+            "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as HasErrors from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
             "and tt_status <> 20 and tt_ChargeTypeID in (5) and ifnull(tt_approved,0) = 0 and tt_wipid <= 0 " +
             "and WIPID = tt_wipid and ifnull(ClaimPeriodID,0) = 0 and ChargeAcID = tt_ChargeAcID " +

@@ -20,14 +20,14 @@ namespace GarraLix.ViewModels
 			if (ClientID != null && ClientID != "" && Convert.ToInt32(ClientID) > 0)
 			{
 				// no jobid = 0 for specific clientID
-				jobs = PELNELINLocalSQL.SelectDataSet("select job_JobID ,job_JobName from astjobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_ClientID = ? order by job_JobName", new object[] {
+				jobs = PELNELINLocalSQL.SelectDataSet("select job_JobID ,job_JobName from PELNELINJobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_ClientID = ? order by job_JobName", new object[] {
 					ClientID
 				});
 
 			}
 			else
 			{
-				jobs = PELNELINLocalSQL.SelectDataSet("select job_JobID ,job_JobName from astjobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 order by job_JobName");
+				jobs = PELNELINLocalSQL.SelectDataSet("select job_JobID ,job_JobName from PELNELINJobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 order by job_JobName");
 			}
 			if (jobs != null && jobs.Tables.Count > 0 && jobs.Tables[0].Rows.Count > 0)
 			{

@@ -40,7 +40,7 @@ namespace GarraLix.ViewModels
         /// Latest day already used in this timesheet, so a new entry can default to it instead of
         /// the first day.
         /// </summary>
-        const string maxDate = "select max(tt_TSDay) from asttimetrans where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and tt_TSDay is not null";
+        const string maxDate = "select max(tt_TSDay) from PELNELINTimeTrans where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and tt_TSDay is not null";
 
         const string totalColumn = "tt_units";
         string defaultJobNumber = "0";

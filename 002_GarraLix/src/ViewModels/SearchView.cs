@@ -187,13 +187,13 @@ namespace GarraLix.ViewModels
 							// With neither name nor reference given, no query runs, ds stays null
 							// and the earlier dt is kept.
 							if (!string.IsNullOrEmpty(clientID) && string.IsNullOrEmpty(refID))
-								ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select cl_ClientID as [tblClient.ClientID] ,cl_ClientName as [SearchName], cl_ClientRef as [ClientRef] from astclients where cl_ClientName like ? AND cl_ClientID <> 0 AND ifnull(cl_suspended,0) = 0 order by cl_ClientName",
+								ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select cl_ClientID as [tblClient.ClientID] ,cl_ClientName as [SearchName], cl_ClientRef as [ClientRef] from PELNELINClients where cl_ClientName like ? AND cl_ClientID <> 0 AND ifnull(cl_suspended,0) = 0 order by cl_ClientName",
 									new object[] { string.Format("%{0}%", clientID) });
 							else if (string.IsNullOrEmpty(clientID) && !string.IsNullOrEmpty(refID))
-								ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select cl_ClientID as [tblClient.ClientID] ,cl_ClientName as [SearchName], cl_ClientRef as [ClientRef] from astclients where cl_ClientRef like ? AND cl_ClientID <> 0 AND ifnull(cl_suspended,0) = 0 order by cl_ClientName",
+								ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select cl_ClientID as [tblClient.ClientID] ,cl_ClientName as [SearchName], cl_ClientRef as [ClientRef] from PELNELINClients where cl_ClientRef like ? AND cl_ClientID <> 0 AND ifnull(cl_suspended,0) = 0 order by cl_ClientName",
 									new object[] { string.Format("%{0}%", refID) });
 							else if (!string.IsNullOrEmpty(clientID) && !string.IsNullOrEmpty(refID))
-								ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select cl_ClientID as [tblClient.ClientID] ,cl_ClientName as [SearchName], cl_ClientRef as [ClientRef] from astclients where cl_ClientName like ? AND cl_ClientRef like ? AND cl_ClientID <> 0 AND ifnull(cl_suspended,0) = 0 order by cl_ClientName",
+								ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select cl_ClientID as [tblClient.ClientID] ,cl_ClientName as [SearchName], cl_ClientRef as [ClientRef] from PELNELINClients where cl_ClientName like ? AND cl_ClientRef like ? AND cl_ClientID <> 0 AND ifnull(cl_suspended,0) = 0 order by cl_ClientName",
 									new object[] { string.Format("%{0}%", clientID), string.Format("%{0}%", refID) });
 							// Local results are not paged. The huge count means the paging-key
 							// test below never sets a next key for a local search.
@@ -223,28 +223,28 @@ namespace GarraLix.ViewModels
 							if (clientID.Length > 0)
 							{
 								if (!string.IsNullOrEmpty(jobID) && string.IsNullOrEmpty(refID))
-									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from astjobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_ClientID = ? and job_jobname like ? order by job_JobName",
+									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from PELNELINJobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_ClientID = ? and job_jobname like ? order by job_JobName",
 										new object[] { clientID, string.Format("%{0}%", jobID) });
 								else if (string.IsNullOrEmpty(jobID) && !string.IsNullOrEmpty(refID))
-									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from astjobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_ClientID = ? and job_jobref like ? order by job_JobName",
+									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from PELNELINJobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_ClientID = ? and job_jobref like ? order by job_JobName",
 										new object[] { clientID, string.Format("%{0}%", refID) });
 								else if (!string.IsNullOrEmpty(jobID) && !string.IsNullOrEmpty(refID))
-									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from astjobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_ClientID = ? and job_jobname like ? and job_jobref like ? order by job_JobName",
+									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from PELNELINJobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_ClientID = ? and job_jobname like ? and job_jobref like ? order by job_JobName",
 										new object[] { clientID, string.Format("%{0}%", jobID), string.Format("%{0}%", refID) });
 								else
-									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from astjobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_ClientID = ? order by job_JobName",
+									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from PELNELINJobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_ClientID = ? order by job_JobName",
 										new object[] { clientID });
 							}
 							else
 							{
 								if (!string.IsNullOrEmpty(jobID) && string.IsNullOrEmpty(refID))
-									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from astjobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_jobname like ? order by job_JobName",
+									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from PELNELINJobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_jobname like ? order by job_JobName",
 										new object[] { string.Format("%{0}%", jobID) });
 								else if (string.IsNullOrEmpty(jobID) && !string.IsNullOrEmpty(refID))
-									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from astjobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_jobref like ? order by job_JobName",
+									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from PELNELINJobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_jobref like ? order by job_JobName",
 										new object[] { string.Format("%{0}%", refID) });
 								else if (!string.IsNullOrEmpty(jobID) && !string.IsNullOrEmpty(refID))
-									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from astjobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_jobname like ? and job_jobref like ? order by job_JobName",
+									ds = Timesheets.PELNELINLocalSQL.SelectDataSet("select job_JobID as [JobID],job_JobName as [tblJob.Name], job_JobRef as [JobRef] from PELNELINJobs where job_JobID <> 0 AND ifnull(job_suspended,0) = 0 and job_jobname like ? and job_jobref like ? order by job_JobName",
 										new object[] { string.Format("%{0}%", jobID), string.Format("%{0}%", refID) });
 							}
 						}
