@@ -8,7 +8,7 @@ using Android.Graphics;
 using GarraLix.ViewModels;
 
 using Android.Support.V4.App;
-using GarraLix.Services.Timesheets;
+using static GarraLix.Services.Timesheets;
 
 namespace BelreTor
 {
@@ -163,7 +163,7 @@ namespace BelreTor
             taskName.SetTextColor(fontColour);
 
             TextView hours = view.FindViewById<TextView>(Resource.Id.ApproveHoursLine);
-            hours.Text = Settings.DecimalHoursToString(dtModel.GetColumn(position, "tt_units"));
+            hours.Text = GarraLix.Services.Timesheets.DecimalHoursToString(dtModel.GetColumn(position, "tt_units"));
 			hours.SetTypeface (null, TypefaceStyle.Normal);
             hours.SetTextColor(fontColour);
 

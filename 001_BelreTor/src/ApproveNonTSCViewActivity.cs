@@ -11,7 +11,7 @@ using Android.Support.V4.App;
 
 using BelreTor.Fragments;
 using GarraLix.Services;
-using GarraLix.Services.Timesheets;
+using static GarraLix.Services.Timesheets;
 
 
 namespace BelreTor
@@ -284,7 +284,7 @@ namespace BelreTor
 
         private void UpdateTotals()
         {
-            showTotals.Text = Settings.DecimalHoursToString(jobDetailsAdapter.dtModel.Total);
+            showTotals.Text = Timesheets.DecimalHoursToString(jobDetailsAdapter.dtModel.Total);
             ((GradientDrawable)showTotals.Background).SetColor(Color.Rgb(75, 175, 75));
         }
     }  

@@ -17,7 +17,6 @@ using Android.Support.V4.App;
 using BelreTor.Helpers;
 using GarraLix.Services;
 using GarraLix.ViewModels;
-using GarraLix.Models;
 
 using Java.Util;
 using Java.Text;

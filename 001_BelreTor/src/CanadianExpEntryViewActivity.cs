@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using Android.App;
+using Activity = Android.App.Activity;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
@@ -10,7 +11,6 @@ using Android.Webkit;
 using Android.Widget;
 using Microsoft.AppCenter.Analytics;
 using BelreTor.Helpers;
-using GarraLix.Models;
 using GarraLix.Services;
 using GarraLix.ViewModels;
 

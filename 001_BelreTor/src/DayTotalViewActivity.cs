@@ -8,7 +8,6 @@ using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
 using BelreTor.Fragments;
-using GarraLix.Models;
 using GarraLix.Services;
 
 namespace BelreTor

@@ -3,6 +3,7 @@ using System;
 using Android.App;
 using Android.Views;
 using Android.Widget;
+using SearchView = Android.Widget.SearchView;
 using Android.OS;
 using Android.Views.InputMethods;
 using Android.Graphics;
@@ -11,10 +12,8 @@ using Android.Graphics.Drawables;
 using System.Threading.Tasks;
 using BelreTor.Helpers;
 using Android.Views.Animations;
-using GarraLix.Services.Timesheets;
+using static GarraLix.Services.Timesheets;
 using GarraLix.ViewModels;
-using GarraLix.Models;
-using static GarraLix.Services.Timesheets.Moca;
 using GarraLix.Services;
 
 namespace BelreTor
@@ -92,7 +91,7 @@ namespace BelreTor
 
             // -1 marks that no approver is chosen yet, and Select stays disabled until a row is
             // tapped and stores a real StaffID.
-            Moca.CurrentUser.SelectedApprover = -1;
+            Timesheets.CurrentUser.SelectedApprover = -1;
 
             RequestWindowFeature(Android.Views.WindowFeatures.IndeterminateProgress);
             RequestWindowFeature(Android.Views.WindowFeatures.ActionBar);
@@ -157,13 +156,13 @@ namespace BelreTor
             {
                 // Task.WhenAll is not awaited, so the click handler returns at once and the submit
                 // runs off the UI thread; completion is reported only through
-                // Moca.NotifyWhenFinished.
+                // Timesheets.NotifyWhenFinished.
                 Task.WhenAll(Task.Factory.StartNew(() =>
                 {
                     // The finish callback is set before the background load starts so the callback
                     // is in place by the time the submit can finish; CallThisWhenFinishedSubmit
                     // then sets Result.Ok and closes this screen.
-                    Moca.NotifyWhenFinished = CallThisWhenFinishedSubmit;
+                    Timesheets.NotifyWhenFinished = CallThisWhenFinishedSubmit;
                     // submitType 0 means submit and any other value means recall; the value only
                     // changes the busy caption, since the delegate chosen in OnCreate does the
                     // actual work.
@@ -263,7 +262,7 @@ namespace BelreTor
             approveButton.Enabled = true;
 
             // Store approver id
-            Moca.CurrentUser.SelectedApprover = Convert.ToInt32(selectApproverAdapter.dtModel.GetColumn(e.Position, "StaffID"));
+            Timesheets.CurrentUser.SelectedApprover = Convert.ToInt32(selectApproverAdapter.dtModel.GetColumn(e.Position, "StaffID"));
         }
 
         public override bool OnCreateOptionsMenu(IMenu menu)

@@ -4,7 +4,6 @@ using Android.Views;
 using Android.Graphics;
 using BelreTor.Helpers;
 using GarraLix.ViewModels;
-using GarraLix.Strings;
 using GarraLix.Services;
 using Android.Support.V4.App;
 

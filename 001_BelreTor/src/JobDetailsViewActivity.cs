@@ -20,11 +20,8 @@ using Android.Runtime;
 using Android.Text;
 using BelreTor.Fragments;
 using ZXing;
-using GarraLix.Collections;
 using Android.Text.Method;
 using GarraLix.Interfaces;
-using BelreTor.Fragments.Dialogs;
-using GetSQLiteDB;
 using Android.Graphics;
 
 namespace BelreTor

@@ -6,7 +6,6 @@ using BelreTor.Helpers;
 using GarraLix.ViewModels;
 using GarraLix.Services;
 using Android.Support.V4.App;
-using GarraLix.Strings;
 
 namespace BelreTor
 {

@@ -11,7 +11,6 @@ using BelreTor.Fragments;
 using BelreTor.Helpers;
 using Android.Graphics.Drawables;
 using Android.Graphics;
-using GarraLix.Strings;
 
 namespace BelreTor
 {

@@ -5,7 +5,7 @@ using Android.Runtime;
 using Android.Dialog;
 using Android.Content;
 using Android.Preferences;
-using GarraLix.Services.Timesheets;
+using static GarraLix.Services.Timesheets;
 
 namespace BelreTor
 {

@@ -13,7 +13,6 @@ using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 
 using GarraLix;
-using GarraLix.Models;
 using GarraLix.Services;
 using GarraLix.ViewModels;
 

@@ -14,7 +14,6 @@ using Android.Support.V4.Content;
 
 using GarraLix.ViewModels;
 using GarraLix.Services;
-using GarraLix.Models;
 using BelreTor.Fragments;
 using BelreTor.Helpers;
 using static GarraLix.Services.Timesheets;

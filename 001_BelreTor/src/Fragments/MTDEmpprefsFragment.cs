@@ -5,16 +5,14 @@ using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
 using GarraLix.Services;
-using GarraLix.SharedModels;
 using Android.Support.V4.View;
-using BelreTor.Settings;
 using Android.Graphics.Drawables;
 using BelreTor.Helpers;
 
 using Android.Dialog;
 using System;
 using System.Linq;
-using CurrentUser = GarraLix.Services.Timesheets.CurrentUser;
+using static GarraLix.Services.Timesheets;
 
 
 namespace BelreTor.Fragments

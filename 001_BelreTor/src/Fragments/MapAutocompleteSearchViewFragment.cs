@@ -3,6 +3,7 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Widget;
+using SearchView = Android.Widget.SearchView;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Graphics;

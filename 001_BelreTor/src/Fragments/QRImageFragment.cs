@@ -9,7 +9,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using GarraLix.Services;
-using GarraLix.Services.Timesheets;
+using static GarraLix.Services.Timesheets;
 using ZXing;
 using ZXing.Common;
 using ZXing.Mobile;

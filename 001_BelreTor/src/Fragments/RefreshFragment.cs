@@ -10,7 +10,6 @@ using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using Android.Locations;
 using Android.Support.V4.App;
-using GarraLix.Database.Timesheets;
 using GarraLix.Services;
 using GarraLix.Database;
 

@@ -7,7 +7,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using BelreTor.Fragments;
-using GarraLix.Controllers;
 using GarraLix.Services;
 
 namespace BelreTor.Helpers

@@ -5,12 +5,10 @@ using Android.App;
 using BelreTor.Fragments;
 using Android.Support.V4.App;
 using GarraLix.ViewModels;
-using GarraLix.Services.Timesheets;
+using static GarraLix.Services.Timesheets;
 using System.Timers;
-using GarraLix.Services.Repositories;
-using GarraLix.Models.Timesheets;
+using GarraLix.Services;
 using static BelreTor.Fragments.ListPickerFragment;
-using static GarraLix.ViewModels.ClockInViewModel;
 using FragmentTransaction = Android.Support.V4.App.FragmentTransaction;
 
 namespace BelreTor.Helpers
@@ -73,10 +71,10 @@ namespace BelreTor.Helpers
             // The label is only ever widened, never narrowed. For example, a width of 200 with a
             // factor of 1.5 becomes 300. Convert.ToInt32 rounds halves to even, so 150.5 becomes
             // 150.
-            if (PELNELINUtility.androidEntryLabelScalingFactor > 1)
+            if (Timesheets.androidEntryLabelScalingFactor > 1)
             {
                 TextView lbl = pickerView.FindViewById<TextView>(Resource.Id.txtFieldName);
-                lbl.LayoutParameters = new LinearLayout.LayoutParams(Convert.ToInt32(lbl.LayoutParameters.Width * PELNELINUtility.androidEntryLabelScalingFactor), lbl.LayoutParameters.Height);
+                lbl.LayoutParameters = new LinearLayout.LayoutParams(Convert.ToInt32(lbl.LayoutParameters.Width * Timesheets.androidEntryLabelScalingFactor), lbl.LayoutParameters.Height);
             }
             txtUIField = pickerView.FindViewById<TextView>(Resource.Id.txtFieldValue);
             // Whether the row is enabled decides which handler runs. ReadOnly sets this flag, so a
@@ -153,10 +151,10 @@ namespace BelreTor.Helpers
             mySwitch = ((Activity)ObraVexApplication.CurrentActivity).LayoutInflater.Inflate(Resource.Layout.switchRowLayout, null);
             mySwitch.FindViewById<TextView>(Resource.Id.txtFieldName).Text = mLabel;
             mySwitch.FindViewById<ToggleButton>(Resource.Id.tbtnField).Checked = initialValue;
-            if (PELNELINUtility.androidEntryLabelScalingFactor > 1)
+            if (Timesheets.androidEntryLabelScalingFactor > 1)
             {
                 TextView lbl = mySwitch.FindViewById<TextView>(Resource.Id.txtFieldName);
-                lbl.LayoutParameters = new LinearLayout.LayoutParams(Convert.ToInt32(lbl.LayoutParameters.Width * PELNELINUtility.androidEntryLabelScalingFactor), lbl.LayoutParameters.Height);
+                lbl.LayoutParameters = new LinearLayout.LayoutParams(Convert.ToInt32(lbl.LayoutParameters.Width * Timesheets.androidEntryLabelScalingFactor), lbl.LayoutParameters.Height);
             }
         }
 
@@ -209,10 +207,10 @@ namespace BelreTor.Helpers
             myCheckBox.FindViewById<TextView>(Resource.Id.txtFieldValue).Visibility = ViewStates.Visible;
             myCheckBox.FindViewById<Switch>(Resource.Id.switchField).Checked = initialValue;
             myCheckBox.FindViewById<TextView>(Resource.Id.txtFieldValue).Text = amountLabel;
-            if (PELNELINUtility.androidEntryLabelScalingFactor > 1)
+            if (Timesheets.androidEntryLabelScalingFactor > 1)
             {
                 TextView lbl = myCheckBox.FindViewById<TextView>(Resource.Id.txtFieldName);
-                lbl.LayoutParameters = new LinearLayout.LayoutParams(Convert.ToInt32(lbl.LayoutParameters.Width * PELNELINUtility.androidEntryLabelScalingFactor), lbl.LayoutParameters.Height);
+                lbl.LayoutParameters = new LinearLayout.LayoutParams(Convert.ToInt32(lbl.LayoutParameters.Width * Timesheets.androidEntryLabelScalingFactor), lbl.LayoutParameters.Height);
             }
         }
 
