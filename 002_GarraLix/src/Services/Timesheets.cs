@@ -4,12 +4,7 @@ using System.Data;
 using System.Xml;
 using System.IO;
 
-using Android.Graphics;
-using SQLite;
-
 using GarraLix.Database;
-using Org.Json;
-using Java.Util;
 
 namespace GarraLix.Services
 {
@@ -108,7 +103,9 @@ namespace GarraLix.Services
             User,
             RefreshData,
             Timesheet,
-            General
+            General,
+            AutomaticSync,
+            ManualSync
         }
         public static volatile BackgroundSyncType BackgoundSync = BackgroundSyncType.Unspecified;
 
@@ -146,6 +143,21 @@ namespace GarraLix.Services
 
         private static string expensesFolder = "";
         private static string expenseFilenamePrefix = "IOSRCPT";
+
+        /// Expense charge types (tt_ChargeTypeID): 25 is an expense on a job, 5 an expense with no job.
+        public const int CHARGEABLE = 25;
+        public const int NON_CHARGEABLE = 5;
+
+        /// <summary>
+        /// Values of tt_status. Rows above 2 are pushed to the server by the sync; 20 marks a
+        /// deleted row.
+        /// </summary>
+        public enum TimesheetStatusEnum
+        {
+            SentToServer = 3,
+            ApprovedSubmitted = 19,
+            Deleted = 20
+        }
 
         public static string QRCodeGenerationInfo = "QR Code image has been generated but NOT saved anywhere. You should now either email it or screen capture it & distribute.";
 
@@ -285,7 +297,7 @@ namespace GarraLix.Services
                             // The version table is left out of the summary because it is expected
                             // to hold a row after every rebuild, so it is not reported as leftover
                             // data.
-                            if ((rows > 0) && (dr[2].ToString().ToLower() != "astlocaldbversion"))
+                            if ((rows > 0) && (dr[2].ToString().ToLower() != "pelnelinlocaldbversion"))
                             {
                                 if (rows > 1)
                                 {
@@ -1166,10 +1178,8 @@ namespace GarraLix.Services
         {
             try
             {
-                // Exec succeeds whenever the which binary can be started; its output and exit code
-                // are not checked, so the result reports only that the command could be launched.
-                Java.Lang.Runtime.GetRuntime().Exec(command);
-                return true;
+                // which exits with 0 only when it finds the program, so success means su is there.
+                return Java.Lang.Runtime.GetRuntime().Exec(command).WaitFor() == 0;
             }
             catch (Exception)
             {
