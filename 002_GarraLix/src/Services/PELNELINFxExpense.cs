@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using GarraLix.Database;
@@ -967,7 +968,7 @@ namespace GarraLix.Services
             SetValue(expense, "WIPID", wipID);
             StringBuilder columns = new StringBuilder("WIPID");
             StringBuilder places = new StringBuilder("?");
-            System.Collections.Generic.List<object> values = new System.Collections.Generic.List<object>() { wipID };
+            List<object> values = new List<object>() { wipID };
             foreach (string column in wipExpenseColumns)
             {
                 if (expense.Table.Columns.Contains(column))
