@@ -87,19 +87,19 @@ namespace GarraLix.Services
 					{
 						// A value of -1 means not yet probed. The count becomes 1 when the insert
 						// procedure takes @CreatedByApplicationID and 0 when it does not.
-						if (this.HasCreatedByApplicationID == -1)
+						if (HasCreatedByApplicationID == -1)
 						{
 							// The error code is cleared first so that a 401 seen here comes from
 							// this probe.
 							PmsServerIO.httpErrorCode = 0;
-							this.HasCreatedByApplicationID = Convert.ToInt32(PELNELINServerSQL.SelectScalar("select count(*) from INFORMATION_SCHEMA.PARAMETERS where SPECIFIC_NAME = 'tsp_PELNELINInsertTimeLine' AND PARAMETER_NAME = '@CreatedByApplicationID'"));
+							HasCreatedByApplicationID = Convert.ToInt32(PELNELINServerSQL.SelectScalar("select count(*) from INFORMATION_SCHEMA.PARAMETERS where SPECIFIC_NAME = 'tsp_PELNELINInsertTimeLine' AND PARAMETER_NAME = '@CreatedByApplicationID'"));
 							// On 401 the value goes back to -1, so the next sync probes again
 							// instead of caching a wrong 0.
 							if (PmsServerIO.httpErrorCode == 401)
-								this.HasCreatedByApplicationID = -1;
+								HasCreatedByApplicationID = -1;
 						}
 
-						this.newExpensesSelectedForApproval = "";
+						newExpensesSelectedForApproval = "";
 						// Get local timesheet
 						DataSet LocalSQLDataSet;
 						string tablePrefix = "";
@@ -220,7 +220,7 @@ namespace GarraLix.Services
 												else
 												{
 													expensesSelectedForApprovalCount = Convert.ToInt32(PELNELINServerSQL.SelectScalar("select count(*) from tblPELNELINTimeTrans where tt_StaffID = ? AND tt_ModifiedOffline <> 0 and tt_ChargeTypeID in (4,24) AND tt_Date between ? and ? AND tt_LocalDBID = ?", new object[] { LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_emp_no"]
-											, LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_start"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_start"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], intTimesThroughLoop, localDBID }));
+											, LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_start"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], localDBID }));
 												}
 											}
 											else
@@ -233,7 +233,7 @@ namespace GarraLix.Services
 												else
 												{
 													expensesSelectedForApprovalCount = Convert.ToInt32(PELNELINServerSQL.SelectScalar("select count(*) from tblPELNELINTimeTrans where tt_StaffID = ? AND tt_ModifiedOffline <> 0 and tt_ChargeTypeID in (4,24) AND tt_Date = ? AND tt_LocalDBID = ?", new object[] { LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_emp_no"]
-											, LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_start"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], intTimesThroughLoop, localDBID }));
+											, LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], localDBID }));
 												}
 											}
 										}
@@ -270,7 +270,7 @@ namespace GarraLix.Services
 												else
 												{
 													PELNELINServerSQL.ExecuteNonQuery("delete from tblPELNELINTimeTrans where tt_StaffID = ? AND tt_ModifiedOffline <> 0 " + withWipAndExpenses + " AND tt_Date between ? and ? AND tt_LocalDBID = ?", new object[] { LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_emp_no"]
-										, LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_start"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_start"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], intTimesThroughLoop, localDBID });
+										, LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_start"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], localDBID });
 												}
 											}
 											else
@@ -283,7 +283,7 @@ namespace GarraLix.Services
 												else
 												{
 													PELNELINServerSQL.ExecuteNonQuery("delete from tblPELNELINTimeTrans where tt_StaffID = ? AND tt_ModifiedOffline <> 0 " + withWipAndExpenses + " AND tt_Date = ? AND tt_LocalDBID = ?", new object[] { LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_emp_no"]
-										, LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_start"], LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], intTimesThroughLoop, localDBID });
+										, LocalSQLDataSet.Tables["timesheet"].Rows[0]["tsh_period_end"], localDBID });
 												}
 											}
 											// Leaves the row loop. The outer for loop then stops

@@ -420,7 +420,7 @@ namespace GarraLix.Services
                 {
                     if (Convert.ToInt32(result.Tables[0].Rows[0]["rdkeylen"]) < 128)
                     {
-                        databaseNeedsUpdate = false;
+                        databaseNeedsUpdate = true;
                         Timesheets.Settings.DatabaseDependancyLevel = 0;
                         Timesheets.Settings.ComputerName = "Iphone";
                         Timesheets.Settings.Domain = "";

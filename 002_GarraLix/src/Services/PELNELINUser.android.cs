@@ -14,7 +14,7 @@ namespace GarraLix.Services
 
         #region "Set Timesheet Controller Values"
 
-        private void SetTSCCurrentTimesheet(int initialTimesheetPeriod)
+        private void SetTSCCurrentTimesheet(int initialTimesheetPeriod = 0)
         {
             //initialTimesheetPeriod 0 is current saved period
             //initialTimesheetPeriod 1 is the latest period in the system or oldest with items pending approval
@@ -732,11 +732,19 @@ namespace GarraLix.Services
                             {
                                 privApprove = false;
                             }
+                            else
+                            {
+                                privApprove = true;
+                            }
                             break;
                         case 3:
                             if (LoginWorkgroupID != TSWorkgroupID)
                             {
                                 privApprove = false;
+                            }
+                            else
+                            {
+                                privApprove = true;
                             }
                             break;
                         case 4:
@@ -748,11 +756,19 @@ namespace GarraLix.Services
                             {
                                 privApprove = false;
                             }
+                            else
+                            {
+                                privApprove = true;
+                            }
                             break;
                         case 5:
                             if (LoginWorkgroupID != TSWorkgroupID)
                             {
                                 privApprove = false;
+                            }
+                            else
+                            {
+                                privApprove = true;
                             }
                             break;
                         case 6:

@@ -340,8 +340,9 @@ namespace GarraLix.Services
                                 }
                                 // Weekly to four-weekly periods are lined up once, on the first
                                 // step. The end date is moved back until DayOfWeek + 1 equals
-                                // SystemPeriodDay, so here the day is numbered 1..7.
-                                if (periodCount == 1 && SystemPeriodID >= 2 && SystemPeriodID <= 4 && SystemPeriodDay != Convert.ToInt32((int)rowPeriodEnd.DayOfWeek) + 1)
+                                // SystemPeriodDay, so here the day is numbered 1..7; a day of 0
+                                // (not set) leaves the end where it is.
+                                if (periodCount == 1 && SystemPeriodDay > 0 && SystemPeriodID >= 2 && SystemPeriodID <= 4 && SystemPeriodDay != Convert.ToInt32((int)rowPeriodEnd.DayOfWeek) + 1)
                                 {
                                     // this is where the added alighment to work in conjunction with weekly and multi weekly periods
                                     while (SystemPeriodDay != Convert.ToInt32((int)rowPeriodEnd.DayOfWeek) + 1)

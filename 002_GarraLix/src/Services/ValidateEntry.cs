@@ -228,7 +228,7 @@ namespace GarraLix.Services
                     if (somethingUpdated)
                     {
                         Timesheets.CurrentUser.TimesheetRefreshRequired = true;
-                        Timesheets.CurrentUser.TimesheetSyncMobileRefresh(Timesheets.CurrentUser.SelectedTimesheet, 0);
+                        Timesheets.CurrentUser.TimesheetSync(Timesheets.CurrentUser.SelectedTimesheet);
                         if (validateExpenses)
                         {
                             rc = "donesync";

@@ -217,7 +217,7 @@ using GarraLix.Services;
                 //Refresh the status before allowing submitting
                 if (expenseSubmitApprove == 1 && Timesheets.CurrentUser.CanadianExpensesStyle > 1)
                 {
-                    Timesheets.CurrentUser.TimesheetSyncMobileRefresh(Timesheets.CurrentUser.SelectedTimesheet, 0);
+                    Timesheets.CurrentUser.TimesheetSync(Timesheets.CurrentUser.SelectedTimesheet);
                 }
                
             }

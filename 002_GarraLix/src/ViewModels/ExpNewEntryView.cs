@@ -139,7 +139,7 @@ namespace GarraLix.ViewModels
             }
             else if (Timesheets.CurrentUser.CanadianExpensesStyle > 1 && wipID > 0 && Convert.ToInt32(Timesheets.PELNELINLocalSQL.SelectScalar("select ifnull(tt_Approved,0) from PELNELINTimeTrans where tt_WIPID = ?", new object[] { wipID })) != 1)
             {
-                Timesheets.CurrentUser.TimesheetSyncMobileRefresh(Timesheets.CurrentUser.SelectedTimesheet, wipID);
+                Timesheets.CurrentUser.TimesheetSync(Timesheets.CurrentUser.SelectedTimesheet);
             }
             LoadData();
             if (newEntry)
@@ -371,7 +371,7 @@ namespace GarraLix.ViewModels
 
                                 // The server sync runs only when validation passed. Any message it
                                 // returns is shown to the user.
-                                var s8rc = Timesheets.CurrentUser.TimesheetSyncMobileRefresh(Timesheets.CurrentUser.SelectedTimesheet, 0);
+                                var s8rc = Timesheets.CurrentUser.TimesheetSync(Timesheets.CurrentUser.SelectedTimesheet);
                                 if (s8rc.Length > 0)
                                 {
                                     PELNELINGlobal.InfoMessage(s8rc);

@@ -448,7 +448,7 @@ namespace GarraLix.ViewModels
             // that result already means a sync has run.
             if (expenseSubmitApprove == 1 && CurrentUser.CanadianExpensesStyle > 0 && result != "donesync")
             {
-                CurrentUser.TimesheetSyncMobileRefresh(CurrentUser.SelectedTimesheet, 0);
+                CurrentUser.TimesheetSync(CurrentUser.SelectedTimesheet);
             }
         }
 

@@ -322,7 +322,7 @@ namespace GarraLix.ViewModels
                                 Timesheets.CurrentUser.TimesheetRefreshRequired = true;
                                 // A full timesheet refresh runs only for entries that pass
                                 // validation.
-                                string errMess = Timesheets.CurrentUser.TimesheetSyncMobileRefresh(Timesheets.CurrentUser.SelectedTimesheet, 0);
+                                string errMess = Timesheets.CurrentUser.TimesheetSync(Timesheets.CurrentUser.SelectedTimesheet);
                                 if (errMess.Length > 0)
                                 {
                                     PELNELINGlobal.InfoMessage(errMess);
