@@ -148,6 +148,7 @@ namespace GarraLix.Services
         private static string envUSERDOMAIN = "IOS";
         private static string envCOMPUTERNAME = "Iphone";
         private static int rateStaffID = -1;
+        private static DateTime rateDate = DateTime.MinValue;
         private static DataSet serverEmpPrefsDS = null;
 
         public static bool UserAuthorised = false;
@@ -158,6 +159,8 @@ namespace GarraLix.Services
         private static string localDBAuthority = "true";
 
         private static int currentEmpDefaultStateID = -1;
+
+        private static int selectedApprover = -1;
 
         public DataTable GetStatesForJob(int jobID, bool LocalAccess)
         {

@@ -233,6 +233,171 @@ namespace GarraLix.Services
             }
         }
 
+        public int TSStaffID
+        {
+            get
+            {
+                return currentTSStaffID;
+            }
+        }
+
+        /// <summary>
+        /// The staff member whose timesheets are loaded at the next login; 0 or less means the
+        /// login staff member's own.
+        /// </summary>
+        public int SetTimesheetUserID
+        {
+            set
+            {
+                currentTimesheetUserID = value;
+            }
+        }
+
+        public int EmployeeID
+        {
+            get
+            {
+                return currentTSStaffID;
+            }
+        }
+
+        public int EmpprefsEmployee
+        {
+            get
+            {
+                return currentLoginStaffID;
+            }
+        }
+
+        public int OfficeNumber
+        {
+            get
+            {
+                return currentTSOfficeID;
+            }
+        }
+
+        public bool UserAuthenticated
+        {
+            get
+            {
+                return authenticated;
+            }
+        }
+
+        public bool ConnectedOnline
+        {
+            get
+            {
+                return connectedOnline;
+            }
+        }
+
+        public DataRow TimesheetUserDetails
+        {
+            get
+            {
+                return timesheetUserDr;
+            }
+        }
+
+        public DataRow SystemDetails
+        {
+            get
+            {
+                return systemDetailsDr;
+            }
+        }
+
+        public int CurrentWeeksTimesheetID
+        {
+            get
+            {
+                return currentWeeksTimesheetID;
+            }
+        }
+
+        /// <summary>
+        /// Selecting a timesheet also reads its period dates.
+        /// </summary>
+        public int SelectedTimesheet
+        {
+            get
+            {
+                return selectedTimesheet;
+            }
+            set
+            {
+                selectedTimesheet = value;
+                DataSet ds;
+                if (onlineOnly)
+                    ds = PELNELINServerSQL.SelectDataSet("select tsh_period_start, tsh_period_end from tblPELNELINTimesheet where tsh_unique_ref = ?", new object[] { selectedTimesheet });
+                else
+                    ds = PELNELINLocalSQL.SelectDataSet("select tsh_period_start, tsh_period_end from PELNELINTimesheet where tsh_unique_ref = ?", new object[] { selectedTimesheet });
+                if (ds != null && ds.Tables.Count == 1 && ds.Tables[0].Rows.Count == 1)
+                {
+                    selectedTimesheetStartDate = Convert.ToDateTime(ds.Tables[0].Rows[0]["tsh_period_start"]).Date;
+                    selectedTimesheetEndDate = Convert.ToDateTime(ds.Tables[0].Rows[0]["tsh_period_end"]).Date;
+                }
+            }
+        }
+
+        public DateTime SelectedTimesheetStartDate
+        {
+            get
+            {
+                return selectedTimesheetStartDate;
+            }
+        }
+
+        public DateTime SelectedTimesheetEndDate
+        {
+            get
+            {
+                return selectedTimesheetEndDate;
+            }
+        }
+
+        public bool TimesheetRefreshRequired
+        {
+            get
+            {
+                return timesheetRefreshRequired;
+            }
+            set
+            {
+                timesheetRefreshRequired = value;
+            }
+        }
+
+        public int SelectedApprover
+        {
+            get
+            {
+                return selectedApprover;
+            }
+            set
+            {
+                selectedApprover = value;
+            }
+        }
+
+        public int TimeEntryStyle
+        {
+            get
+            {
+                return timeEntryStyle;
+            }
+        }
+
+        public int TimeUnitInMinutes
+        {
+            get
+            {
+                return Convert.ToInt32(systemDetailsDr["SpecifiedUnits"]);
+            }
+        }
+
         public string LoginPassword
         {
             get
@@ -572,6 +737,113 @@ namespace GarraLix.Services
             get
             {
                 return Convert.ToInt32(loginsDr["PrivApproveExpense"]);
+            }
+        }
+
+        public string TSStaffRef
+        {
+            get
+            {
+                return Convert.ToString(timesheetUserDr["StaffRef"]);
+            }
+        }
+
+        public string EmployeeName
+        {
+            get
+            {
+                return string.Format("{0} {1}", timesheetUserDr["Forename"], timesheetUserDr["Surname"]).Trim();
+            }
+        }
+
+        public DateTime TSLastApproved
+        {
+            get
+            {
+                return Convert.ToDateTime(timesheetUserDr["LastApproved"]);
+            }
+        }
+
+        public bool TSTSCapplies
+        {
+            get
+            {
+                return Convert.ToBoolean(timesheetUserDr["TSCapplies"]);
+            }
+        }
+
+        public int TSWorkgroupID
+        {
+            get
+            {
+                return Convert.ToInt32(timesheetUserDr["WorkgroupID"]);
+            }
+        }
+
+        public int HomeCountryID
+        {
+            get
+            {
+                return Convert.ToInt32(timesheetUserDr["HomeCountryID"]);
+            }
+        }
+
+        public int GL_Dimension1ID
+        {
+            get
+            {
+                return Convert.ToInt32(timesheetUserDr["GL_Dimension1ID"]);
+            }
+        }
+
+        public int GL_Dimension2ID
+        {
+            get
+            {
+                return Convert.ToInt32(timesheetUserDr["GL_Dimension2ID"]);
+            }
+        }
+
+        public int GetEmpDefaultStateID()
+        {
+            return currentEmpDefaultStateID;
+        }
+
+        /// <summary>
+        /// Rates are hidden by the login privilege or by the employee preference.
+        /// </summary>
+        public bool TSHideRates
+        {
+            get
+            {
+                return LoginPrivHideRate || Convert.ToBoolean(GetEmpprefOption((int)EmployeePreference.HideRateDisplay));
+            }
+        }
+
+        public bool TSEditRates
+        {
+            get
+            {
+                return Convert.ToInt32(systemDetailsDr["DisableTSRateEdit"]) == 0;
+            }
+        }
+
+        /// <summary>
+        /// Restriction 2 on the login's entity restrictions makes the timesheet staff member's
+        /// timesheets read-only. The restriction is looked up again when either staff member
+        /// changes.
+        /// </summary>
+        public bool EntityRestrictions2ReadOnlyTimesheet
+        {
+            get
+            {
+                if (e2LoginStaffID != LoginStaffID || e2TSStaffID != TSStaffID)
+                {
+                    e2LoginStaffID = LoginStaffID;
+                    e2TSStaffID = TSStaffID;
+                    e2RestrictionID = Convert.ToInt32(PELNELINLocalSQL.SelectScalar("select RestrictionID from PELNELINLoginRestrictions where LoginStaffID = ? and TimesheetStaffID = ?", new object[] { e2LoginStaffID, e2TSStaffID }));
+                }
+                return e2RestrictionID == 2;
             }
         }
 
@@ -1201,6 +1473,66 @@ namespace GarraLix.Services
             }
         }
 
+        /// <summary>
+        /// Daily timesheets apply only under TSC with a daily period.
+        /// </summary>
+        public bool HasDailyTimesheets
+        {
+            get
+            {
+                return TSTSCapplies && SystemPeriodID == 1;
+            }
+        }
+
+        public bool ExpensesEnabled
+        {
+            get
+            {
+                return Convert.ToBoolean(systemDetailsDr["EnableExpenses"]);
+            }
+        }
+
+        public bool ShowStateColumns
+        {
+            get
+            {
+                return Convert.ToBoolean(systemDetailsDr["ShowStateColumns"]);
+            }
+        }
+
+        public bool UseTasRules
+        {
+            get
+            {
+                return Convert.ToBoolean(systemDetailsDr["TASRules"]);
+            }
+        }
+
+        public bool ReverseIandE
+        {
+            get
+            {
+                if (systemDetailsDr.Table.Columns.Contains("ReverseIandE") && systemDetailsDr["ReverseIandE"] != System.DBNull.Value)
+                {
+                    return Convert.ToBoolean(systemDetailsDr["ReverseIandE"]);
+                }
+                return false;
+            }
+        }
+
+        public int ExpenseStatusApprovals
+        {
+            get
+            {
+                int retVal = 0;
+                if (systemDetailsDr.Table.Columns.Contains("ExpenseStatusApprovals") && systemDetailsDr["ExpenseStatusApprovals"] != System.DBNull.Value)
+                {
+                    retVal = Convert.ToInt32(systemDetailsDr["ExpenseStatusApprovals"]);
+                }
+                return retVal;
+            }
+        }
+
         public bool UseMultiLevelExpenseAnalysis
         {
             get
@@ -1404,6 +1736,113 @@ namespace GarraLix.Services
 
                 return retVal;
             }
+        }
+
+        /// <summary>
+        /// The status an expense takes when it is submitted for approval at the given level: the
+        /// level-th submitted status that is neither approved nor a rejection, in Status order.
+        /// 0 when there is none.
+        /// </summary>
+        public int CanadianApprovalStatus(int approvalLevel)
+        {
+            int retVal = 0;
+
+            LoadCanadianExpensesStatuses();
+
+            if (expensesStatusesDS != null && expensesStatusesDS.Tables.Count == 1 && expensesStatusesDS.Tables[0].Rows.Count > 0)
+            {
+                int level = 0;
+                foreach (DataRow dr in expensesStatusesDS.Tables[0].Rows)
+                {
+                    if (Convert.ToInt32(dr["Submitted"]) == 1 && Convert.ToInt32(dr["WipApproved"]) == 0 && Convert.ToInt32(dr["ClaimApproved"]) == 0 && Convert.ToInt32(dr["Rejection"]) == 0)
+                    {
+                        level++;
+                        if (level == approvalLevel)
+                        {
+                            retVal = Convert.ToInt32(dr["ExpenseStatusID"]);
+                            break;
+                        }
+                    }
+                }
+            }
+
+            return retVal;
+        }
+
+        /// <summary>
+        /// An expense can be submitted while it has no status, or a status that is neither
+        /// submitted nor approved (draft or rejected).
+        /// </summary>
+        public bool CanadianExpenseIsSubmittable(int expenseStatusID)
+        {
+            if (expenseStatusID == 0)
+            {
+                return true;
+            }
+
+            LoadCanadianExpensesStatuses();
+
+            if (expensesStatusesDS != null && expensesStatusesDS.Tables.Count == 1)
+            {
+                foreach (DataRow dr in expensesStatusesDS.Tables[0].Rows)
+                {
+                    if (Convert.ToInt32(dr["ExpenseStatusID"]) == expenseStatusID)
+                    {
+                        return Convert.ToInt32(dr["Submitted"]) == 0 && Convert.ToInt32(dr["WipApproved"]) == 0 && Convert.ToInt32(dr["ClaimApproved"]) == 0;
+                    }
+                }
+            }
+            return false;
+        }
+
+        public string WIPStatusDescription(int expenseStatusID)
+        {
+            string retVal = "";
+
+            LoadCanadianExpensesStatuses();
+
+            if (expensesStatusesDS != null && expensesStatusesDS.Tables.Count == 1)
+            {
+                foreach (DataRow dr in expensesStatusesDS.Tables[0].Rows)
+                {
+                    if (Convert.ToInt32(dr["ExpenseStatusID"]) == expenseStatusID)
+                    {
+                        retVal = Convert.ToString(dr["Description"]);
+                        break;
+                    }
+                }
+            }
+            return retVal;
+        }
+
+        public string WIPRejectionDescription(int expenseRejectionID)
+        {
+            string retVal = "";
+
+            if (expensesRejectReasonsDS == null)
+            {
+                if (connectedOnline)
+                {
+                    expensesRejectReasonsDS = PELNELINServerSQL.SelectDataSet("SELECT [ExpenseRejectionID],[RejectionReason] FROM tblExpensesRejectionReasons", new object[] { });
+                }
+                else
+                {
+                    expensesRejectReasonsDS = PELNELINLocalSQL.SelectDataSet("SELECT [ExpenseRejectionID],[RejectionReason] FROM PELNELINExpensesRejectionReasons", new object[] { });
+                }
+            }
+
+            if (expensesRejectReasonsDS != null && expensesRejectReasonsDS.Tables.Count == 1)
+            {
+                foreach (DataRow dr in expensesRejectReasonsDS.Tables[0].Rows)
+                {
+                    if (Convert.ToInt32(dr["ExpenseRejectionID"]) == expenseRejectionID)
+                    {
+                        retVal = Convert.ToString(dr["RejectionReason"]);
+                        break;
+                    }
+                }
+            }
+            return retVal;
         }
 
         #endregion
