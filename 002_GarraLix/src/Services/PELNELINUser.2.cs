@@ -787,5 +787,135 @@ namespace GarraLix.Services
 			}
 			return s;
 		}
+
+		// Upload any outstanding timesheet changes, then refresh the timesheet from the server
+		public string TimesheetSync(int timesheetID)
+		{
+			string s = TimesheetSyncTrace(timesheetID, false);
+			// A pending refresh has been done once the sync could reach the server.
+			if (ConnectedOnline)
+			{
+				timesheetRefreshRequired = false;
+			}
+			return s;
+		}
+
+		// Download the timesheet user's time and expense entries dated from dateFrom to dateTo
+		// into the local tables. Entries with changes not yet sent are kept as they are.
+		// staffID 0 means the timesheet user.
+		public void CreateTimesheetDetails(DateTime dateFrom, DateTime dateTo, int staffID = 0)
+		{
+			if (!ConnectedOnline || onlineOnly)
+			{
+				return;
+			}
+			if (staffID == 0)
+			{
+				staffID = currentTSStaffID;
+			}
+			// Table 0 holds time and expense entries shaped like PELNELINTimeTrans: those dated in
+			// the range and, with expenses on, expenses not yet approved. Table 1, with expenses
+			// on, holds their expense details shaped like ASTWIPExpenses.
+			DataSet details = PELNELINServerSQL.SelectDataSet("tsp_PELNELINTimesheetDetails ?@StaffID@?@LoginStaffID@?@StartDate@?@EndDate@?@ExpensesEnabled@",
+				new object[] { staffID, currentLoginStaffID, dateFrom.Date, dateTo.Date, Convert.ToInt32(ExpensesEnabled) });
+			if (details == null || details.Tables.Count < 1)
+			{
+				return;
+			}
+			try
+			{
+				PmsSqliteDB.UserSqliteBeginTransaction();
+				// Entries in the range that have no changes to send are replaced by the server's.
+				PELNELINLocalSQL.ExecuteNonQuery("delete from PELNELINTimeTrans where tt_StaffID = ? and tt_Date between ? and ? and tt_WIPID > 0 and tt_ModifiedOffline = 0 and tt_CreatedOffline = 0",
+					new object[] { staffID, dateFrom.Date, dateTo.Date.AddDays(1).AddSeconds(-1) });
+				DataTable entries = details.Tables[0].Clone();
+				foreach (DataRow dr in details.Tables[0].Rows)
+				{
+					if (Convert.ToInt32(PELNELINLocalSQL.SelectScalar("select count(*) from PELNELINTimeTrans where tt_WIPID = ? and (tt_ModifiedOffline <> 0 or tt_CreatedOffline <> 0)", new object[] { dr["tt_WIPID"] })) == 0)
+					{
+						entries.ImportRow(dr);
+					}
+				}
+				SaveLocalRows("PELNELINTimeTrans", entries);
+				if (details.Tables.Count > 1)
+				{
+					DataTable expenses = details.Tables[1].Clone();
+					foreach (DataRow dr in details.Tables[1].Rows)
+					{
+						if (entries.Select(string.Format("tt_WIPID = {0}", Convert.ToInt32(dr["WIPID"]))).Length > 0)
+						{
+							expenses.ImportRow(dr);
+						}
+					}
+					SaveLocalRows("ASTWIPExpenses", expenses);
+					PELNELINLocalSQL.ExecuteNonQuery("delete from ASTWIPExpenses where WIPID > 0 and WIPID not in (select tt_WIPID from PELNELINTimeTrans)");
+				}
+			}
+			catch
+			{
+			}
+			finally
+			{
+				PmsSqliteDB.UserSqliteEndTransaction(false);
+			}
+		}
+
+		// True while the timesheet ending periodEnd may still be changed on the server: under TSC
+		// it must end after the last approved period and must not be waiting for approval.
+		public bool CheckUpdateableStatus(int timesheetID, DateTime periodEnd)
+		{
+			bool updateable = true;
+			if (ConnectedOnline && TSTSCapplies)
+			{
+				DataSet staffDetails = PELNELINServerSQL.SelectDataSet("tsp_PELNELINStaffDetails ?@StaffID@", new object[] { currentTSStaffID });
+				if (staffDetails != null && staffDetails.Tables.Count == 1 && staffDetails.Tables[0].Rows.Count == 1
+					&& staffDetails.Tables[0].Columns.Contains("LastApproved") && staffDetails.Tables[0].Rows[0]["LastApproved"] != DBNull.Value)
+				{
+					updateable = periodEnd.Date > Convert.ToDateTime(staffDetails.Tables[0].Rows[0]["LastApproved"]).Date;
+				}
+				if (updateable)
+				{
+					updateable = Convert.ToInt32(PELNELINServerSQL.SelectScalar("select count(*) from tblReadyToApprove where StaffID = ? and TimeSheetDate = ?", new object[] { currentTSStaffID, periodEnd })) == 0;
+				}
+			}
+			return updateable;
+		}
+
+		// Read the current approval state of the timesheet user's unapproved expenses from the
+		// server into the local entries that have no changes to send.
+		public void RefreshExpensesApprovalStatus()
+		{
+			if (!ConnectedOnline || onlineOnly || !ExpensesEnabled)
+			{
+				return;
+			}
+			DataSet statuses = PELNELINServerSQL.SelectDataSet("tsp_PELNELINExpenseApprovalStatus ?@StaffID@?@LoginStaffID@", new object[] { currentTSStaffID, currentLoginStaffID });
+			if (statuses != null && statuses.Tables.Count == 1)
+			{
+				foreach (DataRow dr in statuses.Tables[0].Rows)
+				{
+					PELNELINLocalSQL.ExecuteNonQuery("update PELNELINTimeTrans set tt_Approved = ?, tt_Submitted = ?, tt_WIPStatusID = ?, tt_WIPLastStatusProcessedByID = ?, tt_WIPStatusAssignedToID = ?, tt_WIPRejectionID = ? where tt_WIPID = ? and tt_ModifiedOffline = 0",
+						new object[] { dr["Approved"], dr["Submitted"], dr["WIPStatusID"], dr["WIPLastStatusProcessedByID"], dr["WIPStatusAssignedToID"], dr["WIPRejectionID"], dr["WIPID"] });
+				}
+			}
+		}
+
+		// Submit, recall or approve the selected timesheet ("submit", "recall", "approve"; minTime
+		// is the period's minimum time), or approve the entries listed in wipList
+		// ("approveNonTSC"). Returns "" when the server accepted it, else the errors to show.
+		public string TimesheetApproval(string action, string minTime, string wipList)
+		{
+			if (!ConnectedOnline)
+			{
+				return "Not connected to the server";
+			}
+			DataSet result = PELNELINServerSQL.SelectDataSet("tsp_PELNELINTimesheetApproval ?@Action@?@StaffID@?@LoginStaffID@?@PeriodStart@?@PeriodEnd@?@MinimumTime@?@WIPList@",
+				new object[] { action, currentTSStaffID, currentLoginStaffID, SelectedTimesheetStartDate, SelectedTimesheetEndDate, minTime, wipList });
+			if (result == null || result.Tables.Count != 1 || result.Tables[0].Rows.Count != 1 || !result.Tables[0].Columns.Contains("Errors"))
+			{
+				return "The server did not answer the request";
+			}
+			return Convert.ToString(result.Tables[0].Rows[0]["Errors"]);
+		}
 	}
 }

@@ -213,6 +213,157 @@ namespace GarraLix.Services
         }
 
 
+        /// <summary>
+        /// The login staff member's value for a preference, or the preference's default when the
+        /// staff member has no value of their own; null for an unknown preference.
+        /// </summary>
+        public string GetEmpprefOption(int msp_id)
+        {
+            object value = null;
+            if (onlineOnly)
+            {
+                if (serverEmpPrefsDS == null && connectedOnline)
+                {
+                    serverEmpPrefsDS = PELNELINServerSQL.SelectDataSet("tsp_PELNELINLoadMasterData ?@PELNELINTable@?@StaffID@", "empprefs", EmpprefsEmployee);
+                }
+                if (serverEmpPrefsDS != null && serverEmpPrefsDS.Tables.Count == 1)
+                {
+                    foreach (DataRow dr in serverEmpPrefsDS.Tables[0].Rows)
+                    {
+                        if (Convert.ToInt32(dr["epp_msp_id"]) == msp_id)
+                        {
+                            value = dr["epp_value"];
+                            break;
+                        }
+                    }
+                }
+            }
+            else
+            {
+                value = PELNELINLocalSQL.SelectScalar("select epp_value from empprefs where epp_emp_no = ? and epp_msp_id = ?", EmpprefsEmployee, msp_id);
+                if (value == null || value == DBNull.Value)
+                {
+                    value = PELNELINLocalSQL.SelectScalar("select msp_default from mastpref where msp_id = ?", msp_id);
+                }
+            }
+            if (value == null || value == DBNull.Value)
+            {
+                return null;
+            }
+            return Convert.ToString(value);
+        }
+
+        /// <summary>
+        /// Options outside the preference table. OPTIONS and EXPENSEMODULE return the value of the
+        /// named option, or defaultValue when it has none. ADDJOBSTATE records the state
+        /// (defaultValue) as valid for the job (key) in the local table. CHECKAPPROVALDATES reads
+        /// the approval dates again from the server and moves the current timesheet when they
+        /// changed.
+        /// </summary>
+        public string CustomOption(string section, string key, string defaultValue)
+        {
+            string result = defaultValue;
+            switch (section)
+            {
+                case "OPTIONS":
+                    switch (key)
+                    {
+                        case "EXPENSE_SUBMIT_REQUIRED":
+                        case "EXPENSE_SUBMIT_REQUIRED_INTERNAL":
+                            result = Convert.ToBoolean(systemDetailsDr["ExpenseSubmit"]).ToString().ToLower();
+                            break;
+                        case "USE_STATE_COLUMNS":
+                            result = ShowStateColumns.ToString().ToLower();
+                            break;
+                        case "USE_NCH_JOB_FLAGS_FOR_TOTALS":
+                            result = Convert.ToBoolean(GetEmpprefOption((int)EmployeePreference.UseJobtypeFlagsForNonchargeable)).ToString().ToLower();
+                            break;
+                        case "EXPENSE_RECEIPTS_PATH":
+                        case "EXPENSE_RECEIPTS_PATH_CURRENT_CLAIM":
+                            // Receipts on the device are kept in the receipts folder.
+                            result = Timesheets.ExpensesFolder;
+                            break;
+                        case "EXPENSE_RECEIPTS_PATH_EXISTS":
+                            result = (!string.IsNullOrEmpty(defaultValue) && System.IO.Directory.Exists(defaultValue)).ToString().ToLower();
+                            break;
+                        case "EXPENSE_RECEIPTS_PATH_EMPTY":
+                            result = (string.IsNullOrEmpty(defaultValue) || !System.IO.Directory.Exists(defaultValue) || System.IO.Directory.GetFiles(defaultValue).Length == 0).ToString().ToLower();
+                            break;
+                    }
+                    break;
+                case "EXPENSEMODULE":
+                    if (key == "CURRENTCLAIMPERIOD" && connectedOnline)
+                    {
+                        // No dates on the current claim period means there are no fixed claim
+                        // dates.
+                        DataSet ds = PELNELINServerSQL.SelectDataSet("tsp_PELNELINExpenseUtil ?@Function@?@StaffID@?@Version@", "CurrentClaimPeriod", currentTSStaffID, 1);
+                        if (ds != null && ds.Tables.Count == 1 && ds.Tables[0].Rows.Count == 1)
+                        {
+                            if (ds.Tables[0].Rows[0]["PeriodStart"] == DBNull.Value || ds.Tables[0].Rows[0]["PeriodEnd"] == DBNull.Value)
+                            {
+                                result = "NOCLAIMDATES";
+                            }
+                            else
+                            {
+                                result = string.Format("Period Start: {0};Period End: {1}", Convert.ToDateTime(ds.Tables[0].Rows[0]["PeriodStart"]).ToString("dd MMM yyyy").ToUpper(), Convert.ToDateTime(ds.Tables[0].Rows[0]["PeriodEnd"]).ToString("dd MMM yyyy").ToUpper());
+                            }
+                        }
+                    }
+                    break;
+                case "ADDJOBSTATE":
+                    if (!onlineOnly && Convert.ToInt32(PELNELINLocalSQL.SelectScalar("select count(*) from PELNELINJobState where js_JobID = ? and js_StateID = ?", key, defaultValue)) == 0)
+                    {
+                        PELNELINLocalSQL.ExecuteNonQuery("insert into PELNELINJobState (js_JobID, js_StateID) values (?,?)", key, defaultValue);
+                    }
+                    result = "";
+                    break;
+                case "CHECKAPPROVALDATES":
+                    if (connectedOnline)
+                    {
+                        DataSet ds = PELNELINServerSQL.SelectDataSet("tsp_PELNELINStaffDetails ?@StaffID@", new object[] { currentTSStaffID });
+                        if (ds != null && ds.Tables.Count == 1 && ds.Tables[0].Rows.Count == 1 && ds.Tables[0].Columns.Contains("LastApproved") && ds.Tables[0].Rows[0]["LastApproved"] != DBNull.Value)
+                        {
+                            bool changed = Convert.ToDateTime(ds.Tables[0].Rows[0]["LastApproved"]) != TSLastApproved;
+                            timesheetUserDr["LastApproved"] = ds.Tables[0].Rows[0]["LastApproved"];
+                            if (ds.Tables[0].Columns.Contains("ReadyToApproveDate") && timesheetUserDr.Table.Columns.Contains("ReadyToApproveDate"))
+                            {
+                                changed = changed || !Equals(timesheetUserDr["ReadyToApproveDate"], ds.Tables[0].Rows[0]["ReadyToApproveDate"]);
+                                timesheetUserDr["ReadyToApproveDate"] = ds.Tables[0].Rows[0]["ReadyToApproveDate"];
+                            }
+                            if (changed)
+                            {
+                                SetTSCCurrentTimesheet();
+                            }
+                        }
+                    }
+                    result = "";
+                    break;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Option 0 checks a receipt file against the extensions that the system excludes from
+        /// expense receipts (a list such as ".tmp;.db").
+        /// </summary>
+        public bool ExcludeFileExtension(int option, string fileName)
+        {
+            bool exclude = false;
+            if (option == 0 && systemDetailsDr != null && systemDetailsDr["ExpenseExcludeExtensions"] != DBNull.Value)
+            {
+                string extension = System.IO.Path.GetExtension(fileName).TrimStart('.').ToLower();
+                foreach (string excluded in Convert.ToString(systemDetailsDr["ExpenseExcludeExtensions"]).ToLower().Split(new char[] { ';', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    if (excluded.TrimStart('*').TrimStart('.') == extension)
+                    {
+                        exclude = true;
+                        break;
+                    }
+                }
+            }
+            return exclude;
+        }
+
         public string GetPreferenceList()
         {
             string preferenceList = GetEmpprefOption(175);
@@ -405,6 +556,310 @@ namespace GarraLix.Services
                 }
             }
         }
+        /// <summary>
+        /// Signs the user in on the device. Online, the logon row, the system details and the
+        /// timesheet user's details come from the server and are kept in the local database,
+        /// which is then brought up to date (preferences, master data, timesheet periods and
+        /// entries). Offline ("offline", or the server cannot be reached), the rows kept by the
+        /// last online login are used. The password test is the same as BillApproveLogin's.
+        /// </summary>
+        public void Login(string SGUsername, string SGPassword, string workOnlineOrOffline)
+        {
+            if (Timesheets.PELNELINCaptions == null)
+            {
+                Timesheets.PELNELINCaptions = new Captions();
+            }
+
+            envCOMPUTERNAME = Timesheets.Settings.ComputerName;
+            envUSERDOMAIN = Timesheets.Settings.Domain;
+            envUSERNAME = Timesheets.Settings.UserName;
+
+            if (!PELNELINGlobal.HasLocalDatabase())
+            {
+                onlineOnly = true;
+            }
+
+            authenticated = false;
+            offlineDisabled = onlineOnly;
+            connectedOnline = false;
+            allowConnectionSwitching = false;
+            localDataLoaded = false;
+            validUsername = false;
+            passwordUndefined = false;
+            alreadyloggedin = false;
+            pmsLoginName = SGUsername;
+            osLoginName = "Undefined";
+            currentWeeksTimesheetID = -1;
+            currentLoginStaffID = -1;
+            currentTSStaffID = -1;
+            currentEmpDefaultStateID = -1;
+            serverEmpPrefsDS = null;
+            expensesStatusesDS = null;
+            expensesRejectReasonsDS = null;
+            SGLoginInfo = null;
+
+            if (workOnlineOrOffline != "offline" && Timesheets.TestServerConnect(true))
+            {
+                connectedOnline = true;
+                SGLoginInfo = PELNELINServerSQL.SelectDataSet("tsp_PELNELINLogonV2 ?@StaffRef@?@WindowsUser@?@UserDomainName@?@ComputerName@", pmsLoginName, envUSERNAME, envUSERDOMAIN, envCOMPUTERNAME);
+            }
+            else if (!onlineOnly)
+            {
+                SGLoginInfo = PELNELINLocalSQL.SelectDataSet("select * from logindata where PELNELINLogin = ?", pmsLoginName);
+            }
+
+            if (SGLoginInfo != null && SGLoginInfo.Tables.Count == 1 && SGLoginInfo.Tables[0].Rows.Count == 1 && SGLoginInfo.Tables[0].Columns.IndexOf("Password") >= 0)
+            {
+                loginsDr = SGLoginInfo.Tables[0].Rows[0];
+                validUsername = true;
+                if (Database.PmsServerIO._AccessKey != null && !String.IsNullOrEmpty(Database.PmsServerIO._AccessKey.AccessToken))
+                {
+                    authenticated = true;
+                }
+                else if (LoginPassword.Length == 0)
+                {
+                    passwordUndefined = true;
+                }
+                else if (DecodePassword(LoginPassword).ToUpper() == SGPassword.ToUpper())
+                {
+                    authenticated = true;
+                }
+            }
+
+            if (authenticated)
+            {
+                try
+                {
+                    currentLoginStaffID = Convert.ToInt32(loginsDr["StaffID"]);
+                    currentTSStaffID = currentLoginStaffID;
+                    if (currentTimesheetUserID > 0)
+                    {
+                        currentTSStaffID = currentTimesheetUserID;
+                    }
+                    mobileUser = true;
+
+                    DataSet result;
+                    if (connectedOnline)
+                    {
+                        ApplyServerChangesForMobile();
+                        result = PELNELINServerSQL.SelectDataSet("exec tsp_PELNELINSystemDetails");
+                        if (result != null && result.Tables.Count == 1 && result.Tables[0].Rows.Count == 1)
+                        {
+                            systemDetailsDr = result.Tables[0].Rows[0];
+                        }
+                        result = PELNELINServerSQL.SelectDataSet("tsp_PELNELINStaffDetails ?@StaffID@", new object[] { currentTSStaffID });
+                        if (result != null && result.Tables.Count == 1 && result.Tables[0].Rows.Count == 1)
+                        {
+                            timesheetUserDr = result.Tables[0].Rows[0];
+                        }
+
+                        PELNELINGlobal.BypassErrorHandler(true);
+                        DataSet ds = PELNELINServerSQL.SelectDataSet("tsp_PELNELINBanner ?@AppID@?@AppStage@?@UserID@?@UsersAppVersion@", Timesheets.Settings.ApplicationName, "entry", envUSERNAME + "|" + envUSERDOMAIN + "|" + Timesheets.ServerServiceName + "|" + envCOMPUTERNAME + "|", Timesheets.Settings.ApplicationVersion);
+                        databaseReadOnly = false;
+                        Timesheets.AllCurrentEntriesAreReadOnly = false;
+                        if (ds != null && ds.Tables.Count == 1 && ds.Tables[0].Rows.Count > 0)
+                        {
+                            if (ds.Tables[0].Rows[0]["Message"].ToString().Length > 1 && (Convert.ToInt32(ds.Tables[0].Rows[0]["Status"])) > 9)
+                            {
+                                if (ds.Tables[0].Columns.Contains("Title"))
+                                {
+                                    PELNELINGlobal.InfoMessage(string.Format(ds.Tables[0].Rows[0]["Title"].ToString() + "\n" + ds.Tables[0].Rows[0]["Message"].ToString()));
+                                }
+                                else
+                                {
+                                    PELNELINGlobal.InfoMessage(ds.Tables[0].Rows[0]["Message"].ToString());
+                                }
+                                if (Convert.ToInt32(ds.Tables[0].Rows[0]["Status"]) > 99)
+                                {
+                                    databaseReadOnly = true;
+                                }
+                                else if (Convert.ToInt32(ds.Tables[0].Rows[0]["Status"]) > 10)
+                                {
+                                    Timesheets.AllCurrentEntriesAreReadOnly = true;
+                                }
+                            }
+                        }
+                        PELNELINGlobal.BypassErrorHandler(false);
+                    }
+                    else
+                    {
+                        result = PELNELINLocalSQL.SelectDataSet("select * from PELNELINSystem");
+                        if (result != null && result.Tables.Count == 1 && result.Tables[0].Rows.Count > 0)
+                        {
+                            systemDetailsDr = result.Tables[0].Rows[0];
+                        }
+                        result = PELNELINLocalSQL.SelectDataSet("select * from PELNELINUserDetails where StaffID = ?", currentTSStaffID);
+                        if (result != null && result.Tables.Count == 1 && result.Tables[0].Rows.Count == 1)
+                        {
+                            timesheetUserDr = result.Tables[0].Rows[0];
+                        }
+                    }
+
+                    currentTSOfficeID = Convert.ToInt32(timesheetUserDr["OfficeID"]);
+                    // The firm's time unit setting decides how time is entered and shown.
+                    timeEntryStyle = Convert.ToInt32(systemDetailsDr["TimeUnitID"]);
+
+                    if (connectedOnline && !onlineOnly)
+                    {
+                        // The logon row is kept under the name used to sign in, for offline logins.
+                        if (!loginsDr.Table.Columns.Contains("PELNELINLogin"))
+                        {
+                            loginsDr.Table.Columns.Add("PELNELINLogin", typeof(string));
+                        }
+                        loginsDr["PELNELINLogin"] = pmsLoginName;
+                        SaveLocalRows("logindata", loginsDr.Table);
+                        SaveLocalRows("PELNELINUserDetails", timesheetUserDr.Table);
+
+                        RefreshEmpprefsData();
+                        RefreshMasterData(true, "NewAllClientsAndJobs");
+                        // Periods are rebuilt before the new system row is kept, so that
+                        // TimesheetPeriodsChanged compares it with the one kept last time.
+                        LoadTimesheetPeriods();
+                        PELNELINLocalSQL.ExecuteNonQuery("delete from PELNELINSystem");
+                        SaveLocalRows("PELNELINSystem", systemDetailsDr.Table);
+                        SetTSCCurrentTimesheet(InitialTimesheetPeriod());
+
+                        DateTime firstPeriodStart = OldestHistoryPeriod;
+                        object firstStored = PELNELINLocalSQL.SelectScalar("select min(tsh_period_start) from PELNELINTimesheet where tsh_emp_no = ?", currentTSStaffID);
+                        if (firstStored != null && firstStored != DBNull.Value)
+                        {
+                            firstPeriodStart = Convert.ToDateTime(firstStored);
+                        }
+                        CreateTimesheetDetails(firstPeriodStart, LatestHistoryPeriod);
+                        RefreshExpensesApprovalStatus();
+                    }
+                    else
+                    {
+                        SetTSCCurrentTimesheet(InitialTimesheetPeriod());
+                    }
+                    localDataLoaded = true;
+                    SelectedTimesheet = currentWeeksTimesheetID;
+                }
+                catch { }
+                finally
+                {
+                    PELNELINGlobal.BypassErrorHandler(false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The timesheet to open at login, from the InitialTimesheetPeriod preference (see
+        /// SetTSCCurrentTimesheet); 0 when it is not a number.
+        /// </summary>
+        private int InitialTimesheetPeriod()
+        {
+            int initialPeriod = 0;
+            try
+            {
+                initialPeriod = Convert.ToInt32(GetEmpprefOption((int)EmployeePreference.InitialTimesheetPeriod));
+            }
+            catch
+            {
+                initialPeriod = 0;
+            }
+            return initialPeriod;
+        }
+
+        /// <summary>
+        /// With true, a user who is not connected (the connection failed after login) is
+        /// connected for the work that follows, if the server can be reached; false takes such a
+        /// temporary connection away again.
+        /// </summary>
+        public void AllowTemporaryConnect(bool allow)
+        {
+            if (allow)
+            {
+                if (!connectedOnline && authenticated && Timesheets.TestServerConnect(true))
+                {
+                    connectedOnline = true;
+                    allowConnectionSwitching = true;
+                }
+            }
+            else if (allowConnectionSwitching)
+            {
+                connectedOnline = false;
+                allowConnectionSwitching = false;
+            }
+        }
+
+        /// <summary>
+        /// Signs out on the server, then clears the signed-in user.
+        /// </summary>
+        public void Logout()
+        {
+            if (connectedOnline)
+            {
+                PELNELINServerSQL.Logout();
+            }
+            LogoutUser();
+        }
+
+        /// <summary>
+        /// Clears the signed-in user and what was loaded for them, so the next login starts afresh.
+        /// </summary>
+        public void LogoutUser()
+        {
+            authenticated = false;
+            validUsername = false;
+            localDataLoaded = false;
+            checkedServerUpdates = false;
+            currentLoginStaffID = -1;
+            currentTSStaffID = -1;
+            currentWeeksTimesheetID = -1;
+            selectedTimesheet = -1;
+            selectedTimesheetStartDate = DateTime.MinValue;
+            selectedTimesheetEndDate = DateTime.MinValue;
+            selectedApprover = -1;
+            currentEmpDefaultStateID = -1;
+            timesheetRefreshRequired = false;
+            newExpensesSelectedForApproval = "";
+            serverEmpPrefsDS = null;
+            expensesStatusesDS = null;
+            expensesRejectReasonsDS = null;
+            userRatesDs = null;
+            rateStaffID = -1;
+            e2LoginStaffID = -1;
+            e2TSStaffID = -1;
+        }
+
+        /// <summary>
+        /// Writes rows read from the server into the local table of that name, replacing rows with
+        /// the same key. Only the columns the local table has are written.
+        /// </summary>
+        private int SaveLocalRows(string tableName, DataTable rows)
+        {
+            int saved = 0;
+            DataSet tableInfo = PELNELINLocalSQL.SelectDataSet("pragma table_info(" + tableName + ")");
+            if (rows == null || tableInfo == null || tableInfo.Tables.Count != 1)
+            {
+                return saved;
+            }
+            System.Collections.Generic.List<string> columns = new System.Collections.Generic.List<string>();
+            foreach (DataRow column in tableInfo.Tables[0].Rows)
+            {
+                if (rows.Columns.Contains(column["name"].ToString()))
+                {
+                    columns.Add(column["name"].ToString());
+                }
+            }
+            if (columns.Count == 0)
+            {
+                return saved;
+            }
+            string insertSql = string.Format("insert or replace into {0} ([{1}]) values ({2})", tableName, string.Join("],[", columns), string.Join(",", System.Linq.Enumerable.Repeat("?", columns.Count)));
+            foreach (DataRow row in rows.Rows)
+            {
+                object[] values = new object[columns.Count];
+                for (int i = 0; i < columns.Count; i++)
+                {
+                    values[i] = row[columns[i]];
+                }
+                saved += PELNELINLocalSQL.ExecuteNonQuery(insertSql, values);
+            }
+            return saved;
+        }
+
         private void ApplyServerChangesForMobile()
         {
             if (!checkedServerUpdates || !localDataLoaded)

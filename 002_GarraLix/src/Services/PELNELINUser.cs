@@ -439,6 +439,334 @@ namespace GarraLix.Services
             return periodDt;
         }
         /// <summary>
+        /// The start of the history kept on the device: the number of past timesheets in
+        /// preference 179 (4 when it is not a number), counted back in whole periods from the last
+        /// approved period under TSC, or from today.
+        /// </summary>
+        public DateTime OldestHistoryPeriod
+        {
+            get
+            {
+                int historyPeriods = 4;
+                try
+                {
+                    historyPeriods = Convert.ToInt32(GetEmpprefOption(179));
+                }
+                catch
+                {
+                    historyPeriods = 4;
+                }
+                DateTime basis = TSTSCapplies ? TSLastApproved.Date : DateTime.Now.Date;
+                switch (SystemPeriodID)
+                {
+                    case 1:
+                        return basis.AddDays(-historyPeriods);
+                    case 3:
+                        return basis.AddDays(-14 * historyPeriods);
+                    case 4:
+                        return basis.AddDays(-28 * historyPeriods);
+                    case 5:
+                        return basis.AddMonths(-historyPeriods);
+                    default:
+                        return basis.AddDays(-7 * historyPeriods);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The end of the latest timesheet period held for the timesheet user, or today when none
+        /// is held.
+        /// </summary>
+        public DateTime LatestHistoryPeriod
+        {
+            get
+            {
+                object latest;
+                if (onlineOnly)
+                    latest = PELNELINServerSQL.SelectScalar("select max(tsh_period_end) from tblPELNELINTimesheet where tsh_emp_no = ?", currentTSStaffID);
+                else
+                    latest = PELNELINLocalSQL.SelectScalar("select max(tsh_period_end) from PELNELINTimesheet where tsh_emp_no = ?", currentTSStaffID);
+                if (latest == null || latest == DBNull.Value)
+                {
+                    return DateTime.Now.Date;
+                }
+                return Convert.ToDateTime(latest).Date;
+            }
+        }
+
+        /// <summary>
+        /// True when the period settings (period type or day) differ from those kept in the local
+        /// database at the last login.
+        /// </summary>
+        private bool TimesheetPeriodsChanged()
+        {
+            DataSet ds = PELNELINLocalSQL.SelectDataSet("select PeriodID, PeriodDay from PELNELINSystem");
+            if (ds != null && ds.Tables.Count == 1 && ds.Tables[0].Rows.Count > 0)
+            {
+                return Convert.ToInt32(ds.Tables[0].Rows[0]["PeriodID"]) != SystemPeriodID || Convert.ToInt32(ds.Tables[0].Rows[0]["PeriodDay"]) != Convert.ToInt32(systemDetailsDr["PeriodDay"]);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Without a local database the server keeps the user's data; this asks it to take in
+        /// the current master data for the timesheet user before the preferences are refreshed.
+        /// </summary>
+        private void ProcessNoLocalDBImport()
+        {
+            if (connectedOnline)
+            {
+                PELNELINServerSQL.ExecuteNonQuery("tsp_PELNELINRefreshLocalData ?@StaffID@?@Office@?@Option@?@LoginStaffID@", currentTSStaffID, OfficeNumber, "import", currentLoginStaffID);
+            }
+        }
+
+        /// <summary>
+        /// Stage 0 (no stage) is kept in the local stage table with the description from the
+        /// StageDecriptionForZeroID preference.
+        /// </summary>
+        private void UpdateZeroStageID()
+        {
+            string description = GetEmpprefOption((int)EmployeePreference.StageDecriptionForZeroID);
+            if (!onlineOnly && !string.IsNullOrEmpty(description))
+            {
+                if (PELNELINLocalSQL.ExecuteNonQuery("update PELNELINStage set Description = ? where StageID = 0", description) == 0)
+                {
+                    PELNELINLocalSQL.ExecuteNonQuery("insert into PELNELINStage (StageID, JobID, Description) values (?,?,?)", 0, 0, description);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reloads the local master data tables from the server (tsp_PELNELINLoadMasterData gives
+        /// the rows of the local table it is named after). On startup (onStartup true) this runs
+        /// only when it has never run for the timesheet user or the RefreshMasterDataOnLoad
+        /// preference is on. "NewAllClientsAndJobs" also reloads the clients and jobs and the
+        /// user's client and job history. A table the server gives no answer for is left as it
+        /// is.
+        /// </summary>
+        public void RefreshMasterData(bool onStartup, string refreshOption)
+        {
+            if (!connectedOnline || onlineOnly)
+            {
+                return;
+            }
+            if (onStartup
+                && Convert.ToInt32(PELNELINLocalSQL.SelectScalar("select count(*) from PELNELINRefresh where StaffID = ? and [Key] = ?", currentTSStaffID, "MasterData")) > 0
+                && !Convert.ToBoolean(GetEmpprefOption((int)EmployeePreference.RefreshMasterDataOnLoad)))
+            {
+                return;
+            }
+
+            System.Collections.Generic.List<string> tables = new System.Collections.Generic.List<string> {
+                "PELNELINChargeAccs", "PELNELINChargeAcJobType", "PELNELINPartner", "PELNELINManager", "PELNELINSupervisor",
+                "PELNELINStage", "PELNELINState", "PELNELINJobState", "PELNELINNominalAccs", "PELNELINAuthority", "PELNELINUserRates",
+                "PELNELINPublicHolidays", "PELNELINLoginRestrictions" };
+            if (ExpensesEnabled)
+            {
+                tables.AddRange(new string[] {
+                    "PELNELINExpenses", "PELNELINCurrency", "PELNELINCountries", "PELNELINCountryCurrencies", "PELNELINExpensesVAT",
+                    "ASTVAT", "PELNELINProvince", "PELNELINExpensesRejectionReasons", "PELNELINExpensesVATDeductible",
+                    "PELNELINExpensesRecaptureRate", "ASTVATRates", "ASTGLCodes", "PELNELINExpensesStatuses", "PELNELINExpenseLvl",
+                    "PELNELINExpensePerDiem", "PELNELINExpenseAnalysis", "PELNELINExpenseAnalysisItem", "ASTGLDimension" });
+            }
+            if (refreshOption == "NewAllClientsAndJobs")
+            {
+                tables.AddRange(new string[] { "PELNELINClients", "PELNELINJobs", "PELNELINClientHistory", "PELNELINJobHistory" });
+            }
+
+            try
+            {
+                PmsSqliteDB.UserSqliteBeginTransaction();
+                foreach (string table in tables)
+                {
+                    DataSet ds = PELNELINServerSQL.SelectDataSet("tsp_PELNELINLoadMasterData ?@PELNELINTable@?@StaffID@", table, currentTSStaffID);
+                    if (ds != null && ds.Tables.Count == 1)
+                    {
+                        PELNELINLocalSQL.ExecuteNonQuery("delete from " + table);
+                        SaveLocalRows(table, ds.Tables[0]);
+                    }
+                }
+                PELNELINLocalSQL.ExecuteNonQuery("insert or replace into PELNELINRefresh (StaffID, [Key], RefreshedTimeStamp) values (?,?,?)", currentTSStaffID, "MasterData", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+            }
+            catch { }
+            finally
+            {
+                PmsSqliteDB.UserSqliteEndTransaction(false);
+            }
+
+            // Cached rows read from the reloaded tables are read again when next needed.
+            userRatesDs = null;
+            expensesStatusesDS = null;
+            expensesRejectReasonsDS = null;
+            e2LoginStaffID = -1;
+            UpdateZeroStageID();
+        }
+
+        /// <summary>
+        /// Adds clients and jobs found on the server to the local tables and to the timesheet
+        /// user's history of the given type ("H"). With "SINGLE" as jobIDs the client is added with
+        /// all of its jobs; otherwise the given job is added with its client.
+        /// </summary>
+        public void AddHistoryPortfolioData(string clientIDs, string jobIDs, string historyType)
+        {
+            if (!connectedOnline || onlineOnly)
+            {
+                return;
+            }
+            // Table 0 holds the clients and table 1 the jobs, shaped like the local tables.
+            DataSet ds = PELNELINServerSQL.SelectDataSet("tsp_PELNELINPortfolioData ?@StaffID@?@ClientIDs@?@JobIDs@", currentTSStaffID, clientIDs, jobIDs);
+            if (ds != null && ds.Tables.Count == 2)
+            {
+                SaveLocalRows("PELNELINClients", ds.Tables[0]);
+                SaveLocalRows("PELNELINJobs", ds.Tables[1]);
+                foreach (DataRow client in ds.Tables[0].Rows)
+                {
+                    PELNELINLocalSQL.ExecuteNonQuery("insert or replace into PELNELINClientHistory (ch_StaffID, ch_OfficeID, ch_ClientID, ch_Type) values (?,?,?,?)", currentTSStaffID, client["cl_OfficeID"], client["cl_ClientID"], historyType);
+                }
+                foreach (DataRow job in ds.Tables[1].Rows)
+                {
+                    PELNELINLocalSQL.ExecuteNonQuery("insert or replace into PELNELINJobHistory (jh_StaffID, jh_OfficeID, jh_JobID, jh_Type, jh_UseJSR) values (?,?,?,?,?)", currentTSStaffID, job["job_OfficeID"], job["job_JobID"], historyType, 0);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The client of a job in the local jobs table, or "" when the job is not held.
+        /// </summary>
+        public string GetJobClient(string jobID)
+        {
+            return Convert.ToString(PELNELINLocalSQL.SelectScalar("select job_ClientID from PELNELINJobs where job_JobID = ?", jobID));
+        }
+
+        /// <summary>
+        /// The job's default state, or "" when it has none or job default states are turned off
+        /// by the DisableJobDefaultState preference.
+        /// </summary>
+        public string GetJobDefaultState(string jobID, bool LocalAccess)
+        {
+            if (Convert.ToBoolean(GetEmpprefOption((int)EmployeePreference.DisableJobDefaultState)))
+            {
+                return "";
+            }
+            object state;
+            if (ConnectedOnline && !LocalAccess)
+            {
+                state = PELNELINServerSQL.SelectScalar("select DefaultStateID from tblJob where JobID = ?", jobID);
+            }
+            else
+            {
+                state = PELNELINLocalSQL.SelectScalar("select job_DefaultStateID from PELNELINJobs where job_JobID = ?", jobID);
+            }
+            if (state == null || state == DBNull.Value || Convert.ToInt32(state) == 0)
+            {
+                return "";
+            }
+            return Convert.ToString(state);
+        }
+
+        /// <summary>
+        /// With defaultChargeAccount true, the job's default charge account. Otherwise the rate
+        /// (1..7) for time on the job and charge account: the account's rate where it overrides
+        /// the job's, else the job's default rate, else the account's, else rate 1.
+        /// </summary>
+        public int GetChargeRate(int jobID, int chargeAcID, bool defaultChargeAccount)
+        {
+            DataSet job = PELNELINLocalSQL.SelectDataSet("select job_DefaultRate, job_DefaultChargeAcID from PELNELINJobs where job_JobID = ?", jobID);
+            bool jobFound = job != null && job.Tables.Count == 1 && job.Tables[0].Rows.Count > 0;
+            if (defaultChargeAccount)
+            {
+                return jobFound ? Convert.ToInt32(job.Tables[0].Rows[0]["job_DefaultChargeAcID"]) : 0;
+            }
+
+            int chargeAcRate = 0;
+            bool overrideJobRate = false;
+            DataSet chargeAc = PELNELINLocalSQL.SelectDataSet("select ifnull(DefaultRate,0) as DefaultRate, ifnull(OverrideJobRate,0) as OverrideJobRate from PELNELINChargeAccs where ChargeAcID = ?", chargeAcID);
+            if (chargeAc != null && chargeAc.Tables.Count == 1 && chargeAc.Tables[0].Rows.Count > 0)
+            {
+                chargeAcRate = Convert.ToInt32(chargeAc.Tables[0].Rows[0]["DefaultRate"]);
+                overrideJobRate = Convert.ToInt32(chargeAc.Tables[0].Rows[0]["OverrideJobRate"]) != 0;
+            }
+            if (overrideJobRate && chargeAcRate > 0)
+            {
+                return chargeAcRate;
+            }
+            if (jobFound && Convert.ToInt32(job.Tables[0].Rows[0]["job_DefaultRate"]) > 0)
+            {
+                return Convert.ToInt32(job.Tables[0].Rows[0]["job_DefaultRate"]);
+            }
+            if (chargeAcRate > 0)
+            {
+                return chargeAcRate;
+            }
+            return 1;
+        }
+
+        /// <summary>
+        /// The employee rates (see LoadEmployeeRates) that may be used on the job with the charge
+        /// account: only the account's rate when the account enforces it, and the job specific
+        /// rate (7) only on jobs that the timesheet user has marked to use it.
+        /// </summary>
+        public DataTable GetValidRatesForJob(int jobID, int chargeAcID, bool LocalAccess)
+        {
+            DataTable rates = LoadEmployeeRates(SelectedTimesheetStartDate, SelectedTimesheetEndDate);
+            if (rates == null)
+            {
+                return null;
+            }
+            DataTable validRates = rates.Copy();
+            int enforcedRate = Convert.ToInt32(PELNELINLocalSQL.SelectScalar("select DefaultRate from PELNELINChargeAccs where ChargeAcID = ? and EnforceRate <> 0", chargeAcID));
+            bool jobUsesJSR = Convert.ToInt32(PELNELINLocalSQL.SelectScalar("select count(*) from PELNELINJobHistory where jh_StaffID = ? and jh_JobID = ? and jh_UseJSR <> 0", currentTSStaffID, jobID)) > 0;
+            foreach (DataRow rate in validRates.Select())
+            {
+                int rateType = Convert.ToInt32(rate["tsd_bill_ind"]);
+                if ((enforcedRate > 0 && rateType != enforcedRate) || (rateType == 7 && !jobUsesJSR))
+                {
+                    rate.Delete();
+                }
+            }
+            validRates.AcceptChanges();
+            return validRates;
+        }
+
+        /// <summary>
+        /// The tasks (charge accounts, as sa_no and sa_desc) for time of the charge type on the
+        /// job: visible accounts of that charge type that are open to every job type or to the
+        /// job's type.
+        /// </summary>
+        public DataSet GetTaskData(int jobID, int chargeTypeID, int stageID, bool LocalAccess)
+        {
+            if (ConnectedOnline && !LocalAccess)
+            {
+                return PELNELINServerSQL.SelectDataSet("tsp_PELNELINTaskData ?@StaffID@?@JobID@?@ChargeTypeID@?@StageID@", currentTSStaffID, jobID, chargeTypeID, stageID);
+            }
+            return PELNELINLocalSQL.SelectDataSet("select ChargeAcID as sa_no, Description as sa_desc from PELNELINChargeAccs where ChargeTypeID = ? and ifnull(Hide,0) = 0 " +
+                "and (not exists (select * from PELNELINChargeAcJobType where PELNELINChargeAcJobType.ChargeAcID = PELNELINChargeAccs.ChargeAcID) " +
+                "or ChargeAcID in (select ChargeAcID from PELNELINChargeAcJobType where JobTypeID = (select job_TypeID from PELNELINJobs where job_JobID = ?)))", chargeTypeID, jobID);
+        }
+
+        /// <summary>
+        /// The minimum time expected on each day from startDate to endDate: one row, one column
+        /// per day. Null when not connected.
+        /// </summary>
+        public DataSet GetMinimumTimes(DateTime startDate, DateTime endDate)
+        {
+            DataSet ds = null;
+            if (connectedOnline)
+            {
+                if (PELNELINGlobal.UsingReplication())
+                {
+                    PELNELINGlobal.SetActiveServerConnection(1);
+                }
+                ds = PELNELINServerSQL.SelectDataSet("tsp_PELNELINGetPeriodMinimumTime ?@StaffID@?@currentDay@?@DateSelected@", new object[] { TSStaffID, startDate, endDate });
+                if (PELNELINGlobal.UsingReplication())
+                {
+                    PELNELINGlobal.ResetActiveServerConnection();
+                }
+            }
+            return ds;
+        }
+
+        /// <summary>
         /// Loads the employee rates.
         /// </summary>
         /// <returns>The employee rates.</returns>
