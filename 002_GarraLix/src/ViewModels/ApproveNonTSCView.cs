@@ -1,7 +1,8 @@
 using System;
 using System.Data;
 
-using GarraLix.Services.Timesheets;
+using GarraLix.Services;
+using static GarraLix.Services.Timesheets;
 
 namespace GarraLix.ViewModels
 {
@@ -29,7 +30,7 @@ namespace GarraLix.ViewModels
                         +"tt_Status,tt_CreatedOffline,tt_ModifiedOffline,tt_ParentWIPID,tt_PostingDate,tt_StateID, "
                         +"tt_CCImportID,tt_Submitted,tt_SubmittedByID,tt_WIPStatusID,tt_WIPLastStatusProcessedByID, "
                         +"tt_WIPStatusAssignedToID,tt_WIPRejectionID, Description as TaskDescription, "
-                        + "0 as SelectedForApproval from PELNELINTimeTrans left join astchargeaccs on ChargeAcID = tt_ChargeAcID " 
+                        + "0 as SelectedForApproval from PELNELINTimeTrans left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " 
                         + "where tt_StaffID = ? and tt_status <> 20 and tt_date between ? and ? and tt_clientID = ? and tt_jobID = ? and tt_ChargeTypeID in (4,24) " 
                         + "and tt_WIPID > 0 and tt_Approved <> 1 order by tt_TSDay, Description ";
         /// <summary>
@@ -41,7 +42,7 @@ namespace GarraLix.ViewModels
                         +"tt_Status,tt_CreatedOffline,tt_ModifiedOffline,tt_ParentWIPID,tt_PostingDate,tt_StateID, "
                         +"tt_CCImportID,tt_Submitted,tt_SubmittedByID,tt_WIPStatusID,tt_WIPLastStatusProcessedByID, "
                         +"tt_WIPStatusAssignedToID,tt_WIPRejectionID, Description as TaskDescription, "
-                        +"0 as SelectedForApproval ,cl_ClientName,job_JobName from PELNELINTimeTrans left join astchargeaccs on ChargeAcID = tt_ChargeAcID " 
+                        +"0 as SelectedForApproval ,cl_ClientName,job_JobName from PELNELINTimeTrans left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID " 
                         +"left join PELNELINJobs on job_jobID = tt_jobID left join PELNELINClients on cl_clientID = ifnull(tt_ClientID,'0') "
                         +"where tt_StaffID = ? and tt_status <> 20 and tt_date between ? and ? and tt_TSDay = ? and tt_ChargeTypeID in (4,24) " 
                         + "and tt_WIPID > 0 and tt_Approved <> 1 order by cl_ClientName, job_JobName, Description ";
@@ -101,11 +102,11 @@ namespace GarraLix.ViewModels
                             // unchanged.
                             if (Convert.ToInt32(dr["tt_Approved"]) == 1)
                             {
-                                dr["tt_status"] = DataRowStatus.Approved;
+                                dr["tt_status"] = TimesheetStatusEnum.ApprovedSubmitted;
                             }
                             else if (Convert.ToInt32(dr["tt_status"]) == 0 && Convert.ToInt32(dr["tt_WIPID"]) > 0 && Convert.ToInt32(dr["tt_ModifiedOffline"]) == 0)
                             {
-                                dr["tt_status"] = DataRowStatus.Pending;
+                                dr["tt_status"] = TimesheetStatusEnum.SentToServer;
                             }
                         }
                         catch { }
@@ -171,7 +172,7 @@ namespace GarraLix.ViewModels
                 if (PELNELINLocalSQL.ExecuteNonQuery(deletePELNELINTimeTransStatus, dt.Rows[Index]["tt_WIPID"]) == 1)
                 {
                     dt.Rows[Index]["tt_ModifiedOffline"] = 3;
-                    dt.Rows[Index]["tt_Status"] = DataRowStatus.Deleted;
+                    dt.Rows[Index]["tt_Status"] = TimesheetStatusEnum.Deleted;
                     dt.Rows[Index].Delete();
                     dt.AcceptChanges();
                 }
