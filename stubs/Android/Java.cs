@@ -4,13 +4,14 @@ using System.Diagnostics;
 
 namespace Java.Lang
 {
-    public class Object
+    public class Object : IDisposable
     {
         readonly object value;
         public Object() { }
         public Object(object value) { this.value = value; }
         public static implicit operator Object(string s) { return s == null ? null : new Object(s); }
         public override string ToString() { return value != null ? value.ToString() : base.ToString(); }
+        public void Dispose() { }
     }
 
     public class Runtime
@@ -24,6 +25,22 @@ namespace Java.Lang
             string[] parts = command.Split(' ', 2);
             return Process.Start(new ProcessStartInfo(parts[0], parts.Length > 1 ? parts[1] : "") { UseShellExecute = false });
         }
+    }
+}
+
+namespace Java.IO
+{
+    public class File : Java.Lang.Object
+    {
+        public File(string path) { Path = path; }
+        public File(File parent, string child) { Path = System.IO.Path.Combine(parent.Path, child); }
+        public string Path { get; }
+        public string AbsolutePath { get { return System.IO.Path.GetFullPath(Path); } }
+        public string Name { get { return System.IO.Path.GetFileName(Path); } }
+        public bool Exists() { return System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path); }
+        public bool Mkdirs() { if (Exists()) return false; System.IO.Directory.CreateDirectory(Path); return true; }
+        public bool SetReadable(bool readable) { return Exists(); }
+        public override string ToString() { return Path; }
     }
 }
 
@@ -66,3 +83,8 @@ namespace Java.Util
         public bool InDaylightTime(Date date) { return zone.IsDaylightSavingTime(date.Utc); }
     }
 }
+
+// Namespaces the app only names in using directives.
+namespace Java.Text { sealed class UsedOnlyInUsings { } }
+namespace Java.Util.Concurrent.Atomic { sealed class UsedOnlyInUsings { } }
+namespace Org.Json { sealed class UsedOnlyInUsings { } }
