@@ -4,10 +4,7 @@ using System.Data;
 using System.Xml.Serialization;
 using GarraLix.Interfaces;
 using GarraLix.Database;
-using Star;
-using GarraLix.Utilities;
 using Newtonsoft.Json;
-using GarraLix.FxSpecific;
 
 namespace GarraLix.Services
 {
