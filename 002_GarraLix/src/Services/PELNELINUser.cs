@@ -447,12 +447,8 @@ namespace GarraLix.Services
         {
             get
             {
-                int historyPeriods = 4;
-                try
-                {
-                    historyPeriods = Convert.ToInt32(GetEmpprefOption(179));
-                }
-                catch
+                int historyPeriods;
+                if (!int.TryParse(GetEmpprefOption(179), out historyPeriods))
                 {
                     historyPeriods = 4;
                 }
