@@ -877,12 +877,17 @@ namespace GarraLix.Services
         /// Sends a local expense to the server through tsp_PELNELIN_EXP_ADD, which adds the
         /// timesheet line and its expense (a WIPID of 0) or replaces both (the expense's WIPID)
         /// and returns the WIPID. An insert returns the new WIPID, to which the local expense,
-        /// per diem and receipt rows are moved; an update returns "OK". A failed call returns
-        /// null, so the row is sent again on the next sync.
+        /// per diem and receipt rows are moved; an update returns "OK" and marks the local row as
+        /// in step. A failed call returns null, so the row is sent again on the next sync.
         /// </summary>
         public static object UpdateServerWipExpense(string operation, DataRow dr, PmsSqliteIO localSQL, PmsServerIO serverSQL, PELNELINUser user)
         {
             int wipID = Convert.ToInt32(dr["tt_WIPID"]);
+            // A row still under its local (negative) WIPID has nothing on the server to replace.
+            if (operation != "insert" && wipID <= 0)
+            {
+                return null;
+            }
             DataRow expense = null;
             if (localSQL != null && PELNELINGlobal.hasLocalDatabase)
             {
@@ -926,6 +931,12 @@ namespace GarraLix.Services
                     localSQL.ExecuteNonQuery("UPDATE PELNELINReceipts SET WipID = ?, OriginalWipID = ? WHERE WipID = ?", serverWIPID, wipID, wipID);
                 }
                 return serverWIPID;
+            }
+            // The replaced row is in step with the server. The sync only clears these flags itself
+            // for a plain update, not for one that recalled a submission first.
+            if (localSQL != null && PELNELINGlobal.hasLocalDatabase)
+            {
+                localSQL.ExecuteNonQuery("UPDATE PELNELINTimeTrans SET tt_ModifiedOffline = 0, tt_CreatedOffline = 0 WHERE tt_WIPID = ?", wipID);
             }
             return "OK";
         }
