@@ -140,7 +140,11 @@ namespace Android.App
             return content.FindViewById(id);
         }
 
+        static bool starting;
+        static readonly Queue<Action> pendingStarts = new Queue<Action>();
+
         // Starts the intent's activity by type over the caller; an intent without a type waits for the host.
+        // A start asked for while another is under way (or off the UI thread) runs after it, as on a device.
         internal static void Start(Activity caller, Intent intent, int requestCode, Android.Support.V4.App.Fragment fragment)
         {
             if (intent.ComponentType == null)
@@ -148,13 +152,38 @@ namespace Android.App
                 lock (requests) requests.Add(new ExternalRequest(caller, intent, requestCode, fragment));
                 return;
             }
+            if (!Application.IsUiThread)
+            {
+                Application.RunOnUiThread(() => Start(caller, intent, requestCode, fragment));
+                return;
+            }
+            if (starting)
+            {
+                pendingStarts.Enqueue(() => Start(caller, intent, requestCode, fragment));
+                return;
+            }
+            starting = true;
+            try
+            {
+                Launch(caller, intent, requestCode, fragment);
+            }
+            finally
+            {
+                starting = false;
+            }
+            if (pendingStarts.Count > 0) pendingStarts.Dequeue()();
+            else Top?.Resume();
+        }
+
+        static void Launch(Activity caller, Intent intent, int requestCode, Android.Support.V4.App.Fragment fragment)
+        {
             Activity top = Top;
             ActivityAttribute attribute = intent.ComponentType.GetCustomAttribute<ActivityAttribute>();
             if (top != null && top.GetType() == intent.ComponentType && attribute?.LaunchMode == LaunchMode.SingleTop)
                 return;
             if (top != null)
             {
-                top.Pause();
+                top.Stop();
                 if (top.Attribute.NoHistory) top.Remove();
             }
             Activity activity = (Activity)Activator.CreateInstance(intent.ComponentType);
@@ -166,21 +195,27 @@ namespace Android.App
             activity.OnCreate(null);
             Application.Notify(c => c.OnActivityCreated(activity, null));
             if (activity.Finished) return;
-            activity.OnPostCreate(null);
+            activity.Begin();
+            if (!activity.Finished) activity.OnPostCreate(null);
             activity.Resume();
         }
 
         Android.Support.V4.App.Fragment resultFragment;
 
-        internal void Resume()
+        void Begin()
         {
-            if (!Started)
+            if (!Started && !Finished)
             {
                 Started = true;
                 OnStart();
                 Application.Notify(c => c.OnActivityStarted(this));
                 FragmentStateChanged();
             }
+        }
+
+        internal void Resume()
+        {
+            Begin();
             if (!Resumed && !Finished)
             {
                 Resumed = true;
@@ -190,12 +225,21 @@ namespace Android.App
             }
         }
 
-        internal void Pause()
+        // Another activity covers this one: it is paused and stopped; it starts again when it is back on top.
+        internal void Stop()
         {
-            if (!Resumed) return;
-            Resumed = false;
-            FragmentStateChanged();
-            Application.Notify(c => c.OnActivityPaused(this));
+            if (Resumed)
+            {
+                Resumed = false;
+                FragmentStateChanged();
+                Application.Notify(c => c.OnActivityPaused(this));
+            }
+            if (Started)
+            {
+                Started = false;
+                FragmentStateChanged();
+                Application.Notify(c => c.OnActivityStopped(this));
+            }
         }
 
         internal virtual void FragmentStateChanged() { }
@@ -203,12 +247,7 @@ namespace Android.App
         void Remove()
         {
             Finished = true;
-            Pause();
-            if (Started)
-            {
-                Started = false;
-                Application.Notify(c => c.OnActivityStopped(this));
-            }
+            Stop();
             lock (stack) stack.Remove(this);
             OnDestroy();
             Application.Notify(c => c.OnActivityDestroyed(this));
@@ -224,12 +263,17 @@ namespace Android.App
         // Removes the activity; the one below comes back and gets the result when it asked for one.
         public void Finish()
         {
+            if (!Application.IsUiThread)
+            {
+                Application.RunOnUiThread(Finish);
+                return;
+            }
             if (Finished) return;
             bool wasTop = Top == this;
             Remove();
             if (requestCode >= 0 && caller != null)
                 caller.DeliverResult(requestCode, resultCode, resultData, resultFragment);
-            if (wasTop) Top?.Resume();
+            if (wasTop && !starting) Top?.Resume();
         }
 
         internal void DeliverResult(int code, Result result, Intent data, Android.Support.V4.App.Fragment fragment)
@@ -241,7 +285,7 @@ namespace Android.App
         // Finishes this activity and every one below it.
         public void FinishAffinity()
         {
-            foreach (Activity activity in Stack.Reverse()) activity.Finish();
+            foreach (Activity activity in Stack.Reverse()) activity.Remove();
         }
 
         public void InvalidateOptionsMenu() { }

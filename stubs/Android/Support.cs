@@ -226,6 +226,7 @@ namespace Android.Support.V4.App
             if (activity.Started && !fragment.Started) { fragment.Started = true; fragment.OnStart(); }
             if (activity.Resumed && !fragment.Resumed) { fragment.Resumed = true; fragment.OnResume(); }
             if (!activity.Resumed && fragment.Resumed) { fragment.Resumed = false; fragment.OnPause(); }
+            if (!activity.Started && fragment.Started) { fragment.Started = false; fragment.OnStop(); }
         }
 
         internal IEnumerable<Fragment> InContainer(int containerId) { return fragments.Where(f => f.ContainerId == containerId && containerId != 0).ToList(); }
