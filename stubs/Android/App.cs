@@ -222,6 +222,8 @@ namespace Android.App
                 OnResume();
                 Application.Notify(c => c.OnActivityResumed(this));
                 FragmentStateChanged();
+                optionsMenu = null;
+                if (!Finished) optionsMenu = BuildOptionsMenu();
             }
         }
 
@@ -249,6 +251,7 @@ namespace Android.App
             Finished = true;
             Stop();
             lock (stack) stack.Remove(this);
+            foreach (Dialog dialog in Dialog.Open.Where(d => d.Context == this)) dialog.Dismiss();
             OnDestroy();
             Application.Notify(c => c.OnActivityDestroyed(this));
         }
@@ -288,7 +291,10 @@ namespace Android.App
             foreach (Activity activity in Stack.Reverse()) activity.Remove();
         }
 
-        public void InvalidateOptionsMenu() { }
+        Menu optionsMenu;
+        // host: the options menu as the action bar shows it, built when first read after a change.
+        public Menu OptionsMenu { get { return optionsMenu ?? (optionsMenu = BuildOptionsMenu()); } }
+        public void InvalidateOptionsMenu() { optionsMenu = null; }
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
         public bool RequestWindowFeature(WindowFeatures featureId) { return true; }
         public void RunOnUiThread(Action action) { Application.RunOnUiThread(action); }
@@ -306,9 +312,8 @@ namespace Android.App
         protected virtual void OnStart() { }
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
 
-        // host: builds the options menu as the action bar shows it (OnCreateOptionsMenu, the fragments' menus,
-        // then OnPrepareOptionsMenu).
-        public Menu BuildOptionsMenu()
+        // Builds the options menu: OnCreateOptionsMenu, the fragments' menus, then OnPrepareOptionsMenu.
+        Menu BuildOptionsMenu()
         {
             Menu menu = new Menu();
             OnCreateOptionsMenu(menu);
@@ -388,7 +393,13 @@ namespace Android.App
         string title;
         internal ActionBar(Activity activity) { this.activity = activity; }
 
-        public View CustomView { get; set; }
+        View customView;
+        // The view set by SetCustomView (an empty layout until then).
+        public View CustomView
+        {
+            get { return customView ?? (customView = new LinearLayout(activity)); }
+            set { customView = value; }
+        }
         public ActionBarDisplayOptions DisplayOptions { get; set; } = ActionBarDisplayOptions.ShowHome | ActionBarDisplayOptions.ShowTitle;
         public ActionBarNavigationMode NavigationMode { get; set; }
         public string Subtitle { get; set; }

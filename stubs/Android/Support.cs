@@ -146,10 +146,12 @@ namespace Android.Support.V4.App
             FragmentTransaction last = backStack[backStack.Count - 1];
             backStack.RemoveAt(backStack.Count - 1);
             last.Reverse();
+            Invalidated();
             return true;
         }
 
         internal void PushBackStack(FragmentTransaction transaction) { backStack.Add(transaction); }
+        internal void Invalidated() { activity.InvalidateOptionsMenu(); }
 
         ViewGroup Container(int id)
         {
@@ -261,6 +263,7 @@ namespace Android.Support.V4.App
             // Fragments in the container when the transaction runs are replaced too.
             foreach (var op in ops) Run(op.Item1, op.Item2, op.Item3, op.Item4);
             if (addToBackStack) manager.PushBackStack(this);
+            manager.Invalidated();
             return addToBackStack ? manager.BackStackEntryCount - 1 : -1;
         }
 

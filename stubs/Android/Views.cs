@@ -91,6 +91,7 @@ namespace Android.Views
             T made = (T)Activator.CreateInstance(typeof(T), Context);
             made.Id = id;
             if (found != null && found.Parent != null) found.Parent.Swap(found, made);
+            else if (this is Android.Support.V4.Widget.DrawerLayout drawer && drawer.ChildCount > 0 && drawer.GetChildAt(0) is ViewGroup content) content.AddView(made);
             else (this as ViewGroup)?.AddView(made);
             return made;
         }
