@@ -466,8 +466,8 @@ namespace Android.App
 
         public string Message { get; private set; }
         public int CheckedItem { get; internal set; } = -1;
-        // host: the button texts, in the order Android shows them (negative, neutral, positive).
-        public IReadOnlyList<string> Buttons { get { return buttons.OrderByDescending(b => b.Key == ButtonNeutral ? -2.5 : b.Key).Select(b => b.Value).ToList(); } }
+        // host: the button texts: positive, negative, neutral.
+        public IReadOnlyList<string> Buttons { get { return buttons.OrderByDescending(b => b.Key).Select(b => b.Value).ToList(); } }
 
         // host: the list items' texts (from SetItems or the adapter's rows).
         public IReadOnlyList<string> Items

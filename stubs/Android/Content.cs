@@ -419,16 +419,8 @@ namespace Android.Preferences
     {
         public static ISharedPreferences GetDefaultSharedPreferences(Context context)
         {
-            return SharedPreferencesAccess.Default;
+            return SharedPreferences.Open("default_preferences");
         }
-    }
-}
-
-namespace Android.Content
-{
-    static class SharedPreferencesAccess
-    {
-        internal static ISharedPreferences Default { get { return SharedPreferences.Open(Resources.AppNamespace.ToLowerInvariant() + "_preferences"); } }
     }
 }
 
