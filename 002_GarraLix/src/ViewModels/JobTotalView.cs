@@ -3,7 +3,6 @@ using System;
 using System.Data;
 using System.Linq;
 using static GarraLix.Services.Timesheets;
-using GarraLix.Model.Timesheets;
 using GarraLix.Interfaces;
 
 #endregion
@@ -29,14 +28,14 @@ namespace GarraLix.ViewModels
 		/// The {0} slot takes the non-chargeable label, with quotes doubled by LoadData. Six
 		/// parameters, staff/start/end twice, once for each half of the UNION.
 		/// </summary>
-		private string dataT5 = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, sum(tt_units) as tt_units from asttimetrans, PELNELINJobs, PELNELINClients where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (24) group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 UNION ALL select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], sum(tt_units) as tt_units from asttimetrans, PELNELINChargeAccs where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and tt_ChargeTypeID in (4) and ChargeAcID = tt_ChargeAcID group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x order by tt_ChargeTypeID,cl_ClientName, job_JobName ";
+		private string dataT5 = "select tt_ChargeTypeID, tt_ChargeAcID_1 as tt_ChargeAcID, tt_jobID, tt_clientID_1 as tt_clientID,  cl_ClientName,job_JobName, tt_units FROM (select tt_ChargeTypeID, 0 as [tt_ChargeAcID_1], tt_jobID, ifnull(tt_clientID,'0') as [tt_clientID_1],  cl_ClientName,job_JobName, sum(tt_units) as tt_units from PELNELINTimeTrans, PELNELINJobs, PELNELINClients where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and job_jobID = tt_jobID and cl_clientID = ifnull(tt_ClientID,'0') and tt_ChargeTypeID in (24) group by tt_ChargeTypeID,tt_ChargeAcID_1,tt_jobID, tt_clientID_1,cl_ClientName,job_JobName) t1 UNION ALL select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], sum(tt_units) as tt_units from PELNELINTimeTrans, PELNELINChargeAccs where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and tt_ChargeTypeID in (4) and ChargeAcID = tt_ChargeAcID group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x order by tt_ChargeTypeID,cl_ClientName, job_JobName ";
 
-		private string totals = "select tt_jobID, tt_TSDay,  job_NonChargeable, sum(tt_units) as tt_units from asttimetrans, PELNELINJobs where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and job_jobID = tt_jobID and tt_ChargeTypeID in (4,24) group by tt_jobID, tt_TSDay,  job_NonChargeable ";
+		private string totals = "select tt_jobID, tt_TSDay,  job_NonChargeable, sum(tt_units) as tt_units from PELNELINTimeTrans, PELNELINJobs where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and job_jobID = tt_jobID and tt_ChargeTypeID in (4,24) group by tt_jobID, tt_TSDay,  job_NonChargeable ";
 
-		private string rtaErrorCheck = "select count(*) from asttimetrans where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and tt_ChargeTypeID in (4,24) and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) ";
-		private string jobErrorCheckT4 = "select count(*) from asttimetrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and tt_date between ? and ? and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 24 OR (tt_ChargeTypeID = 4 and tt_ChargeAcID = ?)) ";
-		private string dayErrorCheckT4 = "select count(*) from asttimetrans where tt_StaffID = ? and tt_status <> 20 and tt_TSDay = ? and tt_date between ? and ? and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 24 OR tt_ChargeTypeID = 4) ";
-		private string jobNotApprovedCheckT4 = "select count(*) from asttimetrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and tt_date between ? and ? and ifnull(tt_approved,0) <> 1 and (tt_ChargeTypeID = 24 OR (tt_ChargeTypeID = 4 and tt_ChargeAcID = ?)) ";
+		private string rtaErrorCheck = "select count(*) from PELNELINTimeTrans where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and tt_ChargeTypeID in (4,24) and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) ";
+		private string jobErrorCheckT4 = "select count(*) from PELNELINTimeTrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and tt_date between ? and ? and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 24 OR (tt_ChargeTypeID = 4 and tt_ChargeAcID = ?)) ";
+		private string dayErrorCheckT4 = "select count(*) from PELNELINTimeTrans where tt_StaffID = ? and tt_status <> 20 and tt_TSDay = ? and tt_date between ? and ? and (tt_WIPID < 0 or (tt_WIPID > 0 and tt_ModifiedOffline > 0 and tt_status < 3)) and (tt_ChargeTypeID = 24 OR tt_ChargeTypeID = 4) ";
+		private string jobNotApprovedCheckT4 = "select count(*) from PELNELINTimeTrans where tt_StaffID = ? and ifnull(tt_JobID,0) = ? and tt_status <> 20 and tt_date between ? and ? and ifnull(tt_approved,0) <> 1 and (tt_ChargeTypeID = 24 OR (tt_ChargeTypeID = 4 and tt_ChargeAcID = ?)) ";
 
 		/// <summary>
 		/// Index 6 is tt_units in dataT5's column list.
@@ -55,7 +54,11 @@ namespace GarraLix.ViewModels
 			Chargeable,
 			Minimum,
 			Difference,
-			All
+			All,
+			// The day view's names for the totals above.
+			CalendarTime = Minimum,
+			ChargedTime = All,
+			TargetTime = Difference
 		}
 
 		public JobTotalView(int StaffID, DateTime StartDate, DateTime EndDate)

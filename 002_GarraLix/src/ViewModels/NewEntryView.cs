@@ -10,6 +10,18 @@ namespace GarraLix.ViewModels
     /// </summary>
     public class NewEntryView
     {
+        /// <summary>
+        /// Values of the InitialTimesheetDate preference: the date a new entry starts on. Any
+        /// other value keeps the latest day already in the timesheet.
+        /// </summary>
+        public enum NewEntryDateDefaultEnum
+        {
+            Today = 1,
+            NextDay,
+            TSCStartDate,
+            TSCEndDate
+        }
+
         DataTable dt;
         DateTime startDate;
         DateTime endDate;
@@ -40,7 +52,7 @@ namespace GarraLix.ViewModels
         /// Latest day already used in this timesheet, so a new entry can default to it instead of
         /// the first day.
         /// </summary>
-        const string maxDate = "select max(tt_TSDay) from asttimetrans where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and tt_TSDay is not null";
+        const string maxDate = "select max(tt_TSDay) from PELNELINTimeTrans where tt_StaffID = ?  and tt_status <> 20 and tt_date between ? and ? and tt_TSDay is not null";
 
         const string totalColumn = "tt_units";
         string defaultJobNumber = "0";
@@ -100,7 +112,7 @@ namespace GarraLix.ViewModels
                     StagePickerView stageView = new StagePickerView(jobID);
                     // One stage is always preselected; with several, the first is taken only when
                     // the preference forbids multiple stages.
-                    if ((stageView.Count == 1) || (stageView.Count > 1 && !Convert.ToBoolean(Timesheets.CurrentUser.GetEmpprefOption((int)PreferenceEnum.MultipleStagesAllowed))))
+                    if ((stageView.Count == 1) || (stageView.Count > 1 && !Convert.ToBoolean(Timesheets.CurrentUser.GetEmpprefOption((int)Interfaces.EmployeePreference.AllowStageSelection))))
                     {
                         defaultStageID = stageView.GetKey(0);
                     }
@@ -129,7 +141,7 @@ namespace GarraLix.ViewModels
             }
             else
             {
-                switch (Convert.ToInt32(Timesheets.CurrentUser.GetEmpprefOption((int)PreferenceEnum.NewEntryDateDefault)))
+                switch (Convert.ToInt32(Timesheets.CurrentUser.GetEmpprefOption((int)Interfaces.EmployeePreference.InitialTimesheetDate)))
                 {
                     case (int)NewEntryDateDefaultEnum.Today:
                         defaultTransactionDate = Timesheets.GetLocalTimezoneDate();
@@ -322,7 +334,7 @@ namespace GarraLix.ViewModels
                                 Timesheets.CurrentUser.TimesheetRefreshRequired = true;
                                 // A full timesheet refresh runs only for entries that pass
                                 // validation.
-                                string errMess = Timesheets.CurrentUser.TimesheetSyncMobileRefresh(Timesheets.CurrentUser.SelectedTimesheet, 0);
+                                string errMess = Timesheets.CurrentUser.TimesheetSync(Timesheets.CurrentUser.SelectedTimesheet);
                                 if (errMess.Length > 0)
                                 {
                                     PELNELINGlobal.InfoMessage(errMess);
@@ -502,7 +514,7 @@ namespace GarraLix.ViewModels
                 bool retVar = false;
                 try
                 {
-                    retVar = Convert.ToBoolean(Timesheets.CurrentUser.GetEmpprefOption((int)PreferenceEnum.UseStartandEndTimes));
+                    retVar = Convert.ToBoolean(Timesheets.CurrentUser.GetEmpprefOption((int)Interfaces.EmployeePreference.ShowStartTime));
                 }
                 catch
                 {
@@ -519,7 +531,7 @@ namespace GarraLix.ViewModels
                 int retVar = 1;
                 try
                 {
-                    retVar = Convert.ToInt32(Timesheets.CurrentUser.GetEmpprefOption((int)PreferenceEnum.StartAndEndTimeIncrement));
+                    retVar = Convert.ToInt32(Timesheets.CurrentUser.GetEmpprefOption((int)Interfaces.EmployeePreference.TimeTableInterval));
                 }
                 catch
                 {
@@ -538,7 +550,7 @@ namespace GarraLix.ViewModels
                 int retVar = 1;
                 try
                 {
-                    string[] timeString = Convert.ToString(Timesheets.CurrentUser.GetEmpprefOption((int)PreferenceEnum.StartAndEndTimeDefault)).Split(':');
+                    string[] timeString = Convert.ToString(Timesheets.CurrentUser.GetEmpprefOption((int)Interfaces.EmployeePreference.CoreTimesheetWorkdayStart)).Split(':');
                     if (timeString.Length == 2)
                     {
                         if (timeString[1].ToLower().Contains("pm"))
