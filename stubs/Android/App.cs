@@ -106,7 +106,8 @@ namespace Android.App
         // host: the activities started and not finished, oldest first; the last is on screen.
         public static IReadOnlyList<Activity> Stack { get { lock (stack) return stack.ToList(); } }
         public static Activity Top { get { lock (stack) return stack.LastOrDefault(); } }
-        // host: intents for other apps (file pickers, camera, share) waiting for an answer.
+        // host: intents for other apps (file picker, camera) waiting for their result; other apps' screens
+        // that give none (view, share) come and go at once.
         public static IReadOnlyList<ExternalRequest> ExternalRequests { get { lock (requests) return requests.ToList(); } }
 
         public ActionBar ActionBar { get { return actionBar ?? (actionBar = new ActionBar(this)); } }
@@ -143,13 +144,13 @@ namespace Android.App
         static bool starting;
         static readonly Queue<Action> pendingStarts = new Queue<Action>();
 
-        // Starts the intent's activity by type over the caller; an intent without a type waits for the host.
+        // Starts the intent's activity by type over the caller; an intent for another app waits for the host.
         // A start asked for while another is under way (or off the UI thread) runs after it, as on a device.
         internal static void Start(Activity caller, Intent intent, int requestCode, Android.Support.V4.App.Fragment fragment)
         {
             if (intent.ComponentType == null)
             {
-                lock (requests) requests.Add(new ExternalRequest(caller, intent, requestCode, fragment));
+                if (requestCode >= 0) lock (requests) requests.Add(new ExternalRequest(caller, intent, requestCode, fragment));
                 return;
             }
             if (!Application.IsUiThread)
