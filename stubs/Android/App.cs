@@ -223,8 +223,7 @@ namespace Android.App
                 OnResume();
                 Application.Notify(c => c.OnActivityResumed(this));
                 FragmentStateChanged();
-                optionsMenu = null;
-                if (!Finished) optionsMenu = BuildOptionsMenu();
+                InvalidateOptionsMenu();
             }
         }
 
@@ -295,7 +294,14 @@ namespace Android.App
         Menu optionsMenu;
         // host: the options menu as the action bar shows it, built when first read after a change.
         public Menu OptionsMenu { get { return optionsMenu ?? (optionsMenu = BuildOptionsMenu()); } }
-        public void InvalidateOptionsMenu() { optionsMenu = null; }
+        bool buildingMenu;
+
+        // Rebuilds the menu at once while the activity is on screen (its fragments set the action bar there).
+        public void InvalidateOptionsMenu()
+        {
+            optionsMenu = null;
+            if (Resumed && !Finished && !buildingMenu) optionsMenu = BuildOptionsMenu();
+        }
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
         public bool RequestWindowFeature(WindowFeatures featureId) { return true; }
         public void RunOnUiThread(Action action) { Application.RunOnUiThread(action); }
@@ -317,9 +323,17 @@ namespace Android.App
         Menu BuildOptionsMenu()
         {
             Menu menu = new Menu();
-            OnCreateOptionsMenu(menu);
-            AddFragmentMenus(menu);
-            OnPrepareOptionsMenu(menu);
+            buildingMenu = true;
+            try
+            {
+                OnCreateOptionsMenu(menu);
+                AddFragmentMenus(menu);
+                OnPrepareOptionsMenu(menu);
+            }
+            finally
+            {
+                buildingMenu = false;
+            }
             return menu;
         }
 

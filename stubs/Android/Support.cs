@@ -59,7 +59,7 @@ namespace Android.Support.V4.App
 
     public class Fragment : Java.Lang.Object
     {
-        internal bool Created, Attached, Started, Resumed, Detached;
+        internal bool Created, Attached, Added, Started, Resumed, Detached;
         internal int ContainerId;
 
         public FragmentActivity Activity { get; internal set; }
@@ -70,9 +70,9 @@ namespace Android.Support.V4.App
         public int Id { get { return ContainerId; } }
         public View View { get; internal set; }
         public Resources Resources { get { return Activity.Resources; } }
-        public bool IsAdded { get { return Attached; } }
+        public bool IsAdded { get { return Added; } }
         public bool IsDetached { get { return Detached; } }
-        public bool IsVisible { get { return Attached && !Detached && View != null && View.Visibility == ViewStates.Visible; } }
+        public bool IsVisible { get { return Added && !Detached && View != null && View.Visibility == ViewStates.Visible; } }
 
         public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
         public virtual void OnAttach(Context context) { }
@@ -113,14 +113,14 @@ namespace Android.Support.V4.App
         {
             Dialog = OnCreateDialog(null);
             if (View != null) Dialog.SetContentView(View);
-            Dialog.DismissEvent += (sender, e) => { if (Attached) FragmentManager.BeginTransaction().Remove(this).Commit(); };
+            Dialog.DismissEvent += (sender, e) => { if (Added) FragmentManager.BeginTransaction().Remove(this).Commit(); };
             Dialog.Show();
         }
 
         public void Dismiss()
         {
             if (Dialog != null && Dialog.IsShowing) Dialog.Dismiss();
-            else if (Attached) FragmentManager.BeginTransaction().Remove(this).Commit();
+            else if (Added) FragmentManager.BeginTransaction().Remove(this).Commit();
         }
     }
 
@@ -159,15 +159,20 @@ namespace Android.Support.V4.App
             return activity.FindViewById(id) as ViewGroup ?? activity.FindViewById<FrameLayout>(id);
         }
 
+        // A fragment coming back from the back stack is attached and created already.
         internal void Add(Fragment fragment, int containerId, string tag)
         {
             fragment.ContainerId = containerId;
             if (tag != null) fragment.Tag = tag;
             fragment.Activity = activity;
-            fragment.Attached = true;
+            fragment.Added = true;
             fragment.Detached = false;
             fragments.Add(fragment);
-            fragment.OnAttach(activity);
+            if (!fragment.Attached)
+            {
+                fragment.Attached = true;
+                fragment.OnAttach(activity);
+            }
             if (!fragment.Created)
             {
                 fragment.Created = true;
@@ -185,12 +190,16 @@ namespace Android.Support.V4.App
             if (fragment.View != null && container != null) container.AddView(fragment.View);
         }
 
-        internal void Remove(Fragment fragment)
+        // A fragment removed by a transaction on the back stack keeps its instance (no OnDetach) until popped.
+        internal void Remove(Fragment fragment, bool keepInstance)
         {
             if (!fragments.Contains(fragment)) return;
             TakeDown(fragment);
             fragments.Remove(fragment);
+            fragment.Added = false;
+            if (keepInstance) return;
             fragment.Attached = false;
+            fragment.Created = false;
             fragment.OnDetach();
         }
 
@@ -224,7 +233,7 @@ namespace Android.Support.V4.App
 
         void MoveToActivityState(Fragment fragment)
         {
-            if (fragment.Detached || !fragment.Attached) return;
+            if (fragment.Detached || !fragment.Added) return;
             if (activity.Started && !fragment.Started) { fragment.Started = true; fragment.OnStart(); }
             if (activity.Resumed && !fragment.Resumed) { fragment.Resumed = true; fragment.OnResume(); }
             if (!activity.Resumed && fragment.Resumed) { fragment.Resumed = false; fragment.OnPause(); }
@@ -275,7 +284,7 @@ namespace Android.Support.V4.App
             switch (op)
             {
                 case Op.Add: manager.Add(fragment, container, tag); break;
-                case Op.Remove: manager.Remove(fragment); break;
+                case Op.Remove: manager.Remove(fragment, addToBackStack); break;
                 case Op.Attach: manager.Attach(fragment); break;
                 case Op.Detach: manager.Detach(fragment); break;
             }
@@ -288,7 +297,7 @@ namespace Android.Support.V4.App
             {
                 switch (op.Item1)
                 {
-                    case Op.Add: manager.Remove(op.Item2); break;
+                    case Op.Add: manager.Remove(op.Item2, false); break;
                     case Op.Remove: manager.Add(op.Item2, op.Item2.ContainerId, null); break;
                     case Op.Attach: manager.Detach(op.Item2); break;
                     case Op.Detach: manager.Attach(op.Item2); break;
