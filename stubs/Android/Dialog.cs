@@ -198,11 +198,11 @@ namespace Android.Dialog
         }
         public event EventHandler Changed;
 
-        static CompoundButton Switch(View row) { return row.FindViewById<CompoundButton>(Resource.Id.dialog_BoolField); }
+        static CompoundButton Switch(View row) { return row.Find(Resource.Id.dialog_BoolField) as CompoundButton ?? row.FindViewById<Switch>(Resource.Id.dialog_BoolField); }
 
         protected override void Bind(View row)
         {
-            CompoundButton field = row.FindViewById(Resource.Id.dialog_BoolField) as CompoundButton ?? row.FindViewById<Switch>(Resource.Id.dialog_BoolField);
+            CompoundButton field = row.Find(Resource.Id.dialog_BoolField) as CompoundButton ?? row.FindViewById<Switch>(Resource.Id.dialog_BoolField);
             field.Checked = value;
             field.CheckedChange += (sender, e) => Value = e.IsChecked;
         }

@@ -204,7 +204,7 @@ namespace Android.Widget
                 if (ListAdapter == null) return rows;
                 for (int position = 0; position < ListAdapter.Count; position++)
                 {
-                    View row = ListAdapter.GetView(position, null, this);
+                    View row = ListAdapter.GetView(position, null, this) ?? new View(Context);
                     row.Parent = this;
                     row.RowPosition = position;
                     rows.Add(row);
