@@ -118,7 +118,7 @@ namespace Android.App
         public bool IsFinishing { get { return Finished; } }
         // host: the view set by SetContentView.
         public View ContentView { get { return content; } }
-        public ActivityAttribute Attribute { get { return GetType().GetCustomAttribute<ActivityAttribute>() ?? new ActivityAttribute(); } }
+        internal ActivityAttribute Attribute { get { return GetType().GetCustomAttribute<ActivityAttribute>() ?? new ActivityAttribute(); } }
 
         public string Title
         {
@@ -447,6 +447,7 @@ namespace Android.App
         public static IReadOnlyList<Dialog> Open { get { lock (open) return open.ToList(); } }
 
         public Context Context { get; }
+        public Window Window { get; } = new Window();
         public string Title { get; private set; }
         public View View { get; private set; }
         public bool IsShowing { get { lock (open) return open.Contains(this); } }

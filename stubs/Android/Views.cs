@@ -261,9 +261,11 @@ namespace Android.Views
     {
         public WindowManagerFlags Flags { get; private set; }
         public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { Flags = (Flags & ~mask) | (flags & mask); }
+        public GravityFlags Gravity { get; private set; }
+        public void SetGravity(GravityFlags gravity) { Gravity = gravity; }
     }
 
-    [Flags] public enum GravityFlags { Left = 3, Start = 8388611 }
+    [Flags] public enum GravityFlags { Left = 3, Bottom = 80, Start = 8388611 }
     [Flags] public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4 }
     [Flags] public enum SoftInput { AdjustPan = 32 }
     [Flags] public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
