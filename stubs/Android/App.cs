@@ -1,6 +1,10 @@
 // Stand-in for Mono.Android's Android.App: the application, activities (created by type and taken through their
 // lifecycle, kept on a stack whose top is on screen), the action bar and options menu, dialogs, notifications and
-// services. A host drives it through the public static members marked "host".
+// services. A host drives it through the members marked "host": Application.DataFolder, Application.RunUiQueue,
+// Activity.Stack/Top/ExternalRequests, Activity.ContentView/OptionsMenu/SelectOptionsItem/SelectHome, Dialog.Open
+// with AlertDialog.Buttons/Items/PressButton/PickItem; elsewhere View.IdName/PerformClick/PerformLongClick,
+// AdapterView.Rows/PerformItemClick/PerformItemLongClick, SearchView.SetQuery, FragmentManager.Fragments,
+// Toast.TakeShown, Resources.ResourceFolder.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
