@@ -34,7 +34,11 @@ namespace Android.App
         public Application(IntPtr handle, JniHandleOwnership transfer)
         {
             Context = this;
-            if (GetType().Assembly != typeof(Application).Assembly) Resources.AppAssembly = GetType().Assembly;
+            if (GetType().Assembly != typeof(Application).Assembly)
+            {
+                Resources.AppAssembly = GetType().Assembly;
+                Resources.AppTypeNamespace = GetType().Namespace;
+            }
             if (uiThread == null) uiThread = Thread.CurrentThread;
         }
 
@@ -104,7 +108,11 @@ namespace Android.App
 
         public Activity()
         {
-            if (Resources.AppAssembly == null && GetType().Assembly != typeof(Activity).Assembly) Resources.AppAssembly = GetType().Assembly;
+            if (Resources.AppAssembly == null && GetType().Assembly != typeof(Activity).Assembly)
+            {
+                Resources.AppAssembly = GetType().Assembly;
+                Resources.AppTypeNamespace = GetType().Namespace;
+            }
         }
 
         // host: the activities started and not finished, oldest first; the last is on screen.

@@ -25,6 +25,18 @@ namespace Android.Content.Res
         // The app's assembly (the one with its generated Resource class); set when the app's Application or first
         // activity is created.
         public static Assembly AppAssembly { get; set; }
+        // The namespace of the app's Application (or first activity) class, where its Resource class is.
+        public static string AppTypeNamespace { get; set; }
+
+        internal static Type ResourceClass
+        {
+            get
+            {
+                Type[] candidates = AppAssembly?.GetTypes().Where(t => t.Name == "Resource" && !t.IsNested).ToArray() ?? new Type[0];
+                return candidates.FirstOrDefault(t => AppTypeNamespace != null && (AppTypeNamespace + ".").StartsWith(t.Namespace + ".", StringComparison.Ordinal))
+                    ?? candidates.FirstOrDefault();
+            }
+        }
         public static string AppNamespace { get { return AppAssembly?.GetName().Name ?? "app"; } }
         // The folder with layout/ and values/; by default Resources/ beside the app.
         public static string ResourceFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -91,7 +103,7 @@ namespace Android.Content.Res
             {
                 if (names.TryGetValue(kind, out Dictionary<int, string> table)) return table;
                 table = new Dictionary<int, string>();
-                Type resource = AppAssembly?.GetTypes().FirstOrDefault(t => t.Name == "Resource" && !t.IsNested);
+                Type resource = ResourceClass;
                 Type nested = resource?.GetNestedType(kind);
                 if (nested != null)
                     foreach (FieldInfo field in nested.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))

@@ -65,8 +65,7 @@ namespace Android.Runtime
         {
             if (updated || Android.Content.Res.Resources.AppAssembly == null) return;
             updated = true;
-            Type resource = Array.Find(Android.Content.Res.Resources.AppAssembly.GetTypes(), t => t.Name == "Resource" && !t.IsNested);
-            resource?.GetMethod("UpdateIdValues")?.Invoke(null, null);
+            Android.Content.Res.Resources.ResourceClass?.GetMethod("UpdateIdValues")?.Invoke(null, null);
         }
     }
 
