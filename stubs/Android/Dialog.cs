@@ -286,8 +286,10 @@ namespace Android.Dialog
         public ViewElement HeaderView { get; }
         public IReadOnlyList<Element> Elements { get { return elements; } }
 
+        // A null element adds nothing.
         public void Add(Element element)
         {
+            if (element == null) return;
             element.Parent = this;
             elements.Add(element);
         }
