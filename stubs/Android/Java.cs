@@ -1,4 +1,4 @@
-// Stand-in for the Java runtime classes of Mono.Android (Java.Lang, Java.Util) that the app calls.
+// Stand-in for the Java classes of Mono.Android that the app calls (Java.Lang, Java.IO, Java.Util) and its Org.Json namespace.
 using System;
 using System.Diagnostics;
 
