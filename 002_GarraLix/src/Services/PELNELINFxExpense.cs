@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using GarraLix.Database;
@@ -249,11 +250,13 @@ namespace GarraLix.Services
                 {
                     errors.Append("?The sales tax paid cannot be more than the expense amount;");
                 }
-                if (expenseCurrency.ErrorStatus > 0)
+                // Status 2 is an exchange rate missing for the date; a currency without a record of
+                // its own (status 1) still converts at 1.
+                if (expenseCurrency.ErrorStatus == 2)
                 {
                     errors.Append("?" + expenseCurrency.ErrorMessage + ";");
                 }
-                if (homeCurrencyID != expenseCurrencyID && homeCurrency.ErrorStatus > 0)
+                if (homeCurrencyID != expenseCurrencyID && homeCurrency.ErrorStatus == 2)
                 {
                     errors.Append("?" + homeCurrency.ErrorMessage + ";");
                 }
@@ -965,7 +968,7 @@ namespace GarraLix.Services
             SetValue(expense, "WIPID", wipID);
             StringBuilder columns = new StringBuilder("WIPID");
             StringBuilder places = new StringBuilder("?");
-            System.Collections.Generic.List<object> values = new System.Collections.Generic.List<object>() { wipID };
+            List<object> values = new List<object>() { wipID };
             foreach (string column in wipExpenseColumns)
             {
                 if (expense.Table.Columns.Contains(column))
