@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Server
@@ -30,6 +31,12 @@ namespace Server
             this.app = app;
             this.database = database;
             BaseAddress = baseAddress;
+        }
+
+        /// <summary>Blocks until the service is told to stop (Ctrl+C, SIGTERM).</summary>
+        public void WaitForShutdown()
+        {
+            app.WaitForShutdownAsync().GetAwaiter().GetResult();
         }
 
         public void Dispose()
@@ -55,9 +62,7 @@ namespace Server
             using (ServerHandle server = Start(port, dataFolder))
             {
                 Console.WriteLine("Listening on " + server.BaseAddress + " (data in " + dataFolder + "). Press Ctrl+C to stop.");
-                var stop = new System.Threading.ManualResetEventSlim();
-                Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-                stop.Wait();
+                server.WaitForShutdown();
             }
             return 0;
         }

@@ -420,6 +420,17 @@ namespace GarraLix.ViewModels
             return returnValue;
         }
         /// <summary>
+        /// Base address of the maps web service, carried by the map Config reply
+        /// </summary>
+        /// <returns>Base address</returns>
+        public static string MapAPIBaseURL()
+        {
+            if (MapAPIConfigDs == null) MapAPIKey();
+            if (MapAPIConfigDs != null && MapAPIConfigDs.Tables.Count > 0 && MapAPIConfigDs.Tables[0].Rows.Count == 1 && MapAPIConfigDs.Tables[0].Columns.Contains("APIBaseURL"))
+                return MapAPIConfigDs.Tables[0].Rows[0]["APIBaseURL"].ToString();
+            return "";
+        }
+        /// <summary>
         /// Maximum Location Count
         /// </summary>
         /// <returns>Count</returns>
@@ -568,7 +579,7 @@ namespace GarraLix.ViewModels
                 }
             }
             distanceText = "";
-            string uri = "https://maps.googleapis.com/maps/api/directions/json";
+            string uri = MapAPIBaseURL() + "directions/json";
             int last = 0;
             try
             {
@@ -735,7 +746,7 @@ namespace GarraLix.ViewModels
             if (searchString.Length > 0)
             {
                 string Apikey = MapAPIKey();
-                string uri = "https://maps.googleapis.com/maps/api/place/autocomplete/json";
+                string uri = MapAPIBaseURL() + "place/autocomplete/json";
                 try
                 {
                     uri += QFormatParameter("input", searchString);
@@ -813,7 +824,7 @@ namespace GarraLix.ViewModels
         {
             string Apikey = MapAPIKey();
             string ret = "";
-            string uri = "https://maps.googleapis.com/maps/api/geocode/json";
+            string uri = MapAPIBaseURL() + "geocode/json";
             try
             {
                 uri += QFormatParameter("address", address);
@@ -839,7 +850,7 @@ namespace GarraLix.ViewModels
         {
             string Apikey = MapAPIKey();
             string ret = "";
-            string uri = "https://maps.googleapis.com/maps/api/geocode/json";
+            string uri = MapAPIBaseURL() + "geocode/json";
             try
             {
                 uri += QFormatParameter("place_id", placeID);
