@@ -3,7 +3,6 @@ using System;
 using System.Data;
 using System.Linq;
 using static GarraLix.Services.Timesheets;
-using GarraLix.Model.Timesheets;
 #endregion
 
 namespace GarraLix.ViewModels
@@ -23,12 +22,12 @@ namespace GarraLix.ViewModels
 		/// client pattern for LIKE, job, charge account. Rows with status 20 are deleted entries
 		/// and are excluded.
 		/// </summary>
-		private string dataT4 = "select tt_WIPID,tt_StaffID,tt_Date,tt_TSDay,ifnull(tt_ClientID,'0') as [tt_ClientID],tt_JobID,tt_ChargeAcID,tt_StageID, tt_Rate,tt_Units,tt_Amount,tt_NonChargeable,tt_Detail,tt_RateType,tt_Approved,tt_ChargeTypeID, tt_Status,tt_CreatedOffline,tt_ModifiedOffline,tt_ParentWIPID,tt_PostingDate,tt_StateID, tt_CCImportID,tt_Submitted,tt_SubmittedByID,tt_WIPStatusID,tt_WIPLastStatusProcessedByID, tt_WIPStatusAssignedToID,tt_WIPRejectionID, Description as TaskDescription from PELNELINTimeTrans left join astchargeaccs on ChargeAcID = tt_ChargeAcID where tt_StaffID = ? and tt_status <> 20 and tt_date between ? and ? and ((tt_ChargeTypeID = 24 and ifnull(tt_clientID,'0') like ? and tt_jobID = ?) or (tt_ChargeTypeID = 4 and tt_ChargeAcID = ?)) order by tt_TSDay, Description ";
+		private string dataT4 = "select tt_WIPID,tt_StaffID,tt_Date,tt_TSDay,ifnull(tt_ClientID,'0') as [tt_ClientID],tt_JobID,tt_ChargeAcID,tt_StageID, tt_Rate,tt_Units,tt_Amount,tt_NonChargeable,tt_Detail,tt_RateType,tt_Approved,tt_ChargeTypeID, tt_Status,tt_CreatedOffline,tt_ModifiedOffline,tt_ParentWIPID,tt_PostingDate,tt_StateID, tt_CCImportID,tt_Submitted,tt_SubmittedByID,tt_WIPStatusID,tt_WIPLastStatusProcessedByID, tt_WIPStatusAssignedToID,tt_WIPRejectionID, Description as TaskDescription from PELNELINTimeTrans left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID where tt_StaffID = ? and tt_status <> 20 and tt_date between ? and ? and ((tt_ChargeTypeID = 24 and ifnull(tt_clientID,'0') like ? and tt_jobID = ?) or (tt_ChargeTypeID = 4 and tt_ChargeAcID = ?)) order by tt_TSDay, Description ";
 		/// <summary>
 		/// Takes four parameters: staff, start, end and the day to show; the day view ignores
 		/// client, job and charge account.
 		/// </summary>
-		private string dataT4DayView = "select tt_WIPID,tt_StaffID,tt_Date,tt_TSDay,ifnull(tt_ClientID,'0') as [tt_ClientID],tt_JobID,tt_ChargeAcID,tt_StageID, tt_Rate,tt_Units,tt_Amount,tt_NonChargeable,tt_Detail,tt_RateType,tt_Approved,tt_ChargeTypeID, tt_Status,tt_CreatedOffline,tt_ModifiedOffline,tt_ParentWIPID,tt_PostingDate,tt_StateID, tt_CCImportID,tt_Submitted,tt_SubmittedByID,tt_WIPStatusID,tt_WIPLastStatusProcessedByID, tt_WIPStatusAssignedToID,tt_WIPRejectionID, PELNELINChargeAccs.Description as TaskDescription ,cl_ClientName,job_JobName ,datetime(tt_StartDateTime) as tt_StartDateTime ,PELNELINStage.Description as StageDescription from PELNELINTimeTrans left join astchargeaccs on ChargeAcID = tt_ChargeAcID left join PELNELINJobs on job_jobID = tt_jobID left join PELNELINClients on cl_clientID = ifnull(tt_ClientID,'0') left join PELNELINStage on StageID = ifnull(tt_StageID,0) where tt_StaffID = ? and tt_status <> 20 and tt_date between ? and ? and tt_TSDay = ?and (tt_ChargeTypeID = 24 or tt_ChargeTypeID = 4) order by tt_TSDay, tt_StartDateTime, tt_ClientID, tt_JobID, PELNELINChargeAccs.Description ";
+		private string dataT4DayView = "select tt_WIPID,tt_StaffID,tt_Date,tt_TSDay,ifnull(tt_ClientID,'0') as [tt_ClientID],tt_JobID,tt_ChargeAcID,tt_StageID, tt_Rate,tt_Units,tt_Amount,tt_NonChargeable,tt_Detail,tt_RateType,tt_Approved,tt_ChargeTypeID, tt_Status,tt_CreatedOffline,tt_ModifiedOffline,tt_ParentWIPID,tt_PostingDate,tt_StateID, tt_CCImportID,tt_Submitted,tt_SubmittedByID,tt_WIPStatusID,tt_WIPLastStatusProcessedByID, tt_WIPStatusAssignedToID,tt_WIPRejectionID, PELNELINChargeAccs.Description as TaskDescription ,cl_ClientName,job_JobName ,datetime(tt_StartDateTime) as tt_StartDateTime ,PELNELINStage.Description as StageDescription from PELNELINTimeTrans left join PELNELINChargeAccs on ChargeAcID = tt_ChargeAcID left join PELNELINJobs on job_jobID = tt_jobID left join PELNELINClients on cl_clientID = ifnull(tt_ClientID,'0') left join PELNELINStage on StageID = ifnull(tt_StageID,0) where tt_StaffID = ? and tt_status <> 20 and tt_date between ? and ? and tt_TSDay = ?and (tt_ChargeTypeID = 24 or tt_ChargeTypeID = 4) order by tt_TSDay, tt_StartDateTime, tt_ClientID, tt_JobID, PELNELINChargeAccs.Description ";
 
 		/// <summary>
 		/// Approved entries are never marked deleted; the affected-row count is 0 for them, which
