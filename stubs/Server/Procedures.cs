@@ -125,6 +125,15 @@ namespace Server
             return null;
         }
 
+        private static readonly string[] ExpenseColumns = { "Units", "ExpenseRate", "ExpenseID", "CountryID", "ProvinceID", "CurrencyID", "CurrencyAmount", "ExpenseCurrencyID",
+            "ExpenseAmount", "ExpenseGross", "ExpenseTax1", "ExpenseTax2", "ExpenseNet", "HomeRate", "HomeAmount", "HomeGross", "HomeTax1", "HomeTax2", "HomeNet", "FunctionalRate",
+            "FunctionalAmount", "GrossAmount", "Tax1", "Tax2", "NetAmount", "MarkupAmount", "RepaidAdjust", "WipAmount", "ExpenseWIP", "TaxType1", "TaxType2", "NetExpense",
+            "FunctionalTaxPaid", "FunctionalRecapture", "Reference", "Supplier", "ReceiptFile", "GLCodeID", "ExpenseAnalysisItemID", "GL_Dimension1ID", "GL_Dimension2ID", "RouteID", "CalculatedUnits" };
+
+        private static readonly string[] ExpenseAddParameters = new[] { "WIPID", "ClientID", "JobID", "ChargeAcID", "ChargeTypeID", "StageID", "PostedByStaffID", "StaffID", "Date", "TSDay",
+            "PostingDate", "Detail", "RateType", "ParentWIPID", "StartDateTime", "WIPStatusID", "WIPRejectionID" }.Concat(ExpenseColumns.Take(34)).Concat(new[] { "Reference", "Supplier",
+            "ReceiptFile", "GLCodeID", "ExpenseAnalysisItemID", "GL_Dimension1ID", "GL_Dimension2ID", "PerDiemIDList", "RouteID", "CalculatedUnits" }).Distinct().ToArray();
+
         public static readonly Dictionary<string, Procedure> All = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
         {
             ["tsp_PELNELINLogonV2"] = new Procedure(new[] { "StaffRef", "WindowsUser", "UserDomainName", "ComputerName" }, c => Tables(Logon(c.Db, "s.StaffRef = ?", c.Text("StaffRef")))),
@@ -135,6 +144,8 @@ namespace Server
             ["tsp_PELNELINInsertTimeLine"] = new Procedure(new[] { "ClientID", "JobID", "ChargeAcID", "ChargeTypeID", "StageID", "Units", "ChargeControlID", "PostedByStaffID", "StaffID", "Date", "TSDay", "PostingDate", "Detail", "RateType", "Rate", "CostRate", "ParentWIPID", "Imported", "StartDateTime", "StateID", "CreatedByApplicationID" }, InsertTimeLine),
             ["tsp_PELNELINUpdateTimeLine"] = new Procedure(new[] { "WIPID", "WIPIDs", "ClientID", "JobID", "ChargeAcID", "ChargeTypeID", "StageID", "Units", "PostedByStaffID", "StaffID", "Date", "TSDay", "PostingDate", "Detail", "RateType", "Rate", "CostRate", "ParentWIPID", "StartDateTime", "StateID", "CreatedByApplicationID" }, UpdateTimeLine),
             ["tsp_PELNELINDeleteTimeLine"] = new Procedure(new[] { "WIPID" }, DeleteTimeLine),
+            ["tsp_PELNELIN_EXP_ADD"] = new Procedure(ExpenseAddParameters, ExpenseAdd),
+            ["tsp_PELNELIN_EXP_DELETE"] = new Procedure(new[] { "WIPID" }, DeleteTimeLine),
             ["tsp_PELNELIN_EXP_RecallSubmit"] = new Procedure(new[] { "WIPID", "StaffID", "UserID" }, RecallSubmit),
             ["tsp_PELNELINTimesheetPeriods"] = new Procedure(new[] { "StaffID", "LoginStaffID" }, TimesheetPeriods),
             ["tsp_PELNELINPeriods"] = new Procedure(new[] { "StaffID", "StartDate", "EndDate" }, c => Tables(c.Db.Query(
@@ -356,6 +367,41 @@ namespace Server
         {
             object[] values = WipValues(c).Concat(new object[] { c.Int("ChargeControlID"), c.Int("Imported") }).ToArray();
             return Scalar(c.Db.Scalar("insert into tblWip (" + WipColumns + ", ChargeControlID, Imported) values (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?) returning WIPID", values));
+        }
+
+        /// <summary>
+        /// Adds an expense (WIPID 0: a new WIP line and its expense row) or replaces one (its WIPID), with its
+        /// per diem choices. The scalar reply is the WIPID, or the reason it was refused.
+        /// </summary>
+        private static List<DataTable> ExpenseAdd(Call c)
+        {
+            long wipID = c.Int("WIPID");
+            if (wipID > 0)
+            {
+                string refused = Updateable(c.Db, (int)wipID);
+                if (refused != null) return Scalar(refused);
+            }
+            object[] wip = { c.Int("StaffID"), c.Int("ClientID"), c.Int("JobID"), c.Int("ChargeAcID"), c.Int("ChargeTypeID", 5), c.Int("StageID"), c.Date("Date"), c.Date("TSDay") ?? c.Date("Date"),
+                c.Date("PostingDate") ?? DateTime.Now, c.Number("Units"), c.Number("ExpenseRate"), 0.0, c.Number("WipAmount"), 0, c.Text("Detail"), c.Int("RateType", 1), c.Int("ParentWIPID"),
+                c.Date("StartDateTime"), 0, c.Int("PostedByStaffID"), 4 };
+            if (wipID > 0)
+            {
+                string assignments = string.Join(", ", WipColumns.Split(',').Select(column => column.Trim() + " = ?"));
+                c.Db.Execute("update tblWip set " + assignments + ", WIPStatusID = ?, WIPRejectionID = ? where WIPID = ?", wip.Concat(new object[] { c.Int("WIPStatusID"), c.Int("WIPRejectionID"), wipID }).ToArray());
+            }
+            else
+            {
+                wipID = Convert.ToInt64(c.Db.Scalar("insert into tblWip (" + WipColumns + ", WIPStatusID, WIPRejectionID) values (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?) returning WIPID",
+                    wip.Concat(new object[] { c.Int("WIPStatusID"), c.Int("WIPRejectionID") }).ToArray()));
+            }
+            c.Db.Execute("delete from tblWIPExpenses where WIPID = ?", wipID);
+            c.Db.Execute("insert into tblWIPExpenses (WIPID, ExpenseStatusID, " + string.Join(", ", ExpenseColumns.Select(column => "[" + column + "]")) + ") values (?,?," +
+                string.Join(",", ExpenseColumns.Select(column => "?")) + ")",
+                new object[] { wipID, c.Int("WIPStatusID") }.Concat(ExpenseColumns.Select(column => column == "ReceiptFile" ? System.IO.Path.GetFileName(c.Text(column)) : c[column])).ToArray());
+            c.Db.Execute("delete from tblWIPExpensePerDiem where WIPID = ?", wipID);
+            foreach (string perDiemID in c.Text("PerDiemIDList").Split(',', StringSplitOptions.RemoveEmptyEntries))
+                c.Db.Execute("insert or ignore into tblWIPExpensePerDiem (WIPID, PerDiemID) values (?,?)", wipID, int.Parse(perDiemID.Trim(), CultureInfo.InvariantCulture));
+            return Scalar(wipID);
         }
 
         private static string Updateable(ServerDatabase db, int wipID)
