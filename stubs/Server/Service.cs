@@ -237,6 +237,13 @@ namespace Server
         /// <summary>Runs a raw statement or a procedure call and returns its result sets.</summary>
         private List<DataTable> Run(string sql, List<object> values, SignedInUser user, out int rowsAffected)
         {
+            // A procedure's statements run together, not between another request's.
+            lock (db.Lock)
+                return RunLocked(sql, values, user, out rowsAffected);
+        }
+
+        private List<DataTable> RunLocked(string sql, List<object> values, SignedInUser user, out int rowsAffected)
+        {
             rowsAffected = 0;
             Call call = Procedures.Parse(sql, values, user, db);
             if (call != null)
