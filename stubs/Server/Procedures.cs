@@ -146,6 +146,16 @@ namespace Server
             ["tsp_PELNELINDeleteTimeLine"] = new Procedure(new[] { "WIPID" }, DeleteTimeLine),
             ["tsp_PELNELIN_EXP_ADD"] = new Procedure(ExpenseAddParameters, ExpenseAdd),
             ["tsp_PELNELIN_EXP_DELETE"] = new Procedure(new[] { "WIPID" }, DeleteTimeLine),
+            ["tsp_PELNELINTimesheetDetails"] = new Procedure(new[] { "StaffID", "LoginStaffID", "StartDate", "EndDate", "ExpensesEnabled" }, TimesheetDetails),
+            ["tsp_PELNELINExpenseApprovalStatus"] = new Procedure(new[] { "StaffID", "LoginStaffID" }, c => Tables(c.Db.Query(
+                "select WIPID, Approved, Submitted, WIPStatusID, WIPLastStatusProcessedByID, WIPStatusAssignedToID, WIPRejectionID from tblWip where StaffID = ? and ChargeTypeID in (5,25)", c.Int("StaffID")))),
+            ["tsp_PELNELINTimesheetApproval"] = new Procedure(new[] { "Action", "StaffID", "LoginStaffID", "PeriodStart", "PeriodEnd", "MinimumTime", "WIPList" }, TimesheetApproval),
+            ["tsp_PELNELINPortfolioData"] = new Procedure(new[] { "StaffID", "ClientIDs", "JobIDs" }, PortfolioData),
+            ["tsp_PELNELINTaskData"] = new Procedure(new[] { "StaffID", "JobID", "ChargeTypeID", "StageID" }, c => Tables(c.Db.Query(
+                "select ChargeAcID as sa_no, Description as sa_desc from PELNELINChargeAccs where ChargeTypeID = ? and ifnull(Hide,0) = 0 " +
+                "and (not exists (select * from PELNELINChargeAcJobType t where t.ChargeAcID = PELNELINChargeAccs.ChargeAcID) " +
+                "or ChargeAcID in (select ChargeAcID from PELNELINChargeAcJobType where JobTypeID = (select job_TypeID from PELNELINJobs where job_JobID = ?))) order by Description",
+                c.Int("ChargeTypeID", 4), c.Int("JobID")))),
             ["tsp_PELNELIN_EXP_RecallSubmit"] = new Procedure(new[] { "WIPID", "StaffID", "UserID" }, RecallSubmit),
             ["tsp_PELNELINTimesheetPeriods"] = new Procedure(new[] { "StaffID", "LoginStaffID" }, TimesheetPeriods),
             ["tsp_PELNELINPeriods"] = new Procedure(new[] { "StaffID", "StartDate", "EndDate" }, c => Tables(c.Db.Query(
@@ -245,6 +255,7 @@ namespace Server
                 case "pelnelinsystem": return SystemDetails(c);
                 case "pelnelinuserdetails":
                 case "pelnelinuserrates": return db.Query("select * from " + table + " where StaffID = ?", staffID);
+                case "pelnelinauthority": return db.Query("select a.* from PELNELINAuthority a join tblStaff s on s.StaffRef = a.StaffRef where s.StaffID = ?", staffID);
                 case "pelnelinloginrestrictions": return db.Query("select * from PELNELINLoginRestrictions where LoginStaffID = ?", staffID);
                 case "mastpref": return db.Query("select * from tblASTmastpref");
                 case "mastopts": return db.Query("select * from tblASTmastopts");
@@ -272,7 +283,7 @@ namespace Server
             return db.Query("select w.WIPID as tt_WIPID, w.StaffID as tt_StaffID, w.[Date] as tt_Date, w.TSDay as tt_TSDay, w.ClientID as tt_ClientID, w.JobID as tt_JobID, " +
                 "w.ChargeAcID as tt_ChargeAcID, w.StageID as tt_StageID, w.Rate as tt_Rate, w.Units as tt_Units, w.Amount as tt_Amount, w.NonChargeable as tt_NonChargeable, " +
                 "w.Detail as tt_Detail, w.RateType as tt_RateType, w.Approved as tt_Approved, w.ChargeTypeID as tt_ChargeTypeID, " +
-                "case when w.Approved = 1 then 10 when w.Submitted = 1 then 2 else 5 end as tt_Status, 0 as tt_CreatedOffline, 0 as tt_ModifiedOffline, " +
+                "0 as tt_Status, 0 as tt_CreatedOffline, 0 as tt_ModifiedOffline, " +
                 "w.ParentWIPID as tt_ParentWIPID, w.PostingDate as tt_PostingDate, w.StateID as tt_StateID, w.CCImportID as tt_CCImportID, w.Submitted as tt_Submitted, " +
                 "w.SubmittedByID as tt_SubmittedByID, w.StartDateTime as tt_StartDateTime, w.WIPStatusID as tt_WIPStatusID, w.WIPLastStatusProcessedByID as tt_WIPLastStatusProcessedByID, " +
                 "w.WIPStatusAssignedToID as tt_WIPStatusAssignedToID, w.WIPRejectionID as tt_WIPRejectionID, '' as tt_ErrorMessage " +
@@ -289,6 +300,9 @@ namespace Server
                 case "ExpensesForJob":
                 case "CCExpensesForJob":
                     return Tables(c.Db.Query("select * from PELNELINExpenses where ifnull(Hide,0) = 0 order by ExpenseDesc"));
+                case "CurrentClaimPeriod":
+                    // No claim periods are kept: the claim has no fixed dates.
+                    return Tables(Row(("PeriodStart", null), ("PeriodEnd", null)));
                 case "GetReceiptRequired":
                     object required = c.Db.Scalar("select case when (select ExpenseReceiptsAlwaysRequired from PELNELINSystem) = 1 then 1 " +
                         "when ExpenseReceiptsThreshold is not null and ? >= ExpenseReceiptsThreshold then 1 else 0 end from PELNELINExpenses where ExpenseID = ?",
@@ -339,6 +353,91 @@ namespace Server
 
         private static int TimesheetID(DateTime periodEnd, int staffID) => (periodEnd.Year % 100) * 10000000 + periodEnd.DayOfYear * 10000 + staffID;
 
+        /// <summary>
+        /// The timesheet user's entries for the device: time dated in the range and, with expenses on, expenses
+        /// dated in the range or not yet approved (table 0, as PELNELINTimeTrans), and their expense rows
+        /// (table 1, as ASTWIPExpenses).
+        /// </summary>
+        private static List<DataTable> TimesheetDetails(Call c)
+        {
+            DateTime from = (c.Date("StartDate") ?? DateTime.Today).Date, to = (c.Date("EndDate") ?? DateTime.Today).Date.AddDays(1).AddSeconds(-1);
+            bool expenses = c.Int("ExpensesEnabled") != 0;
+            const string entries = "w.StaffID = ? and ((w.ChargeTypeID in (4,24) and w.[Date] between ? and ?) or (? = 1 and w.ChargeTypeID in (5,25) and (w.[Date] between ? and ? or w.Approved = 0)))";
+            object[] values = { c.Int("StaffID"), from, to, expenses ? 1 : 0, from, to };
+            DataTable time = TimeTrans(c.Db, entries, values);
+            if (!expenses) return Tables(time);
+            return Tables(time, c.Db.Query("select e.* from tblWIPExpenses e join tblWip w on w.WIPID = e.WIPID where " + entries, values));
+        }
+
+        /// <summary>
+        /// submit / recall: the timesheet user's period waits for approval, or no longer; approve (an approver):
+        /// the period's time is approved and becomes the last approved period; approveNonTSC (an approver): the
+        /// entries listed, one a line, the WIPID last. Errors is "" when done.
+        /// </summary>
+        private static List<DataTable> TimesheetApproval(Call c)
+        {
+            int staffID = c.Int("StaffID"), loginStaffID = c.Int("LoginStaffID");
+            DateTime periodEnd = (c.Date("PeriodEnd") ?? DateTime.Today).Date, periodStart = (c.Date("PeriodStart") ?? periodEnd).Date;
+            object lastApprovedValue = c.Db.Scalar("select LastApproved from PELNELINUserDetails where StaffID = ?", staffID);
+            DateTime lastApproved = lastApprovedValue is DateTime d ? d : DateTime.MinValue;
+            bool approver = Convert.ToInt32(c.Db.Scalar("select count(*) from tblStaff where StaffID = ? and PrivApproveTime = 1", loginStaffID) ?? 0L) > 0;
+            const string periodTime = " where StaffID = ? and ChargeTypeID in (4,24) and [Date] between ? and ?";
+            object[] period = { staffID, periodStart, periodEnd.AddDays(1).AddSeconds(-1) };
+            string errors = "";
+            switch (c.Text("Action"))
+            {
+                case "submit":
+                    if (periodEnd <= lastApproved) errors = "The timesheet has already been approved.";
+                    else
+                    {
+                        c.Db.Execute("insert or ignore into tblReadyToApprove (StaffID, TimeSheetDate) values (?,?)", staffID, periodEnd);
+                        c.Db.Execute("update tblWip set Submitted = 1, SubmittedByID = ?" + periodTime, new object[] { loginStaffID }.Concat(period).ToArray());
+                    }
+                    break;
+                case "recall":
+                    if (periodEnd <= lastApproved) errors = "The timesheet has already been approved.";
+                    else if (c.Db.Execute("delete from tblReadyToApprove where StaffID = ? and TimeSheetDate = ?", staffID, periodEnd) == 0) errors = "The timesheet has not been submitted.";
+                    else c.Db.Execute("update tblWip set Submitted = 0, SubmittedByID = 0" + periodTime, period);
+                    break;
+                case "approve":
+                    if (!approver) errors = "You are not allowed to approve timesheets.";
+                    else if (periodEnd <= lastApproved) errors = "The timesheet has already been approved.";
+                    else
+                    {
+                        c.Db.Execute("update tblWip set Approved = 1, Submitted = 1" + periodTime, period);
+                        c.Db.Execute("delete from tblReadyToApprove where StaffID = ? and TimeSheetDate <= ?", staffID, periodEnd);
+                        c.Db.Execute("update PELNELINUserDetails set LastApproved = ? where StaffID = ?", periodEnd, staffID);
+                    }
+                    break;
+                case "approveNonTSC":
+                    if (!approver) errors = "You are not allowed to approve entries.";
+                    else
+                        foreach (string line in c.Text("WIPList").Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+                        {
+                            string wipID = line.Split(';').LastOrDefault(field => field.Trim().Length > 0);
+                            if (!long.TryParse(wipID, out long id)) continue;
+                            c.Db.Execute("update tblWip set Approved = 1, WIPLastStatusProcessedByID = ? where WIPID = ?", loginStaffID, id);
+                            c.Db.Execute("update tblWIPExpenses set ApprovedBy = ?, ExpenseStatusID = 3 where WIPID = ?", loginStaffID, id);
+                        }
+                    break;
+                default:
+                    errors = "Unknown action " + c.Text("Action");
+                    break;
+            }
+            return Tables(Row(("Errors", errors)));
+        }
+
+        /// <summary>Clients (table 0) and jobs (table 1) to add: "SINGLE" jobs means the clients with all their jobs, else the jobs with their clients.</summary>
+        private static List<DataTable> PortfolioData(Call c)
+        {
+            string Ids(string name) => string.Join(",", c.Text(name).Split(',').Select(id => long.TryParse(id.Trim(), out long v) ? v.ToString(CultureInfo.InvariantCulture) : null).Where(id => id != null).DefaultIfEmpty("-1"));
+            if (c.Text("JobIDs") == "SINGLE")
+                return Tables(c.Db.Query("select * from PELNELINClients where cl_ClientID in (" + Ids("ClientIDs") + ")"),
+                    c.Db.Query("select * from PELNELINJobs where job_ClientID in (" + Ids("ClientIDs") + ")"));
+            return Tables(c.Db.Query("select * from PELNELINClients where cl_ClientID in (select job_ClientID from PELNELINJobs where job_JobID in (" + Ids("JobIDs") + "))"),
+                c.Db.Query("select * from PELNELINJobs where job_JobID in (" + Ids("JobIDs") + ")"));
+        }
+
         /// <summary>The staff member's charge-out rate (by rate type 1-6) and cost rate on a day.</summary>
         private static (double Rate, double CostRate) Rates(ServerDatabase db, int staffID, DateTime day, int rateType)
         {
@@ -388,11 +487,13 @@ namespace Server
             {
                 string assignments = string.Join(", ", WipColumns.Split(',').Select(column => column.Trim() + " = ?"));
                 c.Db.Execute("update tblWip set " + assignments + ", WIPStatusID = ?, WIPRejectionID = ? where WIPID = ?", wip.Concat(new object[] { c.Int("WIPStatusID"), c.Int("WIPRejectionID"), wipID }).ToArray());
+                c.Db.Execute("update tblWip set Submitted = ifnull((select Submitted from tblExpensesStatuses where ExpenseStatusID = ?), 0) where WIPID = ?", c.Int("WIPStatusID"), wipID);
             }
             else
             {
                 wipID = Convert.ToInt64(c.Db.Scalar("insert into tblWip (" + WipColumns + ", WIPStatusID, WIPRejectionID) values (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?) returning WIPID",
                     wip.Concat(new object[] { c.Int("WIPStatusID"), c.Int("WIPRejectionID") }).ToArray()));
+                c.Db.Execute("update tblWip set Submitted = ifnull((select Submitted from tblExpensesStatuses where ExpenseStatusID = ?), 0) where WIPID = ?", c.Int("WIPStatusID"), wipID);
             }
             c.Db.Execute("delete from tblWIPExpenses where WIPID = ?", wipID);
             c.Db.Execute("insert into tblWIPExpenses (WIPID, ExpenseStatusID, " + string.Join(", ", ExpenseColumns.Select(column => "[" + column + "]")) + ") values (?,?," +

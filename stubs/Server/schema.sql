@@ -106,5 +106,5 @@ CREATE VIEW tblCurrency AS SELECT CurrencyID, CurrencyName, CurrencySymbol, Floa
 CREATE VIEW tblState AS SELECT StateID, Code, Description, Hide FROM PELNELINState;
 CREATE VIEW tblJobState AS SELECT js_JobID AS JobID, js_StateID AS StateID FROM PELNELINJobState;
 CREATE VIEW tblClient AS SELECT cl_ClientID AS ClientID, cl_ClientName AS SearchName, cl_ClientRef AS ClientRef, cl_Suspended AS Suspended FROM PELNELINClients;
-CREATE VIEW tblJob AS SELECT job_JobID AS JobID, job_ClientID AS ClientID, job_JobName AS Name, job_JobRef AS JobRef, job_Suspended AS Suspended FROM PELNELINJobs;
+CREATE VIEW tblJob AS SELECT job_JobID AS JobID, job_ClientID AS ClientID, job_JobName AS Name, job_JobRef AS JobRef, job_Suspended AS Suspended, job_DefaultStateID AS DefaultStateID FROM PELNELINJobs;
 CREATE VIEW tblExpensesRejectionReasons AS SELECT ExpenseRejectionID, RejectionReason FROM PELNELINExpensesRejectionReasons;
