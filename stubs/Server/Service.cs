@@ -315,6 +315,9 @@ namespace Server
         /// </summary>
         public async Task<IResult> ExecuteQueryReceipt(HttpRequest request)
         {
+            // A request above the reported maximum length is refused, as the host does.
+            if (request.ContentLength > maxRequestLength)
+                return Error(413, "Maximum request length exceeded.");
             var (info, user, denied) = await Open(request, true);
             if (denied != null) return denied;
             DataTable table;
