@@ -25,13 +25,24 @@ namespace Server
                     {
                         writer.WritePropertyName(t == 0 ? baseName : baseName + t);
                         writer.WriteStartArray();
-                        foreach (DataRow row in tables[t].Rows)
+                        // The reader types a column by its first value, and a null makes it text; so a
+                        // column's leading nulls are left out and it comes in with its first value.
+                        DataTable table = tables[t];
+                        int[] firstValue = new int[table.Columns.Count];
+                        for (int c = 0; c < table.Columns.Count; c++)
+                        {
+                            int r = 0;
+                            while (r < table.Rows.Count && table.Rows[r][c] == DBNull.Value) r++;
+                            firstValue[c] = r < table.Rows.Count ? r : 0;
+                        }
+                        for (int r = 0; r < table.Rows.Count; r++)
                         {
                             writer.WriteStartObject();
-                            foreach (DataColumn column in tables[t].Columns)
+                            for (int c = 0; c < table.Columns.Count; c++)
                             {
-                                writer.WritePropertyName(column.ColumnName);
-                                WriteValue(writer, row[column], column.DataType);
+                                if (r < firstValue[c]) continue;
+                                writer.WritePropertyName(table.Columns[c].ColumnName);
+                                WriteValue(writer, table.Rows[r][c], table.Columns[c].DataType);
                             }
                             writer.WriteEndObject();
                         }
