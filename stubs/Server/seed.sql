@@ -14,7 +14,7 @@ VALUES (1, 2, 1, 4, 0, 1, 'Harbour Vale LLP', 'Standard', 'Overtime', 'Reduced',
 INSERT INTO tblStaff (StaffID, StaffRef, Email, [Password], MaxHours, PrivPostTime, PrivApproveTime, PrivApproveExpense, PrivPostExpense, ApproverStaffID, LastTS)
 VALUES (101, 'JSMITH', 'jane.smith@example.com', '', 60, 1, 0, 0, 1, 102, ''),
        (102, 'ABROOKS', 'alan.brooks@example.com', '', 60, 1, 1, 1, 1, 0, ''),
-       (103, 'CTREMBLAY', 'chloe.tremblay@example.com', '', 60, 1, 0, 0, 1, 102, ''),
+       (103, 'CTREMBLAY', 'chloe.tremblay@example.com', '', 60, 1, 1, 0, 1, 102, ''),
        (104, 'NNEWMAN', 'ned.newman@example.com', 'ned2026', 60, 1, 0, 0, 1, 102, '');
 
 INSERT INTO PELNELINUserDetails (StaffID, TSCApplies, JobTitleID, StaffTypeID, DeptID, WorkgroupID, JurisdictionID, NominalID, OfficeID, LastApproved, StartDate, LeaveDate,
@@ -181,6 +181,20 @@ SELECT 101, 1, 11, 1, 4, 101, date('now','localtime','weekday 0', (-7 * w.n - 7)
        date('now','localtime','weekday 0', (-7 * w.n - 13 + d.n) || ' days') || ' 09:00:00', 1, 1, 1, 101, 101, 1, 0, 4
 FROM (SELECT 1 AS n UNION ALL SELECT 2) w, (SELECT 0 AS n UNION ALL SELECT 1 UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4) d;
 INSERT INTO tblReadyToApprove (StaffID, TimeSheetDate) VALUES (101, date('now','localtime','weekday 0','-14 days') || ' 00:00:00');
+
+-- The approver's last week, submitted and waiting for approval; the Canadian (non-TSC) user's time of this week and last.
+INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
+    StartDateTime, StateID, Submitted, SubmittedByID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
+SELECT 102, 2, 21, 3, 4, 211, date('now','localtime','weekday 0','-7 days') || ' 00:00:00', date('now','localtime','weekday 0', (d.n - 13) || ' days') || ' 00:00:00',
+       datetime('now','localtime','start of day','-1 days'), 6, 250, 90, 1500, 0, 'Due diligence review', 1, date('now','localtime','weekday 0', (d.n - 13) || ' days') || ' 08:30:00', 2, 1, 102, 102, 1, 0, 4
+FROM (SELECT 0 AS n UNION ALL SELECT 1 UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4) d;
+INSERT INTO tblReadyToApprove (StaffID, TimeSheetDate) VALUES (102, date('now','localtime','weekday 0','-7 days') || ' 00:00:00');
+INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
+    StartDateTime, StateID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
+SELECT 103, 4, 41, 1, 4, 412, date('now','localtime','weekday 0', (-7 * w.n) || ' days') || ' 00:00:00', date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') || ' 00:00:00',
+       datetime('now','localtime','start of day'), 7, 160, 60, 1120, 0, 'Fieldwork at Northwind', 1, date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') || ' 09:00:00', 2, 103, 1, 0, 4
+FROM (SELECT 0 AS n UNION ALL SELECT 1) w, (SELECT 0 AS n UNION ALL SELECT 1 UNION ALL SELECT 2) d
+WHERE date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') <= date('now','localtime');
 
 -- An expense of the TSC user last week (mileage by route) and one of the Canadian user.
 INSERT INTO tblWip (WIPID, StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, Amount, NonChargeable, Detail, RateType, StateID, PostedByStaffID, CreatedByApplicationID)
