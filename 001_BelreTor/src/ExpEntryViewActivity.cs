@@ -422,7 +422,7 @@ namespace BelreTor
                     if (jobID != previousJobID)
                     {
                         ColumnChangeNotification("ExpenseID", 0);
-                        expensePicker.dataModel = new ExpensePickerAdapter(this, null, dtModel.GetColumn(0, "tt_ChargeTypeID").ToString(), dtModel.GetColumn(0, "tt_JobID").ToString(), dtModel.GetColumn(0, "tt_StageID").ToString());
+                        expensePicker.dataModel = new ExpensePickerAdapter(this, null, dtModel.GetColumn(0, "tt_ChargeTypeID").ToString(), dtModel.GetColumn(0, "tt_JobID").ToString(), dtModel.GetColumn(0, "tt_StageID").ToString(), false);
                         expensePicker.Text.Text = "";
                     }
                     // The previous job is updated only after all comparisons above, because they
@@ -435,7 +435,7 @@ namespace BelreTor
                     if (expensePicker != null)
                     {
                         ColumnChangeNotification("ExpenseID", 0);
-                        expensePicker.dataModel = new ExpensePickerAdapter(this, null, dtModel.GetColumn(0, "tt_ChargeTypeID").ToString(), dtModel.GetColumn(0, "tt_JobID").ToString(), dtModel.GetColumn(0, "tt_StageID").ToString());
+                        expensePicker.dataModel = new ExpensePickerAdapter(this, null, dtModel.GetColumn(0, "tt_ChargeTypeID").ToString(), dtModel.GetColumn(0, "tt_JobID").ToString(), dtModel.GetColumn(0, "tt_StageID").ToString(), false);
                         expensePicker.Text.Text = "";
                     }
                     break;
@@ -622,7 +622,7 @@ namespace BelreTor
                     containerView.AddView(stagePicker.pickerView);
                     containerView.AddView(MyUISeparator.Separator());
                 }
-                expensePicker = new myExpensePicker("Type", dtModel.GetColumn(0, "tt_ChargeTypeID").ToString(), dtModel.GetColumn(0, "tt_JobID").ToString(), dtModel.GetColumn(0, "tt_StageID").ToString());
+                expensePicker = new myExpensePicker("Type", dtModel.GetColumn(0, "tt_ChargeTypeID").ToString(), dtModel.GetColumn(0, "tt_JobID").ToString(), dtModel.GetColumn(0, "tt_StageID").ToString(), false);
                 expensePicker.RegisterDataChangeNotification("ExpenseID", this.ColumnChangeNotification);
                 expensePicker.SetInitialValue(dtModel.GetColumn(0, "ExpenseID").ToString());
                 containerView.AddView(expensePicker.pickerView);
