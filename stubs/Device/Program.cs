@@ -42,6 +42,14 @@ namespace Device
             Environment.SetEnvironmentVariable("HOME", dataFolder);
             Application.DataFolder = dataFolder;
             idleThreads = BusyThreads();
+            // The camera: a scan waits for the next line, `scan TEXT`; any other line cancels it.
+            ZXing.Mobile.MobileBarcodeScanner.ScannedText = () =>
+            {
+                output.WriteLine("-- camera: scanning (answer: scan TEXT)");
+                string answer = input.ReadLine()?.Trim() ?? "";
+                output.WriteLine("> " + answer);
+                return answer.StartsWith("scan ") ? answer.Substring(5).Trim() : null;
+            };
 
             Act(() =>
             {
@@ -129,7 +137,7 @@ namespace Device
                     if (rest.Length == 0) request.Answer(Result.Canceled, null);
                     else request.Answer(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(Path.GetFullPath(rest)))));
                     break;
-                case "scan": ZXing.Mobile.MobileBarcodeScanner.TypedText = rest; break;
+                case "scan": throw new InvalidOperationException("the camera is not scanning");
                 case "screen": break;
                 default: throw new ArgumentException("unknown command " + words[0]);
             }
