@@ -28,8 +28,6 @@ namespace Device
         }
 
         static TextWriter output;
-        static IMenu menu;
-        static string menuKey;
         static View focused;
 
         // Starts the app with its files under dataFolder, then runs each input line and prints the screen after it.
@@ -37,8 +35,8 @@ namespace Device
         {
             output = writer;
             dataFolder = Path.GetFullPath(dataFolder);
-            Directory.CreateDirectory(dataFolder);
-            // The app keeps its database and accounts in the Personal folder, which is $HOME here.
+            // The app keeps its database in the Personal folder: $HOME/Documents here, when it exists.
+            Directory.CreateDirectory(Path.Combine(dataFolder, "Documents"));
             Environment.SetEnvironmentVariable("HOME", dataFolder);
             Application.DataFolder = dataFolder;
             idleThreads = BusyThreads();
@@ -80,7 +78,9 @@ namespace Device
             }
             catch (Exception e)
             {
-                output.WriteLine("! " + (e is TargetInvocationException ? e.InnerException : e).ToString().Split('\n')[0]);
+                // The exception and where it was thrown.
+                string[] lines = (e is TargetInvocationException ? e.InnerException : e).ToString().Split('\n');
+                output.WriteLine("! " + lines[0].Trim() + (lines.Length > 1 ? " " + lines[1].Trim() : ""));
             }
             Print();
         }
@@ -116,7 +116,7 @@ namespace Device
                 case "row": Row(rest).PerformClick(); break;
                 case "longrow": Row(rest).PerformLongClick(); break;
                 case "menu":
-                    IMenuItem item = Enumerable.Range(0, menu?.Size() ?? 0).Select(i => menu.GetItem(i))
+                    IMenuItem item = top.OptionsMenu.Items
                         .FirstOrDefault(m => m.IsVisible && m.TitleFormatted == Unquote(rest));
                     if (item == null) throw new ArgumentException("no menu item " + rest);
                     top.SelectOptionsItem(item);
@@ -182,16 +182,16 @@ namespace Device
             return found ?? throw new ArgumentException("nothing on screen is " + target);
         }
 
-        // The view trees on screen, topmost first: the open dialogs, the action bar, the activity's content.
+        // The view trees on screen, topmost first: the open dialogs, the activity's content, its action bar.
         static IEnumerable<View> Screen()
         {
             foreach (Dialog dialog in Dialog.Open.Reverse())
                 if (dialog.View != null) yield return dialog.View;
             Activity top = Activity.Top;
             if (top == null) yield break;
-            if (top.ActionBar.IsShowing && top.ActionBar.DisplayOptions.HasFlag(ActionBarDisplayOptions.ShowCustom) && top.ActionBar.CustomView != null)
-                yield return top.ActionBar.CustomView;
             if (top.ContentView != null) yield return top.ContentView;
+            if (top.ActionBar.IsShowing && top.ActionBar.DisplayOptions.HasFlag(ActionBarDisplayOptions.ShowCustom))
+                yield return top.ActionBar.CustomView;
         }
 
         // The view and its visible descendants (a list's rows are taken from its adapter).
@@ -215,28 +215,20 @@ namespace Device
             }
             IEnumerable<Android.Support.V4.App.Fragment> fragments = (top as FragmentActivity)?.SupportFragmentManager.Fragments
                 .Where(f => f.IsVisible) ?? Enumerable.Empty<Android.Support.V4.App.Fragment>();
-            // The options menu is built when the screen changes, as the action bar does.
-            string key = top.GetHashCode() + ":" + string.Join(",", fragments.Select(f => f.GetHashCode()));
-            if (key != menuKey)
-            {
-                menuKey = key;
-                menu = top.BuildOptionsMenu();
-            }
             output.WriteLine("== " + string.Join(" / ", new[] { top.GetType().Name }.Concat(fragments.Select(f => f.GetType().Name))));
             if (top.ActionBar.IsShowing) output.WriteLine("   title: " + top.ActionBar.Title);
-            string items = string.Join(" ", Enumerable.Range(0, menu.Size()).Select(i => menu.GetItem(i)).Where(m => m.IsVisible).Select(m => "\"" + m.TitleFormatted + "\""));
+            string items = string.Join(" ", top.OptionsMenu.Items.Where(m => m.IsVisible).Select(m => Quote(m.TitleFormatted)));
             if (items.Length > 0) output.WriteLine("   menu: " + items);
-            foreach (View view in Screen().Reverse()) PrintTree(view, 1);
+            foreach (View view in Screen().Reverse().Where(v => !Dialog.Open.Any(d => d.View == v))) PrintTree(view, 1);
             foreach (Dialog dialog in Dialog.Open)
             {
                 AlertDialog alert = dialog as AlertDialog;
-                output.WriteLine("-- " + (dialog is ProgressDialog ? "busy" : "dialog") + " \"" + dialog.Title + "\" " + alert?.Message);
-                if (alert != null)
-                {
-                    for (int i = 0; i < alert.Items.Count; i++)
-                        output.WriteLine("   " + (i == alert.CheckedItem ? "*" : " ") + i + ") " + alert.Items[i]);
-                    if (alert.Buttons.Count > 0) output.WriteLine("   " + string.Join(" ", alert.Buttons.Select(b => "[" + b + "]")));
-                }
+                output.WriteLine("-- " + (dialog is ProgressDialog ? "busy" : "dialog") + " " + Quote(dialog.Title ?? "") + " " + alert?.Message);
+                PrintTree(dialog.View, 1);
+                if (alert == null) continue;
+                for (int i = 0; i < alert.Items.Count; i++)
+                    output.WriteLine("   " + (i == alert.CheckedItem ? "*" : " ") + i + ") " + alert.Items[i]);
+                if (alert.Buttons.Count > 0) output.WriteLine("   " + string.Join(" ", alert.Buttons.Select(b => "[" + b + "]")));
             }
             foreach (string toast in Toast.TakeShown()) output.WriteLine("-- toast: " + toast);
         }
