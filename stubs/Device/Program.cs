@@ -133,7 +133,7 @@ namespace Device
                     if (!((AlertDialog)dialog).PickItem(int.Parse(rest))) throw new ArgumentException("no item " + rest);
                     break;
                 case "file":
-                    Activity.ExternalRequest request = Activity.ExternalRequests.Last();
+                    Activity.ExternalRequest request = Activity.ExternalRequests.LastOrDefault() ?? throw new InvalidOperationException("no app is waiting for a file");
                     if (rest.Length == 0) request.Answer(Result.Canceled, null);
                     else request.Answer(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(Path.GetFullPath(rest)))));
                     break;
