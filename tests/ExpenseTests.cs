@@ -6,6 +6,7 @@ using GarraLix.Services;
 using GarraLix.ViewModels;
 using Xunit;
 
+[Collection("Timesheets")]
 public class ExpenseTests
 {
     /// <summary>
@@ -42,7 +43,9 @@ public class ExpenseTests
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("HOME", folder);
         }
+        Timesheets.EraseLocalDatabase = true;
         new Timesheets();
+        Timesheets.EraseLocalDatabase = false;
         PmsSqliteIO local = Timesheets.PELNELINLocalSQL;
         local.ExecuteNonQuery("insert into logindata (PELNELINLogin, StaffID, [Password], TSCapplies, PrivPostExpense) values (?,?,?,?,?)", "EXPTEST", 9701, "", 0, 1);
         local.ExecuteNonQuery("insert into PELNELINUserDetails (StaffID, HomeCurrencyID, HomeCountryID) values (?,?,?)", 9701, 1, 44);
