@@ -46,6 +46,7 @@ namespace Android
         }
         public sealed class Id
         {
+            public const int Content = 16908290;
             public const int Home = 16908332;
             public const int Text1 = 16908308;
             public const int Text2 = 16908309;
