@@ -76,3 +76,5 @@ namespace ZXing.Mobile
         }
     }
 }
+
+namespace ZXing.Net.Mobile.Android { sealed class UsedOnlyInUsings { } }
