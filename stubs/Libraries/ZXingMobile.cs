@@ -76,5 +76,3 @@ namespace ZXing.Mobile
         }
     }
 }
-
-namespace ZXing.Net.Mobile.Android { sealed class UsedOnlyInUsings { } }
