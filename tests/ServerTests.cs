@@ -33,8 +33,17 @@ namespace Tests
             Timesheets.Settings.ServerURL = server.BaseAddress;
             PmsServerIO.WebServerServiceName = server.BaseAddress;
             Assert.True(new PmsServerIO().Login(email, password).Length > 4);
+            // What the application sets before the login.
+            Timesheets.Settings.ComputerName = "AndroidTEST";
+            Timesheets.Settings.ApplicationName = "OBRAVEX";
+            Timesheets.Settings.ApplicationVersion = "1.0";
+            Timesheets.Settings.Domain = "";
             Timesheets.DefaultUserName = staffRef;
+            Timesheets.Settings.UserName = staffRef;
+            // A fresh local database, so that what the test finds there came from this sign-in.
+            Timesheets.EraseLocalDatabase = true;
             new Timesheets();
+            Timesheets.EraseLocalDatabase = false;
             Assert.True(Timesheets.CurrentUser.UserAuthenticated);
         }
 
