@@ -96,6 +96,13 @@ namespace Server
             return Results.Content(json, "application/json", Encoding.UTF8, status);
         }
 
+        /// <summary>A statement that failed: 500 to the client (its call returns nothing), the reason on the console.</summary>
+        private static IResult Failed(Exception e)
+        {
+            Console.Error.WriteLine("Server: " + e.Message);
+            return Error(500, e.Message);
+        }
+
         private static IResult Json(string json)
         {
             return Results.Content(json, "application/json", Encoding.UTF8);
@@ -270,7 +277,7 @@ namespace Server
             }
             catch (Exception e)
             {
-                return Error(500, e.Message);
+                return Failed(e);
             }
         }
 
@@ -286,7 +293,7 @@ namespace Server
             }
             catch (Exception e)
             {
-                return Error(500, e.Message);
+                return Failed(e);
             }
         }
 
@@ -301,7 +308,7 @@ namespace Server
             }
             catch (Exception e)
             {
-                return Error(500, e.Message);
+                return Failed(e);
             }
         }
 
