@@ -1,6 +1,10 @@
 // Stand-in for Mono.Android's Android.App: the application, activities (created by type and taken through their
 // lifecycle, kept on a stack whose top is on screen), the action bar and options menu, dialogs, notifications and
-// services. A host drives it through the public static members marked "host".
+// services. A host drives it through the members marked "host": Application.DataFolder, Application.RunUiQueue,
+// Activity.Stack/Top/ExternalRequests, Activity.ContentView/OptionsMenu/SelectOptionsItem/SelectHome, Dialog.Open
+// with AlertDialog.Buttons/Items/PressButton/PickItem; elsewhere View.IdName/PerformClick/PerformLongClick,
+// AdapterView.Rows/PerformItemClick/PerformItemLongClick, SearchView.SetQuery, FragmentManager.Fragments,
+// Toast.TakeShown, Resources.ResourceFolder.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -30,7 +34,11 @@ namespace Android.App
         public Application(IntPtr handle, JniHandleOwnership transfer)
         {
             Context = this;
-            if (GetType().Assembly != typeof(Application).Assembly) Resources.AppAssembly = GetType().Assembly;
+            if (GetType().Assembly != typeof(Application).Assembly)
+            {
+                Resources.AppAssembly = GetType().Assembly;
+                Resources.AppTypeNamespace = GetType().Namespace;
+            }
             if (uiThread == null) uiThread = Thread.CurrentThread;
         }
 
@@ -100,13 +108,18 @@ namespace Android.App
 
         public Activity()
         {
-            if (Resources.AppAssembly == null && GetType().Assembly != typeof(Activity).Assembly) Resources.AppAssembly = GetType().Assembly;
+            if (Resources.AppAssembly == null && GetType().Assembly != typeof(Activity).Assembly)
+            {
+                Resources.AppAssembly = GetType().Assembly;
+                Resources.AppTypeNamespace = GetType().Namespace;
+            }
         }
 
         // host: the activities started and not finished, oldest first; the last is on screen.
         public static IReadOnlyList<Activity> Stack { get { lock (stack) return stack.ToList(); } }
         public static Activity Top { get { lock (stack) return stack.LastOrDefault(); } }
-        // host: intents for other apps (file pickers, camera, share) waiting for an answer.
+        // host: intents for other apps (file picker, camera) waiting for their result; other apps' screens
+        // that give none (view, share) come and go at once.
         public static IReadOnlyList<ExternalRequest> ExternalRequests { get { lock (requests) return requests.ToList(); } }
 
         public ActionBar ActionBar { get { return actionBar ?? (actionBar = new ActionBar(this)); } }
@@ -117,7 +130,7 @@ namespace Android.App
         public bool IsFinishing { get { return Finished; } }
         // host: the view set by SetContentView.
         public View ContentView { get { return content; } }
-        public ActivityAttribute Attribute { get { return GetType().GetCustomAttribute<ActivityAttribute>() ?? new ActivityAttribute(); } }
+        internal ActivityAttribute Attribute { get { return GetType().GetCustomAttribute<ActivityAttribute>() ?? new ActivityAttribute(); } }
 
         public string Title
         {
@@ -140,21 +153,50 @@ namespace Android.App
             return content.FindViewById(id);
         }
 
-        // Starts the intent's activity by type over the caller; an intent without a type waits for the host.
+        static bool starting;
+        static readonly Queue<Action> pendingStarts = new Queue<Action>();
+
+        // Starts the intent's activity by type over the caller; an intent for another app waits for the host.
+        // A start asked for while another is under way (or off the UI thread) runs after it, as on a device.
         internal static void Start(Activity caller, Intent intent, int requestCode, Android.Support.V4.App.Fragment fragment)
         {
             if (intent.ComponentType == null)
             {
-                lock (requests) requests.Add(new ExternalRequest(caller, intent, requestCode, fragment));
+                if (requestCode >= 0) lock (requests) requests.Add(new ExternalRequest(caller, intent, requestCode, fragment));
                 return;
             }
+            if (!Application.IsUiThread)
+            {
+                Application.RunOnUiThread(() => Start(caller, intent, requestCode, fragment));
+                return;
+            }
+            if (starting)
+            {
+                pendingStarts.Enqueue(() => Start(caller, intent, requestCode, fragment));
+                return;
+            }
+            starting = true;
+            try
+            {
+                Launch(caller, intent, requestCode, fragment);
+            }
+            finally
+            {
+                starting = false;
+            }
+            if (pendingStarts.Count > 0) pendingStarts.Dequeue()();
+            else Top?.Resume();
+        }
+
+        static void Launch(Activity caller, Intent intent, int requestCode, Android.Support.V4.App.Fragment fragment)
+        {
             Activity top = Top;
             ActivityAttribute attribute = intent.ComponentType.GetCustomAttribute<ActivityAttribute>();
             if (top != null && top.GetType() == intent.ComponentType && attribute?.LaunchMode == LaunchMode.SingleTop)
                 return;
             if (top != null)
             {
-                top.Pause();
+                top.Stop();
                 if (top.Attribute.NoHistory) top.Remove();
             }
             Activity activity = (Activity)Activator.CreateInstance(intent.ComponentType);
@@ -166,36 +208,52 @@ namespace Android.App
             activity.OnCreate(null);
             Application.Notify(c => c.OnActivityCreated(activity, null));
             if (activity.Finished) return;
-            activity.OnPostCreate(null);
+            activity.Begin();
+            if (!activity.Finished) activity.OnPostCreate(null);
             activity.Resume();
         }
 
         Android.Support.V4.App.Fragment resultFragment;
 
-        internal void Resume()
+        void Begin()
         {
-            if (!Started)
+            if (!Started && !Finished)
             {
                 Started = true;
                 OnStart();
                 Application.Notify(c => c.OnActivityStarted(this));
                 FragmentStateChanged();
             }
+        }
+
+        internal void Resume()
+        {
+            Begin();
             if (!Resumed && !Finished)
             {
                 Resumed = true;
                 OnResume();
                 Application.Notify(c => c.OnActivityResumed(this));
                 FragmentStateChanged();
+                InvalidateOptionsMenu();
             }
         }
 
-        internal void Pause()
+        // Another activity covers this one: it is paused and stopped; it starts again when it is back on top.
+        internal void Stop()
         {
-            if (!Resumed) return;
-            Resumed = false;
-            FragmentStateChanged();
-            Application.Notify(c => c.OnActivityPaused(this));
+            if (Resumed)
+            {
+                Resumed = false;
+                FragmentStateChanged();
+                Application.Notify(c => c.OnActivityPaused(this));
+            }
+            if (Started)
+            {
+                Started = false;
+                FragmentStateChanged();
+                Application.Notify(c => c.OnActivityStopped(this));
+            }
         }
 
         internal virtual void FragmentStateChanged() { }
@@ -203,13 +261,9 @@ namespace Android.App
         void Remove()
         {
             Finished = true;
-            Pause();
-            if (Started)
-            {
-                Started = false;
-                Application.Notify(c => c.OnActivityStopped(this));
-            }
+            Stop();
             lock (stack) stack.Remove(this);
+            foreach (Dialog dialog in Dialog.Open.Where(d => d.Context == this)) dialog.Dismiss();
             OnDestroy();
             Application.Notify(c => c.OnActivityDestroyed(this));
         }
@@ -224,12 +278,17 @@ namespace Android.App
         // Removes the activity; the one below comes back and gets the result when it asked for one.
         public void Finish()
         {
+            if (!Application.IsUiThread)
+            {
+                Application.RunOnUiThread(Finish);
+                return;
+            }
             if (Finished) return;
             bool wasTop = Top == this;
             Remove();
             if (requestCode >= 0 && caller != null)
                 caller.DeliverResult(requestCode, resultCode, resultData, resultFragment);
-            if (wasTop) Top?.Resume();
+            if (wasTop && !starting) Top?.Resume();
         }
 
         internal void DeliverResult(int code, Result result, Intent data, Android.Support.V4.App.Fragment fragment)
@@ -241,10 +300,20 @@ namespace Android.App
         // Finishes this activity and every one below it.
         public void FinishAffinity()
         {
-            foreach (Activity activity in Stack.Reverse()) activity.Finish();
+            foreach (Activity activity in Stack.Reverse()) activity.Remove();
         }
 
-        public void InvalidateOptionsMenu() { }
+        Menu optionsMenu;
+        // host: the options menu as the action bar shows it, built when first read after a change.
+        public Menu OptionsMenu { get { return optionsMenu ?? (optionsMenu = BuildOptionsMenu()); } }
+        bool buildingMenu;
+
+        // Rebuilds the menu at once while the activity is on screen (its fragments set the action bar there).
+        public void InvalidateOptionsMenu()
+        {
+            optionsMenu = null;
+            if (Resumed && !Finished && !buildingMenu) optionsMenu = BuildOptionsMenu();
+        }
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
         public bool RequestWindowFeature(WindowFeatures featureId) { return true; }
         public void RunOnUiThread(Action action) { Application.RunOnUiThread(action); }
@@ -262,14 +331,21 @@ namespace Android.App
         protected virtual void OnStart() { }
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
 
-        // host: builds the options menu as the action bar shows it (OnCreateOptionsMenu, the fragments' menus,
-        // then OnPrepareOptionsMenu).
-        public Menu BuildOptionsMenu()
+        // Builds the options menu: OnCreateOptionsMenu, the fragments' menus, then OnPrepareOptionsMenu.
+        Menu BuildOptionsMenu()
         {
             Menu menu = new Menu();
-            OnCreateOptionsMenu(menu);
-            AddFragmentMenus(menu);
-            OnPrepareOptionsMenu(menu);
+            buildingMenu = true;
+            try
+            {
+                OnCreateOptionsMenu(menu);
+                AddFragmentMenus(menu);
+                OnPrepareOptionsMenu(menu);
+            }
+            finally
+            {
+                buildingMenu = false;
+            }
             return menu;
         }
 
@@ -344,7 +420,13 @@ namespace Android.App
         string title;
         internal ActionBar(Activity activity) { this.activity = activity; }
 
-        public View CustomView { get; set; }
+        View customView;
+        // The view set by SetCustomView (an empty layout until then).
+        public View CustomView
+        {
+            get { return customView ?? (customView = new LinearLayout(activity)); }
+            set { customView = value; }
+        }
         public ActionBarDisplayOptions DisplayOptions { get; set; } = ActionBarDisplayOptions.ShowHome | ActionBarDisplayOptions.ShowTitle;
         public ActionBarNavigationMode NavigationMode { get; set; }
         public string Subtitle { get; set; }
@@ -377,6 +459,7 @@ namespace Android.App
         public static IReadOnlyList<Dialog> Open { get { lock (open) return open.ToList(); } }
 
         public Context Context { get; }
+        public Window Window { get; } = new Window();
         public string Title { get; private set; }
         public View View { get; private set; }
         public bool IsShowing { get { lock (open) return open.Contains(this); } }
@@ -411,8 +494,8 @@ namespace Android.App
 
         public string Message { get; private set; }
         public int CheckedItem { get; internal set; } = -1;
-        // host: the button texts, in the order Android shows them (negative, neutral, positive).
-        public IReadOnlyList<string> Buttons { get { return buttons.OrderByDescending(b => b.Key == ButtonNeutral ? -2.5 : b.Key).Select(b => b.Value).ToList(); } }
+        // host: the button texts: positive, negative, neutral.
+        public IReadOnlyList<string> Buttons { get { return buttons.OrderByDescending(b => b.Key).Select(b => b.Value).ToList(); } }
 
         // host: the list items' texts (from SetItems or the adapter's rows).
         public IReadOnlyList<string> Items

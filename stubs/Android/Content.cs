@@ -46,6 +46,7 @@ namespace Android
         }
         public sealed class Id
         {
+            public const int Content = 16908290;
             public const int Home = 16908332;
             public const int Text1 = 16908308;
             public const int Text2 = 16908309;
@@ -419,16 +420,8 @@ namespace Android.Preferences
     {
         public static ISharedPreferences GetDefaultSharedPreferences(Context context)
         {
-            return SharedPreferencesAccess.Default;
+            return SharedPreferences.Open("default_preferences");
         }
-    }
-}
-
-namespace Android.Content
-{
-    static class SharedPreferencesAccess
-    {
-        internal static ISharedPreferences Default { get { return SharedPreferences.Open(Resources.AppNamespace.ToLowerInvariant() + "_preferences"); } }
     }
 }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using GarraLix.Database;
@@ -249,11 +250,13 @@ namespace GarraLix.Services
                 {
                     errors.Append("?The sales tax paid cannot be more than the expense amount;");
                 }
-                if (expenseCurrency.ErrorStatus > 0)
+                // Status 2 is an exchange rate missing for the date; a currency without a record of
+                // its own (status 1) still converts at 1.
+                if (expenseCurrency.ErrorStatus == 2)
                 {
                     errors.Append("?" + expenseCurrency.ErrorMessage + ";");
                 }
-                if (homeCurrencyID != expenseCurrencyID && homeCurrency.ErrorStatus > 0)
+                if (homeCurrencyID != expenseCurrencyID && homeCurrency.ErrorStatus == 2)
                 {
                     errors.Append("?" + homeCurrency.ErrorMessage + ";");
                 }
@@ -874,12 +877,17 @@ namespace GarraLix.Services
         /// Sends a local expense to the server through tsp_PELNELIN_EXP_ADD, which adds the
         /// timesheet line and its expense (a WIPID of 0) or replaces both (the expense's WIPID)
         /// and returns the WIPID. An insert returns the new WIPID, to which the local expense,
-        /// per diem and receipt rows are moved; an update returns "OK". A failed call returns
-        /// null, so the row is sent again on the next sync.
+        /// per diem and receipt rows are moved; an update returns "OK" and marks the local row as
+        /// in step. A failed call returns null, so the row is sent again on the next sync.
         /// </summary>
         public static object UpdateServerWipExpense(string operation, DataRow dr, PmsSqliteIO localSQL, PmsServerIO serverSQL, PELNELINUser user)
         {
             int wipID = Convert.ToInt32(dr["tt_WIPID"]);
+            // A row still under its local (negative) WIPID has nothing on the server to replace.
+            if (operation != "insert" && wipID <= 0)
+            {
+                return null;
+            }
             DataRow expense = null;
             if (localSQL != null && PELNELINGlobal.hasLocalDatabase)
             {
@@ -924,6 +932,12 @@ namespace GarraLix.Services
                 }
                 return serverWIPID;
             }
+            // The replaced row is in step with the server. The sync only clears these flags itself
+            // for a plain update, not for one that recalled a submission first.
+            if (localSQL != null && PELNELINGlobal.hasLocalDatabase)
+            {
+                localSQL.ExecuteNonQuery("UPDATE PELNELINTimeTrans SET tt_ModifiedOffline = 0, tt_CreatedOffline = 0 WHERE tt_WIPID = ?", wipID);
+            }
             return "OK";
         }
 
@@ -965,7 +979,7 @@ namespace GarraLix.Services
             SetValue(expense, "WIPID", wipID);
             StringBuilder columns = new StringBuilder("WIPID");
             StringBuilder places = new StringBuilder("?");
-            System.Collections.Generic.List<object> values = new System.Collections.Generic.List<object>() { wipID };
+            List<object> values = new List<object>() { wipID };
             foreach (string column in wipExpenseColumns)
             {
                 if (expense.Table.Columns.Contains(column))
