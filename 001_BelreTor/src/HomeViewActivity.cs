@@ -12,8 +12,6 @@ using AndroidNet = Android.Net;
 using Uri = Android.Net.Uri;
 using GarraLix.Database;
 using ZXing;
-using zxing = ZXing.Net.Mobile.Android;
-using ZXing.Net.Mobile.Android;
 using Android.Content;
 using string_handler = System.Action<string>;
 using System.Dynamic;

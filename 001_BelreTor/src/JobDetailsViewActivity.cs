@@ -13,8 +13,6 @@ using Android.Graphics.Drawables;
 using BelreTor.Helpers;
 using System.Dynamic;
 using System;
-using zxing = ZXing.Net.Mobile.Android;
-using ZXing.Net.Mobile.Android;
 using Android.Util;
 using Android.Runtime;
 using Android.Text;

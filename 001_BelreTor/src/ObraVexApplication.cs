@@ -28,7 +28,6 @@ using Android.Locations;
 using Android.Telephony;
 using ZXing;
 using ZXing.Mobile;
-using ZXing.Net.Mobile.Android;
 using ZXing.Common;
 using Android.Bluetooth;
 using Android.Preferences;
