@@ -291,7 +291,7 @@ namespace Android.Widget
         public IListAdapter Adapter
         {
             get { return ListAdapter; }
-            set { ListAdapter = value; }
+            set { ListAdapter = value; _ = value?.Count; } // setting the adapter reads its count, as on Android
         }
 
         // Footer views follow the rows; they are kept as children.
