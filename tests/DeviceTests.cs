@@ -1,36 +1,11 @@
-using System;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using Server;
 using Xunit;
 
 namespace Tests
 {
     // The jobs the device program runs from the app's start, against the web-service stand-in: typed touches in,
     // the text screen out.
-    public class DeviceTests : IDisposable
+    public class DeviceTests : DeviceSession
     {
-        readonly string folder = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid().ToString("N"));
-        readonly ServerHandle server;
-        readonly string device;
-
-        public DeviceTests()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            server = ServerHost.Start(port, Path.Combine(folder, "server"));
-            device = Path.Combine(folder, "device");
-        }
-
-        public void Dispose()
-        {
-            server.Dispose();
-            Directory.Delete(folder, true);
-        }
-
         [Fact]
         public void StartShowsTheDashboard()
         {
@@ -51,8 +26,7 @@ namespace Tests
         [Fact]
         public void SignInOpensTheWeeksTimesheet()
         {
-            string screen = DeviceRun.LastScreen(DeviceRun.Run(device, "type \"Server Url\" " + server.BaseAddress, "back",
-                "type emailName jane.smith@example.com", "type emailPassword jane2026", "tap registerOrSignIn", "tap timeSheetsButton"));
+            string screen = SignIn("jane.smith@example.com", "jane2026", "tap timeSheetsButton");
             Assert.StartsWith("== DayTotalViewActivity", screen);
         }
     }
