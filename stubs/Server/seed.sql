@@ -149,10 +149,10 @@ INSERT INTO tblASTmastpref VALUES
     (65, '', 'TEXT', 0, '09:00', 'Core time start (HH:MM)'),
     (175, '<hide>', 'MASTER', 0, '4,36,176,10,179,14,65,34', 'Preferences shown on mobile'),
     (176, '', 'CHECKBOX', 0, '0', 'Show approved entries in italics'),
-    (178, '<hide>', 'ULTRANUMERICEDITOR', 0, '1', 'Home buttons shown on mobile (1 expenses, 2 availability, 4 leave requests)'),
     (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)');
 INSERT INTO tblASTmastopts VALUES (10, 1, 1, 'Time', '4'), (10, 2, 2, 'Expense', '5'), (36, 1, 1, 'Current saved period', '0'), (36, 2, 2, 'Latest period', '1'),
     (36, 3, 3, 'Period containing yesterday', '2'), (4, 1, 1, 'Today', '0'), (4, 2, 2, 'Start of period', '1');
+INSERT INTO tblASTmastpref VALUES (178, '<hide>', 'ULTRANUMERICEDITOR', 0, '1', 'Home buttons shown on mobile (1 expenses, 2 availability, 4 leave requests)');
 
 INSERT INTO tblPELNELINRefreshDataKeys VALUES (0, '');
 INSERT INTO tblReplace VALUES ('', '', '', '', '', '');
