@@ -96,12 +96,15 @@ INSERT INTO PELNELINPublicHolidays VALUES (1, 1, '2026-12-25 00:00:00', 'Christm
 INSERT INTO PELNELINCurrency VALUES (1, 'Canadian dollar', '$', 0, 2), (2, 'US dollar', 'US$', 1, 2), (3, 'Pound sterling', '£', 1, 2), (4, 'Euro', '€', 1, 2);
 INSERT INTO PELNELINCountries VALUES (1, 'Canada', 1, 1, 0), (2, 'United States', 0, 2, 0), (3, 'United Kingdom', 0, 3, 0), (4, 'France', 0, 4, 0);
 INSERT INTO PELNELINCountryCurrencies VALUES (1, 1, 0), (1, 2, 0), (2, 2, 0), (3, 3, 0), (4, 4, 0);
-INSERT INTO PELNELINProvince VALUES (1, 'Ontario', 1), (2, 'Quebec', 2), (3, 'British Columbia', 3), (4, 'Alberta', 4);
+-- SalesTaxRule: 0 GST and PST, 1 PST stacked on GST, 2 GST only, 3 HST.
+INSERT INTO PELNELINProvince VALUES (1, 'Ontario', 3), (2, 'Quebec', 0), (3, 'British Columbia', 0), (4, 'Alberta', 2);
 -- VATID, Desc, Rate, ProvinceID, CountryID, DefaultRate
 INSERT INTO ASTVAT VALUES (1, 'HST', 13, 1, 1, 1), (2, 'GST', 5, 0, 1, 1), (3, 'QST', 9.975, 2, 1, 0), (4, 'PST', 7, 3, 1, 0), (5, 'Exempt', 0, 0, 0, 0);
--- RateTypeID, ProvinceID, VATID, ApplyDate, Rate
-INSERT INTO ASTVATRates VALUES (1, 1, 1, '2016-07-01 00:00:00', 13), (1, 2, 2, '2008-01-01 00:00:00', 5), (2, 2, 3, '2013-01-01 00:00:00', 9.975),
-    (1, 3, 2, '2008-01-01 00:00:00', 5), (2, 3, 4, '2013-04-01 00:00:00', 7), (1, 4, 2, '2008-01-01 00:00:00', 5);
+-- RateTypeID (1 GST or the federal part of HST, 2 PST or the provincial part of HST), ProvinceID, VATID (the expense type's tax code), ApplyDate, Rate
+INSERT INTO ASTVATRates VALUES (1, 1, 1, '2008-01-01 00:00:00', 5), (2, 1, 1, '2010-07-01 00:00:00', 8),
+    (1, 2, 1, '2008-01-01 00:00:00', 5), (2, 2, 1, '2012-01-01 00:00:00', 9.5), (2, 2, 1, '2013-01-01 00:00:00', 9.975),
+    (1, 3, 1, '2008-01-01 00:00:00', 5), (2, 3, 1, '2013-04-01 00:00:00', 7), (1, 4, 1, '2008-01-01 00:00:00', 5),
+    (1, 1, 2, '2008-01-01 00:00:00', 5), (1, 2, 2, '2008-01-01 00:00:00', 5), (1, 3, 2, '2008-01-01 00:00:00', 5), (1, 4, 2, '2008-01-01 00:00:00', 5);
 -- Exchange rates to the home currency for every day of the year around today.
 WITH RECURSIVE days(d) AS (SELECT date('now','localtime','-200 days') UNION ALL SELECT date(d, '+1 day') FROM days WHERE d < date('now','localtime','+200 days'))
 INSERT INTO tblExchangeRates (CurrencyID, ExchangeDay, ExchangeRate)
@@ -126,7 +129,7 @@ INSERT INTO PELNELINExpensePerDiem VALUES (1, 4, 'Breakfast', 15), (2, 4, 'Lunch
 INSERT INTO tblExpensePerDiem (PerDiemId) VALUES (1), (2), (3), (4);
 INSERT INTO PELNELINExpensesVAT VALUES (2, 1, 1, 0, 0, 0, 0), (3, 1, 1, 0, 0, 0, 0), (6, 1, 1, 0, 0, 0, 0), (7, 1, 1, 0, 0, 0, 0), (2, 2, 5, 0, 0, 0, 0);
 INSERT INTO PELNELINExpensesVATDeductible VALUES (3, '2026-01-01 00:00:00', 50);
-INSERT INTO PELNELINExpensesRecaptureRate VALUES (3, 1, '2026-01-01 00:00:00', 0);
+INSERT INTO PELNELINExpensesRecaptureRate VALUES (7, 1, '2026-01-01 00:00:00', 100);
 INSERT INTO PELNELINExpensesRejectionReasons VALUES (1, 'Receipt missing'), (2, 'Not rechargeable to this job'), (3, 'Amount above policy');
 INSERT INTO tblExpensesStatuses VALUES (1, 'Draft', 0, 0, 0, 0, 0, 0), (2, 'Submitted', 1, 1, 0, 0, 0, 0), (3, 'Approved', 2, 1, 1, 0, 0, 0),
     (4, 'Claimed', 3, 1, 1, 1, 0, 0), (5, 'Rejected', 4, 0, 0, 0, 1, 1);
