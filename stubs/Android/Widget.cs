@@ -173,7 +173,9 @@ namespace Android.Widget
         public abstract int Count { get; }
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public void NotifyDataSetChanged() { }
+        // A list that shows the adapter reads its count again when told of a change, as on Android.
+        internal bool Observed;
+        public void NotifyDataSetChanged() { if (Observed) _ = Count; }
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -291,7 +293,7 @@ namespace Android.Widget
         public IListAdapter Adapter
         {
             get { return ListAdapter; }
-            set { ListAdapter = value; _ = value?.Count; } // setting the adapter reads its count, as on Android
+            set { ListAdapter = value; if (value is BaseAdapter adapter) adapter.Observed = true; _ = value?.Count; } // setting the adapter reads its count, as on Android
         }
 
         // Footer views follow the rows; they are kept as children.
