@@ -140,15 +140,15 @@ WITH RECURSIVE weeks(d) AS (SELECT date('now','localtime','weekday 0','-84 days'
 INSERT INTO tblTSCPeriods ([Date]) SELECT d || ' 00:00:00' FROM weeks;
 
 INSERT INTO tblASTmastpref VALUES
-    (4, '', 'COMBO', 0, '0', 'Initial timesheet date'),
+    (4, '', 'ULTRACOMBO', 0, '0', 'Initial timesheet date'),
     (6, '', 'ULTRANUMERICEDITOR', 0, '4', 'Timesheet history periods'),
-    (10, '', 'COMBO', 0, '4', 'Default transaction type'),
-    (14, '', 'CHECKBOX', 0, '0', 'Show work type column'),
-    (34, '', 'CHECKBOX', 0, '0', 'Refresh master data on startup'),
-    (36, '', 'COMBO', 0, '2', 'Initial timesheet period'),
-    (65, '', 'TEXT', 0, '09:00', 'Core time start (HH:MM)'),
+    (10, '', 'ULTRACOMBO', 0, '4', 'Default transaction type'),
+    (14, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show work type column'),
+    (34, '', 'ULTRACHECKEDITOR', 0, 'false', 'Refresh master data on startup'),
+    (36, '', 'ULTRACOMBO', 0, '2', 'Initial timesheet period'),
+    (65, '', 'ULTRATEXTEDITOR', 0, '09:00', 'Core time start (HH:MM)'),
     (175, '<hide>', 'MASTER', 0, '4,36,176,10,179,14,65,34', 'Preferences shown on mobile'),
-    (176, '', 'CHECKBOX', 0, '0', 'Show approved entries in italics'),
+    (176, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show approved entries in italics'),
     (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)');
 INSERT INTO tblASTmastopts VALUES (10, 1, 1, 'Time', '4'), (10, 2, 2, 'Expense', '5'), (36, 1, 1, 'Current saved period', '0'), (36, 2, 2, 'Latest period', '1'),
     (36, 3, 3, 'Period containing yesterday', '2'), (4, 1, 1, 'Today', '0'), (4, 2, 2, 'Start of period', '1');
