@@ -1,7 +1,7 @@
 // Stand-in for Mono.Android's Android.App: the application, activities (created by type and taken through their
 // lifecycle, kept on a stack whose top is on screen), the action bar and options menu, dialogs, notifications and
 // services. A host drives it through the members marked "host": Application.DataFolder, Application.RunUiQueue,
-// Activity.Stack/Top/ExternalRequests, Activity.ContentView/OptionsMenu/SelectOptionsItem/SelectHome, Dialog.Open
+// Activity.Stack/Top/ExternalRequests/TakeSent, Activity.ContentView/OptionsMenu/SelectOptionsItem/SelectHome, Dialog.Open
 // with AlertDialog.Buttons/Items/PressButton/PickItem; elsewhere View.IdName/PerformClick/PerformLongClick,
 // AdapterView.Rows/PerformItemClick/PerformItemLongClick, SearchView.SetQuery, FragmentManager.Fragments,
 // Toast.TakeShown, Resources.ResourceFolder.
@@ -97,6 +97,7 @@ namespace Android.App
     {
         static readonly List<Activity> stack = new List<Activity>();
         static readonly List<ExternalRequest> requests = new List<ExternalRequest>();
+        static readonly List<Intent> sent = new List<Intent>();
         Activity caller;
         int requestCode = -1;
         Result resultCode = Result.Canceled;
@@ -121,6 +122,16 @@ namespace Android.App
         // host: intents for other apps (file picker, camera) waiting for their result; other apps' screens
         // that give none (view, share) come and go at once.
         public static IReadOnlyList<ExternalRequest> ExternalRequests { get { lock (requests) return requests.ToList(); } }
+        // host: the intents for other apps that want no answer (share, view) sent since the last call, to print once.
+        public static List<Intent> TakeSent()
+        {
+            lock (sent)
+            {
+                List<Intent> intents = new List<Intent>(sent);
+                sent.Clear();
+                return intents;
+            }
+        }
 
         public ActionBar ActionBar { get { return actionBar ?? (actionBar = new ActionBar(this)); } }
         public Application Application { get { return Application.Context as Application; } }
@@ -163,6 +174,7 @@ namespace Android.App
             if (intent.ComponentType == null)
             {
                 if (requestCode >= 0) lock (requests) requests.Add(new ExternalRequest(caller, intent, requestCode, fragment));
+                else lock (sent) sent.Add(intent);
                 return;
             }
             if (!Application.IsUiThread)

@@ -33,7 +33,7 @@ namespace Android.OS
         public static string ExternalStorageState { get { return "mounted"; } }
         public static Java.IO.File ExternalStorageDirectory
         {
-            get { return new Java.IO.File(System.IO.Path.Combine(Android.App.Application.DataFolder, "sdcard")); }
+            get { return new Java.IO.File(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Android.App.Application.DataFolder, "sdcard")).FullName); }
         }
         public static Java.IO.File GetExternalStoragePublicDirectory(string type)
         {

@@ -231,6 +231,9 @@ namespace Device
                 if (alert.Buttons.Count > 0) output.WriteLine("   " + string.Join(" ", alert.Buttons.Select(b => "[" + b + "]")));
             }
             foreach (string toast in Toast.TakeShown()) output.WriteLine("-- toast: " + toast);
+            foreach (Intent sent in Activity.TakeSent())
+                output.WriteLine("-- sent to another app: " + sent.Action + " " + sent.Type + " " + Quote(sent.GetStringExtra(Intent.ExtraSubject) ?? "")
+                    + " " + Quote(sent.GetStringExtra(Intent.ExtraText) ?? "") + " " + (sent.GetParcelableExtra(Intent.ExtraStream) ?? sent.Data));
         }
 
         // One line per visible view with an id or text (settings rows and list rows on one line each).

@@ -53,7 +53,7 @@ CREATE TABLE tblStaff (StaffID INTEGER PRIMARY KEY, StaffRef TEXT NOT NULL, Emai
     ExitOnlineDflt INTEGER DEFAULT 0, LastTS TEXT, DayFormat INTEGER DEFAULT 0, PostDirectToJob INTEGER DEFAULT 0,
     PrivPostExpense INTEGER DEFAULT 1, PrivApproveExpense INTEGER DEFAULT 0, DisableNonChargeable INTEGER DEFAULT 0,
     PrivEditUnitRate INTEGER DEFAULT 0, PrivConfidential INTEGER DEFAULT 0, PrivAllowNegativeTime INTEGER DEFAULT 0,
-    ApproverStaffID INTEGER DEFAULT 0);
+    ApproverStaffID INTEGER DEFAULT 0, AllowQRCodeGeneration INTEGER DEFAULT 0);
 
 -- Sign-in accounts (Token, api/Account/*) and the bearer tokens handed out.
 CREATE TABLE tblUsers (UserID TEXT PRIMARY KEY, Email TEXT NOT NULL UNIQUE COLLATE NOCASE, [Password] TEXT NOT NULL, StaffRef TEXT NOT NULL);

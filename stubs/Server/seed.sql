@@ -16,6 +16,8 @@ VALUES (101, 'JSMITH', 'jane.smith@example.com', '', 60, 1, 0, 0, 1, 102, ''),
        (102, 'ABROOKS', 'alan.brooks@example.com', '', 60, 1, 1, 1, 1, 0, ''),
        (103, 'CTREMBLAY', 'chloe.tremblay@example.com', '', 60, 1, 1, 0, 1, 102, ''),
        (104, 'NNEWMAN', 'ned.newman@example.com', 'ned2026', 60, 1, 0, 0, 1, 102, '');
+-- The approver may hand the connection settings on as a QR code.
+UPDATE tblStaff SET AllowQRCodeGeneration = 1 WHERE StaffRef = 'ABROOKS';
 
 INSERT INTO PELNELINUserDetails (StaffID, TSCApplies, JobTitleID, StaffTypeID, DeptID, WorkgroupID, JurisdictionID, NominalID, OfficeID, LastApproved, StartDate, LeaveDate,
     StaffRef, Forename, Surname, Email, JobTitle, StaffTypeDescription, OfficeName, Department, WorkgroupName, Jurisdiction, NominalDescription, DefaultStateID,
