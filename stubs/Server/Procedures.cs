@@ -104,16 +104,22 @@ namespace Server
         /// The two T-SQL batches the client sends at sign-in (schema checks with IF/ELSE): answered from the
         /// catalog of this service. Returns null for any other SQL.
         /// </summary>
-        public static List<DataTable> Batch(string sql, ServerDatabase db)
+        public static List<DataTable> Batch(string sql, ServerDatabase db, SignedInUser user)
         {
+            int staffID = user == null ? 0 : user.StaffID;
             if (sql.Contains("rdkeylen"))
             {
                 db.Execute("UPDATE tblASTmastpref SET msp_default = '4,36,176,10,179,14,65,34' WHERE msp_id = 175 and msp_default not like '%,179,%'");
                 db.Execute("INSERT OR IGNORE INTO tblASTmastpref (msp_id,msp_validation,msp_control_type,msp_required,msp_default,msp_entry_desc) VALUES (179,'<hide>','ULTRANUMERICEDITOR',0,'4','No. past T/S held locally (incl. client/job history)')");
+                // The settings are the staff member's own where set (StaffID), else the firm's (StaffID 0); a staff
+                // member's MobilePerDiemMods 'false' keeps the earlier expense forms for them.
+                const string setting = "(select Setting from tblPersonalSettings where [Key] = ? and StaffID in (0, ?) order by StaffID desc limit 1)";
                 return Tables(db.Query("SELECT 128 AS rdkeylen, " +
-                    "(select count(*) from INFORMATION_SCHEMA.PARAMETERS where SPECIFIC_NAME = 'tsp_PELNELINMobileMap' AND PARAMETER_NAME = '@CallerID' AND EXISTS (select * from INFORMATION_SCHEMA.PARAMETERS where SPECIFIC_NAME = 'tsp_PELNELIN_EXP_ADD' AND PARAMETER_NAME = '@RouteID')) AS perdiemspmods, " +
+                    "(select count(*) from INFORMATION_SCHEMA.PARAMETERS where SPECIFIC_NAME = 'tsp_PELNELINMobileMap' AND PARAMETER_NAME = '@CallerID' AND EXISTS (select * from INFORMATION_SCHEMA.PARAMETERS where SPECIFIC_NAME = 'tsp_PELNELIN_EXP_ADD' AND PARAMETER_NAME = '@RouteID') " +
+                    "AND ifnull(" + setting + ", 'true') = 'true') AS perdiemspmods, " +
                     "(select count(*) from INFORMATION_SCHEMA.COLUMNS where TABLE_NAME = 'tblExpensePerDiem' AND COLUMN_NAME = 'PerDiemId') AS perdiemdbmods, " +
-                    "(select count(*) from tblPersonalSettings where [Key] = 'MobileEnableMapModsForCanadianExpenses' and Setting = 'true') AS EnableMapModsForCanadianExpenses"));
+                    "case when ifnull(" + setting + ", 'false') = 'true' then 1 else 0 end AS EnableMapModsForCanadianExpenses",
+                    "MobilePerDiemMods", staffID, "MobileEnableMapModsForCanadianExpenses", staffID));
             }
             if (sql.Contains("mobilebillingmods"))
             {

@@ -259,7 +259,7 @@ namespace Server
                 rowsAffected = call.RowsAffected;
                 return tables;
             }
-            List<DataTable> batch = Procedures.Batch(sql, db);
+            List<DataTable> batch = Procedures.Batch(sql, db, user);
             if (batch != null) return batch;
             if (Regex.IsMatch(sql, @"^\s*(select|with|pragma)\b", RegexOptions.IgnoreCase))
                 return new List<DataTable> { db.Query(sql, values.ToArray()) };

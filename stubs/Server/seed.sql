@@ -8,14 +8,16 @@ INSERT INTO PELNELINSystem (FirmID, PeriodID, PeriodDay, AdvancePeriod, TimeUnit
     ShowStateColumns, EnableExpenses, RepaidLeeway, BackDatedPosting, FutureDatedPosting, MultiCurrency, MultiSalesTax, ProvinceID, ExpenseSubmit, ExpenseExcludeExtensions,
     ExpenseReceiptsAlwaysRequired, CanadianExpensesStyle, ExpenseStatusApprovals, UseMultiLevelExpenseAnalysis, ShowGLDimensionsInExpenseApproval)
 VALUES (1, 2, 1, 4, 0, 1, 'Harbour Vale LLP', 'Standard', 'Overtime', 'Reduced', '', '', '',
-    1, 1, 0, 60, 30, 1, 1, 1, 1, 'exe;bat', 0, 0, 1, 1, 1);
+    1, 1, 0, 60, 30, 1, 1, 1, 1, 'exe;bat', 0, 0, 0, 1, 1);
 
--- Staff: 101 TSC user, 102 TSC approver, 103 Canadian-expenses user, 104 a staff member without a sign-in account yet.
+-- Staff: 101 TSC user, 102 TSC approver, 103 Canadian-expenses user (map forms), 104 a staff member without a sign-in
+-- account yet (registers with staff password ned2026), 105 a second Canadian-expenses user (earlier Canadian form).
 INSERT INTO tblStaff (StaffID, StaffRef, Email, [Password], MaxHours, PrivPostTime, PrivApproveTime, PrivApproveExpense, PrivPostExpense, ApproverStaffID, LastTS)
 VALUES (101, 'JSMITH', 'jane.smith@example.com', '', 60, 1, 0, 0, 1, 102, ''),
        (102, 'ABROOKS', 'alan.brooks@example.com', '', 60, 1, 1, 1, 1, 0, ''),
        (103, 'CTREMBLAY', 'chloe.tremblay@example.com', '', 60, 1, 1, 0, 1, 102, ''),
-       (104, 'NNEWMAN', 'ned.newman@example.com', 'ned2026', 60, 1, 0, 0, 1, 102, '');
+       (104, 'NNEWMAN', 'ned.newman@example.com', 'ned2026', 60, 1, 0, 0, 1, 102, ''),
+       (105, 'MGAGNON', 'marc.gagnon@example.com', '', 60, 1, 1, 0, 1, 102, '');
 
 INSERT INTO PELNELINUserDetails (StaffID, TSCApplies, JobTitleID, StaffTypeID, DeptID, WorkgroupID, JurisdictionID, NominalID, OfficeID, LastApproved, StartDate, LeaveDate,
     StaffRef, Forename, Surname, Email, JobTitle, StaffTypeDescription, OfficeName, Department, WorkgroupName, Jurisdiction, NominalDescription, DefaultStateID,
@@ -27,22 +29,31 @@ VALUES (101, 1, 1, 1, 1, 1, 1, 1, 0, datetime('now','localtime','start of day','
        (103, 0, 1, 1, 2, 2, 1, 1, 0, datetime('now','localtime','start of day','weekday 0','-14 days'), '2021-09-06 00:00:00', NULL,
     'CTREMBLAY', 'Chloe', 'Tremblay', 'chloe.tremblay@example.com', 'Manager', 'Fee earner', 'Head office', 'Tax', 'Tax team', 'Quebec', 'Fees income', 2, 1, 1, 0, 1, '', 2, 2, 2),
        (104, 0, 1, 1, 1, 1, 1, 1, 0, datetime('now','localtime','start of day','weekday 0','-14 days'), '2026-09-07 00:00:00', NULL,
-    'NNEWMAN', 'Ned', 'Newman', 'ned.newman@example.com', 'Trainee', 'Fee earner', 'Head office', 'Audit', 'Audit team', 'Ontario', 'Fees income', 1, 1, 1, 0, 1, '', 1, 1, 1);
+    'NNEWMAN', 'Ned', 'Newman', 'ned.newman@example.com', 'Trainee', 'Fee earner', 'Head office', 'Audit', 'Audit team', 'Ontario', 'Fees income', 1, 1, 1, 0, 1, '', 1, 1, 1),
+       (105, 0, 1, 1, 2, 2, 1, 1, 0, datetime('now','localtime','start of day','weekday 0','-14 days'), '2023-05-01 00:00:00', NULL,
+    'MGAGNON', 'Marc', 'Gagnon', 'marc.gagnon@example.com', 'Senior', 'Fee earner', 'Head office', 'Tax', 'Tax team', 'Quebec', 'Fees income', 2, 1, 1, 0, 1, '', 2, 2, 2);
 
--- The Canadian-expenses user sees the firm's settings with the Canadian expense style (tsp_PELNELINSystemDetails applies these).
-INSERT INTO tblPersonalSettings (StaffID, [Key], Setting) VALUES (103, 'CanadianExpensesStyle', '1'), (0, 'MobileEnableMapModsForCanadianExpenses', 'true');
+-- Personal settings. A key named after a PELNELINSystem column overrides the firm's value for that staff member
+-- (tsp_PELNELINSystemDetails): the Canadian-expenses users (103, and 105 without the map forms) get the Canadian
+-- expense style with status approvals. The TSC user keeps the earlier expense form (MobilePerDiemMods 'false').
+INSERT INTO tblPersonalSettings (StaffID, [Key], Setting) VALUES
+    (103, 'CanadianExpensesStyle', '1'), (103, 'ExpenseStatusApprovals', '1'),
+    (105, 'CanadianExpensesStyle', '1'), (105, 'ExpenseStatusApprovals', '1'), (105, 'MobileEnableMapModsForCanadianExpenses', 'false'),
+    (0, 'MobileEnableMapModsForCanadianExpenses', 'true'), (101, 'MobilePerDiemMods', 'false');
 
 -- Sign-in accounts: passwords are plain here and in the README.
 INSERT INTO tblUsers (UserID, Email, [Password], StaffRef) VALUES
     ('7f3c1a52-0101-4c1e-9d41-000000000101', 'jane.smith@example.com', 'jane2026', 'JSMITH'),
     ('7f3c1a52-0102-4c1e-9d41-000000000102', 'alan.brooks@example.com', 'alan2026', 'ABROOKS'),
-    ('7f3c1a52-0103-4c1e-9d41-000000000103', 'chloe.tremblay@example.com', 'chloe2026', 'CTREMBLAY');
+    ('7f3c1a52-0103-4c1e-9d41-000000000103', 'chloe.tremblay@example.com', 'chloe2026', 'CTREMBLAY'),
+    ('7f3c1a52-0105-4c1e-9d41-000000000105', 'marc.gagnon@example.com', 'marc2026', 'MGAGNON');
 
 INSERT INTO PELNELINUserRates (StaffID, RateDate, CostRate, Rate1, Rate2, Rate3, Rate4, Rate5, Rate6) VALUES
     (101, '2026-01-01 00:00:00', 45, 120, 180, 90, 0, 0, 0),
     (102, '2026-01-01 00:00:00', 90, 250, 375, 200, 0, 0, 0),
     (103, '2026-01-01 00:00:00', 60, 160, 240, 120, 0, 0, 0),
-    (104, '2026-01-01 00:00:00', 25, 70, 105, 50, 0, 0, 0);
+    (104, '2026-01-01 00:00:00', 25, 70, 105, 50, 0, 0, 0),
+    (105, '2026-01-01 00:00:00', 55, 150, 225, 110, 0, 0, 0);
 
 INSERT INTO PELNELINPartner VALUES (1, 102, 'Alan Brooks', 'alan.brooks@example.com', 0);
 INSERT INTO PELNELINManager VALUES (1, 103, 'Chloe Tremblay', 'chloe.tremblay@example.com', 0);
@@ -226,6 +237,7 @@ INSERT INTO tblMapPlaces VALUES
     ('place-ottawa', '111 Wellington St, Ottawa, ON K1A 0A9, Canada', 45.4236, -75.7009, 'CA'),
     ('place-buffalo', '65 Niagara Square, Buffalo, NY 14202, USA', 42.8864, -78.8784, 'US');
 INSERT INTO tblMapLocations (StaffID, Address, Description, Home, Office, [Default], Favourite) VALUES
+    (102, '100 King St W, Toronto, ON M5X 1A9, Canada', 'Office', 0, 1, 1, 1),
     (101, '100 King St W, Toronto, ON M5X 1A9, Canada', 'Office', 0, 1, 1, 1),
     (101, '45 Elm Ave, Toronto, ON M4W 1N2, Canada', 'Home', 1, 0, 0, 0),
     (101, '2500 Dixie Rd, Mississauga, ON L4Y 2A1, Canada', 'Acme plant', 0, 0, 0, 1),
