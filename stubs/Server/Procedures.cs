@@ -138,7 +138,7 @@ namespace Server
 
         private static readonly string[] ExpenseAddParameters = new[] { "WIPID", "ClientID", "JobID", "ChargeAcID", "ChargeTypeID", "StageID", "PostedByStaffID", "StaffID", "Date", "TSDay",
             "PostingDate", "Detail", "RateType", "ParentWIPID", "StartDateTime", "WIPStatusID", "WIPRejectionID" }.Concat(ExpenseColumns.Take(34)).Concat(new[] { "Reference", "Supplier",
-            "ReceiptFile", "GLCodeID", "ExpenseAnalysisItemID", "GL_Dimension1ID", "GL_Dimension2ID", "PerDiemIDList", "RouteID", "CalculatedUnits" }).Distinct().ToArray();
+            "ReceiptFile", "GLCodeID", "ExpenseAnalysisItemID", "GL_Dimension1ID", "GL_Dimension2ID", "PerDiemIDList", "RouteID", "CalculatedUnits", "Submitted" }).Distinct().ToArray();
 
         public static readonly Dictionary<string, Procedure> All = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
         {
@@ -501,6 +501,7 @@ namespace Server
                     wip.Concat(new object[] { c.Int("WIPStatusID"), c.Int("WIPRejectionID") }).ToArray()));
                 c.Db.Execute("update tblWip set Submitted = ifnull((select Submitted from tblExpensesStatuses where ExpenseStatusID = ?), 0) where WIPID = ?", c.Int("WIPStatusID"), wipID);
             }
+            if (c.Has("Submitted")) c.Db.Execute("update tblWip set Submitted = ? where WIPID = ?", c.Int("Submitted"), wipID);
             c.Db.Execute("delete from tblWIPExpenses where WIPID = ?", wipID);
             c.Db.Execute("insert into tblWIPExpenses (WIPID, ExpenseStatusID, " + string.Join(", ", ExpenseColumns.Select(column => "[" + column + "]")) + ") values (?,?," +
                 string.Join(",", ExpenseColumns.Select(column => "?")) + ")",
