@@ -20,15 +20,13 @@ namespace Server
         public ServerDatabase(string dataFolder)
         {
             Directory.CreateDirectory(dataFolder);
+            // The file is built afresh at every start, so the seeded dates lie around today.
             string fileName = Path.Combine(dataFolder, "server.sqlite3");
-            bool build = !File.Exists(fileName);
+            File.Delete(fileName);
             connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = fileName, Pooling = false }.ToString());
             connection.Open();
-            if (build)
-            {
-                ExecuteScript(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
-                ExecuteScript(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql")));
-            }
+            ExecuteScript(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
+            ExecuteScript(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql")));
             // The catalog views the client probes (INFORMATION_SCHEMA.PARAMETERS and .COLUMNS) are an
             // attached in-memory schema, filled from the procedures and from the tables of this file.
             ExecuteScript("ATTACH DATABASE ':memory:' AS INFORMATION_SCHEMA;" +

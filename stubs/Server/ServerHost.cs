@@ -69,7 +69,7 @@ namespace Server
 
         /// <summary>
         /// Starts the service on 127.0.0.1:port with its SQLite file in dataFolder (built from schema.sql and
-        /// seed.sql when missing). maxRequestLength is what GETMAXREQUESTLENGTH reports.
+        /// seed.sql). maxRequestLength is what GETMAXREQUESTLENGTH reports.
         /// </summary>
         public static ServerHandle Start(int port, string dataFolder, int maxRequestLength = 4194304)
         {

@@ -12,12 +12,12 @@ VALUES (1, 2, 1, 4, 0, 1, 'Harbour Vale LLP', 'Standard', 'Overtime', 'Reduced',
 
 -- Staff: 101 TSC user, 102 TSC approver, 103 Canadian-expenses user (map forms), 104 a staff member without a sign-in
 -- account yet (registers with staff password ned2026), 105 a second Canadian-expenses user (earlier Canadian form).
-INSERT INTO tblStaff (StaffID, StaffRef, Email, [Password], MaxHours, PrivPostTime, PrivApproveTime, PrivApproveExpense, PrivPostExpense, ApproverStaffID, LastTS)
-VALUES (101, 'JSMITH', 'jane.smith@example.com', '', 60, 1, 0, 0, 1, 102, ''),
-       (102, 'ABROOKS', 'alan.brooks@example.com', '', 60, 1, 1, 1, 1, 0, ''),
-       (103, 'CTREMBLAY', 'chloe.tremblay@example.com', '', 60, 1, 1, 0, 1, 102, ''),
-       (104, 'NNEWMAN', 'ned.newman@example.com', 'ned2026', 60, 1, 0, 0, 1, 102, ''),
-       (105, 'MGAGNON', 'marc.gagnon@example.com', '', 60, 1, 1, 0, 1, 102, '');
+INSERT INTO tblStaff (StaffID, StaffRef, Email, [Password], MaxHours, PrivPostTime, PrivApproveTime, PrivApproveExpense, PrivPostExpense, LastTS)
+VALUES (101, 'JSMITH', 'jane.smith@example.com', '', 60, 1, 0, 0, 1, ''),
+       (102, 'ABROOKS', 'alan.brooks@example.com', '', 60, 1, 1, 1, 1, ''),
+       (103, 'CTREMBLAY', 'chloe.tremblay@example.com', '', 60, 1, 1, 0, 1, ''),
+       (104, 'NNEWMAN', 'ned.newman@example.com', 'ned2026', 60, 1, 0, 0, 1, ''),
+       (105, 'MGAGNON', 'marc.gagnon@example.com', '', 60, 1, 1, 0, 1, '');
 
 INSERT INTO PELNELINUserDetails (StaffID, TSCApplies, JobTitleID, StaffTypeID, DeptID, WorkgroupID, JurisdictionID, NominalID, OfficeID, LastApproved, StartDate, LeaveDate,
     StaffRef, Forename, Surname, Email, JobTitle, StaffTypeDescription, OfficeName, Department, WorkgroupName, Jurisdiction, NominalDescription, DefaultStateID,
