@@ -1,16 +1,8 @@
 // Stand-in for the app's web service (MTDL, an OAuth host with a remote SQL executor) and for the maps
 // web service the core calls: a minimal ASP.NET Core host on 127.0.0.1.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Net;
-using System.Text;
-using System.Text.Json;
-using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
