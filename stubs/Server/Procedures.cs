@@ -197,7 +197,7 @@ namespace Server
                 "s.JobBasis, s.JobPattern, s.StaffBasis, s.StaffPattern, s.ClientView, s.JobView, s.HideTSToolbarButton, s.ShowSummaryGrid, s.CurrentUserPartnerID, " +
                 "s.CurrentUserManagerID, s.CurrentUserSupervisorID, s.CurrentUserEntityID, s.PDFPreview, d.StartDate, d.LeaveDate, s.GreyOffline, s.SkipSyncPrompt, " +
                 "s.PrivRemoteTS, s.AutoOpenOnline, s.ExitOnlineDflt, s.LastTS, s.DayFormat, s.PostDirectToJob, s.PrivPostExpense, s.PrivApproveExpense, " +
-                "s.DisableNonChargeable, s.PrivEditUnitRate, s.PrivConfidential, s.PrivAllowNegativeTime " +
+                "s.DisableNonChargeable, s.PrivEditUnitRate, s.PrivConfidential, s.PrivAllowNegativeTime, s.AllowQRCodeGeneration " +
                 "from tblStaff s join PELNELINUserDetails d on d.StaffID = s.StaffID where " + where, value);
         }
 

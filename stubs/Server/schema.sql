@@ -52,7 +52,8 @@ CREATE TABLE tblStaff (StaffID INTEGER PRIMARY KEY, StaffRef TEXT NOT NULL, Emai
     GreyOffline INTEGER DEFAULT 0, SkipSyncPrompt INTEGER DEFAULT 0, PrivRemoteTS INTEGER DEFAULT 1, AutoOpenOnline INTEGER DEFAULT 0,
     ExitOnlineDflt INTEGER DEFAULT 0, LastTS TEXT, DayFormat INTEGER DEFAULT 0, PostDirectToJob INTEGER DEFAULT 0,
     PrivPostExpense INTEGER DEFAULT 1, PrivApproveExpense INTEGER DEFAULT 0, DisableNonChargeable INTEGER DEFAULT 0,
-    PrivEditUnitRate INTEGER DEFAULT 0, PrivConfidential INTEGER DEFAULT 0, PrivAllowNegativeTime INTEGER DEFAULT 0);
+    PrivEditUnitRate INTEGER DEFAULT 0, PrivConfidential INTEGER DEFAULT 0, PrivAllowNegativeTime INTEGER DEFAULT 0,
+    AllowQRCodeGeneration INTEGER DEFAULT 1);
 
 -- Sign-in accounts (Token, api/Account/*) and the bearer tokens handed out.
 CREATE TABLE tblUsers (UserID TEXT PRIMARY KEY, Email TEXT NOT NULL UNIQUE COLLATE NOCASE, [Password] TEXT NOT NULL, StaffRef TEXT NOT NULL);
