@@ -386,7 +386,8 @@ namespace Server
             DateTime periodEnd = (c.Date("PeriodEnd") ?? DateTime.Today).Date, periodStart = (c.Date("PeriodStart") ?? periodEnd).Date;
             object lastApprovedValue = c.Db.Scalar("select LastApproved from PELNELINUserDetails where StaffID = ?", staffID);
             DateTime lastApproved = lastApprovedValue is DateTime d ? d : DateTime.MinValue;
-            bool approver = Convert.ToInt32(c.Db.Scalar("select count(*) from tblStaff where StaffID = ? and PrivApproveTime = 1", loginStaffID) ?? 0L) > 0;
+            bool approver = Convert.ToInt32(c.Db.Scalar("select count(*) from tblStaff where StaffID = ? and PrivApproveTime > 0", loginStaffID) ?? 0L) > 0;
+            bool expenseApprover = Convert.ToInt32(c.Db.Scalar("select count(*) from tblStaff where StaffID = ? and PrivApproveExpense > 0", loginStaffID) ?? 0L) > 0;
             const string periodTime = " where StaffID = ? and ChargeTypeID in (4,24) and [Date] between ? and ?";
             object[] period = { staffID, periodStart, periodEnd.AddDays(1).AddSeconds(-1) };
             string errors = "";
@@ -416,7 +417,7 @@ namespace Server
                     }
                     break;
                 case "approveNonTSC":
-                    if (!approver) errors = "You are not allowed to approve entries.";
+                    if (!approver && !expenseApprover) errors = "You are not allowed to approve entries.";
                     else
                         foreach (string line in c.Text("WIPList").Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
                         {

@@ -15,7 +15,7 @@ VALUES (1, 2, 1, 4, 0, 1, 'Harbour Vale LLP', 'Standard', 'Overtime', 'Reduced',
 INSERT INTO tblStaff (StaffID, StaffRef, Email, [Password], MaxHours, PrivPostTime, PrivApproveTime, PrivApproveExpense, PrivPostExpense, LastTS)
 VALUES (101, 'JSMITH', 'jane.smith@example.com', '', 60, 1, 0, 0, 1, ''),
        (102, 'ABROOKS', 'alan.brooks@example.com', '', 60, 1, 1, 1, 1, ''),
-       (103, 'CTREMBLAY', 'chloe.tremblay@example.com', '', 60, 1, 1, 0, 1, ''),
+       (103, 'CTREMBLAY', 'chloe.tremblay@example.com', '', 60, 1, 1, 1, 1, ''),
        (104, 'NNEWMAN', 'ned.newman@example.com', 'ned2026', 60, 1, 0, 0, 1, ''),
        (105, 'MGAGNON', 'marc.gagnon@example.com', '', 60, 1, 1, 0, 1, '');
 
@@ -207,12 +207,15 @@ SELECT 103, 4, 41, 1, 4, 412, date('now','localtime','weekday 0', (-7 * w.n) || 
 FROM (SELECT 0 AS n UNION ALL SELECT 1) w, (SELECT 0 AS n UNION ALL SELECT 1 UNION ALL SELECT 2) d
 WHERE date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') <= date('now','localtime');
 
--- An expense of the TSC user last week (mileage by route) and one of the Canadian user.
+-- Expenses: the TSC user's mileage by route last week, the Canadian user's hotel, the approver's submitted taxi fare.
 INSERT INTO tblWip (WIPID, StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, Amount, NonChargeable, Detail, RateType, StateID, PostedByStaffID, CreatedByApplicationID)
 VALUES (5001, 101, 1, 11, 50, 5, 102, date('now','localtime','weekday 0','-11 days') || ' 00:00:00', date('now','localtime','weekday 0','-11 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 84, 0.61, 51.24, 0, 'Office to Acme plant and back', 1, 1, 101, 4),
        (5002, 103, 4, 41, 50, 5, 412, date('now','localtime','weekday 0','-10 days') || ' 00:00:00', date('now','localtime','weekday 0','-10 days') || ' 00:00:00',
-        datetime('now','localtime','start of day'), 1, 0, 142.38, 0, 'Hotel during fieldwork', 1, 2, 103, 4);
+        datetime('now','localtime','start of day'), 1, 0, 142.38, 0, 'Hotel during fieldwork', 1, 2, 103, 4),
+       (5003, 102, 2, 21, 50, 5, 211, date('now','localtime','weekday 0','-12 days') || ' 00:00:00', date('now','localtime','weekday 0','-12 days') || ' 00:00:00',
+        datetime('now','localtime','start of day'), 1, 0, 38.42, 0, 'Taxi to Bluewater', 1, 2, 102, 4);
+UPDATE tblWip SET Submitted = 1, SubmittedByID = 102 WHERE WIPID = 5003;
 INSERT INTO tblWIPExpenses (WIPID, TaxType1, Tax1, CurrencyID, CurrencyAmount, ExpenseID, Supplier, ProvinceID, TaxType2, Tax2, GrossAmount, NetExpense, ExpenseRate, ExpenseAmount,
     ExpenseGross, ExpenseTax1, ExpenseTax2, ExpenseNet, HomeRate, HomeAmount, HomeGross, HomeTax1, HomeTax2, HomeNet, FunctionalAmount, NetAmount, MarkupAmount, RepaidAdjust,
     ClaimPeriodID, ClaimApprovedByID, CountryID, ExpenseCurrencyID, Reference, ErrorStatus, Units, ApprovedBy, ExpenseWIP, FunctionalRate, WipAmount, ReceiptFile,
@@ -220,7 +223,9 @@ INSERT INTO tblWIPExpenses (WIPID, TaxType1, Tax1, CurrencyID, CurrencyAmount, E
 VALUES (5001, 5, 0, 1, 51.24, 1, '', 1, 0, 0, 51.24, 1, 0.61, 51.24, 51.24, 0, 0, 51.24, 1, 51.24, 51.24, 0, 0, 51.24, 51.24, 51.24, 0, 0,
         0, 0, 1, 1, '', 0, 84, 0, 51.24, 1, 51.24, '', 0, 0, 1, 2, 1, 1, 1, 84, 1),
        (5002, 2, 5.99, 1, 142.38, 2, 'Chateau Hotel', 2, 3, 11.96, 142.38, 1, 1, 124.43, 142.38, 5.99, 11.96, 124.43, 1, 142.38, 142.38, 5.99, 11.96, 124.43, 142.38, 124.43, 0, 0,
-        0, 0, 1, 1, 'INV-2291', 0, 1, 0, 142.38, 1, 142.38, 'hotel_5002.jpg', 17.95, 0, 2, 2, 2, 2, 0, 1, 2);
+        0, 0, 1, 1, 'INV-2291', 0, 1, 0, 142.38, 1, 142.38, 'hotel_5002.jpg', 17.95, 0, 2, 2, 2, 2, 0, 1, 2),
+       (5003, 1, 4.42, 1, 38.42, 6, 'City Cabs', 1, 0, 0, 38.42, 1, 1, 34.00, 38.42, 4.42, 0, 34.00, 1, 38.42, 38.42, 4.42, 0, 34.00, 38.42, 34.00, 0, 0,
+        0, 0, 1, 1, 'T-88412', 0, 1, 0, 38.42, 1, 38.42, '', 4.42, 0, 3, 1, 1, 1, 0, 1, 2);
 INSERT INTO tblReceipts (WipID, ReceiptFile, FileContent) VALUES (5002, 'hotel_5002.jpg', 'UmVjZWlwdDogQ2hhdGVhdSBIb3RlbCwgMSBuaWdodCwgMTQyLjM4IENBRA==');
 
 -- The maps service: places, settings (base address added by the server) and a saved route.
