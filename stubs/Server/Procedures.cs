@@ -577,16 +577,27 @@ namespace Server
             return Tables(periods);
         }
 
-        /// <summary>One row, a column per day from currentDay up to DateSelected, with the hours posted that day.</summary>
+        /// <summary>
+        /// One row, a column per day from currentDay up to DateSelected, with the time the staff member is
+        /// expected to work that day: their daily hours on weekdays within their employment, none at weekends
+        /// or on their jurisdiction's public holidays.
+        /// </summary>
         private static List<DataTable> PeriodMinimumTime(Call c)
         {
+            int staffID = c.Int("StaffID");
+            DataTable staff = c.Db.Query("select s.DailyHours, d.StartDate, d.LeaveDate, d.JurisdictionID from tblStaff s join PELNELINUserDetails d on d.StaffID = s.StaffID where s.StaffID = ?", staffID);
             var table = new DataTable();
             var row = new List<object>();
             DateTime from = (c.Date("currentDay") ?? DateTime.Today).Date, to = (c.Date("DateSelected") ?? from.AddDays(7)).Date;
             for (DateTime day = from; day < to; day = day.AddDays(1))
             {
+                double hours = 0;
+                if (staff.Rows.Count == 1 && day.DayOfWeek != DayOfWeek.Saturday && day.DayOfWeek != DayOfWeek.Sunday
+                    && !(staff.Rows[0]["StartDate"] is DateTime start && day < start.Date) && !(staff.Rows[0]["LeaveDate"] is DateTime leave && day > leave.Date)
+                    && c.Db.Scalar("select PublicHolidayID from PELNELINPublicHolidays where JurisdictionID = ? and HolidayDate = ?", staff.Rows[0]["JurisdictionID"], day) == null)
+                    hours = Convert.ToDouble(staff.Rows[0]["DailyHours"]);
                 table.Columns.Add("Day" + (table.Columns.Count + 1), typeof(double));
-                row.Add(Convert.ToDouble(c.Db.Scalar("select ifnull(sum(Units),0) from tblWip where StaffID = ? and ChargeTypeID in (4,24) and TSDay = ?", c.Int("StaffID"), day) ?? 0.0));
+                row.Add(hours);
             }
             table.Rows.Add(row.ToArray());
             return Tables(table);

@@ -41,7 +41,7 @@ CREATE TABLE [ASTGLDimension]([GLDimension] integer NOT NULL,[GLDimensionID] int
 
 -- The firm and its staff. tblStaff with PELNELINUserDetails makes the sign-in row tsp_PELNELINLogonV2 returns (the device's logindata).
 CREATE TABLE tblFirm (FirmID INTEGER PRIMARY KEY, Name TEXT);
-CREATE TABLE tblStaff (StaffID INTEGER PRIMARY KEY, StaffRef TEXT NOT NULL, Email TEXT, [Password] TEXT DEFAULT '', MaxHours REAL DEFAULT 0,
+CREATE TABLE tblStaff (StaffID INTEGER PRIMARY KEY, StaffRef TEXT NOT NULL, Email TEXT, [Password] TEXT DEFAULT '', MaxHours REAL DEFAULT 0, DailyHours REAL DEFAULT 7.5,
     PrivPostTime INTEGER DEFAULT 1, PrivNoLimit INTEGER DEFAULT 0, PrivApproveTime INTEGER DEFAULT 0,
     PrivHideRate INTEGER DEFAULT 0, PrivHideAmount INTEGER DEFAULT 0, WorkgroupID INTEGER DEFAULT 0, ClientIDSelect INTEGER DEFAULT 0, JobIDSelect INTEGER DEFAULT 0,
     StaffIDSelect INTEGER DEFAULT 0, ClientBasis INTEGER DEFAULT 0, ClientPattern INTEGER DEFAULT 0, JobBasis INTEGER DEFAULT 0,
