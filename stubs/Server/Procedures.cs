@@ -104,16 +104,22 @@ namespace Server
         /// The two T-SQL batches the client sends at sign-in (schema checks with IF/ELSE): answered from the
         /// catalog of this service. Returns null for any other SQL.
         /// </summary>
-        public static List<DataTable> Batch(string sql, ServerDatabase db)
+        public static List<DataTable> Batch(string sql, ServerDatabase db, SignedInUser user)
         {
+            int staffID = user == null ? 0 : user.StaffID;
             if (sql.Contains("rdkeylen"))
             {
                 db.Execute("UPDATE tblASTmastpref SET msp_default = '4,36,176,10,179,14,65,34' WHERE msp_id = 175 and msp_default not like '%,179,%'");
                 db.Execute("INSERT OR IGNORE INTO tblASTmastpref (msp_id,msp_validation,msp_control_type,msp_required,msp_default,msp_entry_desc) VALUES (179,'<hide>','ULTRANUMERICEDITOR',0,'4','No. past T/S held locally (incl. client/job history)')");
+                // The settings are the staff member's own where set (StaffID), else the firm's (StaffID 0); a staff
+                // member's MobilePerDiemMods 'false' keeps the earlier expense forms for them.
+                const string setting = "(select Setting from tblPersonalSettings where [Key] = ? and StaffID in (0, ?) order by StaffID desc limit 1)";
                 return Tables(db.Query("SELECT 128 AS rdkeylen, " +
-                    "(select count(*) from INFORMATION_SCHEMA.PARAMETERS where SPECIFIC_NAME = 'tsp_PELNELINMobileMap' AND PARAMETER_NAME = '@CallerID' AND EXISTS (select * from INFORMATION_SCHEMA.PARAMETERS where SPECIFIC_NAME = 'tsp_PELNELIN_EXP_ADD' AND PARAMETER_NAME = '@RouteID')) AS perdiemspmods, " +
+                    "(select count(*) from INFORMATION_SCHEMA.PARAMETERS where SPECIFIC_NAME = 'tsp_PELNELINMobileMap' AND PARAMETER_NAME = '@CallerID' AND EXISTS (select * from INFORMATION_SCHEMA.PARAMETERS where SPECIFIC_NAME = 'tsp_PELNELIN_EXP_ADD' AND PARAMETER_NAME = '@RouteID') " +
+                    "AND ifnull(" + setting + ", 'true') = 'true') AS perdiemspmods, " +
                     "(select count(*) from INFORMATION_SCHEMA.COLUMNS where TABLE_NAME = 'tblExpensePerDiem' AND COLUMN_NAME = 'PerDiemId') AS perdiemdbmods, " +
-                    "(select count(*) from tblPersonalSettings where [Key] = 'MobileEnableMapModsForCanadianExpenses' and Setting = 'true') AS EnableMapModsForCanadianExpenses"));
+                    "case when ifnull(" + setting + ", 'false') = 'true' then 1 else 0 end AS EnableMapModsForCanadianExpenses",
+                    "MobilePerDiemMods", staffID, "MobileEnableMapModsForCanadianExpenses", staffID));
             }
             if (sql.Contains("mobilebillingmods"))
             {
@@ -132,7 +138,7 @@ namespace Server
 
         private static readonly string[] ExpenseAddParameters = new[] { "WIPID", "ClientID", "JobID", "ChargeAcID", "ChargeTypeID", "StageID", "PostedByStaffID", "StaffID", "Date", "TSDay",
             "PostingDate", "Detail", "RateType", "ParentWIPID", "StartDateTime", "WIPStatusID", "WIPRejectionID" }.Concat(ExpenseColumns.Take(34)).Concat(new[] { "Reference", "Supplier",
-            "ReceiptFile", "GLCodeID", "ExpenseAnalysisItemID", "GL_Dimension1ID", "GL_Dimension2ID", "PerDiemIDList", "RouteID", "CalculatedUnits" }).Distinct().ToArray();
+            "ReceiptFile", "GLCodeID", "ExpenseAnalysisItemID", "GL_Dimension1ID", "GL_Dimension2ID", "PerDiemIDList", "RouteID", "CalculatedUnits", "Submitted" }).Distinct().ToArray();
 
         public static readonly Dictionary<string, Procedure> All = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
         {
@@ -191,7 +197,7 @@ namespace Server
                 "s.JobBasis, s.JobPattern, s.StaffBasis, s.StaffPattern, s.ClientView, s.JobView, s.HideTSToolbarButton, s.ShowSummaryGrid, s.CurrentUserPartnerID, " +
                 "s.CurrentUserManagerID, s.CurrentUserSupervisorID, s.CurrentUserEntityID, s.PDFPreview, d.StartDate, d.LeaveDate, s.GreyOffline, s.SkipSyncPrompt, " +
                 "s.PrivRemoteTS, s.AutoOpenOnline, s.ExitOnlineDflt, s.LastTS, s.DayFormat, s.PostDirectToJob, s.PrivPostExpense, s.PrivApproveExpense, " +
-                "s.DisableNonChargeable, s.PrivEditUnitRate, s.PrivConfidential, s.PrivAllowNegativeTime " +
+                "s.DisableNonChargeable, s.PrivEditUnitRate, s.PrivConfidential, s.PrivAllowNegativeTime, s.AllowQRCodeGeneration " +
                 "from tblStaff s join PELNELINUserDetails d on d.StaffID = s.StaffID where " + where, value);
         }
 
@@ -380,7 +386,8 @@ namespace Server
             DateTime periodEnd = (c.Date("PeriodEnd") ?? DateTime.Today).Date, periodStart = (c.Date("PeriodStart") ?? periodEnd).Date;
             object lastApprovedValue = c.Db.Scalar("select LastApproved from PELNELINUserDetails where StaffID = ?", staffID);
             DateTime lastApproved = lastApprovedValue is DateTime d ? d : DateTime.MinValue;
-            bool approver = Convert.ToInt32(c.Db.Scalar("select count(*) from tblStaff where StaffID = ? and PrivApproveTime = 1", loginStaffID) ?? 0L) > 0;
+            bool approver = Convert.ToInt32(c.Db.Scalar("select count(*) from tblStaff where StaffID = ? and PrivApproveTime > 0", loginStaffID) ?? 0L) > 0;
+            bool expenseApprover = Convert.ToInt32(c.Db.Scalar("select count(*) from tblStaff where StaffID = ? and PrivApproveExpense > 0", loginStaffID) ?? 0L) > 0;
             const string periodTime = " where StaffID = ? and ChargeTypeID in (4,24) and [Date] between ? and ?";
             object[] period = { staffID, periodStart, periodEnd.AddDays(1).AddSeconds(-1) };
             string errors = "";
@@ -410,7 +417,7 @@ namespace Server
                     }
                     break;
                 case "approveNonTSC":
-                    if (!approver) errors = "You are not allowed to approve entries.";
+                    if (!approver && !expenseApprover) errors = "You are not allowed to approve entries.";
                     else
                         foreach (string line in c.Text("WIPList").Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
                         {
@@ -495,6 +502,7 @@ namespace Server
                     wip.Concat(new object[] { c.Int("WIPStatusID"), c.Int("WIPRejectionID") }).ToArray()));
                 c.Db.Execute("update tblWip set Submitted = ifnull((select Submitted from tblExpensesStatuses where ExpenseStatusID = ?), 0) where WIPID = ?", c.Int("WIPStatusID"), wipID);
             }
+            if (c.Has("Submitted")) c.Db.Execute("update tblWip set Submitted = ? where WIPID = ?", c.Int("Submitted"), wipID);
             c.Db.Execute("delete from tblWIPExpenses where WIPID = ?", wipID);
             c.Db.Execute("insert into tblWIPExpenses (WIPID, ExpenseStatusID, " + string.Join(", ", ExpenseColumns.Select(column => "[" + column + "]")) + ") values (?,?," +
                 string.Join(",", ExpenseColumns.Select(column => "?")) + ")",
@@ -569,16 +577,27 @@ namespace Server
             return Tables(periods);
         }
 
-        /// <summary>One row, a column per day from currentDay up to DateSelected, with the hours posted that day.</summary>
+        /// <summary>
+        /// One row, a column per day from currentDay up to DateSelected, with the time the staff member is
+        /// expected to work that day: their daily hours on weekdays within their employment, none at weekends
+        /// or on their jurisdiction's public holidays.
+        /// </summary>
         private static List<DataTable> PeriodMinimumTime(Call c)
         {
+            int staffID = c.Int("StaffID");
+            DataTable staff = c.Db.Query("select s.DailyHours, d.StartDate, d.LeaveDate, d.JurisdictionID from tblStaff s join PELNELINUserDetails d on d.StaffID = s.StaffID where s.StaffID = ?", staffID);
             var table = new DataTable();
             var row = new List<object>();
             DateTime from = (c.Date("currentDay") ?? DateTime.Today).Date, to = (c.Date("DateSelected") ?? from.AddDays(7)).Date;
             for (DateTime day = from; day < to; day = day.AddDays(1))
             {
+                double hours = 0;
+                if (staff.Rows.Count == 1 && day.DayOfWeek != DayOfWeek.Saturday && day.DayOfWeek != DayOfWeek.Sunday
+                    && !(staff.Rows[0]["StartDate"] is DateTime start && day < start.Date) && !(staff.Rows[0]["LeaveDate"] is DateTime leave && day > leave.Date)
+                    && c.Db.Scalar("select PublicHolidayID from PELNELINPublicHolidays where JurisdictionID = ? and HolidayDate = ?", staff.Rows[0]["JurisdictionID"], day) == null)
+                    hours = Convert.ToDouble(staff.Rows[0]["DailyHours"]);
                 table.Columns.Add("Day" + (table.Columns.Count + 1), typeof(double));
-                row.Add(Convert.ToDouble(c.Db.Scalar("select ifnull(sum(Units),0) from tblWip where StaffID = ? and ChargeTypeID in (4,24) and TSDay = ?", c.Int("StaffID"), day) ?? 0.0));
+                row.Add(hours);
             }
             table.Rows.Add(row.ToArray());
             return Tables(table);
