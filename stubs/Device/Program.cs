@@ -65,19 +65,7 @@ namespace Device
                 output.WriteLine("> " + line);
                 if (line == "quit") break;
                 Act(() => Touch(line));
-                lastLineDone = DateTime.Now;
             }
-        }
-
-        // A person's touches on a view come some time after the screen before them: the app drops a tap that comes
-        // within a second or two of the last one or of the screen's start.
-        static DateTime lastLineDone;
-
-        static View Touched(View view)
-        {
-            TimeSpan wait = lastLineDone.AddSeconds(2) - DateTime.Now;
-            if (wait > TimeSpan.Zero) Thread.Sleep(wait);
-            return view;
         }
 
         // Runs the action, lets the UI thread settle, then prints the screen.
@@ -122,11 +110,11 @@ namespace Device
             Dialog dialog = Dialog.Open.LastOrDefault();
             switch (words[0])
             {
-                case "tap": Touched(Find(rest)).PerformClick(); break;
-                case "longtap": Touched(Find(rest)).PerformLongClick(); break;
+                case "tap": Find(rest).PerformClick(); break;
+                case "longtap": Find(rest).PerformLongClick(); break;
                 case "type": Type(rest); break;
-                case "row": Touched(Row(rest)).PerformClick(); break;
-                case "longrow": Touched(Row(rest)).PerformLongClick(); break;
+                case "row": Row(rest).PerformClick(); break;
+                case "longrow": Row(rest).PerformLongClick(); break;
                 case "menu":
                     IMenuItem item = top.OptionsMenu.Items
                         .FirstOrDefault(m => m.IsVisible && m.TitleFormatted == Unquote(rest));
