@@ -137,7 +137,7 @@ namespace Server
             "FunctionalTaxPaid", "FunctionalRecapture", "Reference", "Supplier", "ReceiptFile", "GLCodeID", "ExpenseAnalysisItemID", "GL_Dimension1ID", "GL_Dimension2ID", "RouteID", "CalculatedUnits" };
 
         private static readonly string[] ExpenseAddParameters = new[] { "WIPID", "ClientID", "JobID", "ChargeAcID", "ChargeTypeID", "StageID", "PostedByStaffID", "StaffID", "Date", "TSDay",
-            "PostingDate", "Detail", "RateType", "ParentWIPID", "StartDateTime", "WIPStatusID", "WIPRejectionID" }.Concat(ExpenseColumns.Take(34)).Concat(new[] { "Reference", "Supplier",
+            "PostingDate", "Detail", "RateType", "ParentWIPID", "StartDateTime", "WIPStatusID", "WIPRejectionID", "WIPStatusAssignedToID" }.Concat(ExpenseColumns.Take(34)).Concat(new[] { "Reference", "Supplier",
             "ReceiptFile", "GLCodeID", "ExpenseAnalysisItemID", "GL_Dimension1ID", "GL_Dimension2ID", "PerDiemIDList", "RouteID", "CalculatedUnits", "Submitted" }).Distinct().ToArray();
 
         public static readonly Dictionary<string, Procedure> All = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
@@ -503,6 +503,7 @@ namespace Server
                 c.Db.Execute("update tblWip set Submitted = ifnull((select Submitted from tblExpensesStatuses where ExpenseStatusID = ?), 0) where WIPID = ?", c.Int("WIPStatusID"), wipID);
             }
             if (c.Has("Submitted")) c.Db.Execute("update tblWip set Submitted = ? where WIPID = ?", c.Int("Submitted"), wipID);
+            if (c.Has("WIPStatusAssignedToID")) c.Db.Execute("update tblWip set WIPStatusAssignedToID = ? where WIPID = ?", c.Int("WIPStatusAssignedToID"), wipID);
             c.Db.Execute("delete from tblWIPExpenses where WIPID = ?", wipID);
             c.Db.Execute("insert into tblWIPExpenses (WIPID, ExpenseStatusID, " + string.Join(", ", ExpenseColumns.Select(column => "[" + column + "]")) + ") values (?,?," +
                 string.Join(",", ExpenseColumns.Select(column => "?")) + ")",

@@ -897,12 +897,12 @@ namespace GarraLix.Services
                     expense = ds.Tables[0].Rows[0];
                 }
             }
-            object result = serverSQL.SelectScalar("tsp_PELNELIN_EXP_ADD ?@WIPID@?@ClientID@?@JobID@?@ChargeAcID@?@ChargeTypeID@?@StageID@?@PostedByStaffID@?@StaffID@?@Date@?@TSDay@?@PostingDate@?@Detail@?@RateType@?@ParentWIPID@?@StartDateTime@?@WIPStatusID@?@WIPRejectionID@" +
+            object result = serverSQL.SelectScalar("tsp_PELNELIN_EXP_ADD ?@WIPID@?@ClientID@?@JobID@?@ChargeAcID@?@ChargeTypeID@?@StageID@?@PostedByStaffID@?@StaffID@?@Date@?@TSDay@?@PostingDate@?@Detail@?@RateType@?@ParentWIPID@?@StartDateTime@?@WIPStatusID@?@WIPRejectionID@?@WIPStatusAssignedToID@" +
                 "?@Units@?@ExpenseRate@?@ExpenseID@?@CountryID@?@ProvinceID@?@CurrencyID@?@CurrencyAmount@?@ExpenseCurrencyID@?@ExpenseAmount@?@ExpenseGross@?@ExpenseTax1@?@ExpenseTax2@?@ExpenseNet@" +
                 "?@HomeRate@?@HomeAmount@?@HomeGross@?@HomeTax1@?@HomeTax2@?@HomeNet@?@FunctionalRate@?@FunctionalAmount@?@GrossAmount@?@Tax1@?@Tax2@?@NetAmount@?@MarkupAmount@?@RepaidAdjust@?@WipAmount@?@ExpenseWIP@" +
                 "?@TaxType1@?@TaxType2@?@NetExpense@?@FunctionalTaxPaid@?@FunctionalRecapture@?@Reference@?@Supplier@?@ReceiptFile@?@GLCodeID@?@ExpenseAnalysisItemID@?@GL_Dimension1ID@?@GL_Dimension2ID@?@PerDiemIDList@?@RouteID@?@CalculatedUnits@",
                 new object[] { operation == "insert" ? 0 : wipID, dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], user.LoginStaffID, user.TSStaffID,
-                    dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], dr["tt_ParentWIPID"], dr["tt_StartDateTime"], Value(dr, "tt_WIPStatusID", 0), Value(dr, "tt_WIPRejectionID", 0),
+                    dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], dr["tt_ParentWIPID"], dr["tt_StartDateTime"], Value(dr, "tt_WIPStatusID", 0), Value(dr, "tt_WIPRejectionID", 0), Value(dr, "tt_WIPStatusAssignedToID", 0),
                     Value(expense, "Units", dr["tt_Units"]), Value(expense, "ExpenseRate", dr["tt_Rate"]), Value(expense, "ExpenseID", 0), Value(expense, "CountryID", 0), Value(expense, "ProvinceID", 0), Value(expense, "CurrencyID", 0), Value(expense, "CurrencyAmount", 0), Value(expense, "ExpenseCurrencyID", 0),
                     Value(expense, "ExpenseAmount", 0), Value(expense, "ExpenseGross", 0), Value(expense, "ExpenseTax1", 0), Value(expense, "ExpenseTax2", 0), Value(expense, "ExpenseNet", 0),
                     Value(expense, "HomeRate", 1), Value(expense, "HomeAmount", 0), Value(expense, "HomeGross", 0), Value(expense, "HomeTax1", 0), Value(expense, "HomeTax2", 0), Value(expense, "HomeNet", 0),
