@@ -79,6 +79,7 @@ namespace Android.Gms.Maps
         public GoogleMap Map { get; } = new GoogleMap();
         public static SupportMapFragment NewInstance(GoogleMapOptions options) { return new SupportMapFragment(); }
         public void GetMapAsync(IOnMapReadyCallback callback) { callback.OnMapReady(Map); }
+        public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Android.OS.Bundle savedInstanceState) { return new Android.Widget.FrameLayout(Activity); }
     }
 }
 

@@ -231,6 +231,8 @@ namespace Device
                     output.WriteLine("   " + (i == alert.CheckedItem ? "*" : " ") + i + ") " + alert.Items[i]);
                 if (alert.Buttons.Count > 0) output.WriteLine("   " + string.Join(" ", alert.Buttons.Select(b => "[" + b + "]")));
             }
+            foreach (Android.Gms.Maps.SupportMapFragment map in fragments.OfType<Android.Gms.Maps.SupportMapFragment>())
+                output.WriteLine("-- map: " + string.Join(", ", map.Map.Markers.Select(m => m.Snippet + " " + Quote(m.Title))) + "; lines of " + string.Join(", ", map.Map.Polylines.Select(l => l.Points.Count)) + " points");
             foreach (string toast in Toast.TakeShown()) output.WriteLine("-- toast: " + toast);
             foreach (Intent sent in Activity.TakeSent())
                 output.WriteLine("-- sent to another app: " + sent.Action + " " + sent.Type + " " + Quote(sent.GetStringExtra(Intent.ExtraSubject) ?? "")
