@@ -143,12 +143,12 @@ INSERT INTO tblASTmastpref VALUES
     (4, '', 'COMBO', 0, '0', 'Initial timesheet date'),
     (6, '', 'ULTRANUMERICEDITOR', 0, '4', 'Timesheet history periods'),
     (10, '', 'COMBO', 0, '4', 'Default transaction type'),
-    (14, '', 'CHECKBOX', 0, '0', 'Show work type column'),
-    (34, '', 'CHECKBOX', 0, '0', 'Refresh master data on startup'),
+    (14, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show work type column'),
+    (34, '', 'ULTRACHECKEDITOR', 0, 'false', 'Refresh master data on startup'),
     (36, '', 'COMBO', 0, '2', 'Initial timesheet period'),
     (65, '', 'TEXT', 0, '09:00', 'Core time start (HH:MM)'),
     (175, '<hide>', 'MASTER', 0, '4,36,176,10,179,14,65,34', 'Preferences shown on mobile'),
-    (176, '', 'CHECKBOX', 0, '0', 'Show approved entries in italics'),
+    (176, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show approved entries in italics'),
     (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)');
 INSERT INTO tblASTmastopts VALUES (10, 1, 1, 'Time', '4'), (10, 2, 2, 'Expense', '5'), (36, 1, 1, 'Current saved period', '0'), (36, 2, 2, 'Latest period', '1'),
     (36, 3, 3, 'Period containing yesterday', '2'), (4, 1, 1, 'Today', '0'), (4, 2, 2, 'Start of period', '1');
@@ -157,10 +157,10 @@ INSERT INTO tblPELNELINRefreshDataKeys VALUES (0, '');
 INSERT INTO tblReplace VALUES ('', '', '', '', '', '');
 INSERT INTO tblBanner VALUES ('OBRAVEX', 0, '', '');
 
--- Time posted by the TSC user: last week Monday to Friday, and this Monday.
+-- Time posted by the TSC user: last week Monday to Friday, and this Monday. Time on a job is charge type 24, time on a task alone 4.
 INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
     StartDateTime, StateID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
-SELECT 101, j.ClientID, j.JobID, j.ChargeAcID, 4, j.StageID, date('now','localtime','weekday 0','-7 days') || ' 00:00:00',
+SELECT 101, j.ClientID, j.JobID, j.ChargeAcID, 24, j.StageID, date('now','localtime','weekday 0','-7 days') || ' 00:00:00',
        date('now','localtime','weekday 0','-13 days', '+' || (w.n - 1) || ' days') || ' 00:00:00', datetime('now','localtime','start of day'), j.Units, 120, 45, j.Units * 120, 0, j.Detail, 1,
        date('now','localtime','weekday 0','-13 days', '+' || (w.n - 1) || ' days') || ' 09:00:00', 1, 101, 1, 0, 4
 FROM (SELECT 1 AS n UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4 UNION ALL SELECT 5) w,
@@ -168,7 +168,7 @@ FROM (SELECT 1 AS n UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4 UNI
       UNION ALL SELECT 3, 31, 1, 0, 2.0, 'Monthly accounts') j;
 INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
     StartDateTime, StateID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
-VALUES (101, 1, 12, 2, 4, 121, date('now','localtime','weekday 0') || ' 00:00:00', date('now','localtime','weekday 0','-6 days') || ' 00:00:00',
+VALUES (101, 1, 12, 2, 24, 121, date('now','localtime','weekday 0') || ' 00:00:00', date('now','localtime','weekday 0','-6 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 3.5, 120, 45, 420, 0, 'Tax computations', 1, date('now','localtime','weekday 0','-6 days') || ' 09:00:00', 1, 101, 1, 0, 4),
        (101, 0, 1, 4, 4, 0, date('now','localtime','weekday 0') || ' 00:00:00', date('now','localtime','weekday 0','-6 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 1.0, 0, 45, 0, 1, 'Team meeting', 1, date('now','localtime','weekday 0','-6 days') || ' 13:00:00', 1, 101, 1, 0, 4);
@@ -176,7 +176,7 @@ VALUES (101, 1, 12, 2, 4, 121, date('now','localtime','weekday 0') || ' 00:00:00
 -- Approved history of the TSC user: the two weeks up to the last approved period end.
 INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
     StartDateTime, StateID, Approved, Submitted, SubmittedByID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
-SELECT 101, 1, 11, 1, 4, 101, date('now','localtime','weekday 0', (-7 * w.n - 7) || ' days') || ' 00:00:00',
+SELECT 101, 1, 11, 1, 24, 101, date('now','localtime','weekday 0', (-7 * w.n - 7) || ' days') || ' 00:00:00',
        date('now','localtime','weekday 0', (-7 * w.n - 13 + d.n) || ' days') || ' 00:00:00', datetime('now','localtime','start of day','-7 days'), 7.5, 120, 45, 900, 0, 'Audit planning', 1,
        date('now','localtime','weekday 0', (-7 * w.n - 13 + d.n) || ' days') || ' 09:00:00', 1, 1, 1, 101, 101, 1, 0, 4
 FROM (SELECT 1 AS n UNION ALL SELECT 2) w, (SELECT 0 AS n UNION ALL SELECT 1 UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4) d;
@@ -185,13 +185,13 @@ INSERT INTO tblReadyToApprove (StaffID, TimeSheetDate) VALUES (101, date('now','
 -- The approver's last week, submitted and waiting for approval; the Canadian (non-TSC) user's time of this week and last.
 INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
     StartDateTime, StateID, Submitted, SubmittedByID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
-SELECT 102, 2, 21, 3, 4, 211, date('now','localtime','weekday 0','-7 days') || ' 00:00:00', date('now','localtime','weekday 0', (d.n - 13) || ' days') || ' 00:00:00',
+SELECT 102, 2, 21, 3, 24, 211, date('now','localtime','weekday 0','-7 days') || ' 00:00:00', date('now','localtime','weekday 0', (d.n - 13) || ' days') || ' 00:00:00',
        datetime('now','localtime','start of day','-1 days'), 6, 250, 90, 1500, 0, 'Due diligence review', 1, date('now','localtime','weekday 0', (d.n - 13) || ' days') || ' 08:30:00', 2, 1, 102, 102, 1, 0, 4
 FROM (SELECT 0 AS n UNION ALL SELECT 1 UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4) d;
 INSERT INTO tblReadyToApprove (StaffID, TimeSheetDate) VALUES (102, date('now','localtime','weekday 0','-7 days') || ' 00:00:00');
 INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
     StartDateTime, StateID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
-SELECT 103, 4, 41, 1, 4, 412, date('now','localtime','weekday 0', (-7 * w.n) || ' days') || ' 00:00:00', date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') || ' 00:00:00',
+SELECT 103, 4, 41, 1, 24, 412, date('now','localtime','weekday 0', (-7 * w.n) || ' days') || ' 00:00:00', date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') || ' 00:00:00',
        datetime('now','localtime','start of day'), 7, 160, 60, 1120, 0, 'Fieldwork at Northwind', 1, date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') || ' 09:00:00', 2, 103, 1, 0, 4
 FROM (SELECT 0 AS n UNION ALL SELECT 1) w, (SELECT 0 AS n UNION ALL SELECT 1 UNION ALL SELECT 2) d
 WHERE date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') <= date('now','localtime');
