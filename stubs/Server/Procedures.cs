@@ -569,13 +569,13 @@ namespace Server
             return Tables(periods);
         }
 
-        /// <summary>One row, a column per day from currentDay up to DateSelected, with the hours posted that day.</summary>
+        /// <summary>One row, a column per day from currentDay to DateSelected (both included), with the hours posted that day.</summary>
         private static List<DataTable> PeriodMinimumTime(Call c)
         {
             var table = new DataTable();
             var row = new List<object>();
-            DateTime from = (c.Date("currentDay") ?? DateTime.Today).Date, to = (c.Date("DateSelected") ?? from.AddDays(7)).Date;
-            for (DateTime day = from; day < to; day = day.AddDays(1))
+            DateTime from = (c.Date("currentDay") ?? DateTime.Today).Date, to = (c.Date("DateSelected") ?? from.AddDays(6)).Date;
+            for (DateTime day = from; day <= to; day = day.AddDays(1))
             {
                 table.Columns.Add("Day" + (table.Columns.Count + 1), typeof(double));
                 row.Add(Convert.ToDouble(c.Db.Scalar("select ifnull(sum(Units),0) from tblWip where StaffID = ? and ChargeTypeID in (4,24) and TSDay = ?", c.Int("StaffID"), day) ?? 0.0));
