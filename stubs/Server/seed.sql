@@ -57,6 +57,7 @@ INSERT INTO PELNELINClients VALUES
 
 -- job_OfficeID, job_JobID, job_UniqueID, job_JobRef, job_JobName, job_ClientID, job_NonChargeable, job_DefaultRate, job_DefaultChargeAcID, partner, manager, supervisor, suspended, state, type, contract nominal
 INSERT INTO PELNELINJobs VALUES
+    (0, 0, 'J0', '', 'Non-chargeable time', 0, 1, 1, 0, 1, 1, 1, 0, 1, 2, 0),
     (0, 1, 'J1', 'ADMIN', 'Administration', 0, 1, 1, 4, 1, 1, 1, 0, 1, 2, 0),
     (0, 2, 'J2', 'LEAVE', 'Holiday and leave', 0, 1, 1, 5, 1, 1, 1, 0, 1, 2, 0),
     (0, 11, 'J11', 'ACME-AUD26', 'Annual audit 2026', 1, 0, 1, 1, 1, 1, 1, 0, 1, 1, 1),
@@ -72,15 +73,15 @@ INSERT INTO PELNELINStage VALUES
     (211, 21, 'Due diligence', NULL),
     (411, 41, 'Planning', '2026-10-30 00:00:00'), (412, 41, 'Fieldwork', NULL);
 
--- Tasks (charge accounts). ChargeTypeID 4 is time, 5 is expenses.
+-- Tasks (charge accounts). ChargeTypeID 24 is time on a job, 4 non-chargeable time, 5 is expenses.
 INSERT INTO PELNELINChargeAccs VALUES
-    (1, 'AUD', 'Audit work', 1, 0, 4, 0, 0, 0, 0, 0),
-    (2, 'TAX', 'Tax compliance', 1, 0, 4, 0, 0, 0, 0, 0),
-    (3, 'ADV', 'Advisory', 1, 0, 4, 0, 0, 0, 0, 0),
+    (1, 'AUD', 'Audit work', 1, 0, 24, 0, 0, 0, 0, 0),
+    (2, 'TAX', 'Tax compliance', 1, 0, 24, 0, 0, 0, 0, 0),
+    (3, 'ADV', 'Advisory', 1, 0, 24, 0, 0, 0, 0, 0),
     (4, 'ADM', 'Administration', 1, 0, 4, 0, 0, 0, 0, 0),
     (5, 'HOL', 'Holiday', 1, 0, 4, 0, 0, 0, 1, 0),
     (6, 'SICK', 'Sick leave', 1, 0, 4, 0, 0, 0, 1, 0),
-    (7, 'TRV', 'Travel time', 3, 0, 4, 0, 0, 0, 0, 0),
+    (7, 'TRV', 'Travel time', 3, 0, 24, 0, 0, 0, 0, 0),
     (50, 'EXP', 'Expenses', 1, 0, 5, 0, 0, 0, 0, 0);
 INSERT INTO PELNELINChargeAcJobType VALUES (1, 1), (2, 1), (3, 1), (7, 1), (50, 1), (4, 2), (5, 2), (6, 2), (7, 2), (50, 2);
 
@@ -147,6 +148,8 @@ INSERT INTO tblASTmastpref VALUES
     (34, '', 'ULTRACHECKEDITOR', 0, 'false', 'Refresh master data on startup'),
     (36, '', 'COMBO', 0, '2', 'Initial timesheet period'),
     (65, '', 'TEXT', 0, '09:00', 'Core time start (HH:MM)'),
+    (106, '', 'ULTRACHECKEDITOR', 0, 'false', 'Always show rate value'),
+    (162, '', 'ULTRACHECKEDITOR', 0, 'false', 'Enforce highest rate'),
     (175, '<hide>', 'MASTER', 0, '4,36,176,10,179,14,65,34', 'Preferences shown on mobile'),
     (176, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show approved entries in italics'),
     (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)');
@@ -170,7 +173,7 @@ INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID,
     StartDateTime, StateID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
 VALUES (101, 1, 12, 2, 24, 121, date('now','localtime','weekday 0') || ' 00:00:00', date('now','localtime','weekday 0','-6 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 3.5, 120, 45, 420, 0, 'Tax computations', 1, date('now','localtime','weekday 0','-6 days') || ' 09:00:00', 1, 101, 1, 0, 4),
-       (101, 0, 1, 4, 4, 0, date('now','localtime','weekday 0') || ' 00:00:00', date('now','localtime','weekday 0','-6 days') || ' 00:00:00',
+       (101, 0, 0, 4, 4, 0, date('now','localtime','weekday 0') || ' 00:00:00', date('now','localtime','weekday 0','-6 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 1.0, 0, 45, 0, 1, 'Team meeting', 1, date('now','localtime','weekday 0','-6 days') || ' 13:00:00', 1, 101, 1, 0, 4);
 
 -- Approved history of the TSC user: the two weeks up to the last approved period end.
