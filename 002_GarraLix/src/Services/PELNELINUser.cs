@@ -573,6 +573,8 @@ namespace GarraLix.Services
             try
             {
                 PmsSqliteDB.UserSqliteBeginTransaction();
+                // The history rows refer to the clients and jobs deleted before them: the keys are checked at the commit.
+                PELNELINLocalSQL.ExecuteNonQuery("pragma defer_foreign_keys = on");
                 foreach (string table in tables)
                 {
                     DataSet ds = PELNELINServerSQL.SelectDataSet("tsp_PELNELINLoadMasterData ?@PELNELINTable@?@StaffID@", table, currentTSStaffID);
