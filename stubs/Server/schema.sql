@@ -1,4 +1,4 @@
--- Schema of the web-service stand-in (SQLite). Built at start when the data file is missing.
+-- Schema of the web-service stand-in (SQLite), built with seed.sql into a new data file at every start.
 -- Master-data tables carry the names and columns of the device's tables (002_GarraLix LocalDatabase.cs),
 -- so tsp_PELNELINLoadMasterData hands their rows on as they are.
 
@@ -41,7 +41,7 @@ CREATE TABLE [ASTGLDimension]([GLDimension] integer NOT NULL,[GLDimensionID] int
 
 -- The firm and its staff. tblStaff with PELNELINUserDetails makes the sign-in row tsp_PELNELINLogonV2 returns (the device's logindata).
 CREATE TABLE tblFirm (FirmID INTEGER PRIMARY KEY, Name TEXT);
-CREATE TABLE tblStaff (StaffID INTEGER PRIMARY KEY, StaffRef TEXT NOT NULL, Email TEXT, [Password] TEXT DEFAULT '', MaxHours REAL DEFAULT 0,
+CREATE TABLE tblStaff (StaffID INTEGER PRIMARY KEY, StaffRef TEXT NOT NULL, Email TEXT, [Password] TEXT DEFAULT '', MaxHours REAL DEFAULT 0, DailyHours REAL DEFAULT 7.5,
     PrivPostTime INTEGER DEFAULT 1, PrivNoLimit INTEGER DEFAULT 0, PrivApproveTime INTEGER DEFAULT 0,
     PrivHideRate INTEGER DEFAULT 0, PrivHideAmount INTEGER DEFAULT 0, WorkgroupID INTEGER DEFAULT 0, ClientIDSelect INTEGER DEFAULT 0, JobIDSelect INTEGER DEFAULT 0,
     StaffIDSelect INTEGER DEFAULT 0, ClientBasis INTEGER DEFAULT 0, ClientPattern INTEGER DEFAULT 0, JobBasis INTEGER DEFAULT 0,
@@ -53,7 +53,7 @@ CREATE TABLE tblStaff (StaffID INTEGER PRIMARY KEY, StaffRef TEXT NOT NULL, Emai
     ExitOnlineDflt INTEGER DEFAULT 0, LastTS TEXT, DayFormat INTEGER DEFAULT 0, PostDirectToJob INTEGER DEFAULT 0,
     PrivPostExpense INTEGER DEFAULT 1, PrivApproveExpense INTEGER DEFAULT 0, DisableNonChargeable INTEGER DEFAULT 0,
     PrivEditUnitRate INTEGER DEFAULT 0, PrivConfidential INTEGER DEFAULT 0, PrivAllowNegativeTime INTEGER DEFAULT 0,
-    ApproverStaffID INTEGER DEFAULT 0);
+    AllowQRCodeGeneration INTEGER DEFAULT 0);
 
 -- Sign-in accounts (Token, api/Account/*) and the bearer tokens handed out.
 CREATE TABLE tblUsers (UserID TEXT PRIMARY KEY, Email TEXT NOT NULL UNIQUE COLLATE NOCASE, [Password] TEXT NOT NULL, StaffRef TEXT NOT NULL);
