@@ -173,7 +173,8 @@ namespace Android.Widget
         public abstract int Count { get; }
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public void NotifyDataSetChanged() { }
+        internal event Action DataSetChanged;
+        public void NotifyDataSetChanged() { DataSetChanged?.Invoke(); } // the lists showing it read its count again, as on Android
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -291,8 +292,16 @@ namespace Android.Widget
         public IListAdapter Adapter
         {
             get { return ListAdapter; }
-            set { ListAdapter = value; _ = value?.Count; } // setting the adapter reads its count, as on Android
+            set
+            {
+                if (ListAdapter is BaseAdapter old) old.DataSetChanged -= ReadCount;
+                ListAdapter = value;
+                if (value is BaseAdapter adapter) adapter.DataSetChanged += ReadCount;
+                ReadCount(); // setting the adapter reads its count, as on Android
+            }
         }
+
+        void ReadCount() { _ = ListAdapter?.Count; }
 
         // Footer views follow the rows; they are kept as children.
         public void AddFooterView(View v) { AddView(v); }

@@ -912,7 +912,13 @@ namespace GarraLix.Services
 			{
 				return "The server did not answer the request";
 			}
-			return Convert.ToString(result.Tables[0].Rows[0]["Errors"]);
+			string errors = Convert.ToString(result.Tables[0].Rows[0]["Errors"]);
+			// A submitted timesheet shows status 1 until it is recalled (0); the buttons read it locally.
+			if (errors.Length == 0 && (action == "submit" || action == "recall"))
+			{
+				PELNELINLocalSQL.ExecuteNonQuery("update PELNELINTimesheet set tsh_status = ? where tsh_unique_ref = ?", new object[] { action == "submit" ? 1 : 0, SelectedTimesheet });
+			}
+			return errors;
 		}
 	}
 }
