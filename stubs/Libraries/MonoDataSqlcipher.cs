@@ -439,8 +439,7 @@ namespace Mono.Data.Sqlcipher
             if (name.Contains("REAL") || name.Contains("FLOA") || name.Contains("DOUB")) return typeof(double);
             if (name.Contains("DEC") || name.Contains("NUMERIC") || name.Contains("MONEY")) return typeof(decimal);
             if (name.Contains("BOOL") || name.Contains("BIT")) return typeof(bool);
-            if (name.Contains("BLOB")) return typeof(byte[]);
-            return null;
+            return null; // BLOB included: the provider also names an undeclared column of an empty result BLOB, so the column takes any value
         }
 
         static bool ConvertColumn(List<object[]> values, int column, Type type)
