@@ -173,8 +173,9 @@ namespace Android.Widget
         public abstract int Count { get; }
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        internal event Action DataSetChanged;
-        public void NotifyDataSetChanged() { DataSetChanged?.Invoke(); } // the lists showing it read its count again, as on Android
+        // A list showing the adapter reads its count again when told of a change, as on Android.
+        internal bool ShownInList;
+        public void NotifyDataSetChanged() { if (ShownInList) _ = Count; }
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -292,16 +293,8 @@ namespace Android.Widget
         public IListAdapter Adapter
         {
             get { return ListAdapter; }
-            set
-            {
-                if (ListAdapter is BaseAdapter old) old.DataSetChanged -= ReadCount;
-                ListAdapter = value;
-                if (value is BaseAdapter adapter) adapter.DataSetChanged += ReadCount;
-                ReadCount(); // setting the adapter reads its count, as on Android
-            }
+            set { ListAdapter = value; _ = value?.Count; if (value is BaseAdapter shown) shown.ShownInList = true; } // setting the adapter reads its count, as on Android
         }
-
-        void ReadCount() { _ = ListAdapter?.Count; }
 
         // Footer views follow the rows; they are kept as children.
         public void AddFooterView(View v) { AddView(v); }
