@@ -1,16 +1,8 @@
 // Stand-in for the app's web service (MTDL, an OAuth host with a remote SQL executor) and for the maps
 // web service the core calls: a minimal ASP.NET Core host on 127.0.0.1.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Net;
-using System.Text;
-using System.Text.Json;
-using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -69,7 +61,7 @@ namespace Server
 
         /// <summary>
         /// Starts the service on 127.0.0.1:port with its SQLite file in dataFolder (built from schema.sql and
-        /// seed.sql when missing). maxRequestLength is what GETMAXREQUESTLENGTH reports.
+        /// seed.sql). maxRequestLength is what GETMAXREQUESTLENGTH reports.
         /// </summary>
         public static ServerHandle Start(int port, string dataFolder, int maxRequestLength = 4194304)
         {

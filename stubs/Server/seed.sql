@@ -8,14 +8,18 @@ INSERT INTO PELNELINSystem (FirmID, PeriodID, PeriodDay, AdvancePeriod, TimeUnit
     ShowStateColumns, EnableExpenses, RepaidLeeway, BackDatedPosting, FutureDatedPosting, MultiCurrency, MultiSalesTax, ProvinceID, ExpenseSubmit, ExpenseExcludeExtensions,
     ExpenseReceiptsAlwaysRequired, CanadianExpensesStyle, ExpenseStatusApprovals, UseMultiLevelExpenseAnalysis, ShowGLDimensionsInExpenseApproval)
 VALUES (1, 2, 1, 4, 0, 1, 'Harbour Vale LLP', 'Standard', 'Overtime', 'Reduced', '', '', '',
-    1, 1, 0, 60, 30, 1, 1, 1, 1, 'exe;bat', 0, 0, 1, 1, 1);
+    1, 1, 0, 60, 30, 1, 1, 1, 1, 'exe;bat', 0, 0, 0, 1, 1);
 
--- Staff: 101 TSC user, 102 TSC approver, 103 Canadian-expenses user, 104 a staff member without a sign-in account yet.
-INSERT INTO tblStaff (StaffID, StaffRef, Email, [Password], MaxHours, PrivPostTime, PrivApproveTime, PrivApproveExpense, PrivPostExpense, ApproverStaffID, LastTS)
-VALUES (101, 'JSMITH', 'jane.smith@example.com', '', 60, 1, 0, 0, 1, 102, ''),
-       (102, 'ABROOKS', 'alan.brooks@example.com', '', 60, 1, 1, 1, 1, 0, ''),
-       (103, 'CTREMBLAY', 'chloe.tremblay@example.com', '', 60, 1, 1, 0, 1, 102, ''),
-       (104, 'NNEWMAN', 'ned.newman@example.com', 'ned2026', 60, 1, 0, 0, 1, 102, '');
+-- Staff: 101 TSC user, 102 TSC approver, 103 Canadian-expenses user (map forms), 104 a staff member without a sign-in
+-- account yet (registers with staff password ned2026), 105 a second Canadian-expenses user (earlier Canadian form).
+INSERT INTO tblStaff (StaffID, StaffRef, Email, [Password], MaxHours, PrivPostTime, PrivApproveTime, PrivApproveExpense, PrivPostExpense, LastTS)
+VALUES (101, 'JSMITH', 'jane.smith@example.com', '', 60, 1, 0, 0, 1, ''),
+       (102, 'ABROOKS', 'alan.brooks@example.com', '', 60, 1, 1, 1, 1, ''),
+       (103, 'CTREMBLAY', 'chloe.tremblay@example.com', '', 60, 1, 1, 1, 1, ''),
+       (104, 'NNEWMAN', 'ned.newman@example.com', 'ned2026', 60, 1, 0, 0, 1, ''),
+       (105, 'MGAGNON', 'marc.gagnon@example.com', '', 60, 1, 1, 0, 1, '');
+-- The approver may hand the connection settings on as a QR code.
+UPDATE tblStaff SET AllowQRCodeGeneration = 1 WHERE StaffRef = 'ABROOKS';
 
 INSERT INTO PELNELINUserDetails (StaffID, TSCApplies, JobTitleID, StaffTypeID, DeptID, WorkgroupID, JurisdictionID, NominalID, OfficeID, LastApproved, StartDate, LeaveDate,
     StaffRef, Forename, Surname, Email, JobTitle, StaffTypeDescription, OfficeName, Department, WorkgroupName, Jurisdiction, NominalDescription, DefaultStateID,
@@ -27,22 +31,31 @@ VALUES (101, 1, 1, 1, 1, 1, 1, 1, 0, datetime('now','localtime','start of day','
        (103, 0, 1, 1, 2, 2, 1, 1, 0, datetime('now','localtime','start of day','weekday 0','-14 days'), '2021-09-06 00:00:00', NULL,
     'CTREMBLAY', 'Chloe', 'Tremblay', 'chloe.tremblay@example.com', 'Manager', 'Fee earner', 'Head office', 'Tax', 'Tax team', 'Quebec', 'Fees income', 2, 1, 1, 0, 1, '', 2, 2, 2),
        (104, 0, 1, 1, 1, 1, 1, 1, 0, datetime('now','localtime','start of day','weekday 0','-14 days'), '2026-09-07 00:00:00', NULL,
-    'NNEWMAN', 'Ned', 'Newman', 'ned.newman@example.com', 'Trainee', 'Fee earner', 'Head office', 'Audit', 'Audit team', 'Ontario', 'Fees income', 1, 1, 1, 0, 1, '', 1, 1, 1);
+    'NNEWMAN', 'Ned', 'Newman', 'ned.newman@example.com', 'Trainee', 'Fee earner', 'Head office', 'Audit', 'Audit team', 'Ontario', 'Fees income', 1, 1, 1, 0, 1, '', 1, 1, 1),
+       (105, 0, 1, 1, 2, 2, 1, 1, 0, datetime('now','localtime','start of day','weekday 0','-14 days'), '2023-05-01 00:00:00', NULL,
+    'MGAGNON', 'Marc', 'Gagnon', 'marc.gagnon@example.com', 'Senior', 'Fee earner', 'Head office', 'Tax', 'Tax team', 'Quebec', 'Fees income', 2, 1, 1, 0, 1, '', 2, 2, 2);
 
--- The Canadian-expenses user sees the firm's settings with the Canadian expense style (tsp_PELNELINSystemDetails applies these).
-INSERT INTO tblPersonalSettings (StaffID, [Key], Setting) VALUES (103, 'CanadianExpensesStyle', '1'), (0, 'MobileEnableMapModsForCanadianExpenses', 'true');
+-- Personal settings. A key named after a PELNELINSystem column overrides the firm's value for that staff member
+-- (tsp_PELNELINSystemDetails): the Canadian-expenses users (103, and 105 without the map forms) get the Canadian
+-- expense style with status approvals. The TSC user keeps the earlier expense form (MobilePerDiemMods 'false').
+INSERT INTO tblPersonalSettings (StaffID, [Key], Setting) VALUES
+    (103, 'CanadianExpensesStyle', '1'), (103, 'ExpenseStatusApprovals', '1'),
+    (105, 'CanadianExpensesStyle', '1'), (105, 'ExpenseStatusApprovals', '1'), (105, 'MobileEnableMapModsForCanadianExpenses', 'false'),
+    (0, 'MobileEnableMapModsForCanadianExpenses', 'true'), (101, 'MobilePerDiemMods', 'false');
 
 -- Sign-in accounts: passwords are plain here and in the README.
 INSERT INTO tblUsers (UserID, Email, [Password], StaffRef) VALUES
     ('7f3c1a52-0101-4c1e-9d41-000000000101', 'jane.smith@example.com', 'jane2026', 'JSMITH'),
     ('7f3c1a52-0102-4c1e-9d41-000000000102', 'alan.brooks@example.com', 'alan2026', 'ABROOKS'),
-    ('7f3c1a52-0103-4c1e-9d41-000000000103', 'chloe.tremblay@example.com', 'chloe2026', 'CTREMBLAY');
+    ('7f3c1a52-0103-4c1e-9d41-000000000103', 'chloe.tremblay@example.com', 'chloe2026', 'CTREMBLAY'),
+    ('7f3c1a52-0105-4c1e-9d41-000000000105', 'marc.gagnon@example.com', 'marc2026', 'MGAGNON');
 
 INSERT INTO PELNELINUserRates (StaffID, RateDate, CostRate, Rate1, Rate2, Rate3, Rate4, Rate5, Rate6) VALUES
     (101, '2026-01-01 00:00:00', 45, 120, 180, 90, 0, 0, 0),
     (102, '2026-01-01 00:00:00', 90, 250, 375, 200, 0, 0, 0),
     (103, '2026-01-01 00:00:00', 60, 160, 240, 120, 0, 0, 0),
-    (104, '2026-01-01 00:00:00', 25, 70, 105, 50, 0, 0, 0);
+    (104, '2026-01-01 00:00:00', 25, 70, 105, 50, 0, 0, 0),
+    (105, '2026-01-01 00:00:00', 55, 150, 225, 110, 0, 0, 0);
 
 INSERT INTO PELNELINPartner VALUES (1, 102, 'Alan Brooks', 'alan.brooks@example.com', 0);
 INSERT INTO PELNELINManager VALUES (1, 103, 'Chloe Tremblay', 'chloe.tremblay@example.com', 0);
@@ -140,15 +153,15 @@ WITH RECURSIVE weeks(d) AS (SELECT date('now','localtime','weekday 0','-84 days'
 INSERT INTO tblTSCPeriods ([Date]) SELECT d || ' 00:00:00' FROM weeks;
 
 INSERT INTO tblASTmastpref VALUES
-    (4, '', 'COMBO', 0, '0', 'Initial timesheet date'),
+    (4, '', 'ULTRACOMBO', 0, '0', 'Initial timesheet date'),
     (6, '', 'ULTRANUMERICEDITOR', 0, '4', 'Timesheet history periods'),
-    (10, '', 'COMBO', 0, '4', 'Default transaction type'),
-    (14, '', 'CHECKBOX', 0, '0', 'Show work type column'),
-    (34, '', 'CHECKBOX', 0, '0', 'Refresh master data on startup'),
-    (36, '', 'COMBO', 0, '2', 'Initial timesheet period'),
-    (65, '', 'TEXT', 0, '09:00', 'Core time start (HH:MM)'),
+    (10, '', 'ULTRACOMBO', 0, '4', 'Default transaction type'),
+    (14, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show work type column'),
+    (34, '', 'ULTRACHECKEDITOR', 0, 'false', 'Refresh master data on startup'),
+    (36, '', 'ULTRACOMBO', 0, '2', 'Initial timesheet period'),
+    (65, '', 'ULTRATEXTEDITOR', 0, '09:00', 'Core time start (HH:MM)'),
     (175, '<hide>', 'MASTER', 0, '4,36,176,10,179,14,65,34', 'Preferences shown on mobile'),
-    (176, '', 'CHECKBOX', 0, '0', 'Show approved entries in italics'),
+    (176, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show approved entries in italics'),
     (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)');
 INSERT INTO tblASTmastopts VALUES (10, 1, 1, 'Time', '4'), (10, 2, 2, 'Expense', '5'), (36, 1, 1, 'Current saved period', '0'), (36, 2, 2, 'Latest period', '1'),
     (36, 3, 3, 'Period containing yesterday', '2'), (4, 1, 1, 'Today', '0'), (4, 2, 2, 'Start of period', '1');
@@ -196,12 +209,15 @@ SELECT 103, 4, 41, 1, 4, 412, date('now','localtime','weekday 0', (-7 * w.n) || 
 FROM (SELECT 0 AS n UNION ALL SELECT 1) w, (SELECT 0 AS n UNION ALL SELECT 1 UNION ALL SELECT 2) d
 WHERE date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') <= date('now','localtime');
 
--- An expense of the TSC user last week (mileage by route) and one of the Canadian user.
+-- Expenses: the TSC user's mileage by route last week, the Canadian user's hotel, the approver's submitted taxi fare.
 INSERT INTO tblWip (WIPID, StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, Amount, NonChargeable, Detail, RateType, StateID, PostedByStaffID, CreatedByApplicationID)
 VALUES (5001, 101, 1, 11, 50, 5, 102, date('now','localtime','weekday 0','-11 days') || ' 00:00:00', date('now','localtime','weekday 0','-11 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 84, 0.61, 51.24, 0, 'Office to Acme plant and back', 1, 1, 101, 4),
        (5002, 103, 4, 41, 50, 5, 412, date('now','localtime','weekday 0','-10 days') || ' 00:00:00', date('now','localtime','weekday 0','-10 days') || ' 00:00:00',
-        datetime('now','localtime','start of day'), 1, 0, 142.38, 0, 'Hotel during fieldwork', 1, 2, 103, 4);
+        datetime('now','localtime','start of day'), 1, 0, 142.38, 0, 'Hotel during fieldwork', 1, 2, 103, 4),
+       (5003, 102, 2, 21, 50, 5, 211, date('now','localtime','weekday 0','-12 days') || ' 00:00:00', date('now','localtime','weekday 0','-12 days') || ' 00:00:00',
+        datetime('now','localtime','start of day'), 1, 0, 38.42, 0, 'Taxi to Bluewater', 1, 2, 102, 4);
+UPDATE tblWip SET Submitted = 1, SubmittedByID = 102 WHERE WIPID = 5003;
 INSERT INTO tblWIPExpenses (WIPID, TaxType1, Tax1, CurrencyID, CurrencyAmount, ExpenseID, Supplier, ProvinceID, TaxType2, Tax2, GrossAmount, NetExpense, ExpenseRate, ExpenseAmount,
     ExpenseGross, ExpenseTax1, ExpenseTax2, ExpenseNet, HomeRate, HomeAmount, HomeGross, HomeTax1, HomeTax2, HomeNet, FunctionalAmount, NetAmount, MarkupAmount, RepaidAdjust,
     ClaimPeriodID, ClaimApprovedByID, CountryID, ExpenseCurrencyID, Reference, ErrorStatus, Units, ApprovedBy, ExpenseWIP, FunctionalRate, WipAmount, ReceiptFile,
@@ -209,7 +225,9 @@ INSERT INTO tblWIPExpenses (WIPID, TaxType1, Tax1, CurrencyID, CurrencyAmount, E
 VALUES (5001, 5, 0, 1, 51.24, 1, '', 1, 0, 0, 51.24, 1, 0.61, 51.24, 51.24, 0, 0, 51.24, 1, 51.24, 51.24, 0, 0, 51.24, 51.24, 51.24, 0, 0,
         0, 0, 1, 1, '', 0, 84, 0, 51.24, 1, 51.24, '', 0, 0, 1, 2, 1, 1, 1, 84, 1),
        (5002, 2, 5.99, 1, 142.38, 2, 'Chateau Hotel', 2, 3, 11.96, 142.38, 1, 1, 124.43, 142.38, 5.99, 11.96, 124.43, 1, 142.38, 142.38, 5.99, 11.96, 124.43, 142.38, 124.43, 0, 0,
-        0, 0, 1, 1, 'INV-2291', 0, 1, 0, 142.38, 1, 142.38, 'hotel_5002.jpg', 17.95, 0, 2, 2, 2, 2, 0, 1, 2);
+        0, 0, 1, 1, 'INV-2291', 0, 1, 0, 142.38, 1, 142.38, 'hotel_5002.jpg', 17.95, 0, 2, 2, 2, 2, 0, 1, 2),
+       (5003, 1, 4.42, 1, 38.42, 6, 'City Cabs', 1, 0, 0, 38.42, 1, 1, 34.00, 38.42, 4.42, 0, 34.00, 1, 38.42, 38.42, 4.42, 0, 34.00, 38.42, 34.00, 0, 0,
+        0, 0, 1, 1, 'T-88412', 0, 1, 0, 38.42, 1, 38.42, '', 4.42, 0, 3, 1, 1, 1, 0, 1, 2);
 INSERT INTO tblReceipts (WipID, ReceiptFile, FileContent) VALUES (5002, 'hotel_5002.jpg', 'UmVjZWlwdDogQ2hhdGVhdSBIb3RlbCwgMSBuaWdodCwgMTQyLjM4IENBRA==');
 
 -- The maps service: places, settings (base address added by the server) and a saved route.
@@ -226,6 +244,7 @@ INSERT INTO tblMapPlaces VALUES
     ('place-ottawa', '111 Wellington St, Ottawa, ON K1A 0A9, Canada', 45.4236, -75.7009, 'CA'),
     ('place-buffalo', '65 Niagara Square, Buffalo, NY 14202, USA', 42.8864, -78.8784, 'US');
 INSERT INTO tblMapLocations (StaffID, Address, Description, Home, Office, [Default], Favourite) VALUES
+    (102, '100 King St W, Toronto, ON M5X 1A9, Canada', 'Office', 0, 1, 1, 1),
     (101, '100 King St W, Toronto, ON M5X 1A9, Canada', 'Office', 0, 1, 1, 1),
     (101, '45 Elm Ave, Toronto, ON M4W 1N2, Canada', 'Home', 1, 0, 0, 0),
     (101, '2500 Dixie Rd, Mississauga, ON L4Y 2A1, Canada', 'Acme plant', 0, 0, 0, 1),
