@@ -19,6 +19,13 @@ namespace Tests
         }
 
         [Fact]
+        public void AWeekUnderItsMinimumTimeCannotBeSubmitted()
+        {
+            string screen = SignIn("jane.smith@example.com", "jane2026", "tap timeSheetsButton", "tap recallTimesheetButton");
+            Assert.Contains("recallTimesheetButton Button \"Submit Time Sheet\" (disabled)", screen);
+        }
+
+        [Fact]
         public void ApproveTheSubmittedWeekShowsApprovedAfterARefresh()
         {
             string screen = SignIn("alan.brooks@example.com", "alan2026", "tap timeSheetsButton", "tap pickTimesheetWeek", "pick 0", "button \"Done\"",

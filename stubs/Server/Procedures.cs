@@ -578,7 +578,7 @@ namespace Server
         }
 
         /// <summary>
-        /// One row, a column per day from currentDay up to DateSelected, with the time the staff member is
+        /// One row, a column per day from currentDay to DateSelected (both included), with the time the staff member is
         /// expected to work that day: their daily hours on weekdays within their employment, none at weekends
         /// or on their jurisdiction's public holidays.
         /// </summary>
@@ -588,8 +588,8 @@ namespace Server
             DataTable staff = c.Db.Query("select s.DailyHours, d.StartDate, d.LeaveDate, d.JurisdictionID from tblStaff s join PELNELINUserDetails d on d.StaffID = s.StaffID where s.StaffID = ?", staffID);
             var table = new DataTable();
             var row = new List<object>();
-            DateTime from = (c.Date("currentDay") ?? DateTime.Today).Date, to = (c.Date("DateSelected") ?? from.AddDays(7)).Date;
-            for (DateTime day = from; day < to; day = day.AddDays(1))
+            DateTime from = (c.Date("currentDay") ?? DateTime.Today).Date, to = (c.Date("DateSelected") ?? from.AddDays(6)).Date;
+            for (DateTime day = from; day <= to; day = day.AddDays(1))
             {
                 double hours = 0;
                 if (staff.Rows.Count == 1 && day.DayOfWeek != DayOfWeek.Saturday && day.DayOfWeek != DayOfWeek.Sunday
