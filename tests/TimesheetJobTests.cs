@@ -19,10 +19,11 @@ namespace Tests
         }
 
         [Fact]
-        public void LongPressOnThePeriodTogglesJobAndDayView()
+        public void LongPressOnThePeriodTogglesJobAndDayViewAlsoAfterAPeriodChange()
         {
             string transcript = DeviceRun.Run(device, "type \"Server Url\" " + server.BaseAddress, "back", "type emailName jane.smith@example.com",
-                "type emailPassword jane2026", "tap registerOrSignIn", "tap timeSheetsButton", "longtap pickTimesheetWeek", "longtap timesheetPeriodPanel");
+                "type emailPassword jane2026", "tap registerOrSignIn", "tap timeSheetsButton", "tap pickTimesheetWeek", "pick 3", "button \"Done\"",
+                "longtap pickTimesheetWeek", "longtap timesheetPeriodPanel");
             Assert.Contains("textView1 TextView \"ACME MANUFACTURING LTD\", textView2 TextView \"Corporate tax return 2026\", textView3 TextView \"03:30\"", transcript);
             Assert.StartsWith("== DayTotalViewActivity", DeviceRun.LastScreen(transcript));
         }

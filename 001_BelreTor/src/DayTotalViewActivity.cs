@@ -38,6 +38,7 @@ namespace BelreTor
 		private ListView list;
 
 		static bool alreadyInProgress;
+		private bool periodHandlersAdded;
 		
 		/// <summary>
 		/// Starts at -1 so the first SetApprovalStatus call always differs from the model's status
@@ -326,6 +327,9 @@ namespace BelreTor
 			View toggle = jobTotalView.FindViewById<View>(Resource.Id.pickTimesheetWeek);
 			var txtToggle = jobTotalView.FindViewById<View>(Resource.Id.pickTimesheetWeek).FindViewById<View>(Resource.Id.jobTotalSyncViewGroup);
 			
+			// The header's handlers are added once; a week change only reloads the dates.
+			if (periodHandlersAdded) return;
+			periodHandlersAdded = true;
 			toggle.Click += (c,e) => {
 				if (!alreadyInProgress) {
 					SelectTimesheetWeek();

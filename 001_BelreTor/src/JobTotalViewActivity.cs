@@ -40,6 +40,7 @@ namespace BelreTor
         /// picker callback.
         /// </summary>
         static bool alreadyInProgress = false;
+        bool periodHandlersAdded;
 
 
         protected override void OnStart()
@@ -377,8 +378,9 @@ namespace BelreTor
             View timesheetPeriodPanel = jobTotalView.FindViewById<View>(Resource.Id.timesheetPeriodPanel);
             View timesheetSeperator = jobTotalView.FindViewById<View>(Resource.Id.timesheetPeriodPanel).FindViewById<View>(Resource.Id.timeSeperator);
             
-            // Each call adds more handlers to the same panel, so repeated week changes add
-            // handlers again.
+            // The panel's handlers are added once; a week change only reloads the dates.
+            if (periodHandlersAdded) return;
+            periodHandlersAdded = true;
             timesheetPeriodPanel.Click += (object sender, EventArgs e) => 
             {
                 if (!alreadyInProgress)
