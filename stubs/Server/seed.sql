@@ -68,8 +68,6 @@ INSERT INTO PELNELINClients VALUES
 
 -- job_OfficeID, job_JobID, job_UniqueID, job_JobRef, job_JobName, job_ClientID, job_NonChargeable, job_DefaultRate, job_DefaultChargeAcID, partner, manager, supervisor, suspended, state, type, contract nominal
 INSERT INTO PELNELINJobs VALUES
-    (0, 1, 'J1', 'ADMIN', 'Administration', 0, 1, 1, 4, 1, 1, 1, 0, 1, 2, 0),
-    (0, 2, 'J2', 'LEAVE', 'Holiday and leave', 0, 1, 1, 5, 1, 1, 1, 0, 1, 2, 0),
     (0, 11, 'J11', 'ACME-AUD26', 'Annual audit 2026', 1, 0, 1, 1, 1, 1, 1, 0, 1, 1, 1),
     (0, 12, 'J12', 'ACME-TAX26', 'Corporate tax return 2026', 1, 0, 1, 2, 1, 1, 1, 0, 1, 1, 1),
     (0, 21, 'J21', 'BLUE-ADV', 'Acquisition advisory', 2, 0, 1, 3, 1, 1, 1, 0, 2, 1, 2),
@@ -83,17 +81,19 @@ INSERT INTO PELNELINStage VALUES
     (211, 21, 'Due diligence', NULL),
     (411, 41, 'Planning', '2026-10-30 00:00:00'), (412, 41, 'Fieldwork', NULL);
 
--- Tasks (charge accounts). ChargeTypeID 4 is time, 5 is expenses.
+-- Tasks (charge accounts). Charge types: 24 time on a job, 4 time without a job (non-chargeable), 25 an expense on
+-- a job, 5 an expense without a job.
 INSERT INTO PELNELINChargeAccs VALUES
-    (1, 'AUD', 'Audit work', 1, 0, 4, 0, 0, 0, 0, 0),
-    (2, 'TAX', 'Tax compliance', 1, 0, 4, 0, 0, 0, 0, 0),
-    (3, 'ADV', 'Advisory', 1, 0, 4, 0, 0, 0, 0, 0),
+    (1, 'AUD', 'Audit work', 1, 0, 24, 0, 0, 0, 0, 0),
+    (2, 'TAX', 'Tax compliance', 1, 0, 24, 0, 0, 0, 0, 0),
+    (3, 'ADV', 'Advisory', 1, 0, 24, 0, 0, 0, 0, 0),
+    (7, 'TRV', 'Travel time', 3, 0, 24, 0, 0, 0, 0, 0),
     (4, 'ADM', 'Administration', 1, 0, 4, 0, 0, 0, 0, 0),
     (5, 'HOL', 'Holiday', 1, 0, 4, 0, 0, 0, 1, 0),
     (6, 'SICK', 'Sick leave', 1, 0, 4, 0, 0, 0, 1, 0),
-    (7, 'TRV', 'Travel time', 3, 0, 4, 0, 0, 0, 0, 0),
+    (8, 'TRN', 'Training', 1, 0, 4, 0, 0, 0, 0, 0),
     (50, 'EXP', 'Expenses', 1, 0, 5, 0, 0, 0, 0, 0);
-INSERT INTO PELNELINChargeAcJobType VALUES (1, 1), (2, 1), (3, 1), (7, 1), (50, 1), (4, 2), (5, 2), (6, 2), (7, 2), (50, 2);
+INSERT INTO PELNELINChargeAcJobType VALUES (1, 1), (2, 1), (3, 1), (7, 1);
 
 INSERT INTO PELNELINState VALUES (1, 'ON', 'Ontario', 0), (2, 'QC', 'Quebec', 0), (3, 'NY', 'New York', 0), (4, 'BC', 'British Columbia', 1);
 INSERT INTO PELNELINJobState VALUES (11, 1), (11, 2), (12, 1), (21, 2), (31, 1), (41, 3), (41, 1);
@@ -150,19 +150,40 @@ INSERT INTO ASTGLDimension VALUES (1, 1, 'Head office'), (1, 2, 'Montreal branch
 WITH RECURSIVE weeks(d) AS (SELECT date('now','localtime','weekday 0','-84 days') UNION ALL SELECT date(d, '+7 days') FROM weeks WHERE d < date('now','localtime','weekday 0','+84 days'))
 INSERT INTO tblTSCPeriods ([Date]) SELECT d || ' 00:00:00' FROM weeks;
 
+-- Employee preferences: check boxes hold 'true'/'false' (read with Convert.ToBoolean), numbers and options their
+-- values. 175 lists those shown on the device, 178 the home buttons (1 = expenses), 179 the past timesheets kept.
 INSERT INTO tblASTmastpref VALUES
-    (4, '', 'COMBO', 0, '0', 'Initial timesheet date'),
+    (4, '', 'ULTRACOMBO', 0, '0', 'Initial timesheet date'),
     (6, '', 'ULTRANUMERICEDITOR', 0, '4', 'Timesheet history periods'),
-    (10, '', 'COMBO', 0, '4', 'Default transaction type'),
-    (14, '', 'CHECKBOX', 0, '0', 'Show work type column'),
-    (34, '', 'CHECKBOX', 0, '0', 'Refresh master data on startup'),
-    (36, '', 'COMBO', 0, '2', 'Initial timesheet period'),
-    (65, '', 'TEXT', 0, '09:00', 'Core time start (HH:MM)'),
+    (10, '', 'ULTRACOMBO', 0, '0', 'Default transaction type'),
+    (14, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show work type column'),
+    (34, '', 'ULTRACHECKEDITOR', 0, 'false', 'Refresh master data on startup'),
+    (36, '', 'ULTRACOMBO', 0, '2', 'Initial timesheet period'),
+    (60, '', 'ULTRANUMERICEDITOR', 0, '15', 'Calendar view: time slot (minutes)'),
+    (65, '', 'ULTRATEXTEDITOR', 0, '09:00', 'Core time start (HH:MM)'),
+    (66, '', 'ULTRATEXTEDITOR', 0, '17:30', 'Core time end (HH:MM)'),
+    (100, '', 'ULTRACHECKEDITOR', 0, 'false', 'Use job type flags for non-chargeable time'),
+    (103, '', 'ULTRACHECKEDITOR', 0, 'false', 'Hide rates'),
+    (106, '', 'ULTRACHECKEDITOR', 0, 'false', 'Always show the rate value'),
+    (109, '', 'ULTRACHECKEDITOR', 0, 'false', 'Narrative required on time'),
+    (110, '', 'ULTRACHECKEDITOR', 0, 'false', 'Narrative required on expenses'),
+    (116, '', 'ULTRACHECKEDITOR', 0, 'false', 'Validate expense posting dates'),
+    (127, '', 'ULTRANUMERICEDITOR', 0, '0', 'Expense amounts in grid'),
+    (132, '', 'ULTRACHECKEDITOR', 0, 'false', 'Old timesheet period selection'),
+    (144, '', 'ULTRACHECKEDITOR', 0, 'false', 'Only default a single stage'),
+    (156, '', 'ULTRATEXTEDITOR', 0, 'No stage', 'Description of stage 0'),
+    (157, '', 'ULTRANUMERICEDITOR', 0, '0', 'Bypass processing options'),
+    (159, '', 'ULTRACHECKEDITOR', 0, 'false', 'Disable job default state'),
+    (160, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show staff default in job state list'),
+    (162, '', 'ULTRACHECKEDITOR', 0, 'false', 'Enforce the highest rate'),
     (175, '<hide>', 'MASTER', 0, '4,36,176,10,179,14,65,34', 'Preferences shown on mobile'),
-    (176, '', 'CHECKBOX', 0, '0', 'Show approved entries in italics'),
+    (176, '', 'ULTRACHECKEDITOR', 0, 'false', 'Start time required'),
+    (177, '', 'ULTRANUMERICEDITOR', 0, '0', 'Expenses must be on a job'),
+    (178, '<hide>', 'MASTER', 0, '1', 'Mobile home buttons'),
     (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)');
-INSERT INTO tblASTmastopts VALUES (10, 1, 1, 'Time', '4'), (10, 2, 2, 'Expense', '5'), (36, 1, 1, 'Current saved period', '0'), (36, 2, 2, 'Latest period', '1'),
-    (36, 3, 3, 'Period containing yesterday', '2'), (4, 1, 1, 'Today', '0'), (4, 2, 2, 'Start of period', '1');
+INSERT INTO tblASTmastopts VALUES (4, 1, 1, 'Today', '0'), (4, 2, 2, 'Start of period', '1'),
+    (10, 1, 1, 'None', '0'), (10, 2, 2, 'Last job used', '1'),
+    (36, 1, 1, 'Current saved period', '0'), (36, 2, 2, 'Latest period', '1'), (36, 3, 3, 'Period containing yesterday', '2');
 
 INSERT INTO tblPELNELINRefreshDataKeys VALUES (0, '');
 INSERT INTO tblReplace VALUES ('', '', '', '', '', '');
@@ -171,7 +192,7 @@ INSERT INTO tblBanner VALUES ('OBRAVEX', 0, '', '');
 -- Time posted by the TSC user: last week Monday to Friday, and this Monday.
 INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
     StartDateTime, StateID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
-SELECT 101, j.ClientID, j.JobID, j.ChargeAcID, 4, j.StageID, date('now','localtime','weekday 0','-7 days') || ' 00:00:00',
+SELECT 101, j.ClientID, j.JobID, j.ChargeAcID, 24, j.StageID, date('now','localtime','weekday 0','-7 days') || ' 00:00:00',
        date('now','localtime','weekday 0','-13 days', '+' || (w.n - 1) || ' days') || ' 00:00:00', datetime('now','localtime','start of day'), j.Units, 120, 45, j.Units * 120, 0, j.Detail, 1,
        date('now','localtime','weekday 0','-13 days', '+' || (w.n - 1) || ' days') || ' 09:00:00', 1, 101, 1, 0, 4
 FROM (SELECT 1 AS n UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4 UNION ALL SELECT 5) w,
@@ -179,15 +200,15 @@ FROM (SELECT 1 AS n UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4 UNI
       UNION ALL SELECT 3, 31, 1, 0, 2.0, 'Monthly accounts') j;
 INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
     StartDateTime, StateID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
-VALUES (101, 1, 12, 2, 4, 121, date('now','localtime','weekday 0') || ' 00:00:00', date('now','localtime','weekday 0','-6 days') || ' 00:00:00',
+VALUES (101, 1, 12, 2, 24, 121, date('now','localtime','weekday 0') || ' 00:00:00', date('now','localtime','weekday 0','-6 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 3.5, 120, 45, 420, 0, 'Tax computations', 1, date('now','localtime','weekday 0','-6 days') || ' 09:00:00', 1, 101, 1, 0, 4),
-       (101, 0, 1, 4, 4, 0, date('now','localtime','weekday 0') || ' 00:00:00', date('now','localtime','weekday 0','-6 days') || ' 00:00:00',
+       (101, 0, 0, 4, 4, 0, date('now','localtime','weekday 0') || ' 00:00:00', date('now','localtime','weekday 0','-6 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 1.0, 0, 45, 0, 1, 'Team meeting', 1, date('now','localtime','weekday 0','-6 days') || ' 13:00:00', 1, 101, 1, 0, 4);
 
 -- Approved history of the TSC user: the two weeks up to the last approved period end.
 INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
     StartDateTime, StateID, Approved, Submitted, SubmittedByID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
-SELECT 101, 1, 11, 1, 4, 101, date('now','localtime','weekday 0', (-7 * w.n - 7) || ' days') || ' 00:00:00',
+SELECT 101, 1, 11, 1, 24, 101, date('now','localtime','weekday 0', (-7 * w.n - 7) || ' days') || ' 00:00:00',
        date('now','localtime','weekday 0', (-7 * w.n - 13 + d.n) || ' days') || ' 00:00:00', datetime('now','localtime','start of day','-7 days'), 7.5, 120, 45, 900, 0, 'Audit planning', 1,
        date('now','localtime','weekday 0', (-7 * w.n - 13 + d.n) || ' days') || ' 09:00:00', 1, 1, 1, 101, 101, 1, 0, 4
 FROM (SELECT 1 AS n UNION ALL SELECT 2) w, (SELECT 0 AS n UNION ALL SELECT 1 UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4) d;
@@ -196,24 +217,24 @@ INSERT INTO tblReadyToApprove (StaffID, TimeSheetDate) VALUES (101, date('now','
 -- The approver's last week, submitted and waiting for approval; the Canadian (non-TSC) user's time of this week and last.
 INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
     StartDateTime, StateID, Submitted, SubmittedByID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
-SELECT 102, 2, 21, 3, 4, 211, date('now','localtime','weekday 0','-7 days') || ' 00:00:00', date('now','localtime','weekday 0', (d.n - 13) || ' days') || ' 00:00:00',
+SELECT 102, 2, 21, 3, 24, 211, date('now','localtime','weekday 0','-7 days') || ' 00:00:00', date('now','localtime','weekday 0', (d.n - 13) || ' days') || ' 00:00:00',
        datetime('now','localtime','start of day','-1 days'), 6, 250, 90, 1500, 0, 'Due diligence review', 1, date('now','localtime','weekday 0', (d.n - 13) || ' days') || ' 08:30:00', 2, 1, 102, 102, 1, 0, 4
 FROM (SELECT 0 AS n UNION ALL SELECT 1 UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4) d;
 INSERT INTO tblReadyToApprove (StaffID, TimeSheetDate) VALUES (102, date('now','localtime','weekday 0','-7 days') || ' 00:00:00');
 INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
     StartDateTime, StateID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
-SELECT 103, 4, 41, 1, 4, 412, date('now','localtime','weekday 0', (-7 * w.n) || ' days') || ' 00:00:00', date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') || ' 00:00:00',
+SELECT 103, 4, 41, 1, 24, 412, date('now','localtime','weekday 0', (-7 * w.n) || ' days') || ' 00:00:00', date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') || ' 00:00:00',
        datetime('now','localtime','start of day'), 7, 160, 60, 1120, 0, 'Fieldwork at Northwind', 1, date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') || ' 09:00:00', 2, 103, 1, 0, 4
 FROM (SELECT 0 AS n UNION ALL SELECT 1) w, (SELECT 0 AS n UNION ALL SELECT 1 UNION ALL SELECT 2) d
 WHERE date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') <= date('now','localtime');
 
 -- Expenses: the TSC user's mileage by route last week, the Canadian user's hotel, the approver's submitted taxi fare.
 INSERT INTO tblWip (WIPID, StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, Amount, NonChargeable, Detail, RateType, StateID, PostedByStaffID, CreatedByApplicationID)
-VALUES (5001, 101, 1, 11, 50, 5, 102, date('now','localtime','weekday 0','-11 days') || ' 00:00:00', date('now','localtime','weekday 0','-11 days') || ' 00:00:00',
+VALUES (5001, 101, 1, 11, 50, 25, 102, date('now','localtime','weekday 0','-11 days') || ' 00:00:00', date('now','localtime','weekday 0','-11 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 84, 0.61, 51.24, 0, 'Office to Acme plant and back', 1, 1, 101, 4),
-       (5002, 103, 4, 41, 50, 5, 412, date('now','localtime','weekday 0','-10 days') || ' 00:00:00', date('now','localtime','weekday 0','-10 days') || ' 00:00:00',
+       (5002, 103, 4, 41, 50, 25, 412, date('now','localtime','weekday 0','-10 days') || ' 00:00:00', date('now','localtime','weekday 0','-10 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 1, 0, 142.38, 0, 'Hotel during fieldwork', 1, 2, 103, 4),
-       (5003, 102, 2, 21, 50, 5, 211, date('now','localtime','weekday 0','-12 days') || ' 00:00:00', date('now','localtime','weekday 0','-12 days') || ' 00:00:00',
+       (5003, 102, 2, 21, 50, 25, 211, date('now','localtime','weekday 0','-12 days') || ' 00:00:00', date('now','localtime','weekday 0','-12 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 1, 0, 38.42, 0, 'Taxi to Bluewater', 1, 2, 102, 4);
 UPDATE tblWip SET Submitted = 1, SubmittedByID = 102 WHERE WIPID = 5003;
 INSERT INTO tblWIPExpenses (WIPID, TaxType1, Tax1, CurrencyID, CurrencyAmount, ExpenseID, Supplier, ProvinceID, TaxType2, Tax2, GrossAmount, NetExpense, ExpenseRate, ExpenseAmount,
