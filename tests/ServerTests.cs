@@ -70,7 +70,7 @@ namespace Tests
                 Timesheets.PELNELINLocalSQL.ExecuteNonQuery("delete from PELNELINClients");
                 Timesheets.CurrentUser.RefreshMasterData(false, "NewAllClientsAndJobs");
                 Assert.Equal(5, Convert.ToInt32(Timesheets.PELNELINLocalSQL.SelectScalar("select count(*) from PELNELINClients")));
-                Assert.Equal(5, Convert.ToInt32(Timesheets.PELNELINLocalSQL.SelectScalar("select count(*) from PELNELINJobs")));
+                Assert.Equal(8, Convert.ToInt32(Timesheets.PELNELINLocalSQL.SelectScalar("select count(*) from PELNELINJobs")));
             }
         }
 

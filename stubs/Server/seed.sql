@@ -70,6 +70,9 @@ INSERT INTO PELNELINClients VALUES
 
 -- job_OfficeID, job_JobID, job_UniqueID, job_JobRef, job_JobName, job_ClientID, job_NonChargeable, job_DefaultRate, job_DefaultChargeAcID, partner, manager, supervisor, suspended, state, type, contract nominal
 INSERT INTO PELNELINJobs VALUES
+    (0, 0, 'J0', '', 'Non-chargeable time', 0, 1, 1, 0, 1, 1, 1, 0, 1, 2, 0),
+    (0, 1, 'J1', 'ADMIN', 'Administration', 0, 1, 1, 4, 1, 1, 1, 0, 1, 2, 0),
+    (0, 2, 'J2', 'LEAVE', 'Holiday and leave', 0, 1, 1, 5, 1, 1, 1, 0, 1, 2, 0),
     (0, 11, 'J11', 'ACME-AUD26', 'Annual audit 2026', 1, 0, 1, 1, 1, 1, 1, 0, 1, 1, 1),
     (0, 12, 'J12', 'ACME-TAX26', 'Corporate tax return 2026', 1, 0, 1, 2, 1, 1, 1, 0, 1, 1, 1),
     (0, 21, 'J21', 'BLUE-ADV', 'Acquisition advisory', 2, 0, 1, 3, 1, 1, 1, 0, 2, 1, 2),
@@ -83,19 +86,17 @@ INSERT INTO PELNELINStage VALUES
     (211, 21, 'Due diligence', NULL),
     (411, 41, 'Planning', '2026-10-30 00:00:00'), (412, 41, 'Fieldwork', NULL);
 
--- Tasks (charge accounts). Charge types: 24 time on a job, 4 time without a job (non-chargeable), 25 an expense on
--- a job, 5 an expense without a job.
+-- Tasks (charge accounts). ChargeTypeID 24 is time on a job, 4 non-chargeable time, 5 is expenses.
 INSERT INTO PELNELINChargeAccs VALUES
     (1, 'AUD', 'Audit work', 1, 0, 24, 0, 0, 0, 0, 0),
     (2, 'TAX', 'Tax compliance', 1, 0, 24, 0, 0, 0, 0, 0),
     (3, 'ADV', 'Advisory', 1, 0, 24, 0, 0, 0, 0, 0),
-    (7, 'TRV', 'Travel time', 3, 0, 24, 0, 0, 0, 0, 0),
     (4, 'ADM', 'Administration', 1, 0, 4, 0, 0, 0, 0, 0),
     (5, 'HOL', 'Holiday', 1, 0, 4, 0, 0, 0, 1, 0),
     (6, 'SICK', 'Sick leave', 1, 0, 4, 0, 0, 0, 1, 0),
-    (8, 'TRN', 'Training', 1, 0, 4, 0, 0, 0, 0, 0),
+    (7, 'TRV', 'Travel time', 3, 0, 24, 0, 0, 0, 0, 0),
     (50, 'EXP', 'Expenses', 1, 0, 5, 0, 0, 0, 0, 0);
-INSERT INTO PELNELINChargeAcJobType VALUES (1, 1), (2, 1), (3, 1), (7, 1);
+INSERT INTO PELNELINChargeAcJobType VALUES (1, 1), (2, 1), (3, 1), (7, 1), (50, 1), (4, 2), (5, 2), (6, 2), (7, 2), (50, 2);
 
 INSERT INTO PELNELINState VALUES (1, 'ON', 'Ontario', 0), (2, 'QC', 'Quebec', 0), (3, 'NY', 'New York', 0), (4, 'BC', 'British Columbia', 1);
 INSERT INTO PELNELINJobState VALUES (11, 1), (11, 2), (12, 1), (21, 2), (31, 1), (41, 3), (41, 1);
@@ -121,19 +122,20 @@ INSERT INTO tblExchangeRates (CurrencyID, ExchangeDay, ExchangeRate)
 SELECT c.CurrencyID, d || ' 00:00:00', c.Rate FROM days, (SELECT 1 AS CurrencyID, 1.0 AS Rate UNION ALL SELECT 2, 1.37 UNION ALL SELECT 3, 1.74 UNION ALL SELECT 4, 1.49) c;
 
 -- Expense types: mileage by map route, per diem, multi-level analysis.
-INSERT INTO PELNELINExpenseLvl VALUES (1, 1, 'Travel'), (1, 2, 'Subsistence'), (1, 3, 'Office'), (2, 1, 'Domestic'), (2, 2, 'International'), (3, 1, 'Client visit'), (3, 2, 'Training');
+INSERT INTO PELNELINExpenseLvl VALUES (1, 1, 'Travel'), (1, 2, 'Subsistence'), (1, 3, 'Office'), (2, 1, 'Domestic'), (2, 2, 'International'), (3, 1, 'Client visit'), (3, 2, 'Training'),
+    (3, 3, 'Own car'), (3, 4, 'Taxi'), (3, 5, 'Accommodation'), (3, 6, 'Meals');
 INSERT INTO PELNELINExpenseAnalysis VALUES (1, 'Project', 0), (2, 'Event', 0);
 INSERT INTO PELNELINExpenseAnalysisItem VALUES (1, 1, 'Internal project', 101, 0, '2026-01-01 00:00:00', NULL), (2, 1, 'Client project', 102, 0, '2026-01-01 00:00:00', NULL),
     (3, 2, 'Partner conference', 201, 0, '2026-01-01 00:00:00', '2027-12-31 00:00:00');
 -- ExpenseID, ExpenseDesc, ExpenseRate, IsUnitRate, UnitDesc, ChargeAcID, Tax, NonChargeable, TaxType1, ForceDetails, Hide, RechargeType, Markup, BackOfficeType, EditUnitRate,
 -- OverrideRateCurrency, OverrideDP, TaxFactoringApplies, RecapturingApplies, DisableTaxEditing, Tooltip, Lvl1ID..Lvl5ID, ExpenseAnalysisID, PerDiemExpense, UseMaps, ExpenseReceiptsThreshold
 INSERT INTO PELNELINExpenses VALUES
-    (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 1, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 1, 0, 0, 0, 0, 1, NULL),
-    (2, 'Hotel', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 2, 0, 0, 0, 0, 0, 0, 'Accommodation', 2, 1, 1, 0, 0, 1, 0, 0, 25),
-    (3, 'Meals', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 3, 0, 0, 0, 1, 0, 0, 'Meals while travelling', 2, 1, 1, 0, 0, 1, 0, 0, 25),
+    (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 0, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 3, 0, 0, 0, 0, 1, NULL),
+    (2, 'Hotel', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 2, 0, 0, 0, 0, 0, 0, 'Accommodation', 2, 1, 5, 0, 0, 1, 0, 0, 25),
+    (3, 'Meals', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 3, 0, 0, 0, 1, 0, 0, 'Meals while travelling', 2, 1, 6, 0, 0, 1, 0, 0, 25),
     (4, 'Per diem', 0, 1, 'days', 50, 0, 0, 5, 0, 0, 1, 0, 4, 0, 0, 0, 0, 0, 1, 'Daily allowance', 2, 2, 1, 0, 0, 0, 1, 0, NULL),
     (5, 'Air fare', 0, 0, '', 50, 0, 0, 2, 1, 0, 1, 0, 5, 0, 0, 0, 0, 0, 0, 'Flights', 1, 2, 1, 0, 0, 1, 0, 0, 0),
-    (6, 'Taxi', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0, 'Taxi and ride share', 1, 1, 1, 0, 0, 0, 0, 0, 25),
+    (6, 'Taxi', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0, 'Taxi and ride share', 1, 1, 4, 0, 0, 0, 0, 0, 25),
     (7, 'Training course', 0, 0, '', 50, 13, 1, 1, 0, 0, 0, 0, 7, 0, 0, 0, 0, 1, 0, 'Courses and seminars', 3, 1, 2, 0, 0, 2, 0, 0, 25);
 INSERT INTO PELNELINExpensePerDiem VALUES (1, 4, 'Breakfast', 15), (2, 4, 'Lunch', 20), (3, 4, 'Dinner', 35), (4, 4, 'Incidentals', 10);
 INSERT INTO tblExpensePerDiem (PerDiemId) VALUES (1), (2), (3), (4);
@@ -157,7 +159,7 @@ INSERT INTO tblTSCPeriods ([Date]) SELECT d || ' 00:00:00' FROM weeks;
 INSERT INTO tblASTmastpref VALUES
     (4, '', 'ULTRACOMBO', 0, '0', 'Initial timesheet date'),
     (6, '', 'ULTRANUMERICEDITOR', 0, '4', 'Timesheet history periods'),
-    (10, '', 'ULTRACOMBO', 0, '0', 'Default transaction type'),
+    (10, '', 'ULTRACOMBO', 0, '4', 'Default transaction type'),
     (14, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show work type column'),
     (34, '', 'ULTRACHECKEDITOR', 0, 'false', 'Refresh master data on startup'),
     (36, '', 'ULTRACOMBO', 0, '2', 'Initial timesheet period'),
@@ -170,8 +172,10 @@ INSERT INTO tblASTmastpref VALUES
     (109, '', 'ULTRACHECKEDITOR', 0, 'false', 'Narrative required on time'),
     (110, '', 'ULTRACHECKEDITOR', 0, 'false', 'Narrative required on expenses'),
     (116, '', 'ULTRACHECKEDITOR', 0, 'false', 'Validate expense posting dates'),
+    (126, '', 'ULTRACHECKEDITOR', 0, 'false', 'Disable timesheet sync before load'),
     (127, '', 'ULTRANUMERICEDITOR', 0, '0', 'Expense amounts in grid'),
     (132, '', 'ULTRACHECKEDITOR', 0, 'false', 'Old timesheet period selection'),
+    (133, '', 'ULTRACHECKEDITOR', 0, '0', 'Disable expense approval'),
     (144, '', 'ULTRACHECKEDITOR', 0, 'false', 'Only default a single stage'),
     (156, '', 'ULTRATEXTEDITOR', 0, 'No stage', 'Description of stage 0'),
     (157, '', 'ULTRANUMERICEDITOR', 0, '0', 'Bypass processing options'),
@@ -184,14 +188,14 @@ INSERT INTO tblASTmastpref VALUES
     (178, '<hide>', 'MASTER', 0, '1', 'Mobile home buttons'),
     (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)');
 INSERT INTO tblASTmastopts VALUES (4, 1, 1, 'Today', '0'), (4, 2, 2, 'Start of period', '1'),
-    (10, 1, 1, 'None', '0'), (10, 2, 2, 'Last job used', '1'),
+    (10, 1, 1, 'Time', '4'), (10, 2, 2, 'Expense', '5'),
     (36, 1, 1, 'Current saved period', '0'), (36, 2, 2, 'Latest period', '1'), (36, 3, 3, 'Period containing yesterday', '2');
 
 INSERT INTO tblPELNELINRefreshDataKeys VALUES (0, '');
 INSERT INTO tblReplace VALUES ('', '', '', '', '', '');
 INSERT INTO tblBanner VALUES ('OBRAVEX', 0, '', '');
 
--- Time posted by the TSC user: last week Monday to Friday, and this Monday.
+-- Time posted by the TSC user: last week Monday to Friday, and this Monday. Time on a job is charge type 24, time on a task alone 4.
 INSERT INTO tblWip (StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, CostRate, Amount, NonChargeable, Detail, RateType,
     StartDateTime, StateID, PostedByStaffID, ChargeControlID, Imported, CreatedByApplicationID)
 SELECT 101, j.ClientID, j.JobID, j.ChargeAcID, 24, j.StageID, date('now','localtime','weekday 0','-7 days') || ' 00:00:00',
