@@ -125,19 +125,20 @@ INSERT INTO tblExchangeRates (CurrencyID, ExchangeDay, ExchangeRate)
 SELECT c.CurrencyID, d || ' 00:00:00', c.Rate FROM days, (SELECT 1 AS CurrencyID, 1.0 AS Rate UNION ALL SELECT 2, 1.37 UNION ALL SELECT 3, 1.74 UNION ALL SELECT 4, 1.49) c;
 
 -- Expense types: mileage by map route, per diem, multi-level analysis.
-INSERT INTO PELNELINExpenseLvl VALUES (1, 1, 'Travel'), (1, 2, 'Subsistence'), (1, 3, 'Office'), (2, 1, 'Domestic'), (2, 2, 'International'), (3, 1, 'Client visit'), (3, 2, 'Training');
+INSERT INTO PELNELINExpenseLvl VALUES (1, 1, 'Travel'), (1, 2, 'Subsistence'), (1, 3, 'Office'), (2, 1, 'Domestic'), (2, 2, 'International'), (3, 1, 'Client visit'), (3, 2, 'Training'),
+    (3, 3, 'Own car'), (3, 4, 'Taxi'), (3, 5, 'Accommodation'), (3, 6, 'Meals');
 INSERT INTO PELNELINExpenseAnalysis VALUES (1, 'Project', 0), (2, 'Event', 0);
 INSERT INTO PELNELINExpenseAnalysisItem VALUES (1, 1, 'Internal project', 101, 0, '2026-01-01 00:00:00', NULL), (2, 1, 'Client project', 102, 0, '2026-01-01 00:00:00', NULL),
     (3, 2, 'Partner conference', 201, 0, '2026-01-01 00:00:00', '2027-12-31 00:00:00');
 -- ExpenseID, ExpenseDesc, ExpenseRate, IsUnitRate, UnitDesc, ChargeAcID, Tax, NonChargeable, TaxType1, ForceDetails, Hide, RechargeType, Markup, BackOfficeType, EditUnitRate,
 -- OverrideRateCurrency, OverrideDP, TaxFactoringApplies, RecapturingApplies, DisableTaxEditing, Tooltip, Lvl1ID..Lvl5ID, ExpenseAnalysisID, PerDiemExpense, UseMaps, ExpenseReceiptsThreshold
 INSERT INTO PELNELINExpenses VALUES
-    (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 1, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 1, 0, 0, 0, 0, 1, NULL),
-    (2, 'Hotel', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 2, 0, 0, 0, 0, 0, 0, 'Accommodation', 2, 1, 1, 0, 0, 1, 0, 0, 25),
-    (3, 'Meals', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 3, 0, 0, 0, 1, 0, 0, 'Meals while travelling', 2, 1, 2, 0, 0, 1, 0, 0, 25),
+    (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 0, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 3, 0, 0, 0, 0, 1, NULL),
+    (2, 'Hotel', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 2, 0, 0, 0, 0, 0, 0, 'Accommodation', 2, 1, 5, 0, 0, 1, 0, 0, 25),
+    (3, 'Meals', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 3, 0, 0, 0, 1, 0, 0, 'Meals while travelling', 2, 1, 6, 0, 0, 1, 0, 0, 25),
     (4, 'Per diem', 0, 1, 'days', 50, 0, 0, 5, 0, 0, 1, 0, 4, 0, 0, 0, 0, 0, 1, 'Daily allowance', 2, 2, 1, 0, 0, 0, 1, 0, NULL),
     (5, 'Air fare', 0, 0, '', 50, 0, 0, 2, 1, 0, 1, 0, 5, 0, 0, 0, 0, 0, 0, 'Flights', 1, 2, 1, 0, 0, 1, 0, 0, 0),
-    (6, 'Taxi', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0, 'Taxi and ride share', 1, 1, 2, 0, 0, 0, 0, 0, 25),
+    (6, 'Taxi', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0, 'Taxi and ride share', 1, 1, 4, 0, 0, 0, 0, 0, 25),
     (7, 'Training course', 0, 0, '', 50, 13, 1, 1, 0, 0, 0, 0, 7, 0, 0, 0, 0, 1, 0, 'Courses and seminars', 3, 1, 2, 0, 0, 2, 0, 0, 25);
 INSERT INTO PELNELINExpensePerDiem VALUES (1, 4, 'Breakfast', 15), (2, 4, 'Lunch', 20), (3, 4, 'Dinner', 35), (4, 4, 'Incidentals', 10);
 INSERT INTO tblExpensePerDiem (PerDiemId) VALUES (1), (2), (3), (4);
@@ -156,6 +157,8 @@ INSERT INTO ASTGLDimension VALUES (1, 1, 'Head office'), (1, 2, 'Montreal branch
 WITH RECURSIVE weeks(d) AS (SELECT date('now','localtime','weekday 0','-84 days') UNION ALL SELECT date(d, '+7 days') FROM weeks WHERE d < date('now','localtime','weekday 0','+84 days'))
 INSERT INTO tblTSCPeriods ([Date]) SELECT d || ' 00:00:00' FROM weeks;
 
+-- Employee preferences: check boxes hold 'true'/'false' (read with Convert.ToBoolean), numbers and options their
+-- values. 175 lists those shown on the device, 178 the home buttons (1 = expenses), 179 the past timesheets kept.
 INSERT INTO tblASTmastpref VALUES
     (4, '', 'ULTRACOMBO', 0, '0', 'Initial timesheet date'),
     (6, '', 'ULTRANUMERICEDITOR', 0, '4', 'Timesheet history periods'),
@@ -163,15 +166,33 @@ INSERT INTO tblASTmastpref VALUES
     (14, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show work type column'),
     (34, '', 'ULTRACHECKEDITOR', 0, 'false', 'Refresh master data on startup'),
     (36, '', 'ULTRACOMBO', 0, '2', 'Initial timesheet period'),
+    (60, '', 'ULTRANUMERICEDITOR', 0, '15', 'Calendar view: time slot (minutes)'),
     (65, '', 'ULTRATEXTEDITOR', 0, '09:00', 'Core time start (HH:MM)'),
-    (106, '', 'ULTRACHECKEDITOR', 0, 'false', 'Always show rate value'),
-    (162, '', 'ULTRACHECKEDITOR', 0, 'false', 'Enforce highest rate'),
+    (66, '', 'ULTRATEXTEDITOR', 0, '17:30', 'Core time end (HH:MM)'),
+    (100, '', 'ULTRACHECKEDITOR', 0, 'false', 'Use job type flags for non-chargeable time'),
+    (103, '', 'ULTRACHECKEDITOR', 0, 'false', 'Hide rates'),
+    (106, '', 'ULTRACHECKEDITOR', 0, 'false', 'Always show the rate value'),
+    (109, '', 'ULTRACHECKEDITOR', 0, 'false', 'Narrative required on time'),
+    (110, '', 'ULTRACHECKEDITOR', 0, 'false', 'Narrative required on expenses'),
+    (116, '', 'ULTRACHECKEDITOR', 0, 'false', 'Validate expense posting dates'),
+    (126, '', 'ULTRACHECKEDITOR', 0, 'false', 'Disable timesheet sync before load'),
+    (127, '', 'ULTRANUMERICEDITOR', 0, '0', 'Expense amounts in grid'),
+    (132, '', 'ULTRACHECKEDITOR', 0, 'false', 'Old timesheet period selection'),
+    (133, '', 'ULTRACHECKEDITOR', 0, '0', 'Disable expense approval'),
+    (144, '', 'ULTRACHECKEDITOR', 0, 'false', 'Only default a single stage'),
+    (156, '', 'ULTRATEXTEDITOR', 0, 'No stage', 'Description of stage 0'),
+    (157, '', 'ULTRANUMERICEDITOR', 0, '0', 'Bypass processing options'),
+    (159, '', 'ULTRACHECKEDITOR', 0, 'false', 'Disable job default state'),
+    (160, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show staff default in job state list'),
+    (162, '', 'ULTRACHECKEDITOR', 0, 'false', 'Enforce the highest rate'),
     (175, '<hide>', 'MASTER', 0, '4,36,176,10,179,14,65,34', 'Preferences shown on mobile'),
-    (176, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show approved entries in italics'),
+    (176, '', 'ULTRACHECKEDITOR', 0, 'false', 'Start time required'),
+    (177, '', 'ULTRANUMERICEDITOR', 0, '0', 'Expenses must be on a job'),
+    (178, '<hide>', 'MASTER', 0, '1', 'Mobile home buttons'),
     (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)');
-INSERT INTO tblASTmastopts VALUES (10, 1, 1, 'Time', '4'), (10, 2, 2, 'Expense', '5'), (36, 1, 1, 'Current saved period', '0'), (36, 2, 2, 'Latest period', '1'),
-    (36, 3, 3, 'Period containing yesterday', '2'), (4, 1, 1, 'Today', '0'), (4, 2, 2, 'Start of period', '1');
-INSERT INTO tblASTmastpref VALUES (178, '<hide>', 'ULTRANUMERICEDITOR', 0, '1', 'Home buttons shown on mobile (1 expenses, 2 availability, 4 leave requests)');
+INSERT INTO tblASTmastopts VALUES (4, 1, 1, 'Today', '0'), (4, 2, 2, 'Start of period', '1'),
+    (10, 1, 1, 'Time', '4'), (10, 2, 2, 'Expense', '5'),
+    (36, 1, 1, 'Current saved period', '0'), (36, 2, 2, 'Latest period', '1'), (36, 3, 3, 'Period containing yesterday', '2');
 
 INSERT INTO tblPELNELINRefreshDataKeys VALUES (0, '');
 INSERT INTO tblReplace VALUES ('', '', '', '', '', '');
@@ -218,11 +239,11 @@ WHERE date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') <= da
 
 -- Expenses: the TSC user's mileage by route last week, the Canadian user's hotel, the approver's submitted taxi fare.
 INSERT INTO tblWip (WIPID, StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, Amount, NonChargeable, Detail, RateType, StateID, PostedByStaffID, CreatedByApplicationID)
-VALUES (5001, 101, 1, 11, 50, 5, 102, date('now','localtime','weekday 0','-11 days') || ' 00:00:00', date('now','localtime','weekday 0','-11 days') || ' 00:00:00',
+VALUES (5001, 101, 1, 11, 50, 25, 102, date('now','localtime','weekday 0','-11 days') || ' 00:00:00', date('now','localtime','weekday 0','-11 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 84, 0.61, 51.24, 0, 'Office to Acme plant and back', 1, 1, 101, 4),
-       (5002, 103, 4, 41, 50, 5, 412, date('now','localtime','weekday 0','-10 days') || ' 00:00:00', date('now','localtime','weekday 0','-10 days') || ' 00:00:00',
+       (5002, 103, 4, 41, 50, 25, 412, date('now','localtime','weekday 0','-10 days') || ' 00:00:00', date('now','localtime','weekday 0','-10 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 1, 0, 142.38, 0, 'Hotel during fieldwork', 1, 2, 103, 4),
-       (5003, 102, 2, 21, 50, 5, 211, date('now','localtime','weekday 0','-12 days') || ' 00:00:00', date('now','localtime','weekday 0','-12 days') || ' 00:00:00',
+       (5003, 102, 2, 21, 50, 25, 211, date('now','localtime','weekday 0','-12 days') || ' 00:00:00', date('now','localtime','weekday 0','-12 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 1, 0, 38.42, 0, 'Taxi to Bluewater', 1, 2, 102, 4);
 UPDATE tblWip SET Submitted = 1, SubmittedByID = 102 WHERE WIPID = 5003;
 INSERT INTO tblWIPExpenses (WIPID, TaxType1, Tax1, CurrencyID, CurrencyAmount, ExpenseID, Supplier, ProvinceID, TaxType2, Tax2, GrossAmount, NetExpense, ExpenseRate, ExpenseAmount,
