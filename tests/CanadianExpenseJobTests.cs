@@ -21,7 +21,7 @@ namespace Tests
         [Fact]
         public void CanadianExpenseIsAddedAndEdited()
         {
-            string screen = SignIn(Marc, "marc2026", Join(NewChargeable, "pick 4", "tap \"Amount\"", "type text_ValueField 22.99", "button \"OK\"",
+            string screen = SignIn(Marc, "marc2026", Join(NewChargeable, "pick 5", "tap \"Amount\"", "type text_ValueField 22.99", "button \"OK\"",
                 "tap \"Sales Tax Paid\"", "type text_ValueField 2.99", "button \"OK\"", "tap rightButtonId"));
             Assert.Contains("expTitleText TextView \"NORTHWIND FOODS LTD\", jobTitleText TextView \"Year-end audit\", totalHoursText TextView \"22.99\"", screen);
             screen = DeviceRun.LastScreen(DeviceRun.Run(device, "tap expensesButton", "row expListView 0", "wait 2000", "row list 0",
@@ -78,7 +78,7 @@ namespace Tests
         [Fact]
         public void CanadianSubmitGoesToTheApproverChosen()
         {
-            string transcript = Run(Marc, "marc2026", Join(NewChargeable, "pick 4", "tap \"Amount\"", "type text_ValueField 20", "button \"OK\"",
+            string transcript = Run(Marc, "marc2026", Join(NewChargeable, "pick 5", "tap \"Amount\"", "type text_ValueField 20", "button \"OK\"",
                 "tap rightButtonId", "tap recallButton", "row expListView 0", "tap approveButton", "row list 0", "tap activityTimesheets_Submit",
                 "tap recallButton", "tap submittedSegment"));
             Assert.Contains("== ExpSelectApproverViewActivity", transcript);
