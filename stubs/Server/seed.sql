@@ -149,7 +149,22 @@ INSERT INTO tblASTmastpref VALUES
     (65, '', 'TEXT', 0, '09:00', 'Core time start (HH:MM)'),
     (175, '<hide>', 'MASTER', 0, '4,36,176,10,179,14,65,34', 'Preferences shown on mobile'),
     (176, '', 'CHECKBOX', 0, '0', 'Show approved entries in italics'),
-    (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)');
+    (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)'),
+    (100, '', 'CHECKBOX', 0, 'False', 'Use job type flags for non-chargeable'),
+    (103, '', 'CHECKBOX', 0, 'False', 'Hide rate display'),
+    (106, '', 'CHECKBOX', 0, 'False', 'Always show rate value'),
+    (109, '', 'CHECKBOX', 0, 'False', 'Time text required'),
+    (110, '', 'CHECKBOX', 0, 'False', 'Expense text required'),
+    (116, '', 'CHECKBOX', 0, 'False', 'Expense posting date validation'),
+    (126, '', 'CHECKBOX', 0, 'False', 'Disable timesheet sync before load'),
+    (127, '', 'COMBO', 0, '0', 'Expense amounts in grid'),
+    (133, '', 'CHECKBOX', 0, '0', 'Disable expense approval'),
+    (144, '', 'CHECKBOX', 0, 'False', 'Default single stage only'),
+    (159, '', 'CHECKBOX', 0, 'False', 'Disable job default state'),
+    (160, '', 'CHECKBOX', 0, 'False', 'Show staff default in job state dropdown'),
+    (162, '', 'CHECKBOX', 0, 'False', 'Enforce highest rate'),
+    (177, '', 'CHECKBOX', 0, '0', 'Expense must be on a job'),
+    (178, '<hide>', 'MASTER', 0, '1', 'Mobile home buttons (1 expenses, 2 availability, 4 leave requests)');
 INSERT INTO tblASTmastopts VALUES (10, 1, 1, 'Time', '4'), (10, 2, 2, 'Expense', '5'), (36, 1, 1, 'Current saved period', '0'), (36, 2, 2, 'Latest period', '1'),
     (36, 3, 3, 'Period containing yesterday', '2'), (4, 1, 1, 'Today', '0'), (4, 2, 2, 'Start of period', '1');
 
