@@ -178,6 +178,7 @@ namespace Android.Content.Res
                 case "invisible": view.Visibility = ViewStates.Invisible; break;
             }
             if ((string)element.Attribute(AndroidXml + "enabled") == "false") view.Enabled = false;
+            if (view.LayoutParameters is LinearLayout.LayoutParams weighted && float.TryParse((string)element.Attribute(AndroidXml + "layout_weight"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float weight)) weighted.Weight = weight;
             if (view is CompoundButton button) button.Checked = (string)element.Attribute(AndroidXml + "checked") == "true";
             if (view is LinearLayout linear)
                 linear.Orientation = (string)element.Attribute(AndroidXml + "orientation") == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
