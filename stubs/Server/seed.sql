@@ -143,12 +143,12 @@ INSERT INTO tblASTmastpref VALUES
     (4, '', 'COMBO', 0, '0', 'Initial timesheet date'),
     (6, '', 'ULTRANUMERICEDITOR', 0, '4', 'Timesheet history periods'),
     (10, '', 'COMBO', 0, '4', 'Default transaction type'),
-    (14, '', 'CHECKBOX', 0, '0', 'Show work type column'),
+    (14, '', 'CHECKBOX', 0, 'False', 'Show work type column'),
     (34, '', 'CHECKBOX', 0, '0', 'Refresh master data on startup'),
     (36, '', 'COMBO', 0, '2', 'Initial timesheet period'),
     (65, '', 'TEXT', 0, '09:00', 'Core time start (HH:MM)'),
     (175, '<hide>', 'MASTER', 0, '4,36,176,10,179,14,65,34', 'Preferences shown on mobile'),
-    (176, '', 'CHECKBOX', 0, '0', 'Show approved entries in italics'),
+    (176, '', 'CHECKBOX', 0, 'False', 'Show approved entries in italics'),
     (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)'),
     (100, '', 'CHECKBOX', 0, 'False', 'Use job type flags for non-chargeable'),
     (103, '', 'CHECKBOX', 0, 'False', 'Hide rate display'),
@@ -213,9 +213,9 @@ WHERE date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') <= da
 
 -- An expense of the TSC user last week (mileage by route) and one of the Canadian user.
 INSERT INTO tblWip (WIPID, StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, Amount, NonChargeable, Detail, RateType, StateID, PostedByStaffID, CreatedByApplicationID)
-VALUES (5001, 101, 1, 11, 50, 5, 102, date('now','localtime','weekday 0','-11 days') || ' 00:00:00', date('now','localtime','weekday 0','-11 days') || ' 00:00:00',
+VALUES (5001, 101, 1, 11, 50, 25, 102, date('now','localtime','weekday 0','-11 days') || ' 00:00:00', date('now','localtime','weekday 0','-11 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 84, 0.61, 51.24, 0, 'Office to Acme plant and back', 1, 1, 101, 4),
-       (5002, 103, 4, 41, 50, 5, 412, date('now','localtime','weekday 0','-10 days') || ' 00:00:00', date('now','localtime','weekday 0','-10 days') || ' 00:00:00',
+       (5002, 103, 4, 41, 50, 25, 412, date('now','localtime','weekday 0','-10 days') || ' 00:00:00', date('now','localtime','weekday 0','-10 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 1, 0, 142.38, 0, 'Hotel during fieldwork', 1, 2, 103, 4);
 INSERT INTO tblWIPExpenses (WIPID, TaxType1, Tax1, CurrencyID, CurrencyAmount, ExpenseID, Supplier, ProvinceID, TaxType2, Tax2, GrossAmount, NetExpense, ExpenseRate, ExpenseAmount,
     ExpenseGross, ExpenseTax1, ExpenseTax2, ExpenseNet, HomeRate, HomeAmount, HomeGross, HomeTax1, HomeTax2, HomeNet, FunctionalAmount, NetAmount, MarkupAmount, RepaidAdjust,
