@@ -139,6 +139,7 @@ namespace Device
                     break;
                 case "scan": throw new InvalidOperationException("the camera is not scanning");
                 case "screen": break;
+                case "wait": Thread.Sleep(int.Parse(rest)); break;
                 default: throw new ArgumentException("unknown command " + words[0]);
             }
         }

@@ -108,19 +108,20 @@ INSERT INTO tblExchangeRates (CurrencyID, ExchangeDay, ExchangeRate)
 SELECT c.CurrencyID, d || ' 00:00:00', c.Rate FROM days, (SELECT 1 AS CurrencyID, 1.0 AS Rate UNION ALL SELECT 2, 1.37 UNION ALL SELECT 3, 1.74 UNION ALL SELECT 4, 1.49) c;
 
 -- Expense types: mileage by map route, per diem, multi-level analysis.
-INSERT INTO PELNELINExpenseLvl VALUES (1, 1, 'Travel'), (1, 2, 'Subsistence'), (1, 3, 'Office'), (2, 1, 'Domestic'), (2, 2, 'International'), (3, 1, 'Client visit'), (3, 2, 'Training');
+INSERT INTO PELNELINExpenseLvl VALUES (1, 1, 'Travel'), (1, 2, 'Subsistence'), (1, 3, 'Office'), (2, 1, 'Domestic'), (2, 2, 'International'), (3, 1, 'Client visit'), (3, 2, 'Training'),
+    (3, 3, 'Own car'), (3, 4, 'Taxi'), (3, 5, 'Accommodation'), (3, 6, 'Meals');
 INSERT INTO PELNELINExpenseAnalysis VALUES (1, 'Project', 0), (2, 'Event', 0);
 INSERT INTO PELNELINExpenseAnalysisItem VALUES (1, 1, 'Internal project', 101, 0, '2026-01-01 00:00:00', NULL), (2, 1, 'Client project', 102, 0, '2026-01-01 00:00:00', NULL),
     (3, 2, 'Partner conference', 201, 0, '2026-01-01 00:00:00', '2027-12-31 00:00:00');
 -- ExpenseID, ExpenseDesc, ExpenseRate, IsUnitRate, UnitDesc, ChargeAcID, Tax, NonChargeable, TaxType1, ForceDetails, Hide, RechargeType, Markup, BackOfficeType, EditUnitRate,
 -- OverrideRateCurrency, OverrideDP, TaxFactoringApplies, RecapturingApplies, DisableTaxEditing, Tooltip, Lvl1ID..Lvl5ID, ExpenseAnalysisID, PerDiemExpense, UseMaps, ExpenseReceiptsThreshold
 INSERT INTO PELNELINExpenses VALUES
-    (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 1, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 1, 0, 0, 0, 0, 1, NULL),
-    (2, 'Hotel', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 2, 0, 0, 0, 0, 0, 0, 'Accommodation', 2, 1, 1, 0, 0, 1, 0, 0, 25),
-    (3, 'Meals', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 3, 0, 0, 0, 1, 0, 0, 'Meals while travelling', 2, 1, 1, 0, 0, 1, 0, 0, 25),
+    (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 1, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 3, 0, 0, 0, 0, 1, NULL),
+    (2, 'Hotel', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 2, 0, 0, 0, 0, 0, 0, 'Accommodation', 2, 1, 5, 0, 0, 1, 0, 0, 25),
+    (3, 'Meals', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 3, 0, 0, 0, 1, 0, 0, 'Meals while travelling', 2, 1, 6, 0, 0, 1, 0, 0, 25),
     (4, 'Per diem', 0, 1, 'days', 50, 0, 0, 5, 0, 0, 1, 0, 4, 0, 0, 0, 0, 0, 1, 'Daily allowance', 2, 2, 1, 0, 0, 0, 1, 0, NULL),
     (5, 'Air fare', 0, 0, '', 50, 0, 0, 2, 1, 0, 1, 0, 5, 0, 0, 0, 0, 0, 0, 'Flights', 1, 2, 1, 0, 0, 1, 0, 0, 0),
-    (6, 'Taxi', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0, 'Taxi and ride share', 1, 1, 1, 0, 0, 0, 0, 0, 25),
+    (6, 'Taxi', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0, 'Taxi and ride share', 1, 1, 4, 0, 0, 0, 0, 0, 25),
     (7, 'Training course', 0, 0, '', 50, 13, 1, 1, 0, 0, 0, 0, 7, 0, 0, 0, 0, 1, 0, 'Courses and seminars', 3, 1, 2, 0, 0, 2, 0, 0, 25);
 INSERT INTO PELNELINExpensePerDiem VALUES (1, 4, 'Breakfast', 15), (2, 4, 'Lunch', 20), (3, 4, 'Dinner', 35), (4, 4, 'Incidentals', 10);
 INSERT INTO tblExpensePerDiem (PerDiemId) VALUES (1), (2), (3), (4);
