@@ -8,7 +8,7 @@ INSERT INTO PELNELINSystem (FirmID, PeriodID, PeriodDay, AdvancePeriod, TimeUnit
     ShowStateColumns, EnableExpenses, RepaidLeeway, BackDatedPosting, FutureDatedPosting, MultiCurrency, MultiSalesTax, ProvinceID, ExpenseSubmit, ExpenseExcludeExtensions,
     ExpenseReceiptsAlwaysRequired, CanadianExpensesStyle, ExpenseStatusApprovals, UseMultiLevelExpenseAnalysis, ShowGLDimensionsInExpenseApproval)
 VALUES (1, 2, 1, 4, 0, 1, 'Harbour Vale LLP', 'Standard', 'Overtime', 'Reduced', '', '', '',
-    1, 1, 0, 60, 30, 1, 1, 1, 1, 'exe;bat', 0, 0, 1, 1, 1);
+    1, 1, 0, 60, 30, 1, 1, 1, 1, 'exe;bat', 0, 0, 0, 1, 1);
 
 -- Staff: 101 TSC user, 102 TSC approver, 103 Canadian-expenses user, 104 a staff member without a sign-in account yet.
 INSERT INTO tblStaff (StaffID, StaffRef, Email, [Password], MaxHours, PrivPostTime, PrivApproveTime, PrivApproveExpense, PrivPostExpense, ApproverStaffID, LastTS)
@@ -29,8 +29,9 @@ VALUES (101, 1, 1, 1, 1, 1, 1, 1, 0, datetime('now','localtime','start of day','
        (104, 0, 1, 1, 1, 1, 1, 1, 0, datetime('now','localtime','start of day','weekday 0','-14 days'), '2026-09-07 00:00:00', NULL,
     'NNEWMAN', 'Ned', 'Newman', 'ned.newman@example.com', 'Trainee', 'Fee earner', 'Head office', 'Audit', 'Audit team', 'Ontario', 'Fees income', 1, 1, 1, 0, 1, '', 1, 1, 1);
 
--- The Canadian-expenses user sees the firm's settings with the Canadian expense style (tsp_PELNELINSystemDetails applies these).
-INSERT INTO tblPersonalSettings (StaffID, [Key], Setting) VALUES (103, 'CanadianExpensesStyle', '1'), (0, 'MobileEnableMapModsForCanadianExpenses', 'true');
+-- The Canadian-expenses user sees the firm's settings with the Canadian expense style and expense status approvals (tsp_PELNELINSystemDetails
+-- applies these); the others have the standard expense forms.
+INSERT INTO tblPersonalSettings (StaffID, [Key], Setting) VALUES (103, 'CanadianExpensesStyle', '1'), (103, 'ExpenseStatusApprovals', '1'), (0, 'MobileEnableMapModsForCanadianExpenses', 'true');
 
 -- Sign-in accounts: passwords are plain here and in the README.
 INSERT INTO tblUsers (UserID, Email, [Password], StaffRef) VALUES
