@@ -173,7 +173,9 @@ namespace Android.Widget
         public abstract int Count { get; }
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public void NotifyDataSetChanged() { }
+        // A list showing the adapter reads its count again, as on Android.
+        public void NotifyDataSetChanged() { if (Shown) _ = Count; }
+        internal bool Shown;
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -291,7 +293,7 @@ namespace Android.Widget
         public IListAdapter Adapter
         {
             get { return ListAdapter; }
-            set { ListAdapter = value; _ = value?.Count; } // setting the adapter reads its count, as on Android
+            set { ListAdapter = value; _ = value?.Count; if (value is BaseAdapter shown) shown.Shown = true; } // setting the adapter reads its count, as on Android
         }
 
         // Footer views follow the rows; they are kept as children.
