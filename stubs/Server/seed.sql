@@ -129,7 +129,7 @@ INSERT INTO PELNELINExpenseAnalysisItem VALUES (1, 1, 'Internal project', 101, 0
 -- ExpenseID, ExpenseDesc, ExpenseRate, IsUnitRate, UnitDesc, ChargeAcID, Tax, NonChargeable, TaxType1, ForceDetails, Hide, RechargeType, Markup, BackOfficeType, EditUnitRate,
 -- OverrideRateCurrency, OverrideDP, TaxFactoringApplies, RecapturingApplies, DisableTaxEditing, Tooltip, Lvl1ID..Lvl5ID, ExpenseAnalysisID, PerDiemExpense, UseMaps, ExpenseReceiptsThreshold
 INSERT INTO PELNELINExpenses VALUES
-    (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 1, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 3, 0, 0, 0, 0, 1, NULL),
+    (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 0, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 3, 0, 0, 0, 0, 1, NULL),
     (2, 'Hotel', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 2, 0, 0, 0, 0, 0, 0, 'Accommodation', 2, 1, 5, 0, 0, 1, 0, 0, 25),
     (3, 'Meals', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 3, 0, 0, 0, 1, 0, 0, 'Meals while travelling', 2, 1, 6, 0, 0, 1, 0, 0, 25),
     (4, 'Per diem', 0, 1, 'days', 50, 0, 0, 5, 0, 0, 1, 0, 4, 0, 0, 0, 0, 0, 1, 'Daily allowance', 2, 2, 1, 0, 0, 0, 1, 0, NULL),
@@ -227,11 +227,11 @@ WHERE date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') <= da
 
 -- Expenses: the TSC user's mileage by route last week, the Canadian user's hotel, the approver's submitted taxi fare.
 INSERT INTO tblWip (WIPID, StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, Amount, NonChargeable, Detail, RateType, StateID, PostedByStaffID, CreatedByApplicationID)
-VALUES (5001, 101, 1, 11, 50, 5, 102, date('now','localtime','weekday 0','-11 days') || ' 00:00:00', date('now','localtime','weekday 0','-11 days') || ' 00:00:00',
+VALUES (5001, 101, 1, 11, 50, 25, 102, date('now','localtime','weekday 0','-11 days') || ' 00:00:00', date('now','localtime','weekday 0','-11 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 84, 0.61, 51.24, 0, 'Office to Acme plant and back', 1, 1, 101, 4),
        (5002, 103, 4, 41, 50, 5, 412, date('now','localtime','weekday 0','-10 days') || ' 00:00:00', date('now','localtime','weekday 0','-10 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 1, 0, 142.38, 0, 'Hotel during fieldwork', 1, 2, 103, 4),
-       (5003, 102, 2, 21, 50, 5, 211, date('now','localtime','weekday 0','-12 days') || ' 00:00:00', date('now','localtime','weekday 0','-12 days') || ' 00:00:00',
+       (5003, 102, 2, 21, 50, 25, 211, date('now','localtime','weekday 0','-12 days') || ' 00:00:00', date('now','localtime','weekday 0','-12 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 1, 0, 38.42, 0, 'Taxi to Bluewater', 1, 2, 102, 4);
 UPDATE tblWip SET Submitted = 1, SubmittedByID = 102 WHERE WIPID = 5003;
 INSERT INTO tblWIPExpenses (WIPID, TaxType1, Tax1, CurrencyID, CurrencyAmount, ExpenseID, Supplier, ProvinceID, TaxType2, Tax2, GrossAmount, NetExpense, ExpenseRate, ExpenseAmount,
