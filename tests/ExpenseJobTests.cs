@@ -27,5 +27,19 @@ namespace Tests
                 "tap \"Amount\"", "type text_ValueField 24.5", "button \"OK\"", "tap expDone"));
             Assert.Contains("ExpEntryListEntryType TextView \"Hotel\", ExpEntryListValue TextView \"24.50\"", screen);
         }
+
+        // The approver's form is the V2 one: the type through its analysis levels, the type's analysis item, a GL dimension.
+        [Fact]
+        public void ExpenseV2IsSavedWithItsAnalysis()
+        {
+            SignIn(Alan, "alan2026", "tap expensesButton", "tap abRight", "tap tbtnField", "tap \"Client\"", "pick 0", "tap \"Job\"", "pick 0",
+                "wait 1000", "tap \"Type\"", "pick 1", "pick 0", "pick 0", "tap titleBarButtonRight", "tap \"Amount\"", "type text_ValueField 22",
+                "button \"OK\"", "tap \"ExpAnalysis\"", "pick 0", "tap \"GL Dimension1\"", "pick 1", "tap textRight");
+            string screen = DeviceRun.LastScreen(DeviceRun.Run(device, "tap expensesButton", "row expListView 0", "wait 2000", "row list 0"));
+            Assert.StartsWith("== ExpEntryV2ViewActivity", screen);
+            Assert.Contains("txtFieldValue TextView \"Hotel\"", screen);
+            Assert.Contains("txtFieldValue TextView \"Client project (102)\"", screen);
+            Assert.Contains("txtFieldValue TextView \"Montreal branch\"", screen);
+        }
     }
 }
