@@ -121,20 +121,19 @@ INSERT INTO tblExchangeRates (CurrencyID, ExchangeDay, ExchangeRate)
 SELECT c.CurrencyID, d || ' 00:00:00', c.Rate FROM days, (SELECT 1 AS CurrencyID, 1.0 AS Rate UNION ALL SELECT 2, 1.37 UNION ALL SELECT 3, 1.74 UNION ALL SELECT 4, 1.49) c;
 
 -- Expense types: mileage by map route, per diem, multi-level analysis.
-INSERT INTO PELNELINExpenseLvl VALUES (1, 1, 'Travel'), (1, 2, 'Subsistence'), (1, 3, 'Office'), (2, 1, 'Domestic'), (2, 2, 'International'), (3, 1, 'Client visit'), (3, 2, 'Training'),
-    (3, 3, 'Own car'), (3, 4, 'Taxi'), (3, 5, 'Accommodation'), (3, 6, 'Meals');
+INSERT INTO PELNELINExpenseLvl VALUES (1, 1, 'Travel'), (1, 2, 'Subsistence'), (1, 3, 'Office'), (2, 1, 'Domestic'), (2, 2, 'International'), (3, 1, 'Client visit'), (3, 2, 'Training');
 INSERT INTO PELNELINExpenseAnalysis VALUES (1, 'Project', 0), (2, 'Event', 0);
 INSERT INTO PELNELINExpenseAnalysisItem VALUES (1, 1, 'Internal project', 101, 0, '2026-01-01 00:00:00', NULL), (2, 1, 'Client project', 102, 0, '2026-01-01 00:00:00', NULL),
     (3, 2, 'Partner conference', 201, 0, '2026-01-01 00:00:00', '2027-12-31 00:00:00');
 -- ExpenseID, ExpenseDesc, ExpenseRate, IsUnitRate, UnitDesc, ChargeAcID, Tax, NonChargeable, TaxType1, ForceDetails, Hide, RechargeType, Markup, BackOfficeType, EditUnitRate,
 -- OverrideRateCurrency, OverrideDP, TaxFactoringApplies, RecapturingApplies, DisableTaxEditing, Tooltip, Lvl1ID..Lvl5ID, ExpenseAnalysisID, PerDiemExpense, UseMaps, ExpenseReceiptsThreshold
 INSERT INTO PELNELINExpenses VALUES
-    (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 0, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 3, 0, 0, 0, 0, 1, NULL),
-    (2, 'Hotel', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 2, 0, 0, 0, 0, 0, 0, 'Accommodation', 2, 1, 5, 0, 0, 1, 0, 0, 25),
-    (3, 'Meals', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 3, 0, 0, 0, 1, 0, 0, 'Meals while travelling', 2, 1, 6, 0, 0, 1, 0, 0, 25),
+    (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 0, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 1, 0, 0, 0, 0, 1, NULL),
+    (2, 'Hotel', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 2, 0, 0, 0, 0, 0, 0, 'Accommodation', 2, 1, 1, 0, 0, 1, 0, 0, 25),
+    (3, 'Meals', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 3, 0, 0, 0, 1, 0, 0, 'Meals while travelling', 2, 1, 2, 0, 0, 1, 0, 0, 25),
     (4, 'Per diem', 0, 1, 'days', 50, 0, 0, 5, 0, 0, 1, 0, 4, 0, 0, 0, 0, 0, 1, 'Daily allowance', 2, 2, 1, 0, 0, 0, 1, 0, NULL),
     (5, 'Air fare', 0, 0, '', 50, 0, 0, 2, 1, 0, 1, 0, 5, 0, 0, 0, 0, 0, 0, 'Flights', 1, 2, 1, 0, 0, 1, 0, 0, 0),
-    (6, 'Taxi', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0, 'Taxi and ride share', 1, 1, 4, 0, 0, 0, 0, 0, 25),
+    (6, 'Taxi', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0, 'Taxi and ride share', 1, 1, 2, 0, 0, 0, 0, 0, 25),
     (7, 'Training course', 0, 0, '', 50, 13, 1, 1, 0, 0, 0, 0, 7, 0, 0, 0, 0, 1, 0, 'Courses and seminars', 3, 1, 2, 0, 0, 2, 0, 0, 25);
 INSERT INTO PELNELINExpensePerDiem VALUES (1, 4, 'Breakfast', 15), (2, 4, 'Lunch', 20), (3, 4, 'Dinner', 35), (4, 4, 'Incidentals', 10);
 INSERT INTO tblExpensePerDiem (PerDiemId) VALUES (1), (2), (3), (4);
@@ -163,24 +162,10 @@ INSERT INTO tblASTmastpref VALUES
     (65, '', 'ULTRATEXTEDITOR', 0, '09:00', 'Core time start (HH:MM)'),
     (175, '<hide>', 'MASTER', 0, '4,36,176,10,179,14,65,34', 'Preferences shown on mobile'),
     (176, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show approved entries in italics'),
-    (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)'),
-    (100, '', 'ULTRACHECKEDITOR', 0, 'false', 'Use job type flags for non-chargeable'),
-    (103, '', 'ULTRACHECKEDITOR', 0, 'false', 'Hide rate display'),
-    (106, '', 'ULTRACHECKEDITOR', 0, 'false', 'Always show rate value'),
-    (109, '', 'ULTRACHECKEDITOR', 0, 'false', 'Time text required'),
-    (110, '', 'ULTRACHECKEDITOR', 0, 'false', 'Expense text required'),
-    (116, '', 'ULTRACHECKEDITOR', 0, 'false', 'Expense posting date validation'),
-    (126, '', 'ULTRACHECKEDITOR', 0, 'false', 'Disable timesheet sync before load'),
-    (127, '', 'ULTRACOMBO', 0, '0', 'Expense amounts in grid'),
-    (133, '', 'ULTRACHECKEDITOR', 0, '0', 'Disable expense approval'),
-    (144, '', 'ULTRACHECKEDITOR', 0, 'false', 'Default single stage only'),
-    (159, '', 'ULTRACHECKEDITOR', 0, 'false', 'Disable job default state'),
-    (160, '', 'ULTRACHECKEDITOR', 0, 'false', 'Show staff default in job state dropdown'),
-    (162, '', 'ULTRACHECKEDITOR', 0, 'false', 'Enforce highest rate'),
-    (177, '', 'ULTRACHECKEDITOR', 0, '0', 'Expense must be on a job'),
-    (178, '<hide>', 'MASTER', 0, '1', 'Mobile home buttons (1 expenses, 2 availability, 4 leave requests)');
+    (179, '<hide>', 'ULTRANUMERICEDITOR', 0, '4', 'No. past T/S held locally (incl. client/job history)');
 INSERT INTO tblASTmastopts VALUES (10, 1, 1, 'Time', '4'), (10, 2, 2, 'Expense', '5'), (36, 1, 1, 'Current saved period', '0'), (36, 2, 2, 'Latest period', '1'),
     (36, 3, 3, 'Period containing yesterday', '2'), (4, 1, 1, 'Today', '0'), (4, 2, 2, 'Start of period', '1');
+INSERT INTO tblASTmastpref VALUES (178, '<hide>', 'ULTRANUMERICEDITOR', 0, '1', 'Home buttons shown on mobile (1 expenses, 2 availability, 4 leave requests)');
 
 INSERT INTO tblPELNELINRefreshDataKeys VALUES (0, '');
 INSERT INTO tblReplace VALUES ('', '', '', '', '', '');
