@@ -28,6 +28,15 @@ namespace Tests
             Assert.Contains("ExpEntryListEntryType TextView \"Hotel\", ExpEntryListValue TextView \"24.50\"", screen);
         }
 
+        [Fact]
+        public void LongPressedExpenseIsDeleted()
+        {
+            SignIn(Jane, "jane2026", "tap expensesButton", "row expListView 0", "longrow list 0", "tap btnDelete");
+            string screen = DeviceRun.LastScreen(DeviceRun.Run(device, "tap expensesButton"));
+            Assert.Contains("showTotalButton Button \"0.00\"", screen);
+            Assert.DoesNotContain("Annual audit 2026", screen);
+        }
+
         // The approver's form is the V2 one: the type through its analysis levels, the type's analysis item, a GL dimension.
         [Fact]
         public void ExpenseV2IsSavedWithItsAnalysis()

@@ -188,7 +188,11 @@ namespace Android.Widget
     {
         protected AdapterView(Context context) : base(context) { }
 
-        internal IListAdapter ListAdapter { get; set; }
+        // The row views on show are handed back to the adapter when the rows are read again (as Android recycles
+        // them); a new adapter starts afresh.
+        List<View> shownRows = new List<View>();
+        IListAdapter listAdapter;
+        internal IListAdapter ListAdapter { get { return listAdapter; } set { listAdapter = value; shownRows = new List<View>(); } }
         public int SelectedItemPosition { get; private set; } = -1;
         public int FirstVisiblePosition { get { return 0; } }
         public int LastVisiblePosition { get { return (ListAdapter?.Count ?? 0) - 1; } }
@@ -206,11 +210,12 @@ namespace Android.Widget
                 if (ListAdapter == null) return rows;
                 for (int position = 0; position < ListAdapter.Count; position++)
                 {
-                    View row = ListAdapter.GetView(position, null, this) ?? new View(Context);
+                    View row = ListAdapter.GetView(position, position < shownRows.Count ? shownRows[position] : null, this) ?? new View(Context);
                     row.Parent = this;
                     row.RowPosition = position;
                     rows.Add(row);
                 }
+                shownRows = rows;
                 return rows;
             }
         }
