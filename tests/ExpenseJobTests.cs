@@ -50,5 +50,18 @@ namespace Tests
             Assert.Contains("txtFieldValue TextView \"Client project (102)\"", screen);
             Assert.Contains("txtFieldValue TextView \"Montreal branch\"", screen);
         }
+
+        // A per diem type's amount is the total of the allowances ticked; they are kept with the expense.
+        [Fact]
+        public void PerDiemAllowancesMakeTheAmount()
+        {
+            SignIn(Alan, "alan2026", "tap expensesButton", "tap abRight", "tap tbtnField", "tap \"Client\"", "pick 0", "tap \"Job\"", "pick 0",
+                "wait 1000", "tap \"Type\"", "pick 1", "pick 1", "pick 0", "tap titleBarButtonRight", "tap \"Amount\"", "tap switchField",
+                "tap titleBarButtonRight", "tap textRight");
+            string screen = DeviceRun.LastScreen(DeviceRun.Run(device, "tap expensesButton", "row expListView 0", "wait 2000", "row list 0", "tap \"Amount\""));
+            Assert.Contains("ExpPerDiemViewFragment", screen);
+            Assert.Contains("txtFieldName TextView \"Breakfast\"\n       txtFieldValue TextView \"$15.00\"\n       switchField Switch on", screen);
+            Assert.Contains("txtFieldName TextView \"Total\"\n       txtFieldValue TextView \"$15.00\"", screen);
+        }
     }
 }

@@ -131,7 +131,7 @@ INSERT INTO PELNELINExpenses VALUES
     (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 0, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 1, 0, 0, 0, 0, 1, NULL),
     (2, 'Hotel', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 2, 0, 0, 0, 0, 0, 0, 'Accommodation', 2, 1, 1, 0, 0, 1, 0, 0, 25),
     (3, 'Meals', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 3, 0, 0, 0, 1, 0, 0, 'Meals while travelling', 2, 1, 2, 0, 0, 1, 0, 0, 25),
-    (4, 'Per diem', 0, 1, 'days', 50, 0, 0, 5, 0, 0, 1, 0, 4, 0, 0, 0, 0, 0, 1, 'Daily allowance', 2, 2, 1, 0, 0, 0, 1, 0, NULL),
+    (4, 'Per diem', 0, 0, 'days', 50, 0, 0, 5, 0, 0, 1, 0, 4, 0, 0, 0, 0, 0, 1, 'Daily allowance', 2, 2, 1, 0, 0, 0, 1, 0, NULL),
     (5, 'Air fare', 0, 0, '', 50, 0, 0, 2, 1, 0, 1, 0, 5, 0, 0, 0, 0, 0, 0, 'Flights', 1, 2, 1, 0, 0, 1, 0, 0, 0),
     (6, 'Taxi', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0, 'Taxi and ride share', 1, 1, 2, 0, 0, 0, 0, 0, 25),
     (7, 'Training course', 0, 0, '', 50, 13, 1, 1, 0, 0, 0, 0, 7, 0, 0, 0, 0, 1, 0, 'Courses and seminars', 3, 1, 2, 0, 0, 2, 0, 0, 25);
