@@ -37,6 +37,15 @@ namespace Tests
             Assert.DoesNotContain("Annual audit 2026", screen);
         }
 
+        [Fact]
+        public void RepaidShowsTheExpensesBreakdown()
+        {
+            string screen = SignIn(Jane, "jane2026", "tap expensesButton", "row expListView 0", "wait 2000", "row list 0", "wait 1000", "tap \"Repaid\"");
+            Assert.StartsWith("== ExpEntryViewActivity / ExpRepaidViewFragment", screen);
+            Assert.Matches("\"Gross:\"(\n.*){3}\"\\$51.24\"", screen);
+            Assert.Matches("\"Net:\"(\n.*){3}\"\\$51.24\"", screen);
+        }
+
         // The approver's form is the V2 one: the type through its analysis levels, the type's analysis item, a GL dimension.
         [Fact]
         public void ExpenseV2IsSavedWithItsAnalysis()
