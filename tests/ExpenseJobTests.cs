@@ -60,6 +60,19 @@ namespace Tests
             Assert.Contains("txtFieldValue TextView \"Montreal branch\"", screen);
         }
 
+        // The type picker of a saved expense opens on the type's levels; another last level gives another type.
+        [Fact]
+        public void MultiLevelTypeOfASavedExpenseIsChanged()
+        {
+            string transcript = DeviceRun.Run(device, "type \"Server Url\" " + server.BaseAddress, "back", "type emailName " + Alan,
+                "type emailPassword alan2026", "tap registerOrSignIn", "tap expensesButton", "row expListView 0", "wait 2000", "row list 0",
+                "wait 1000", "tap \"Type\"", "tap \"Level 3\"", "pick 0", "tap titleBarButtonRight");
+            Assert.Matches("\"Travel>>\"(\n.*){1,4}\"Domestic>>\"", transcript);
+            string screen = DeviceRun.LastScreen(transcript);
+            Assert.Matches("\"Type\"(\n.*){3}\"Mileage\"", screen);
+            Assert.Contains("txtFieldName TextView \"Units\"", screen);
+        }
+
         // A per diem type's amount is the total of the allowances ticked; they are kept with the expense.
         [Fact]
         public void PerDiemAllowancesMakeTheAmount()
