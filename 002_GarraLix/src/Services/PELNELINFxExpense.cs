@@ -900,7 +900,7 @@ namespace GarraLix.Services
             object result = serverSQL.SelectScalar("tsp_PELNELIN_EXP_ADD ?@WIPID@?@ClientID@?@JobID@?@ChargeAcID@?@ChargeTypeID@?@StageID@?@PostedByStaffID@?@StaffID@?@Date@?@TSDay@?@PostingDate@?@Detail@?@RateType@?@ParentWIPID@?@StartDateTime@?@WIPStatusID@?@WIPRejectionID@" +
                 "?@Units@?@ExpenseRate@?@ExpenseID@?@CountryID@?@ProvinceID@?@CurrencyID@?@CurrencyAmount@?@ExpenseCurrencyID@?@ExpenseAmount@?@ExpenseGross@?@ExpenseTax1@?@ExpenseTax2@?@ExpenseNet@" +
                 "?@HomeRate@?@HomeAmount@?@HomeGross@?@HomeTax1@?@HomeTax2@?@HomeNet@?@FunctionalRate@?@FunctionalAmount@?@GrossAmount@?@Tax1@?@Tax2@?@NetAmount@?@MarkupAmount@?@RepaidAdjust@?@WipAmount@?@ExpenseWIP@" +
-                "?@TaxType1@?@TaxType2@?@NetExpense@?@FunctionalTaxPaid@?@FunctionalRecapture@?@Reference@?@Supplier@?@ReceiptFile@?@GLCodeID@?@ExpenseAnalysisItemID@?@GL_Dimension1ID@?@GL_Dimension2ID@?@PerDiemIDList@?@RouteID@?@CalculatedUnits@",
+                "?@TaxType1@?@TaxType2@?@NetExpense@?@FunctionalTaxPaid@?@FunctionalRecapture@?@Reference@?@Supplier@?@ReceiptFile@?@GLCodeID@?@ExpenseAnalysisItemID@?@GL_Dimension1ID@?@GL_Dimension2ID@?@PerDiemIDList@?@RouteID@?@CalculatedUnits@?@Submitted@",
                 new object[] { operation == "insert" ? 0 : wipID, dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], user.LoginStaffID, user.TSStaffID,
                     dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], dr["tt_ParentWIPID"], dr["tt_StartDateTime"], Value(dr, "tt_WIPStatusID", 0), Value(dr, "tt_WIPRejectionID", 0),
                     Value(expense, "Units", dr["tt_Units"]), Value(expense, "ExpenseRate", dr["tt_Rate"]), Value(expense, "ExpenseID", 0), Value(expense, "CountryID", 0), Value(expense, "ProvinceID", 0), Value(expense, "CurrencyID", 0), Value(expense, "CurrencyAmount", 0), Value(expense, "ExpenseCurrencyID", 0),
@@ -908,7 +908,7 @@ namespace GarraLix.Services
                     Value(expense, "HomeRate", 1), Value(expense, "HomeAmount", 0), Value(expense, "HomeGross", 0), Value(expense, "HomeTax1", 0), Value(expense, "HomeTax2", 0), Value(expense, "HomeNet", 0),
                     Value(expense, "FunctionalRate", 1), Value(expense, "FunctionalAmount", 0), Value(expense, "GrossAmount", 0), Value(expense, "Tax1", 0), Value(expense, "Tax2", 0), Value(expense, "NetAmount", 0), Value(expense, "MarkupAmount", 0), Value(expense, "RepaidAdjust", 0), Value(expense, "WipAmount", 0), Value(expense, "ExpenseWIP", 0),
                     Value(expense, "TaxType1", 0), Value(expense, "TaxType2", 0), Value(expense, "NetExpense", 0), Value(expense, "FunctionalTaxPaid", 0), Value(expense, "FunctionalRecapture", 0), Value(expense, "Reference", ""), Value(expense, "Supplier", ""), Value(expense, "ReceiptFile", ""),
-                    Value(expense, "GLCodeID", 0), Value(expense, "ExpenseAnalysisItemID", 0), Value(expense, "GL_Dimension1ID", 0), Value(expense, "GL_Dimension2ID", 0), LocalPerDiemIDList(localSQL, wipID), Value(expense, "RouteID", 0), Value(expense, "CalculatedUnits", 0) });
+                    Value(expense, "GLCodeID", 0), Value(expense, "ExpenseAnalysisItemID", 0), Value(expense, "GL_Dimension1ID", 0), Value(expense, "GL_Dimension2ID", 0), LocalPerDiemIDList(localSQL, wipID), Value(expense, "RouteID", 0), Value(expense, "CalculatedUnits", 0), Value(dr, "tt_Submitted", 0) });
             int serverWIPID = 0;
             try
             {
