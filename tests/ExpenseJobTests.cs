@@ -46,6 +46,19 @@ namespace Tests
             Assert.Matches("\"Net:\"(\n.*){3}\"\\$51.24\"", screen);
         }
 
+        [Fact]
+        public void ExpensesAreSubmittedAndRecalled()
+        {
+            string screen = SignIn(Jane, "jane2026", "tap expensesButton", "tap recallButton", "row expListView 0", "tap approveButton",
+                "tap recallButton", "tap submittedSegment");
+            Assert.Contains("approveButton Button \"Recall (0)\"", screen);
+            Assert.Contains("jobTitleText TextView \"Annual audit 2026\"", screen);
+            screen = DeviceRun.LastScreen(DeviceRun.Run(device, "tap expensesButton", "tap recallButton", "tap submittedSegment", "row expListView 0",
+                "tap approveButton", "tap recallButton"));
+            Assert.Contains("approveButton Button \"Submit (0)\"", screen);
+            Assert.Contains("jobTitleText TextView \"Annual audit 2026\"", screen);
+        }
+
         // The approver's form is the V2 one: the type through its analysis levels, the type's analysis item, a GL dimension.
         [Fact]
         public void ExpenseV2IsSavedWithItsAnalysis()
