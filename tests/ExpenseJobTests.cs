@@ -59,6 +59,16 @@ namespace Tests
             Assert.Contains("jobTitleText TextView \"Annual audit 2026\"", screen);
         }
 
+        [Fact]
+        public void SubmittedExpenseIsApproved()
+        {
+            string screen = SignIn(Alan, "alan2026", "tap expensesButton", "tap approveButton", "row expListView 0", "tap approveButton");
+            Assert.Contains("jobTitleText TextView \"Acquisition advisory\"", screen);
+            screen = DeviceRun.LastScreen(DeviceRun.Run(device, "tap expensesButton", "tap approveButton"));
+            Assert.Contains("approveButton Button \"Approve (0)\"", screen);
+            Assert.DoesNotContain("Acquisition advisory", screen);
+        }
+
         // The approver's form is the V2 one: the type through its analysis levels, the type's analysis item, a GL dimension.
         [Fact]
         public void ExpenseV2IsSavedWithItsAnalysis()
