@@ -28,6 +28,16 @@ namespace Tests
             Assert.Contains("ExpEntryListEntryType TextView \"Hotel\", ExpEntryListValue TextView \"24.50\"", screen);
         }
 
+        // Above its type's receipt threshold (25.00 for a hotel) an expense is not saved without a receipt.
+        [Fact]
+        public void ExpenseAboveTheReceiptThresholdNeedsAReceipt()
+        {
+            string screen = SignIn(Jane, "jane2026", "tap expensesButton", "tap abRight", "tap tbtnField", "tap \"Client\"", "pick 0",
+                "tap \"Job\"", "pick 0", "tap \"Type\"", "pick 1", "tap \"Amount\"", "type text_ValueField 120", "button \"OK\"", "tap expDone");
+            Assert.StartsWith("== ExpEntryViewActivity", screen);
+            Assert.Contains("-- dialog \"Expense Entry Errors\" No expense receipts have been attached", screen);
+        }
+
         [Fact]
         public void LongPressedExpenseIsDeleted()
         {
