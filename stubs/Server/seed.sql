@@ -136,7 +136,7 @@ INSERT INTO PELNELINExpenses VALUES
     (1, 'Mileage', 0.61, 1, 'km', 50, 0, 0, 5, 1, 0, 1, 0, 0, 0, 0, 0, 0, 0, 1, 'Distance driven in your own car', 1, 1, 3, 0, 0, 0, 0, 1, NULL),
     (2, 'Hotel', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 2, 0, 0, 0, 0, 0, 0, 'Accommodation', 2, 1, 5, 0, 0, 1, 0, 0, 25),
     (3, 'Meals', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 3, 0, 0, 0, 1, 0, 0, 'Meals while travelling', 2, 1, 6, 0, 0, 1, 0, 0, 25),
-    (4, 'Per diem', 0, 1, 'days', 50, 0, 0, 5, 0, 0, 1, 0, 4, 0, 0, 0, 0, 0, 1, 'Daily allowance', 2, 2, 1, 0, 0, 0, 1, 0, NULL),
+    (4, 'Per diem', 0, 0, 'days', 50, 0, 0, 5, 0, 0, 1, 0, 4, 0, 0, 0, 0, 0, 1, 'Daily allowance', 2, 2, 1, 0, 0, 0, 1, 0, NULL),
     (5, 'Air fare', 0, 0, '', 50, 0, 0, 2, 1, 0, 1, 0, 5, 0, 0, 0, 0, 0, 0, 'Flights', 1, 2, 1, 0, 0, 1, 0, 0, 0),
     (6, 'Taxi', 0, 0, '', 50, 13, 0, 1, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0, 'Taxi and ride share', 1, 1, 4, 0, 0, 0, 0, 0, 25),
     (7, 'Training course', 0, 0, '', 50, 13, 1, 1, 0, 0, 0, 0, 7, 0, 0, 0, 0, 1, 0, 'Courses and seminars', 3, 1, 2, 0, 0, 2, 0, 0, 25);
@@ -240,11 +240,11 @@ WHERE date('now','localtime','weekday 0', (-7 * w.n - 6 + d.n) || ' days') <= da
 -- Expenses: the TSC user's mileage by route last week, the Canadian user's hotel, the approver's submitted taxi fare.
 INSERT INTO tblWip (WIPID, StaffID, ClientID, JobID, ChargeAcID, ChargeTypeID, StageID, [Date], TSDay, PostingDate, Units, Rate, Amount, NonChargeable, Detail, RateType, StateID, PostedByStaffID, CreatedByApplicationID)
 VALUES (5001, 101, 1, 11, 50, 25, 102, date('now','localtime','weekday 0','-11 days') || ' 00:00:00', date('now','localtime','weekday 0','-11 days') || ' 00:00:00',
-        datetime('now','localtime','start of day'), 84, 0.61, 51.24, 0, 'Office to Acme plant and back', 1, 1, 101, 4),
+        date('now','localtime','weekday 0','-11 days') || ' 00:00:00', 84, 0.61, 51.24, 0, 'Office to Acme plant and back', 1, 1, 101, 4),
        (5002, 103, 4, 41, 50, 25, 412, date('now','localtime','weekday 0','-10 days') || ' 00:00:00', date('now','localtime','weekday 0','-10 days') || ' 00:00:00',
         datetime('now','localtime','start of day'), 1, 0, 142.38, 0, 'Hotel during fieldwork', 1, 2, 103, 4),
        (5003, 102, 2, 21, 50, 25, 211, date('now','localtime','weekday 0','-12 days') || ' 00:00:00', date('now','localtime','weekday 0','-12 days') || ' 00:00:00',
-        datetime('now','localtime','start of day'), 1, 0, 38.42, 0, 'Taxi to Bluewater', 1, 2, 102, 4);
+        date('now','localtime','weekday 0','-12 days') || ' 00:00:00', 1, 0, 38.42, 0, 'Taxi to Bluewater', 1, 2, 102, 4);
 UPDATE tblWip SET Submitted = 1, SubmittedByID = 102 WHERE WIPID = 5003;
 INSERT INTO tblWIPExpenses (WIPID, TaxType1, Tax1, CurrencyID, CurrencyAmount, ExpenseID, Supplier, ProvinceID, TaxType2, Tax2, GrossAmount, NetExpense, ExpenseRate, ExpenseAmount,
     ExpenseGross, ExpenseTax1, ExpenseTax2, ExpenseNet, HomeRate, HomeAmount, HomeGross, HomeTax1, HomeTax2, HomeNet, FunctionalAmount, NetAmount, MarkupAmount, RepaidAdjust,
@@ -254,7 +254,7 @@ VALUES (5001, 5, 0, 1, 51.24, 1, '', 1, 0, 0, 51.24, 1, 0.61, 51.24, 51.24, 0, 0
         0, 0, 1, 1, '', 0, 84, 0, 51.24, 1, 51.24, '', 0, 0, 1, 2, 1, 1, 1, 84, 1),
        (5002, 2, 5.99, 1, 142.38, 2, 'Chateau Hotel', 2, 3, 11.96, 142.38, 1, 1, 124.43, 142.38, 5.99, 11.96, 124.43, 1, 142.38, 142.38, 5.99, 11.96, 124.43, 142.38, 124.43, 0, 0,
         0, 0, 1, 1, 'INV-2291', 0, 1, 0, 142.38, 1, 142.38, 'hotel_5002.jpg', 17.95, 0, 2, 2, 2, 2, 0, 1, 2),
-       (5003, 1, 4.42, 1, 38.42, 6, 'City Cabs', 1, 0, 0, 38.42, 1, 1, 34.00, 38.42, 4.42, 0, 34.00, 1, 38.42, 38.42, 4.42, 0, 34.00, 38.42, 34.00, 0, 0,
+       (5003, 1, 4.42, 1, 38.42, 6, 'City Cabs', 1, 0, 0, 38.42, 1, 38.42, 34.00, 38.42, 4.42, 0, 34.00, 1, 38.42, 38.42, 4.42, 0, 34.00, 38.42, 34.00, 0, 0,
         0, 0, 1, 1, 'T-88412', 0, 1, 0, 38.42, 1, 38.42, '', 4.42, 0, 3, 1, 1, 1, 0, 1, 2);
 INSERT INTO tblReceipts (WipID, ReceiptFile, FileContent) VALUES (5002, 'hotel_5002.jpg', 'UmVjZWlwdDogQ2hhdGVhdSBIb3RlbCwgMSBuaWdodCwgMTQyLjM4IENBRA==');
 
