@@ -40,7 +40,8 @@ public class ExpenseTests
         if (PmsSqliteDB.localConnect == "")
         {
             string folder = Path.Combine(Path.GetTempPath(), "expensetests" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            // On Linux the Personal folder, where the database lives, is $HOME/Documents.
+            Directory.CreateDirectory(Path.Combine(folder, "Documents"));
             Environment.SetEnvironmentVariable("HOME", folder);
         }
         Timesheets.EraseLocalDatabase = true;
