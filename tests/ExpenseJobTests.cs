@@ -110,13 +110,15 @@ namespace Tests
         [Fact]
         public void PerDiemAllowancesMakeTheAmount()
         {
-            SignIn(Alan, "alan2026", "tap expensesButton", "tap abRight", "tap tbtnField", "tap \"Client\"", "pick 0", "tap \"Job\"", "pick 0",
-                "wait 1000", "tap \"Type\"", "pick 1", "pick 1", "pick 0", "tap titleBarButtonRight", "tap \"Amount\"", "tap switchField",
-                "tap titleBarButtonRight", "tap textRight");
+            string list = SignIn(Alan, "alan2026", "tap expensesButton", "tap abRight", "tap tbtnField", "tap \"Client\"", "pick 0", "tap \"Job\"",
+                "pick 0", "wait 1000", "tap \"Type\"", "pick 1", "pick 1", "tap titleBarButtonRight", "tap \"Amount\"", "tap switchField#0",
+                "tap switchField#2", "tap titleBarButtonRight", "tap textRight");
+            Assert.Contains("\"ACME MANUFACTURING LTD\", jobTitleText TextView \"Annual audit 2026\", totalHoursText TextView \"50.00\"", list);
             string screen = DeviceRun.LastScreen(DeviceRun.Run(device, "tap expensesButton", "row expListView 0", "wait 2000", "row list 0", "tap \"Amount\""));
             Assert.Contains("ExpPerDiemViewFragment", screen);
             Assert.Contains("txtFieldName TextView \"Breakfast\"\n       txtFieldValue TextView \"$15.00\"\n       switchField Switch on", screen);
-            Assert.Contains("txtFieldName TextView \"Total\"\n       txtFieldValue TextView \"$15.00\"", screen);
+            Assert.Contains("txtFieldName TextView \"Dinner\"\n       txtFieldValue TextView \"$35.00\"\n       switchField Switch on", screen);
+            Assert.Contains("txtFieldName TextView \"Total\"\n       txtFieldValue TextView \"$50.00\"", screen);
         }
     }
 }

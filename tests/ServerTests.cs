@@ -17,13 +17,13 @@ namespace Tests
     [Collection("Timesheets")]
     public class ServerTests
     {
-        private static ServerHandle StartServer(int maxRequestLength = 4194304)
+        private static ServerHandle StartServer(int maxRequestLength = 4194304, string folder = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            return ServerHost.Start(port, Path.Combine(Path.GetTempPath(), "servertests-" + Guid.NewGuid().ToString("N")), maxRequestLength);
+            return ServerHost.Start(port, folder ?? Path.Combine(Path.GetTempPath(), "servertests-" + Guid.NewGuid().ToString("N")), maxRequestLength);
         }
 
         // As the app signs in: a token for the account, then the staff member's login through Timesheets.
@@ -71,6 +71,24 @@ namespace Tests
                 Timesheets.CurrentUser.RefreshMasterData(false, "NewAllClientsAndJobs");
                 Assert.Equal(5, Convert.ToInt32(Timesheets.PELNELINLocalSQL.SelectScalar("select count(*) from PELNELINClients")));
                 Assert.Equal(8, Convert.ToInt32(Timesheets.PELNELINLocalSQL.SelectScalar("select count(*) from PELNELINJobs")));
+            }
+        }
+
+        // Stopped and started again on the same folder, the service still knows the token it issued and the row written.
+        [Fact]
+        public void ServerKeepsItsDataAcrossRestarts()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "servertests-" + Guid.NewGuid().ToString("N"));
+            using (ServerHandle server = StartServer(folder: folder))
+            {
+                PmsServerIO.WebServerServiceName = server.BaseAddress;
+                Assert.True(new PmsServerIO().Login("jane.smith@example.com", "jane2026").Length > 4);
+                Assert.Equal(1, new PmsServerIO().ExecuteNonQuery("update PELNELINClients set cl_ClientName = ? where cl_ClientRef = ?", "Acme Renamed", "ACME01"));
+            }
+            using (ServerHandle server = StartServer(folder: folder))
+            {
+                PmsServerIO.WebServerServiceName = server.BaseAddress;
+                Assert.Equal("Acme Renamed", new PmsServerIO().SelectScalar("select cl_ClientName from PELNELINClients where cl_ClientRef = ?", "ACME01"));
             }
         }
 

@@ -147,7 +147,7 @@ namespace Device
         // type ID|"text" TEXT: into the view, or into the field of the row the view (e.g. a settings caption) is in.
         static void Type(string rest)
         {
-            int split = rest.StartsWith("\"") ? rest.IndexOf('"', 1) + 1 : rest.IndexOf(' ');
+            int split = rest.IndexOf(' ', rest.StartsWith("\"") ? Math.Max(rest.IndexOf('"', 1), 0) : 0);
             if (split <= 0) split = rest.Length;
             View view = Find(rest.Substring(0, split));
             string text = rest.Substring(split).Trim();
@@ -172,14 +172,18 @@ namespace Device
 
         static string Unquote(string text) { return text.Trim().Trim('"'); }
 
-        // The view with the id name, or the text (quoted), in the open dialog first, then on the screen.
+        // The view with the id name, or the text (quoted), in the open dialog first, then on the screen; after `#`,
+        // the position among the views that match, counted from 0.
         static View Find(string target)
         {
+            int position = target.LastIndexOf('#');
+            int index = 0;
+            if (position < 0 || !int.TryParse(target.Substring(position + 1), out index)) position = target.Length;
             bool byText = target.StartsWith("\"");
-            string wanted = Unquote(target);
-            View found = Screen().SelectMany(Visible).FirstOrDefault(v => byText
+            string wanted = Unquote(target.Substring(0, position));
+            View found = Screen().SelectMany(Visible).Where(v => byText
                 ? (v as TextView)?.Text.Trim() == wanted
-                : v.IdName == wanted);
+                : v.IdName == wanted).ElementAtOrDefault(index);
             return found ?? throw new ArgumentException("nothing on screen is " + target);
         }
 
@@ -205,6 +209,8 @@ namespace Device
             foreach (View child in children.ToList())
                 foreach (View visible in Visible(child)) yield return visible;
         }
+
+        static readonly HashSet<Activity.ExternalRequest> announced = new HashSet<Activity.ExternalRequest>();
 
         static void Print()
         {
@@ -234,6 +240,9 @@ namespace Device
             foreach (Android.Gms.Maps.SupportMapFragment map in fragments.OfType<Android.Gms.Maps.SupportMapFragment>())
                 output.WriteLine("-- map: " + string.Join(", ", map.Map.Markers.Select(m => m.Snippet + " " + Quote(m.Title))) + "; lines of " + string.Join(", ", map.Map.Polylines.Select(l => l.Points.Count)) + " points");
             foreach (string toast in Toast.TakeShown()) output.WriteLine("-- toast: " + toast);
+            foreach (Activity.ExternalRequest request in Activity.ExternalRequests.Where(announced.Add))
+                output.WriteLine(request.Intent.Action == Android.Provider.MediaStore.ActionImageCapture
+                    ? "-- camera: taking a photo (answer: file PATH)" : "-- file picker: choosing a file (answer: file PATH)");
             foreach (Intent sent in Activity.TakeSent())
                 output.WriteLine("-- sent to another app: " + sent.Action + " " + sent.Type + " " + Quote(sent.GetStringExtra(Intent.ExtraSubject) ?? "")
                     + " " + Quote(sent.GetStringExtra(Intent.ExtraText) ?? "") + " " + (sent.GetParcelableExtra(Intent.ExtraStream) ?? sent.Data));

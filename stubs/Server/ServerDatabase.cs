@@ -20,13 +20,17 @@ namespace Server
         public ServerDatabase(string dataFolder)
         {
             Directory.CreateDirectory(dataFolder);
-            // The file is built afresh at every start, so the seeded dates lie around today.
+            // The file is built from the schema and seed only when the folder has none (the seeded dates lie around
+            // the day it is built); otherwise the server goes on with the data it kept.
             string fileName = Path.Combine(dataFolder, "server.sqlite3");
-            File.Delete(fileName);
+            bool built = File.Exists(fileName);
             connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = fileName, Pooling = false }.ToString());
             connection.Open();
-            ExecuteScript(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
-            ExecuteScript(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql")));
+            if (!built)
+            {
+                ExecuteScript(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
+                ExecuteScript(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql")));
+            }
             // The catalog views the client probes (INFORMATION_SCHEMA.PARAMETERS and .COLUMNS) are an
             // attached in-memory schema, filled from the procedures and from the tables of this file.
             ExecuteScript("ATTACH DATABASE ':memory:' AS INFORMATION_SCHEMA;" +

@@ -61,7 +61,7 @@ namespace Server
 
         /// <summary>
         /// Starts the service on 127.0.0.1:port with its SQLite file in dataFolder (built from schema.sql and
-        /// seed.sql). maxRequestLength is what GETMAXREQUESTLENGTH reports.
+        /// seed.sql when the folder has none). maxRequestLength is what GETMAXREQUESTLENGTH reports.
         /// </summary>
         public static ServerHandle Start(int port, string dataFolder, int maxRequestLength = 4194304)
         {
