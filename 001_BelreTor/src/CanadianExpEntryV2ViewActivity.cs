@@ -1227,14 +1227,14 @@ namespace BelreTor
 		{
 			if (!Timesheets.CurrentEntryIsReadOnly)
 			{
-				// Most fields stay locked until an expense type is chosen. With a province picker
+				// Most fields stay locked until an expense type is chosen. With province entries
 				// present they also wait for a province above 0.
 				if (dtModel.EXP.ExpenseID > 0)
 				{
 					// If expense has been selected and a province map exists, and this fun method has been called on a 
 					// province change request, then ignore any action as it is running in a type selection context
 					// else set countryPicker, stPaidREpaid, comments, payinfo, analysis fields
-					if (dtModel.EXP.ProvinceID > 0 || provincePicker == null)
+					if (dtModel.EXP.ProvinceID > 0 || provincePicker == null || provincePicker.dataModel.dtModel.Count == 0)
 					{
 						if (countryPicker != null) { countryPicker.ReadOnly = (dtModel.EXP.PerDiemExpense); };
 						if (glcodesPicker != null) { glcodesPicker.ReadOnly = false; };
