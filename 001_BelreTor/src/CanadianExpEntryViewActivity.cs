@@ -1014,7 +1014,8 @@ namespace BelreTor
 
 		/// <summary>
 		/// With no expense type (ExpenseID 0) the detail fields are locked until a type is chosen.
-		/// The amount fields also wait for a province when a province picker exists. setResponder
+		/// The amount fields also wait for a province when the province picker has provinces to
+		/// choose from. setResponder
 		/// moves focus to the type picker.
 		/// </summary>
 		private void SetDependantUpdateableOptions(bool setResponder)
@@ -1023,7 +1024,7 @@ namespace BelreTor
 			{
 				if (dtModel.EXP.ExpenseID > 0)
 				{
-					if (dtModel.EXP.ProvinceID > 0 || provincePicker == null)
+					if (dtModel.EXP.ProvinceID > 0 || provincePicker == null || provincePicker.dataModel.dtModel.Count == 0)
 					{
 						if (countryPicker != null) countryPicker.ReadOnly = false;
                         if (glcodesPicker != null) glcodesPicker.ReadOnly = false;
