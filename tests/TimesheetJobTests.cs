@@ -83,6 +83,15 @@ namespace Tests
         }
 
         [Fact]
+        public void EntryLongPressedTwiceIsDeletedOnce()
+        {
+            string screen = SignIn("jane.smith@example.com", "jane2026", "tap timeSheetsButton", "row resultsCenterView 0", "longrow jobDetailsList 0",
+                "longrow jobDetailsList 0", "tap deleteButton");
+            Assert.Contains("Team meeting", screen);
+            Assert.Contains("totalsButton Button \"01:00\"", screen);
+        }
+
+        [Fact]
         public void RefreshedMasterDataBringsANewClient()
         {
             SignIn("jane.smith@example.com", "jane2026");

@@ -212,7 +212,7 @@ namespace BelreTor
         {
 			if (!GarraLix.Services.Timesheets.TSCReadOnly)
 			{
-              	// Each long click adds another handler to the row's delete and click events.
+              	// Each long click adds another handler to the row's click event.
               	// Handlers pile up on recycled views.
               	Button deleteButton = e.View.FindViewById<Button>(Resource.Id.deleteButton);
 
@@ -222,21 +222,8 @@ namespace BelreTor
                 lp.LeftMargin = -100;
 
                 deleteButton.Visibility = ViewStates.Visible;
-                deleteButton.Click += (c, n) =>{
-
-					
-					(list.Adapter as DayDetailAdapter).dtModel.DeleteDataRow(e.Position);
-
-					//bug introduced with xamarin sdk update
-					list.Adapter = null;
-					//update with new data
-					list.Adapter = jobDetailsAdapter;
-
-					// Flags the change so other screens reload on their next OnStart.
-					GarraLix.Services.Timesheets.DataUpdated = true;
-
-					UpdateTotals();
-                };
+                deleteButton.Click -= deleteButton_Click;
+                deleteButton.Click += deleteButton_Click;
 
             	e.View.Click += (c, n) =>{
                     // Tapping the row again re-binds the adapter, which redraws the rows and hides
@@ -248,6 +235,27 @@ namespace BelreTor
 
 		}
             
+        void deleteButton_Click(object sender, EventArgs e)
+        {
+			int position = list.GetPositionForView((View)sender);
+			if (position == AdapterView.InvalidPosition)
+			{
+				return;
+			}
+
+			(list.Adapter as DayDetailAdapter).dtModel.DeleteDataRow(position);
+
+			//bug introduced with xamarin sdk update
+			list.Adapter = null;
+			//update with new data
+			list.Adapter = jobDetailsAdapter;
+
+			// Flags the change so other screens reload on their next OnStart.
+			GarraLix.Services.Timesheets.DataUpdated = true;
+
+			UpdateTotals();
+        }
+
         public void LoadDayHeaderDetails(View dayDetailsView, DateTime Start, DateTime End)
         {
             dayDetailsView.FindViewById<TextView>(Resource.Id.dayHeader).Text = currentDate.ToString("ddd dd MMM").ToUpper();
@@ -373,6 +381,10 @@ namespace BelreTor
 				
         private DateTime currentDate;
 
+        private bool weightsRead = false;
+        private float stageWeight;
+        private float taskWeight;
+
         private Android.Support.V4.App.FragmentActivity context;
 
 		Android.Graphics.Color fontColour = Color.Black;
@@ -428,6 +440,7 @@ namespace BelreTor
                    // field below is reset each time.
                    view = context.LayoutInflater.Inflate(Resource.Layout.DayDetailListItem, null);
             }
+            view.Clickable = false;
 			
 			// tt_WIPID of zero or less stays the status value, so an entry with no WIP id takes
 			// the red branch below (less than 3); a positive id is replaced by tt_Status.
@@ -475,15 +488,24 @@ namespace BelreTor
 			
 			// The "<hide>" marker collapses the stage column by moving its weight onto the task
 			// column. For example, stage 1 and task 2 become stage 0 and task 3. The params are
-			// changed in place on a possibly recycled view and are never restored here.
+			// reset to the inflated weights first because the view may be recycled.
+			LinearLayout.LayoutParams ll = (LinearLayout.LayoutParams)stageDescription.LayoutParameters;
+			LinearLayout.LayoutParams lp = (LinearLayout.LayoutParams)taskDescription.LayoutParameters;
+			if (!weightsRead)
+			{
+				stageWeight = ll.Weight;
+				taskWeight = lp.Weight;
+				weightsRead = true;
+			}
+			ll.Weight = stageWeight;
+			lp.Weight = taskWeight;
 			if (stageDescription.Text == "<hide>")
 			{
-				LinearLayout.LayoutParams ll = (LinearLayout.LayoutParams)stageDescription.LayoutParameters;
-				float orig = ll.Weight;
 				ll.Weight = 0;
-				LinearLayout.LayoutParams lp = (LinearLayout.LayoutParams)taskDescription.LayoutParameters;
-				lp.Weight = lp.Weight + orig;
+				lp.Weight = taskWeight + stageWeight;
 			}
+			stageDescription.LayoutParameters = ll;
+			taskDescription.LayoutParameters = lp;
 			
 			TextView units = view.FindViewById<TextView>(Resource.Id.detailUnits);
 			units.Text = GarraLix.Services.Timesheets.DecimalHoursToString(dtModel.GetColumn(position, "tt_units"));

@@ -21,6 +21,7 @@ namespace Android.Views
         public string IdName { get { return Android.Content.Res.Resources.IdName(Id); } }
         public ViewGroup Parent { get; internal set; }
         public Drawable Background { get; set; } = new GradientDrawable();
+        public bool Clickable { get; set; }
         public bool Enabled { get; set; } = true;
         public bool Focusable { get; set; }
         public bool FocusableInTouchMode { get; set; }

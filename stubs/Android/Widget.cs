@@ -196,6 +196,14 @@ namespace Android.Widget
         public int SelectedItemPosition { get; private set; } = -1;
         public int FirstVisiblePosition { get { return 0; } }
         public int LastVisiblePosition { get { return (ListAdapter?.Count ?? 0) - 1; } }
+        public const int InvalidPosition = -1;
+
+        // The position of the row that holds the view.
+        public int GetPositionForView(View view)
+        {
+            while (view != null && view.Parent != this) view = view.Parent;
+            return view != null ? view.RowPosition : InvalidPosition;
+        }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
