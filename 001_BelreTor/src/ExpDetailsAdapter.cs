@@ -212,35 +212,40 @@ namespace BelreTor
 			sideBarDay.Text = Convert.ToDateTime(dtModel.GetColumn(position,"tt_PostingDate")).Day.ToString();
             sideBarDay.SetTypeface(null, TypefaceStyle.Normal);
             sideBarDay.SetTextColor(fontColour);
+            sideBarDay.PaintFlags &= ~PaintFlags.UnderlineText;
 			var sideBarMonth=view.FindViewById<TextView>(Resource.Id.ExpEntryMonth);
 			sideBarMonth.Text = Convert.ToDateTime(dtModel.GetColumn(position,"tt_PostingDate")).ToString("MMM");
             sideBarMonth.SetTypeface(null, TypefaceStyle.Normal);
             sideBarMonth.SetTextColor(fontColour);
+            sideBarMonth.PaintFlags &= ~PaintFlags.UnderlineText;
 			var exType=view.FindViewById<TextView>(Resource.Id.ExpEntryListEntryType);
 			exType.Text = dtModel.GetColumn(position,"ExpenseDesc").ToString();
             exType.SetTypeface(null, TypefaceStyle.Normal);
             exType.SetTextColor(fontColour);
+            exType.PaintFlags &= ~PaintFlags.UnderlineText;
 			var exValue=view.FindViewById<TextView>(Resource.Id.ExpEntryListValue);
 			// The amount is formatted to 3 decimal places by the shared hours formatter.
 			exValue.Text = Timesheets.DecimalHoursToString(dtModel.GetTotallingColumn(position),"",3);
             exValue.SetTypeface(null, TypefaceStyle.Normal);
             exValue.SetTextColor(fontColour);
+            exValue.PaintFlags &= ~PaintFlags.UnderlineText;
 			var exDetails=view.FindViewById<TextView>(Resource.Id.ExpEntryListDetails);
 			exDetails.Text = dtModel.GetColumn(position,"tt_Detail").ToString();
             exDetails.SetTypeface(null, TypefaceStyle.Normal);
             exDetails.SetTextColor(fontColour);
+            exDetails.PaintFlags &= ~PaintFlags.UnderlineText;
 			// Above 18: 21 underlines the row and other values (such as 19) italicise it. Below 3
 			// the row is drawn in the error colour. Values 3 to 18 keep the normal style.
 			if (accessStatus > 18) {
 				if (accessStatus == 21)
 				{
-					// PaintFlags are assigned, not combined, here. Nothing resets them on the
-					// normal path, so an underline stays on a recycled view.
-					sideBarDay.PaintFlags = PaintFlags.UnderlineText;
-					sideBarMonth.PaintFlags = PaintFlags.UnderlineText;
-    				exDetails.PaintFlags = PaintFlags.UnderlineText;
-					exType.PaintFlags = PaintFlags.UnderlineText;
-					exValue.PaintFlags = PaintFlags.UnderlineText;
+					// The underline flag is combined with the existing PaintFlags here, and it is
+					// cleared on every bind above, so a recycled view does not keep it.
+					sideBarDay.PaintFlags |= PaintFlags.UnderlineText;
+					sideBarMonth.PaintFlags |= PaintFlags.UnderlineText;
+    				exDetails.PaintFlags |= PaintFlags.UnderlineText;
+					exType.PaintFlags |= PaintFlags.UnderlineText;
+					exValue.PaintFlags |= PaintFlags.UnderlineText;
 				}
 				else
 				{
