@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using Android.App;
 using Android.Content;
@@ -70,6 +71,7 @@ namespace BelreTor
         
         string jobID, clientID, chargeAcID;
         ExpDetailsAdapter expDetailsAdapter;
+        private Dictionary<Button, EventHandler> deleteHandlers = new Dictionary<Button, EventHandler>();
 
         /// <summary>
         /// When another screen has flagged DataUpdated, the cached model is cleared and the list
@@ -256,11 +258,19 @@ namespace BelreTor
                     approveButton.Text = string.Format("{0}", "N/A");
                     approveButton.Enabled = false;
                 }
-                else
+                else if (expenseSubmitApprove == 1)
                 {
                     // This reads dtModel right after it was set to null, so it relies on dtModel
                     // holding a model again once the adapter is rebound.
                     approveButton.Text = string.Format("{0} ({1})", (submitType == 0) ? "Submit" : "Recall", expDetailsAdapter.dtModel.SubmittedCount);
+                }
+                else if (expenseSubmitApprove == 0)
+                {
+                    approveButton.Text = "Approve";
+                }
+                else
+                {
+                    approveButton.Text = string.Format("Approve ({0})", expDetailsAdapter.dtModel.ApprovedCount);
                 }
             }
             UpdateTotals();
@@ -577,7 +587,12 @@ namespace BelreTor
                 var btnContainer = (Android.Widget.LinearLayout.LayoutParams)e.View.FindViewById<LinearLayout>(Resource.Id.lo_btndelete).LayoutParameters;
 
                 deleteButton.Visibility = ViewStates.Visible;
-                deleteButton.Click += delegate 
+                EventHandler oldDeleteHandler;
+                if (deleteHandlers.TryGetValue(deleteButton, out oldDeleteHandler))
+                {
+                    deleteButton.Click -= oldDeleteHandler;
+                }
+                EventHandler deleteHandler = delegate 
                 { 
                     // The position is captured when the handler runs, and the row is deleted from
                     // the model. Reattaching the adapter redraws the list and hides the revealed
@@ -591,6 +606,8 @@ namespace BelreTor
                     GarraLix.Services.Timesheets.DataUpdated = true;
                     UpdateTotals();
                 };
+                deleteHandlers[deleteButton] = deleteHandler;
+                deleteButton.Click += deleteHandler;
 
                 // Tapping the row again rebinds the list, which hides the delete button.
                 e.View.Click += delegate
