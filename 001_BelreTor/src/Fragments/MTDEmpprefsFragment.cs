@@ -316,7 +316,7 @@ namespace BelreTor.Fragments
                                     // DateTime.Parse a full value to read, and it uses the current
                                     // culture for both the date and the time. A stored value it
                                     // cannot read throws here, and nothing catches it.
-                                    DateTime dt = DateTime.Parse(string.Format("01/01/2000 {0}", prefs[4])).ToUniversalTime();
+                                    DateTime dt = DateTime.Parse(string.Format("01/01/2000 {0}", prefs[4]));
                                     var timeValue = new MyTimeElement(prefs[5], dt, Convert.ToInt32(prefs[0]), this.RefreshFragment);
 
                                     sect.Add(timeValue);
