@@ -34,6 +34,14 @@ namespace Tests
         }
 
         [Fact]
+        public void ChangedServerAsksForTheSignInAgain()
+        {
+            string screen = SignIn("alan.brooks@example.com", "alan2026", "up", "tap \"Settings\"",
+                "type \"Server Url\" " + server.BaseAddress.Replace("127.0.0.1", "localhost"), "back", "tap timeSheetsButton");
+            Assert.StartsWith("== StarLoginViewActivity", screen);
+        }
+
+        [Fact]
         public void ScannedSettingsCodeSetsTheServer()
         {
             string code = new MobileSettings { ServerURL = server.BaseAddress }.SettingsQRCode;

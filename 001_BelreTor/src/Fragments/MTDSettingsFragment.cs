@@ -45,6 +45,7 @@ namespace BelreTor.Fragments
         ZXing.Mobile.MobileBarcodeScanner scanner;
 
         bool exitOnResume;
+        bool serverURLChanged;
         ActionBarDisplayOptions savedDisplayOptions;
         string savedActionTitle;
         string savedActionSubtitle;
@@ -343,10 +344,12 @@ namespace BelreTor.Fragments
                 bool requiresUpdate = Timesheets.EraseLocalDatabase;
                 bool refresh = false;
 
-                // Field values are compared with the loaded settings. Any difference is saved, and
-                // LoadPreferences then runs once below.
-                if (serverURL.Value != Timesheets.Settings.ServerURL)
+                // Field values are compared with the loaded settings, and a server edit already
+                // saved by its handler also counts. Any difference is saved, and LoadPreferences
+                // then runs once below.
+                if (serverURLChanged || serverURL.Value != Timesheets.Settings.ServerURL)
                 {
+                    serverURLChanged = false;
                     editor.PutString("pref_server", serverURL.Value);
                     editor.Commit();
                     requiresUpdate = true;
@@ -561,6 +564,8 @@ namespace BelreTor.Fragments
 
             serverURL.Changed += (object c, EventArgs e) =>
             {
+                if (serverURL.Value != Timesheets.Settings.ServerURL)
+                    serverURLChanged = true;
                 if (sharedPreferences != null)
                 {
                     ISharedPreferencesEditor editor = sharedPreferences.Edit();
