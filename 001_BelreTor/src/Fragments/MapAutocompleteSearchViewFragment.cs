@@ -38,6 +38,10 @@ namespace BelreTor.Fragments
 		public NotifyChanges selectedValueCallback;
 		string searchOption;
 
+		public MapAutocompleteSearchViewFragment()
+		{
+		}
+
 		public MapAutocompleteSearchViewFragment(string SearchOption, NotifyChanges callBack)
 		{
 			// SearchOption must not be null, or ToLower throws.
@@ -203,6 +207,10 @@ namespace BelreTor.Fragments
 
 		void OnItemClick(object sender, AdapterView.ItemClickEventArgs e)
 		{
+			if (e.Position >= MapDetailsView.AutocompleteCount) {
+				return;
+			}
+
 			HideKeyboard();
 
 			if (selectedValueCallback != null) {
