@@ -59,6 +59,7 @@ namespace BelreTor.Fragments
         public GarraLix.ViewModels.SearchView dtModel;
         PELNELINFxExpense EXP;
         Button delete;
+        EventHandler deleteHandler;
         private int visibleRowCount = -1;
 
         public MapExpenseViewFragment(PELNELINFxExpense expenseObject, NotifyChanges callBack, string columnName)
@@ -485,12 +486,16 @@ namespace BelreTor.Fragments
                 e.Handled = true;
                 if (!GarraLix.Services.Timesheets.CurrentEntryIsReadOnly)
                 {
+                    if (delete != null && deleteHandler != null)
+                    {
+                        delete.Click -= deleteHandler;
+                    }
                     delete = e.View.FindViewById<Button>(Resource.Id.button1);
                     delete.Visibility = ViewStates.Visible;
                     lastRowSelected = e.Position;
-                    // Each long press adds another Click handler to the row's button, and the
+                    // Each long press replaces the Click handler on the row's button, and the
                     // handler keeps the position from that press.
-                    delete.Click += (object c, EventArgs n) =>
+                    deleteHandler = (object c, EventArgs n) =>
                     {
                         delete.Visibility = ViewStates.Gone;
                         locationDetailsAdapter.dtModel[e.Position] = "";
@@ -521,6 +526,7 @@ namespace BelreTor.Fragments
                         // shown.
                         locationDetailsAdapter.route.DistanceValue = 0;
                     };
+                    delete.Click += deleteHandler;
                 }
             }
             catch
