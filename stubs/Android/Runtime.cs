@@ -21,6 +21,9 @@ namespace Android.OS
     public sealed class Bundle : Java.Lang.Object
     {
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+        public bool ContainsKey(string key) { return Values.ContainsKey(key); }
+        public long GetLong(string key) { return Values.TryGetValue(key, out object value) && value is long ? (long)value : 0; }
+        public void PutLong(string key, long value) { Values[key] = value; }
     }
 
     public interface IBinder { }

@@ -84,6 +84,7 @@ namespace Android.Support.V4.App
         public virtual void OnPause() { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
         public virtual void OnResume() { }
+        public virtual void OnSaveInstanceState(Bundle outState) { }
         public virtual void OnStart() { }
         public virtual void OnStop() { }
 

@@ -42,9 +42,25 @@ namespace BelreTor.Fragments
             callback = myCallback;
         }
 
+        public PickTimesheetWeekFragment()
+        {
+        }
+
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (savedInstanceState != null && savedInstanceState.ContainsKey("startDate"))
+            {
+                startDate = DateTime.FromBinary(savedInstanceState.GetLong("startDate"));
+                endDate = DateTime.FromBinary(savedInstanceState.GetLong("endDate"));
+            }
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            outState.PutLong("startDate", startDate.ToBinary());
+            outState.PutLong("endDate", endDate.ToBinary());
         }
 
         public override Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
@@ -71,21 +87,21 @@ namespace BelreTor.Fragments
                 {
                     GarraLix.Services.Timesheets.CurrentUser.SelectedTimesheet = Convert.ToInt32(timesheetWeeksAdapter.dtModel.GetKey(currentItemSelected));
                 }
-                callback(1);
+                callback?.Invoke(1);
             });
              
             if (arr.Length > 1 && arr[1].Length > 0)
             {
                 builder.SetNegativeButton(arr[1], delegate(object sender, DialogClickEventArgs e)
                 {
-                    callback(0);
+                    callback?.Invoke(0);
                 });
 
                 if (arr.Length > 2 && arr[1].Length > 0)
                 {
                     builder.SetNeutralButton(arr[2], delegate(object sender, DialogClickEventArgs e)
                     {
-                        callback(2);
+                        callback?.Invoke(2);
                     });
                 }
             }
@@ -94,7 +110,7 @@ namespace BelreTor.Fragments
                 
                 builder.SetNegativeButton("NO", delegate(object sender, DialogClickEventArgs e)
                 {
-                    callback(0);
+                    callback?.Invoke(0);
                 });
 
             }
