@@ -6,6 +6,7 @@ using BelreTor.Helpers;
 using GarraLix.ViewModels;
 using GarraLix.Services;
 using Android.Support.V4.App;
+using Android.Runtime;
 
 namespace BelreTor
 {
@@ -105,12 +106,19 @@ namespace BelreTor
                 txt3.SetTextColor(fontErrorColour);
             }
 
-            // Only an empty tt_Detail clears the icon; it is never restored, so a recycled view
-            // keeps a cleared icon.
+            // Only an empty tt_Detail clears the icon; the layout's icon is kept in the view's Tag
+            // and restored for rows with detail, so a recycled view shows the right icon.
+            ImageView detailImg = view.FindViewById<ImageView>(Resource.Id.imageView1);
+            if (detailImg.Tag == null)
+                detailImg.Tag = detailImg.Drawable;
             if (dtModel.GetColumn(position, "tt_Detail").ToString().Length < 1)
             {
                 ImageView img  = view.FindViewById<ImageView>(Resource.Id.imageView1);
                 img.SetImageResource(Android.Resource.Color.Transparent);
+            }
+            else if (detailImg.Tag != null)
+            {
+                detailImg.SetImageDrawable(detailImg.Tag.JavaCast<Android.Graphics.Drawables.Drawable>());
             }
 
             return view;

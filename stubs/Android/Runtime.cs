@@ -74,6 +74,11 @@ namespace Android.Runtime
 
     public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1 }
 
+    public static class Extensions
+    {
+        public static T JavaCast<T>(this Java.Lang.Object instance) where T : Java.Lang.Object { return (T)instance; }
+    }
+
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute { }
 }

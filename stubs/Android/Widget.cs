@@ -90,6 +90,8 @@ namespace Android.Widget
     {
         public ImageView(Context context) : base(context) { }
         public int ImageResource { get; private set; }
+        public Android.Graphics.Drawables.Drawable Drawable { get; private set; }
+        public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) { Drawable = drawable; }
         public Bitmap ImageBitmap { get; private set; }
         public void SetImageBitmap(Bitmap bm) { ImageBitmap = bm; }
         public void SetImageResource(int resId) { ImageResource = resId; }
