@@ -226,11 +226,15 @@ namespace BelreTor
 
                 deleteButton.Visibility = ViewStates.Visible;
 
-                // Handlers are added each time the row is long pressed, so repeated long presses
-                // on a reused view pile up delete handlers.
+                // The delete handler is added once per button view and reads the row position
+                // from the button tag, which each long press updates.
+                bool hasDeleteHandler = deleteButton.GetTag(Resource.Id.entryDeleteButton) != null;
+                deleteButton.SetTag(Resource.Id.entryDeleteButton, e.Position);
+                if (!hasDeleteHandler)
                 deleteButton.Click += delegate
                 {
-                    ((JobDetailsAdapter)((ListView)list).Adapter).dtModel.DeleteDataRow(e.Position);
+                    int position = (int)deleteButton.GetTag(Resource.Id.entryDeleteButton);
+                    ((JobDetailsAdapter)((ListView)list).Adapter).dtModel.DeleteDataRow(position);
 
                     // Setting the adapter to null and back forces the list to rebuild every row,
                     // which also resets the widened delete layout.
