@@ -135,7 +135,7 @@ namespace BelreTor
             // density 3.0 gives 360.
             CameraUpdate zoom = CameraUpdateFactory.ZoomTo(CalculateZoomForBounds(bounds, ((float)Resources.DisplayMetrics.WidthPixels) / Resources.DisplayMetrics.Density));
 
-            CameraUpdate update = CameraUpdateFactory.NewLatLngBounds(bounds, PADDING);
+            CameraUpdate update = CameraUpdateFactory.NewLatLngBounds(bounds, Resources.DisplayMetrics.WidthPixels, Resources.DisplayMetrics.HeightPixels, PADDING);
 
             // The bounds move centres the route first; the explicit zoom that follows then
             // replaces the zoom that fit the bounds, so the order of these two moves matters.

@@ -23,6 +23,7 @@ namespace Android.Gms.Maps
     {
         public static CameraUpdate NewCameraPosition(CameraPosition cameraPosition) { return new CameraUpdate { Position = cameraPosition }; }
         public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int padding) { return new CameraUpdate { Bounds = bounds }; }
+        public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int width, int height, int padding) { return new CameraUpdate { Bounds = bounds }; }
         public static CameraUpdate ZoomTo(float zoom) { return new CameraUpdate { Zoom = zoom }; }
     }
 
