@@ -767,11 +767,11 @@ namespace BelreTor
             } else
             {
                 if (this.txtChargeable != null) { this.txtChargeable.Enabled = true; }
-                if (this.clientPicker != null) { this.clientPicker.ReadOnly = false; }
-                if (this.jobPicker != null) { this.jobPicker.ReadOnly = false; }
+                if (this.clientPicker != null) { this.clientPicker.ReadOnly = (this.txtChargeable != null && !this.txtChargeable.On); }
+                if (this.jobPicker != null) { this.jobPicker.ReadOnly = (this.txtChargeable != null && !this.txtChargeable.On); }
                 if (this.datePicker != null) { this.datePicker.ReadOnly = false; }
 
-                if (this.stagePicker != null) { this.stagePicker.ReadOnly = false; }
+                if (this.stagePicker != null) { this.stagePicker.ReadOnly = (this.txtChargeable != null && !this.txtChargeable.On); }
                 if (this.taskPicker != null) { this.taskPicker.ReadOnly = false; }
                 if (this.ratePicker != null)
                 {
