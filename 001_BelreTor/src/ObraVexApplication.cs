@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Linq;
+using System.Globalization;
 using System.Security.Cryptography.X509Certificates;
 
 using Android.App;
@@ -88,7 +89,7 @@ namespace BelreTor
 							// if this is left undone then this dialog box just gets redrawn! (i.e. one can't get out of obravex)
 							currentActivity.FinishAffinity ();
 							currentActivity = null;
-							currentActivity.FinishAffinity ();
+							currentActivity?.FinishAffinity ();
 						});
 
 						dialog.Show ();
@@ -485,7 +486,8 @@ namespace BelreTor
 				ISharedPreferencesEditor appEditor = appPreferences.Edit();
 
 				// the font scaling factor is kept between 1.0 (no scaling) and 2.0
-				float fontSize = (float)Convert.ToDecimal(appPreferences.GetString("pref_scale_font", "1.00"));
+				float fontSize;
+				if (!float.TryParse(appPreferences.GetString("pref_scale_font", "1.00"), NumberStyles.Float, CultureInfo.InvariantCulture, out fontSize)) fontSize = 1.0f;
 				// Stored as a string. For example, "1.50" gives a body size of 21, and "3" is
 				// clamped to 2.0, giving 28.
 				if (fontSize < 1.0)
