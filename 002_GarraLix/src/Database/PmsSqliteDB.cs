@@ -212,8 +212,8 @@ namespace GarraLix.Database
 
         /// <summary>
         /// Fills a DataSet from the query held in UserString2. A non-empty UserString1 becomes the
-        /// table name. Any exception during Fill is swallowed, so a failure returns an empty
-        /// DataSet and lastSqliteError is not updated.
+        /// table name. A SqliteException during Fill is logged; any other exception is traced and
+        /// marks the transaction for rollback. Either way a failure returns an empty DataSet.
         /// </summary>
         public static DataSet ExecuteQuery(object pmsInfo)
         {
@@ -238,8 +238,14 @@ namespace GarraLix.Database
                 else
                     myAdapter.Fill(retDataSet);
             }            
-            catch (Exception)
+            catch (SqliteException ex)
             {
+                PmsSqliteDB.LogPmsSqliteLocalError(ex);
+            }
+            catch (Exception ex)
+            {
+                SqliteErrorRollBack = true;
+                TraceError(ex.Message, ex.HResult);
             }
             finally
             {
@@ -766,7 +772,7 @@ namespace GarraLix.Database
 
         /// <summary>
         /// Closes the shared connection and drops it, so the next command builds a new one with the
-        /// current localConnect. Any open transaction reference is left as is.
+        /// current localConnect. Any open transaction reference is dropped with it.
         /// </summary>
         public static void ForceCloseLocalConnection()
         {
@@ -778,6 +784,7 @@ namespace GarraLix.Database
                     mainLocalConnection.Close();
                 }
             }
+            mainLocalTransaction = null;
             mainLocalConnection = null;
         }
 
