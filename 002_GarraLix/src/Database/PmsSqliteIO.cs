@@ -127,9 +127,12 @@ namespace GarraLix.Database
                 for (int i = 0; i < list.Length; i++)
                     pmsInfo.QueryArray.Add(list[i]);
 
+                if (hasLocalDatabase)
+                {
                 lock (locker)
                 {
                     returnValue = PmsSqliteDB.ExecuteNonQuery(pmsInfo);
+                }
                 }
 
             return returnValue;
