@@ -34,6 +34,7 @@ namespace GarraLix.Services
 
 			DataSet replace = new DataSet();
 			var sql = new PmsServerIO();
+			bool connectionOverridden = false;
 			try
 			{
 				if (Timesheets.CurrentUser!=null && Timesheets.CurrentUser.ConnectedOnline)
@@ -42,6 +43,7 @@ namespace GarraLix.Services
 					if (PELNELINGlobal.UsingReplication())
 					{
 						PELNELINGlobal.SetActiveServerConnection(1);
+						connectionOverridden = true;
 					}
 
 					replace = sql.SelectDataSet("tsp_PELNELINReplace");
@@ -50,6 +52,7 @@ namespace GarraLix.Services
 					if (PELNELINGlobal.UsingReplication())
 					{
 						PELNELINGlobal.ResetActiveServerConnection();
+						connectionOverridden = false;
 					}
 
 					if (replace.Tables.Count>0)
@@ -94,6 +97,14 @@ namespace GarraLix.Services
 			}
 			catch
 			{
+				if (connectionOverridden)
+				{
+					PELNELINGlobal.ResetActiveServerConnection();
+				}
+				if (captionsDS == null)
+				{
+					LoadCaptions();
+				}
 			}
 		}
 
@@ -282,8 +293,8 @@ namespace GarraLix.Services
 						if (newCaption!=null)
 						{
 							fields[2]=newCaption;
+							Caption = newCaption;
 						}
-						Caption = newCaption;
 						captionsDS.Tables[0].Rows.Add(fields);
 					}
 				}
