@@ -62,10 +62,15 @@ namespace GarraLix.Services
                         currencySymbol = Convert.ToString(s.Tables[0].Rows[0]["CurrencySymbol"]);
                         decimalPlaces = Convert.ToInt32(s.Tables[0].Rows[0]["DecimalPlaces"]);
                         floatingRate = Convert.ToInt32(s.Tables[0].Rows[0]["FloatingRate"]);
+                        if (errorStatus == 1)
+                        {
+                            errorStatus = 0;
+                            errorMessage = "";
+                        }
                     }
                     else
                     {
-                        // Error status 1 is never cleared here, and GetExchangeRate returns 1
+                        // Error status 1 is cleared only by a later successful lookup, and GetExchangeRate returns 1
                         // while it holds. Name, symbol and decimals keep the values of any earlier
                         // successful lookup.
                         errorStatus = 1;
