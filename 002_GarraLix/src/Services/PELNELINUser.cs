@@ -831,6 +831,11 @@ namespace GarraLix.Services
                         }
                     }
 
+                    foreach (DataRow? rateRow in rateTable.Rows)
+                    {
+                        rateRow["Rates"] = "";
+                    }
+
                     if (userRatesDs != null)
                     {
                         int i = 0;
@@ -843,11 +848,6 @@ namespace GarraLix.Services
                             {
                                 break;
                             }
-                        }
-
-                        foreach (DataRow? rateRow in rateTable.Rows)
-                        {
-                            rateRow["Rates"] = "";
                         }
 
                         // Rates are added row by row until the next change falls after endDate.
