@@ -832,7 +832,11 @@ namespace GarraLix.Services
                             rc = benefitType2;
                             BenefitTypePTOTotals(tsdrow, rc);
                         }
-                        tc = ValidateTshdetail(tsdrow, bypassOptions);
+                        int rowStatus = ValidateTshdetail(tsdrow, bypassOptions);
+                        if (tsdrow == tsd)
+                        {
+                            tc = rowStatus;
+                        }
                     }
                 }
             } catch {
