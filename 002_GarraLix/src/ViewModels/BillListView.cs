@@ -450,7 +450,7 @@ namespace GarraLix.ViewModels
                     DataSet ds = Timesheets.PELNELINServerSQL.ReceiptsHTTPClient("GETRECEIPT", draftBillID * -1);
 
                     // Only a reply of exactly one table with one row is used; anything else
-                    // returns the path without writing a file.
+                    // returns an empty string without writing a file.
                     if (ds != null && ds.Tables.Count == 1 && ds.Tables[0].Rows.Count == 1)
                     {
                         // The old copy is deleted first, so an empty content leaves no file and
@@ -472,6 +472,10 @@ namespace GarraLix.ViewModels
                         {
                             receiptFileToOpen = "";
                         }
+                    }
+                    else
+                    {
+                        receiptFileToOpen = "";
                     }
                 }
             }
@@ -516,8 +520,7 @@ namespace GarraLix.ViewModels
 
         /// <summary>
         /// Returns the server's message when the first column of the last table is non-zero,
-        /// otherwise an empty string; errors also give an empty string, so they look the same as
-        /// success.
+        /// otherwise an empty string; an exception returns its message.
         /// </summary>
         public string ApproveBill(int index)
         {
@@ -534,9 +537,9 @@ namespace GarraLix.ViewModels
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
-                r = "";
+                r = ex.Message;
             }
             return r;
         }
@@ -558,9 +561,9 @@ namespace GarraLix.ViewModels
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
-                r = "";
+                r = ex.Message;
             }
             return r;
         }
