@@ -30,7 +30,7 @@ namespace GarraLix.ViewModels
         /// The tt_Approved &lt;&gt; 1 guard means an approved row updates zero rows. SaveData then
         /// returns 0, not an error. Every edit also forces tt_ModifiedOffline to 3.
         /// </summary>
-        private string updatePELNELINTimeTrans = "UPDATE PELNELINTimeTrans SET tt_TSDay = ?, tt_PostingDate = ?, tt_ClientID = ?, tt_JobID = ?, tt_ChargeAcID = ?, tt_StageID = ?, tt_Rate = ?, tt_Units = ?, tt_NonChargeable = ?, tt_Detail = ?, tt_RateType = ?, tt_ChargeTypeID = ?, tt_Status = ?, tt_ModifiedOffline = 3, tt_ParentWIPID = ?, tt_StateID = ?, tt_Submitted = ?, tt_StartDateTime = ?, tt_WIPStatusID = ?, tt_WIPLastStatusProcessedByID = ?, tt_WIPStatusAssignedToID = ?, tt_WIPRejectionID = ?, tt_ErrorMessage = ? WHERE tt_WIPID = ? AND tt_Approved <> 1 ";
+        private string updatePELNELINTimeTrans = "UPDATE PELNELINTimeTrans SET tt_TSDay = ?, tt_Date = ?, tt_PostingDate = ?, tt_ClientID = ?, tt_JobID = ?, tt_ChargeAcID = ?, tt_StageID = ?, tt_Rate = ?, tt_Units = ?, tt_NonChargeable = ?, tt_Detail = ?, tt_RateType = ?, tt_ChargeTypeID = ?, tt_Status = ?, tt_ModifiedOffline = 3, tt_ParentWIPID = ?, tt_StateID = ?, tt_Submitted = ?, tt_StartDateTime = ?, tt_WIPStatusID = ?, tt_WIPLastStatusProcessedByID = ?, tt_WIPStatusAssignedToID = ?, tt_WIPRejectionID = ?, tt_ErrorMessage = ? WHERE tt_WIPID = ? AND tt_Approved <> 1 ";
         /// <summary>
         /// Rewrites only the status and the validation message after a save. It carries the same
         /// approval guard as the full update.
@@ -320,6 +320,7 @@ namespace GarraLix.ViewModels
                     else
                     {
                         returnValue = Timesheets.PELNELINLocalSQL.ExecuteNonQuery(updatePELNELINTimeTrans, new object[]{	pDataRow["tt_TSDay"],
+																												pDataRow["tt_Date"],
 																												pDataRow["tt_PostingDate"],
 																												pDataRow["tt_ClientID"],
 																												pDataRow["tt_JobID"],
