@@ -131,7 +131,7 @@ namespace GarraLix.ViewModels
             "select tt_ChargeTypeID, tt_ChargeAcID, 0 as [tt_jobID_x], '0' as [tt_clientID_x], '{0}' as [cl_ClientName_x],Description as [job_JobName_x], " +
             "sum(tt_units * tt_rate) as tt_units, sum(GrossAmount) as GrossAmount, 1 as HasErrors from PELNELINTimeTrans, astwipexpenses, PELNELINChargeAccs " +
             "where tt_StaffID = ? " +
-            "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_wipid <= 0 and tt_ChargeTypeID in (5) "+
+            "and tt_status <> 20 and ifnull(tt_approved,0) = 0 and tt_ChargeTypeID in (5) "+
             "and WIPID = tt_wipid and ChargeAcID = tt_ChargeAcID " +
             "and ((tt_wipid <= 0 and tt_modifiedoffline > 0) or (tt_wipid > 0 and ifnull(tt_submitted,0) = 0 and ifnull(tt_WIPRejectionID,0) > 0)) " +
             "group by tt_ChargeTypeID,tt_ChargeAcID,tt_jobID_x, tt_clientID_x,cl_ClientName_x,job_JobName_x " +
@@ -1279,7 +1279,7 @@ namespace GarraLix.ViewModels
                 if (jobID != null && jobID != DBNull.Value && chargeAcID != null && chargeAcID != DBNull.Value)
                 {
                     if (!claimPeriods)
-                    { ds = PELNELINLocalSQL.SelectDataSet(jobUnapprovedListNoClaimPeriods, staffID, job, startDate, endDate, acid); }
+                    { ds = PELNELINLocalSQL.SelectDataSet(jobUnapprovedListNoClaimPeriods, staffID, job, acid); }
                     else
                     { ds = PELNELINLocalSQL.SelectDataSet(jobUnapprovedListWithClaimPeriods, staffID, job, acid); }
 
