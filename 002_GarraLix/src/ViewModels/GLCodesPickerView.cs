@@ -69,15 +69,20 @@ namespace GarraLix.ViewModels
 						});
 					}
 				}
-				// An empty result leaves pickerData as it was, so the previous job's codes stay
+				// An empty result clears pickerData, so no previous job's codes stay
 				// visible.
 				if (glCodes != null && glCodes.Tables.Count > 0 && glCodes.Tables[0].Rows.Count > 0)
 				{
 					pickerData = glCodes.Tables[0];
+					// Set only when codes loaded, so a later instance for the same job will
+					// retry the query otherwise.
+					lastJob = jobID;
 				}
-				// Set even when nothing loaded, so a later instance for the same job will not
-				// retry the query.
-				lastJob = jobID;
+				else
+				{
+					pickerData = null;
+					lastJob = -123;
+				}
 			}
 		}
 
