@@ -370,9 +370,9 @@ namespace GarraLix.ViewModels
 		{
 			object returnValue = null;
 
-			// The column is checked against the full table, and the filtered rows share its
-			// schema.
-			if (filteredLocationData != null && Index < filteredLocationData.Length && locationData.Columns.Contains(Name)) 
+			// The column is checked against the table the filtered rows came from, so it still
+			// works after the cached table is cleared.
+			if (filteredLocationData != null && Index < filteredLocationData.Length && filteredLocationData[Index].Table.Columns.Contains(Name)) 
 				returnValue = filteredLocationData[Index][Name];
 
 			return returnValue;
