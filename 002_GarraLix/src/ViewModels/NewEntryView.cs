@@ -44,7 +44,7 @@ namespace GarraLix.ViewModels
             "from PELNELINTimeTrans where tt_WIPID = ? and tt_status <> 20 ";
         const string insertPELNELINTimeTrans = "INSERT INTO PELNELINTimeTrans (tt_WIPID, tt_StaffID, tt_Date, tt_TSDay, tt_PostingDate, tt_ClientID, tt_JobID, tt_ChargeAcID, tt_StageID, tt_Rate, tt_Units, tt_NonChargeable, tt_Detail, tt_RateType, tt_Approved, tt_ChargeTypeID, tt_Status, tt_CreatedOffline, tt_ModifiedOffline, tt_StateID, tt_Submitted, tt_StartDateTime, tt_WIPStatusID, tt_WIPLastStatusProcessedByID, tt_WIPStatusAssignedToID, tt_WIPRejectionID, tt_ParentWIPID, tt_ErrorMessage) " +
             "VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
-        const string updatePELNELINTimeTrans = "UPDATE PELNELINTimeTrans SET tt_TSDay = ?, tt_PostingDate = ?, tt_ClientID = ?, tt_JobID = ?, tt_ChargeAcID = ?, tt_StageID = ?, tt_Rate = ?, tt_Units = ?, tt_NonChargeable = ?, tt_Detail = ?, tt_RateType = ?, tt_ChargeTypeID = ?, tt_Status = ?, tt_ModifiedOffline = 3, tt_ParentWIPID = ?, tt_StateID = ?, tt_Submitted = ?, " +
+        const string updatePELNELINTimeTrans = "UPDATE PELNELINTimeTrans SET tt_TSDay = ?, tt_Date = ?, tt_PostingDate = ?, tt_ClientID = ?, tt_JobID = ?, tt_ChargeAcID = ?, tt_StageID = ?, tt_Rate = ?, tt_Units = ?, tt_NonChargeable = ?, tt_Detail = ?, tt_RateType = ?, tt_ChargeTypeID = ?, tt_Status = ?, tt_ModifiedOffline = 3, tt_ParentWIPID = ?, tt_StateID = ?, tt_Submitted = ?, " +
             "tt_StartDateTime = ?, tt_WIPStatusID = ?, tt_WIPLastStatusProcessedByID = ?, tt_WIPStatusAssignedToID = ?, tt_WIPRejectionID = ?, tt_ErrorMessage = ? " +
             "WHERE tt_WIPID = ? AND tt_Approved <> 1 ";
         const string updatePELNELINTimeTransStatus = "UPDATE PELNELINTimeTrans SET tt_ModifiedOffline = 3, tt_Status = ?, tt_ErrorMessage = ? WHERE tt_WIPID = ? AND tt_Approved <> 1 ";
@@ -261,8 +261,6 @@ namespace GarraLix.ViewModels
 
         public int SaveData()
         {
-            // Cleared first, so a failed save still reports no unsaved changes.
-            hasChanges = false;
             int retval = 0;
             lastErrorOnSave = "";
             try
@@ -298,12 +296,13 @@ namespace GarraLix.ViewModels
                     }
                     else
                     {
-                        retval = Timesheets.PELNELINLocalSQL.ExecuteNonQuery(updatePELNELINTimeTrans, rw["tt_TSDay"], rw["tt_PostingDate"], rw["tt_ClientID"], rw["tt_JobID"], rw["tt_ChargeAcID"], rw["tt_StageID"], rw["tt_Rate"], rw["tt_Units"], rw["tt_NonChargeable"], rw["tt_Detail"], rw["tt_RateType"], rw["tt_ChargeTypeID"],
+                        retval = Timesheets.PELNELINLocalSQL.ExecuteNonQuery(updatePELNELINTimeTrans, rw["tt_TSDay"], rw["tt_Date"], rw["tt_PostingDate"], rw["tt_ClientID"], rw["tt_JobID"], rw["tt_ChargeAcID"], rw["tt_StageID"], rw["tt_Rate"], rw["tt_Units"], rw["tt_NonChargeable"], rw["tt_Detail"], rw["tt_RateType"], rw["tt_ChargeTypeID"],
                             rw["tt_Status"], rw["tt_ParentWIPID"], rw["tt_StateID"], rw["tt_Submitted"], (rw["tt_StartDateTime"] == DBNull.Value) ? rw["tt_StartDateTime"] : Convert.ToDateTime(rw["tt_StartDateTime"]), rw["tt_WIPStatusID"], rw["tt_WIPLastStatusProcessedByID"], rw["tt_WIPStatusAssignedToID"], rw["tt_WIPRejectionID"],
                             rw["tt_ErrorMessage"], rw["tt_WIPID"]);
                     }
                     if (retval == 1)
                     {
+                        hasChanges = false;
                         Timesheets.debugCheck(1);
                         Timesheets.DataUpdated = true;    // so we can refresh the timesheet
 
@@ -349,6 +348,7 @@ namespace GarraLix.ViewModels
                 {
                     // Approved rows are not written and retval stays 0.
                     lastErrorOnSave = "This entry has already been approved or submitted for approval and will not be updated";
+                    hasChanges = false;
                 }
             }
             catch (Exception exp)
