@@ -829,9 +829,9 @@ namespace BelreTor
             {
                 if ((expenseSubmitApprove == 1) && (submitType == 1) && (Timesheets.CurrentUser.CanadianExpensesStyle > 0))
                 {
-                    miTitle.PaintFlags = PaintFlags.UnderlineText;
-                    miJobName.PaintFlags = PaintFlags.UnderlineText;
-                    miTotalHours.PaintFlags = PaintFlags.UnderlineText;
+                    miTitle.PaintFlags |= PaintFlags.UnderlineText;
+                    miJobName.PaintFlags |= PaintFlags.UnderlineText;
+                    miTotalHours.PaintFlags |= PaintFlags.UnderlineText;
                 }
                 miTitle.SetTextColor(fontErrorColour);
                 miJobName.SetTextColor(fontErrorColour);
