@@ -62,6 +62,7 @@ namespace BelreTor
             View view = convertView; // re-use an existing view, if one is available
             if (view == null) // otherwise create a new one
                 view = context.LayoutInflater.Inflate(Resource.Layout.listview_exp_details, null);
+            view.Clickable = false;
             // The section-header and full-row heights are read once, from the first inflated view,
             // and cached. A header row uses maxHeight. A plain row uses detailHeight, which is
             // maxHeight minus the header height.

@@ -65,6 +65,7 @@ namespace BelreTor
 		    View view = convertView;
             if (view == null)
                 view = context.LayoutInflater.Inflate(Resource.Layout.JobDetailsViewItem, null);
+            view.Clickable = false;
 
             // wipid is reused: a positive WIP ID is replaced by tt_Status, so the checks below
             // test status for rows with a WIP ID and the raw ID otherwise.
