@@ -195,8 +195,8 @@ namespace BelreTor
 			// The charge type is written again from the switch just before saving. 25 and 5 are
 			// the values stored for on and off.
 			if(txtChargeable.On) 
-				dtModel.SetColumn(0, "tt_ChargeTypeID", 25);
-			else dtModel.SetColumn(0, "tt_ChargeTypeID", 5);
+				dtModel.SetColumn(0, "tt_ChargeTypeID", GarraLix.Services.Timesheets.CHARGEABLE);
+			else dtModel.SetColumn(0, "tt_ChargeTypeID", GarraLix.Services.Timesheets.NON_CHARGEABLE);
 				
 			// A result below 1 means the save failed. The screen stays open and shows
 			// LastErrorMessage.

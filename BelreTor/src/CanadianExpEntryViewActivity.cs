@@ -150,11 +150,11 @@ namespace BelreTor
 			// when it is off.
 			if (txtChargeable.On)
 			{
-				dtModel.SetColumn(0, "tt_ChargeTypeID", 25);
+				dtModel.SetColumn(0, "tt_ChargeTypeID", Timesheets.CHARGEABLE);
 			}
 			else
 			{
-				dtModel.SetColumn(0, "tt_ChargeTypeID", 5);
+				dtModel.SetColumn(0, "tt_ChargeTypeID", Timesheets.NON_CHARGEABLE);
 			}
 
 			// A result below 1 counts as a failed save. The screen stays open and shows the
@@ -650,7 +650,7 @@ namespace BelreTor
 			var detailForm = view.FindViewById<LinearLayout>(Resource.Id.newEntryFormLinearLayout);
 
 			// The switch starts on only when the stored charge type is 25.
-			txtChargeable = new MyUISwitch("Chargeable", Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) == 25);
+			txtChargeable = new MyUISwitch("Chargeable", Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) == Timesheets.CHARGEABLE);
 			txtChargeable.Switch.Click += delegate{ SetChargeableOptions(); };
 
 			try
@@ -934,9 +934,9 @@ namespace BelreTor
 			{
 				// ColumnChangeNotification is fired only when the stored type differs, so opening
 				// an entry does not reset its type.
-				if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != 25)
+				if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != Timesheets.CHARGEABLE)
 				{
-					ColumnChangeNotification("tt_ChargeTypeID", 25);
+					ColumnChangeNotification("tt_ChargeTypeID", Timesheets.CHARGEABLE);
 				}
 
 				clientPicker.ReadOnly = false;
@@ -945,9 +945,9 @@ namespace BelreTor
 			}
 			else
 			{
-				if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != 5)
+				if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != Timesheets.NON_CHARGEABLE)
 				{
-					ColumnChangeNotification("tt_ChargeTypeID", 5);
+					ColumnChangeNotification("tt_ChargeTypeID", Timesheets.NON_CHARGEABLE);
 					// A non-chargeable entry has no client, job or stage. These are zeroed once,
 					// on the switch to 5, and the pickers are locked.
 					ColumnChangeNotification("tt_ClientID", "0");

@@ -197,11 +197,11 @@ namespace BelreTor
         {
             if (txtChargeable.On == true)
             {
-                dtModel.SetColumn(0, "tt_ChargeTypeID", 25); // Chargeable
+                dtModel.SetColumn(0, "tt_ChargeTypeID", Timesheets.CHARGEABLE); // Chargeable
             }
             else
             {
-                dtModel.SetColumn(0, "tt_ChargeTypeID", 5); // Non-Chargeable
+                dtModel.SetColumn(0, "tt_ChargeTypeID", Timesheets.NON_CHARGEABLE); // Non-Chargeable
             }
 
 
@@ -663,7 +663,7 @@ namespace BelreTor
             LinearLayout entryLayout = FindViewById(Resource.Id.formView).FindViewById<LinearLayout>(Resource.Id.entryLayout);
 
             // The switch starts on only when the loaded charge type is 25 (Chargeable).
-            txtChargeable = new MyUISwitch("Chargeable", Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) == 25);
+            txtChargeable = new MyUISwitch("Chargeable", Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) == Timesheets.CHARGEABLE);
             txtChargeable.Switch.Click += (c, e) =>
             {
                 SetChargeableOptions();
@@ -1035,9 +1035,9 @@ namespace BelreTor
         {
             if (txtChargeable.On == true)
             {
-                if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != 25)
+                if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != Timesheets.CHARGEABLE)
                 {
-                    ColumnChangeNotification("tt_ChargeTypeID", 25);
+                    ColumnChangeNotification("tt_ChargeTypeID", Timesheets.CHARGEABLE);
                 }
 
                 clientPicker.ReadOnly = false;
@@ -1048,9 +1048,9 @@ namespace BelreTor
             {
                 // Client, job and stage are cleared only when the charge type actually changes, so
                 // repeated calls don't send the resets again.
-                if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != 5)
+                if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != Timesheets.NON_CHARGEABLE)
                 {
-                    ColumnChangeNotification("tt_ChargeTypeID", 5);
+                    ColumnChangeNotification("tt_ChargeTypeID", Timesheets.NON_CHARGEABLE);
                     ColumnChangeNotification("tt_ClientID", "0");
                     ColumnChangeNotification("tt_JobID", "0");
                     ColumnChangeNotification("tt_StageID", "0");

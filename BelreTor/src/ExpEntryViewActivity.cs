@@ -163,11 +163,11 @@ namespace BelreTor
             // this screen means chargeable and a 5 means non-chargeable, whatever was set earlier.
             if (txtChargeable.On)
             {
-                dtModel.SetColumn(0, "tt_ChargeTypeID", 25);
+                dtModel.SetColumn(0, "tt_ChargeTypeID", Timesheets.CHARGEABLE);
             }
             else
             {
-                dtModel.SetColumn(0, "tt_ChargeTypeID", 5);
+                dtModel.SetColumn(0, "tt_ChargeTypeID", Timesheets.NON_CHARGEABLE);
             }
             // A SaveData result below 1 is treated as failure. Zero and negative results both keep
             // the user on the screen.
@@ -559,7 +559,7 @@ namespace BelreTor
             this.SetContentView(Resource.Layout.ListEntryView);
             var containerView = (LinearLayout)FindViewById(Resource.Id.defaultView).FindViewById<LinearLayout>(Resource.Id.completeContainer);
             // The switch starts on only when the stored charge type is 25.
-            txtChargeable = new MyUISwitch("Chargeable", Convert.ToInt32((dtModel.GetColumn(0, "tt_ChargeTypeID"))) == 25);
+            txtChargeable = new MyUISwitch("Chargeable", Convert.ToInt32((dtModel.GetColumn(0, "tt_ChargeTypeID"))) == Timesheets.CHARGEABLE);
             txtChargeable.Switch.Click += (sender, e) => SetChargeableOptions();
             try
             {
@@ -805,9 +805,9 @@ namespace BelreTor
             {
                 // The notification is sent only on a real change, so reapplying the same state
                 // does not reset the expense type.
-                if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != 25)
+                if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != Timesheets.CHARGEABLE)
                 {
-                    this.ColumnChangeNotification("tt_ChargeTypeID", 25);
+                    this.ColumnChangeNotification("tt_ChargeTypeID", Timesheets.CHARGEABLE);
                 }
                 this.clientPicker.ReadOnly = false;
                 this.jobPicker.ReadOnly = false;
@@ -817,9 +817,9 @@ namespace BelreTor
             {
                 // Switching to non-chargeable clears client, job and stage once. The pickers are
                 // then blanked and locked every time this runs.
-                if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != 5)
+                if (Convert.ToInt32(dtModel.GetColumn(0, "tt_ChargeTypeID")) != Timesheets.NON_CHARGEABLE)
                 {
-                    this.ColumnChangeNotification("tt_ChargeTypeID", 5);
+                    this.ColumnChangeNotification("tt_ChargeTypeID", Timesheets.NON_CHARGEABLE);
                     this.ColumnChangeNotification("tt_ClientID", "0");
                     this.ColumnChangeNotification("tt_JobID", "0");
                     this.ColumnChangeNotification("tt_StageID", "0");

@@ -1285,7 +1285,7 @@ namespace GarraLix.Services
 
         public bool IsFactoredExpense { get { return IntValue(expenseTypeRow, "TaxFactoringApplies") == 1; } }
 
-        public bool IsNonChargeable { get { return chargeTypeID == 5 || IntValue(expenseTypeRow, "NonChargeable") == 1; } }
+        public bool IsNonChargeable { get { return chargeTypeID == Timesheets.NON_CHARGEABLE || IntValue(expenseTypeRow, "NonChargeable") == 1; } }
 
         public int GLCodeID
         {

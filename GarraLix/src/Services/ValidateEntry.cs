@@ -558,7 +558,7 @@ namespace GarraLix.Services
                 batchSeqNo = 1;
                 foreach (DataRow tsx in timesheetDS.Tables["tshexpense"].Rows)
                 {
-                    if (Convert.ToInt32(tsx["tt_ChargeTypeID"]) == 5)
+                    if (Convert.ToInt32(tsx["tt_ChargeTypeID"]) == Timesheets.NON_CHARGEABLE)
                     {
                         tsx["tsx_tran_type"] = 0;
                     }

@@ -813,7 +813,7 @@ using GarraLix.Services;
                                     // Charge account rows (type 5) are sent with 0 in the first
                                     // field, and job rows with 1.
                                     int isTsx = 1;
-                                    if (Convert.ToInt32(dr["tt_chargetypeid"]) == 5)
+                                    if (Convert.ToInt32(dr["tt_chargetypeid"]) == NON_CHARGEABLE)
                                     {
                                         isTsx = 0;
                                     }

@@ -174,11 +174,11 @@ namespace GarraLix.ViewModels
                 // agreement.
                 if (Convert.ToInt32(Timesheets.CurrentUser.GetEmpprefOption((int)EmployeePreference.ExpenseMandateJob)) == 0 && Convert.ToInt32(defaultJobNumber) == 0)
                 {
-                    SetColumn(0, "tt_ChargeTypeID", 5);
+                    SetColumn(0, "tt_ChargeTypeID", Timesheets.NON_CHARGEABLE);
                 }
                 else
                 {
-                    SetColumn(0, "tt_ChargeTypeID", 25);
+                    SetColumn(0, "tt_ChargeTypeID", Timesheets.CHARGEABLE);
                 }
                 SetColumn(0, "tt_Detail", defaultText);
                 SetColumn(0, "tt_ErrorMessage", "");

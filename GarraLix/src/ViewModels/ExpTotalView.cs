@@ -1291,7 +1291,7 @@ namespace GarraLix.ViewModels
                             {
                                 // The time flag is 0 only for charge type 5.
                                 int isTime = 1;
-                                if (Convert.ToInt32(dr["tt_chargetypeid"]) == 5) { isTime = 0; }
+                                if (Convert.ToInt32(dr["tt_chargetypeid"]) == NON_CHARGEABLE) { isTime = 0; }
                                 /* approval can be time (1) or nontime (0) */
                                 approvals = String.Format("{0}{1};1;{2};{3};{4};{5};{6};{7};{8};\r\n", approvals, isTime, ValidateEntry.DBDate(Convert.ToDateTime(dr["tt_PostingDate"])), jobID, dr["tt_StageID"].ToString(), dr["tt_ChargeAcID"].ToString(),
                                     dr["tt_RateType"].ToString(), ((Convert.ToDecimal(dr["tt_Amount"]) == 0 || Convert.ToInt32(dr["tt_NonChargeable"]) == 1) ? dr["tsx_value"].ToString() : dr["tt_Amount"].ToString()), dr["tt_WIPID"].ToString());

@@ -65,24 +65,24 @@ namespace GarraLix.ViewModels
                 // is set.
                 switch (iChargeTypeID)
                 {
-                    case 25: //Charge to Job
+                    case CHARGEABLE: //Charge to Job
                         break;
 
-                    case 5: //Non-Chargeable
+                    case NON_CHARGEABLE: //Non-Chargeable
                         break;
 
                     default:
                         if (iJobID > 0)
-                            iChargeTypeID = 25;
+                            iChargeTypeID = CHARGEABLE;
                         else
-                            iChargeTypeID = 5;
+                            iChargeTypeID = NON_CHARGEABLE;
                         break;
                 }
             }
             catch {
                 // A charge type that cannot be parsed falls back to 5, the same as the comment on
                 // that case.
-                iChargeTypeID = 5; //Non-Chargeable
+                iChargeTypeID = NON_CHARGEABLE; //Non-Chargeable
             }
 
             try
@@ -102,7 +102,7 @@ namespace GarraLix.ViewModels
             {
                 // Only charge type 5 lists rows with NonChargeable = 1. Every other value lists
                 // NonChargeable = 0.
-                if (iChargeTypeID == 5)
+                if (iChargeTypeID == NON_CHARGEABLE)
                     pickerData = expensesData.Select("NonChargeable = 1 and BackOfficeType <> 1 and Hide = 0", "ExpenseDesc ASC");
                 else
                     pickerData = expensesData.Select("NonChargeable = 0 and BackOfficeType <> 1 and Hide = 0", "ExpenseDesc ASC");
