@@ -109,7 +109,7 @@ namespace GarraLix.Database
         public static bool reAuthenticationOption = false;
         private string nullDBString = null;
         private PmsCrypt crypt = new PmsCrypt();
-        private string wisw = "ENCRYPTION_KEY_PLACEHOLDER";
+        private string encryptionKey = "ENCRYPTION_KEY_PLACEHOLDER";
 
         public static int testCount = 0;
         public static int maxRequestLength = -1;
@@ -119,15 +119,15 @@ namespace GarraLix.Database
 
         public static bool useEncryptedQueries = false;
 
-        private WEBServiceGlobal pelnelinGlobal;
+        private WEBServiceGlobal webServiceGlobal;
         public PmsServerIO()
         {
-            pelnelinGlobal = new WEBServiceGlobal("");
+            webServiceGlobal = new WEBServiceGlobal("");
         }
 
         public PmsServerIO(string servername)
         {
-            pelnelinGlobal = new WEBServiceGlobal(servername);
+            webServiceGlobal = new WEBServiceGlobal(servername);
         }
         // -------------------------------------------------
         // Routines to execute a query on the WCF Remote Host
@@ -143,13 +143,13 @@ namespace GarraLix.Database
             }
             catch (TimeoutException tex)
             {
-                pelnelinGlobal.ShowPmsErrorMessage(tex);
+                webServiceGlobal.ShowPmsErrorMessage(tex);
             }
             catch (Exception ex)
             {
-                pelnelinGlobal.connectionError = true;
-                pelnelinGlobal.connectionErrorMessage = ex.Message;
-                pelnelinGlobal.ShowPmsErrorMessage(ex);
+                webServiceGlobal.connectionError = true;
+                webServiceGlobal.connectionErrorMessage = ex.Message;
+                webServiceGlobal.ShowPmsErrorMessage(ex);
             }
             return ds;
         }
@@ -163,13 +163,13 @@ namespace GarraLix.Database
             }
             catch (TimeoutException tex)
             {
-                pelnelinGlobal.ShowPmsErrorMessage(tex);
+                webServiceGlobal.ShowPmsErrorMessage(tex);
             }
             catch (Exception ex)
             {
-                pelnelinGlobal.connectionError = true;
-                pelnelinGlobal.connectionErrorMessage = ex.Message;
-                pelnelinGlobal.ShowPmsErrorMessage(ex);
+                webServiceGlobal.connectionError = true;
+                webServiceGlobal.connectionErrorMessage = ex.Message;
+                webServiceGlobal.ShowPmsErrorMessage(ex);
             }
             return rtv;
         }
@@ -444,7 +444,7 @@ namespace GarraLix.Database
                 WebConnectionOptions(httpClient);
                 string json = ToJSON(pmsInfo);
                 if (PmsServerIO.useEncryptedQueries)
-                    json = ToJSON(crypt.Encrypt(json, wisw));
+                    json = ToJSON(crypt.Encrypt(json, encryptionKey));
                 HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
                 HttpResponseMessage response = httpClient.PostAsync(!PmsServerIO.useEncryptedQueries ? "api/ASTEEWS/ExecuteQuery" : "api/ASTEEWS/ExecuteQueryX", content).Result;
                 string result = "";
@@ -525,7 +525,7 @@ namespace GarraLix.Database
                 WebConnectionOptions(httpClient);
                 string json = ToJSON(pmsInfo);
                 if (PmsServerIO.useEncryptedQueries)
-                    json = ToJSON(crypt.Encrypt(json, wisw));
+                    json = ToJSON(crypt.Encrypt(json, encryptionKey));
                 HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
                 HttpResponseMessage response = httpClient.PostAsync(!PmsServerIO.useEncryptedQueries ? "api/ASTEEWS/ExecuteNonQuery" : "api/ASTEEWS/ExecuteNonQueryX", content).Result;
                 string result = "";
@@ -633,7 +633,7 @@ namespace GarraLix.Database
                 }
                 string json = ToJSON(pmsInfo);
                 if (PmsServerIO.useEncryptedQueries)
-                    json = ToJSON(crypt.Encrypt(json, wisw));
+                    json = ToJSON(crypt.Encrypt(json, encryptionKey));
                 HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
                 HttpResponseMessage response = httpClient.PostAsync(!PmsServerIO.useEncryptedQueries ? "api/ASTEEWS/ExecuteScalar" : "api/ASTEEWS/ExecuteScalarX", content).Result;
                 string result = "";
@@ -836,7 +836,7 @@ namespace GarraLix.Database
 
                 WebConnectionOptions(httpClient);
                 if (PmsServerIO.useEncryptedQueries)
-                    jsonData = ToJSON(crypt.Encrypt(jsonData, wisw));
+                    jsonData = ToJSON(crypt.Encrypt(jsonData, encryptionKey));
                 HttpContent content = new StringContent(jsonData, System.Text.Encoding.UTF8, "application/json");
                 HttpResponseMessage response = httpClient.PostAsync(!PmsServerIO.useEncryptedQueries ? "api/ASTEEWS/ExecuteQueryReceipt" : "api/ASTEEWS/ExecuteQueryReceiptX", content).Result;
                 string result = "";
@@ -1068,7 +1068,7 @@ namespace GarraLix.Database
         /// <returns>Zero for no error, positive for a warning, and negative for an error</returns>
         public int ErrorCode()
         {
-            return pelnelinGlobal.DBStatus();
+            return webServiceGlobal.DBStatus();
         }
 
         /// <summary>
@@ -1077,7 +1077,7 @@ namespace GarraLix.Database
         /// <returns>An error message or a blank string if no error message is found</returns>
         public string ErrorMessage()
         {
-            return string.Format("PELNELINGlobal={0}, LastError={1}, ScalarRead/Errors={2}/{3}", pelnelinGlobal.DBMessage(), PmsServerIO.lastExceptionError,
+            return string.Format("PELNELINGlobal={0}, LastError={1}, ScalarRead/Errors={2}/{3}", webServiceGlobal.DBMessage(), PmsServerIO.lastExceptionError,
                 PmsServerIO.getScalarReadCount, PmsServerIO.getScalarErrorCount);
         }
         /// <summary>
@@ -1103,7 +1103,7 @@ namespace GarraLix.Database
         {
             set
             {
-                pelnelinGlobal.BypassErrorHandler(!value);
+                webServiceGlobal.BypassErrorHandler(!value);
             }
         }
 

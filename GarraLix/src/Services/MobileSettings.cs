@@ -29,7 +29,7 @@ namespace GarraLix.Services
 		private bool biometricAuthorizationRequired = false;
 		private string biometricPassword = "";
 
-		private string wisw = "SETTINGS_KEY_PLACEHOLDER";
+		private string settingsKey = "SETTINGS_KEY_PLACEHOLDER";
 		private int mbaCommentLength = 100;
 		private bool enableMapModsForCanadianExpenses = false;
 		private bool forceLoginOnActivate = false;
@@ -196,7 +196,7 @@ namespace GarraLix.Services
 							ServerURL, 
 							ADFSAuthority, 
 							ClientID ),
-						wisw);
+						settingsKey);
 				}
 				catch
 				{
@@ -215,7 +215,7 @@ namespace GarraLix.Services
                     int pos = value.IndexOf("] Star Settings=");
 					if (pos>5)							
 					{
-						string stuff = p.Decrypt(value.Substring(pos+16), wisw);
+						string stuff = p.Decrypt(value.Substring(pos+16), settingsKey);
 
 						if (stuff.Substring(0, 12) == "OBRAVEX:url:")
 						{
@@ -369,7 +369,7 @@ namespace GarraLix.Services
 		{
 			var StarString = new System.Text.StringBuilder(64, 256);
 
-			string MovingAverage = "lkAZjThgN3fBHdSWs61aCIO2poiM9GuDytXJ4RrePwqE5UmKnbYF7vcVQLx8z";
+			string encodingAlphabet = "lkAZjThgN3fBHdSWs61aCIO2poiM9GuDytXJ4RrePwqE5UmKnbYF7vcVQLx8z";
 
 			byte[] ArrayOfBytes = new byte[256];
 
@@ -394,7 +394,7 @@ namespace GarraLix.Services
 			ArrayOfBytes[i++] = (byte)(ArrayOfBytes[0] + mp3++);
 			ArrayOfBytes[i++] = (byte)(ArrayOfBytes[2] + mp3++);
 
-			mp2 = MovingAverage.Length - 1;
+			mp2 = encodingAlphabet.Length - 1;
 
 
 			for (i = 0; ArrayOfBytes[i] != 0; i++)
@@ -408,7 +408,7 @@ namespace GarraLix.Services
 				while (code != 0)
 				{
 					mp4 = (int)((code % mp2));
-					StarString.Append( MovingAverage.Substring( mp4, 1));
+					StarString.Append( encodingAlphabet.Substring( mp4, 1));
 					code = (UInt32)(code / mp2);
 
 				}

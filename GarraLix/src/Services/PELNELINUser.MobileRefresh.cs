@@ -15,10 +15,10 @@ namespace GarraLix.Services
         public string TimesheetSyncMobileRefresh(int timesheetID, int wipid)
         {
             GarraLix.Services.Timesheets.debugCheck(10);
-            // The trace text in objRet is built only when objD2 is true. As set here it stays
+            // The trace text in traceText is built only when traceEnabled is true. As set here it stays
             // false, so the method returns "".
-            bool objD2 = false;
-            string objRet = "";
+            bool traceEnabled = false;
+            string traceText = "";
             // When offline, nothing is attempted and an empty string is returned.
             if (ConnectedOnline)
             {
@@ -70,12 +70,12 @@ namespace GarraLix.Services
                         whichChargeTypes = " and (tt_Status > 2 or (tt_status = 2 and tt_WIPID > 0 and tt_ChargeTypeID in (5,25))) ";
                     }
 
-                    string oldLEB = "";
+                    string unapprovedClause = "";
                     if (ExpensesEnabled)
                     {
                         // With expenses enabled, unapproved expenses are picked up whatever their
                         // date, not just those inside the period.
-                        oldLEB = " tt_Approved = 0 OR ";
+                        unapprovedClause = " tt_Approved = 0 OR ";
                     }
 
                     DataSet objDS1;
@@ -86,8 +86,8 @@ namespace GarraLix.Services
                     {
                         dateFrom = System.Convert.ToDateTime(objDS.Tables["timesheet"].Rows[0]["tsh_period_start"]).Date;
                         dateTo = System.Convert.ToDateTime(objDS.Tables["timesheet"].Rows[0]["tsh_period_end"]).Date;
-                        string SelectToUpdate = "select tt_ClientID,tt_JobID,tt_StageID,tt_Approved,tt_Date,tt_TSDay,tt_PostingDate,tt_ChargeAcID,tt_Units,tt_RateType,tt_Detail,tt_WIPID,tt_Rate,tt_ChargeTypeID,tt_Status,tt_ParentWIPID,tt_Amount,tt_CreatedOffline, tt_StateID, tt_Submitted, datetime(tt_StartDateTime) as tt_StartDateTime, tt_WIPStatusID,tt_WIPLastStatusProcessedByID,tt_WIPStatusAssignedToID,tt_WIPRejectionID from " + db + "PELNELINTimeTrans WHERE tt_StaffID = ?  AND ((tt_ChargeTypeID in (4,24) and tt_Date = ?) OR (tt_ChargeTypeID in (5,25) and (" + oldLEB + " tt_Date between ? AND ?)))  AND tt_ModifiedOffline = ? " + whichChargeTypes;
-                        string SelectNotNull = "select tt_ClientID,tt_JobID,tt_StageID,tt_Approved,tt_Date,tt_TSDay,tt_PostingDate,tt_ChargeAcID,tt_Units,tt_RateType,tt_Detail,tt_WIPID,tt_Rate,tt_ChargeTypeID,tt_Status,tt_ParentWIPID,tt_Amount,tt_CreatedOffline, tt_StateID, tt_Submitted, datetime(tt_StartDateTime) as tt_StartDateTime, tt_WIPStatusID,tt_WIPLastStatusProcessedByID,tt_WIPStatusAssignedToID,tt_WIPRejectionID from " + db + "PELNELINTimeTrans WHERE tt_StaffID = ?  AND ((tt_ChargeTypeID in (4,24) and tt_Date between ? AND ?) OR (tt_ChargeTypeID in (5,25) and (" + oldLEB + "tt_Date between ? AND ?)))   AND tt_ModifiedOffline = ? " + whichChargeTypes;
+                        string SelectToUpdate = "select tt_ClientID,tt_JobID,tt_StageID,tt_Approved,tt_Date,tt_TSDay,tt_PostingDate,tt_ChargeAcID,tt_Units,tt_RateType,tt_Detail,tt_WIPID,tt_Rate,tt_ChargeTypeID,tt_Status,tt_ParentWIPID,tt_Amount,tt_CreatedOffline, tt_StateID, tt_Submitted, datetime(tt_StartDateTime) as tt_StartDateTime, tt_WIPStatusID,tt_WIPLastStatusProcessedByID,tt_WIPStatusAssignedToID,tt_WIPRejectionID from " + db + "PELNELINTimeTrans WHERE tt_StaffID = ?  AND ((tt_ChargeTypeID in (4,24) and tt_Date = ?) OR (tt_ChargeTypeID in (5,25) and (" + unapprovedClause + " tt_Date between ? AND ?)))  AND tt_ModifiedOffline = ? " + whichChargeTypes;
+                        string SelectNotNull = "select tt_ClientID,tt_JobID,tt_StageID,tt_Approved,tt_Date,tt_TSDay,tt_PostingDate,tt_ChargeAcID,tt_Units,tt_RateType,tt_Detail,tt_WIPID,tt_Rate,tt_ChargeTypeID,tt_Status,tt_ParentWIPID,tt_Amount,tt_CreatedOffline, tt_StateID, tt_Submitted, datetime(tt_StartDateTime) as tt_StartDateTime, tt_WIPStatusID,tt_WIPLastStatusProcessedByID,tt_WIPStatusAssignedToID,tt_WIPRejectionID from " + db + "PELNELINTimeTrans WHERE tt_StaffID = ?  AND ((tt_ChargeTypeID in (4,24) and tt_Date between ? AND ?) OR (tt_ChargeTypeID in (5,25) and (" + unapprovedClause + "tt_Date between ? AND ?)))   AND tt_ModifiedOffline = ? " + whichChargeTypes;
                         string proInsertWIP = "tsp_PELNELINInsertTimeLine?@ClientID@?@JobID@?@ChargeAcID@?@ChargeTypeID@?@StageID@?@Units@?@ChargeControlID@?@PostedByStaffID@?@StaffID@?@Date@?@TSDay@?@PostingDate@?@Detail@?@RateType@?@Rate@?@CostRate@?@ParentWIPID@?@Imported@?@StartDateTime@";
                         string proUpdateWIP = "tsp_PELNELINUpdateTimeLine?@WIPID@?@WIPIDs@?@ClientID@?@JobID@?@ChargeAcID@?@ChargeTypeID@?@StageID@?@Units@?@PostedByStaffID@?@StaffID@?@Date@?@TSDay@?@PostingDate@?@Detail@?@RateType@?@Rate@?@CostRate@?@ParentWIPID@?@StartDateTime@";
                         string proDeleteWIP = "tsp_PELNELINDeleteTimeLine?@WIPID@";
@@ -193,19 +193,19 @@ namespace GarraLix.Services
                                 // expenses in the same selection still go through.
                                 if (!WIPNTimesheetUploaded || Convert.ToInt32(dr["tt_ChargeTypeID"]) != 4 && Convert.ToInt32(dr["tt_ChargeTypeID"]) != 24)
                                 {
-                                    if (objD2)
+                                    if (traceEnabled)
                                     {
-                                        objRet = string.Format("{0}{1}\n", objRet, "Record selected");
+                                        traceText = string.Format("{0}{1}\n", traceText, "Record selected");
                                     }
 
-                                    if (objD2)
+                                    if (traceEnabled)
                                     {
-                                        objRet = string.Format("{0}starttime{1}\n", objRet, dr["tt_StartDateTime"].ToString());
+                                        traceText = string.Format("{0}starttime{1}\n", traceText, dr["tt_StartDateTime"].ToString());
                                     }
 
-                                    if (objD2)
+                                    if (traceEnabled)
                                     {
-                                        objRet = string.Format("{0}starttime type{1}\n", objRet, dr.Table.Columns["tt_StartDateTime"].DataType.ToString());
+                                        traceText = string.Format("{0}starttime type{1}\n", traceText, dr.Table.Columns["tt_StartDateTime"].DataType.ToString());
                                     }
 
                                     // Status 20 marks a row deleted on the device. Rows created
@@ -213,12 +213,12 @@ namespace GarraLix.Services
                                     // rows take the update path below.
                                     if (Convert.ToInt32(dr["tt_CreatedOffline"]) > 0 && Convert.ToInt32(dr["tt_Status"]) != 20)
                                     {
-                                        if (objD2)
+                                        if (traceEnabled)
                                         {
-                                            objRet = string.Format("{0}{1}\n", objRet, "Will be inserted");
+                                            traceText = string.Format("{0}{1}\n", traceText, "Will be inserted");
                                         }
 
-                                        object objW;
+                                        object serverResult;
                                         if (ShowStateColumns && (Convert.ToInt32(dr["tt_ChargeTypeID"]) == 4 || Convert.ToInt32(dr["tt_ChargeTypeID"]) == 24))
                                         {
                                             // Each insert variant appends only the parameters the
@@ -227,18 +227,18 @@ namespace GarraLix.Services
                                             // proInsertWIP plus the suffix.
                                             if (HasCreatedByApplicationID == 1)
                                             {
-                                                objW = PELNELINServerSQL.SelectScalar(proInsertWIP + "?@StateID@?@CreatedByApplicationID@", new object[] { dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], 1, LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], imported, dr["tt_StartDateTime"], dr["tt_StateID"], CreatedByApplicationID });
-                                                if (objD2)
+                                                serverResult = PELNELINServerSQL.SelectScalar(proInsertWIP + "?@StateID@?@CreatedByApplicationID@", new object[] { dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], 1, LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], imported, dr["tt_StartDateTime"], dr["tt_StateID"], CreatedByApplicationID });
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}{1}\n", objRet, "Has State and createdbyapplicationid columns");
+                                                    traceText = string.Format("{0}{1}\n", traceText, "Has State and createdbyapplicationid columns");
                                                 }
                                             }
                                             else
                                             {
-                                                objW = PELNELINServerSQL.SelectScalar(proInsertWIP + "?@StateID@", new object[] { dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], 1, LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], imported, dr["tt_StartDateTime"], dr["tt_StateID"] });
-                                                if (objD2)
+                                                serverResult = PELNELINServerSQL.SelectScalar(proInsertWIP + "?@StateID@", new object[] { dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], 1, LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], imported, dr["tt_StartDateTime"], dr["tt_StateID"] });
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}{1}\n", objRet, "Has State columns");
+                                                    traceText = string.Format("{0}{1}\n", traceText, "Has State columns");
                                                 }
                                             }
                                         }
@@ -246,99 +246,99 @@ namespace GarraLix.Services
                                         {
                                             // Expense inserts are delegated so the expense detail
                                             // rows are written along with the WIP line.
-                                            objW = PELNELINFxExpense.UpdateServerWipExpense("insert", dr, PELNELINLocalSQL, PELNELINServerSQL, this);
+                                            serverResult = PELNELINFxExpense.UpdateServerWipExpense("insert", dr, PELNELINLocalSQL, PELNELINServerSQL, this);
                                         }
                                         else
                                         {
                                             if (HasCreatedByApplicationID == 1)
                                             {
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}BeforeSelect ErrorMessage{1}\n", objRet, PELNELINServerSQL.ErrorMessage());
+                                                    traceText = string.Format("{0}BeforeSelect ErrorMessage{1}\n", traceText, PELNELINServerSQL.ErrorMessage());
                                                 }
 
-                                                objW = PELNELINServerSQL.SelectScalar(proInsertWIP + "?@CreatedByApplicationID@", new object[] { dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], 1, LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], imported, dr["tt_StartDateTime"], CreatedByApplicationID });
-                                                if (objD2)
+                                                serverResult = PELNELINServerSQL.SelectScalar(proInsertWIP + "?@CreatedByApplicationID@", new object[] { dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], 1, LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], imported, dr["tt_StartDateTime"], CreatedByApplicationID });
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}{1}\n", objRet, "Has createdbyapplicationid columns");
+                                                    traceText = string.Format("{0}{1}\n", traceText, "Has createdbyapplicationid columns");
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}ChargeAcID{1}\n", objRet, dr["tt_ChargeAcID"].ToString());
+                                                    traceText = string.Format("{0}ChargeAcID{1}\n", traceText, dr["tt_ChargeAcID"].ToString());
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}ChargeTypeID{1}\n", objRet, dr["tt_ChargeTypeID"].ToString());
+                                                    traceText = string.Format("{0}ChargeTypeID{1}\n", traceText, dr["tt_ChargeTypeID"].ToString());
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}Units{1}\n", objRet, dr["tt_Units"].ToString());
+                                                    traceText = string.Format("{0}Units{1}\n", traceText, dr["tt_Units"].ToString());
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}text{1}\n", objRet, dr["tt_Detail"].ToString());
+                                                    traceText = string.Format("{0}text{1}\n", traceText, dr["tt_Detail"].ToString());
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}PostingDate{1}\n", objRet, dr["tt_PostingDate"].ToString());
+                                                    traceText = string.Format("{0}PostingDate{1}\n", traceText, dr["tt_PostingDate"].ToString());
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}ParentWIPID{1}\n", objRet, dr["tt_ParentWIPID"].ToString());
+                                                    traceText = string.Format("{0}ParentWIPID{1}\n", traceText, dr["tt_ParentWIPID"].ToString());
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}StageID{1}\n", objRet, dr["tt_StageID"].ToString());
+                                                    traceText = string.Format("{0}StageID{1}\n", traceText, dr["tt_StageID"].ToString());
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}starttime{1}\n", objRet, dr["tt_StartDateTime"].ToString());
+                                                    traceText = string.Format("{0}starttime{1}\n", traceText, dr["tt_StartDateTime"].ToString());
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}starttime type{1}\n", objRet, dr.Table.Columns["tt_StartDateTime"].DataType.ToString());
+                                                    traceText = string.Format("{0}starttime type{1}\n", traceText, dr.Table.Columns["tt_StartDateTime"].DataType.ToString());
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}tsday type{1}\n", objRet, dr.Table.Columns["tt_TSDay"].DataType.ToString());
+                                                    traceText = string.Format("{0}tsday type{1}\n", traceText, dr.Table.Columns["tt_TSDay"].DataType.ToString());
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}postingdate type{1}\n", objRet, dr.Table.Columns["tt_PostingDate"].DataType.ToString());
+                                                    traceText = string.Format("{0}postingdate type{1}\n", traceText, dr.Table.Columns["tt_PostingDate"].DataType.ToString());
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}ErrorMessage{1}\n", objRet, PELNELINServerSQL.ErrorMessage());
+                                                    traceText = string.Format("{0}ErrorMessage{1}\n", traceText, PELNELINServerSQL.ErrorMessage());
                                                 }
                                             }
                                             else
                                             {
-                                                objW = PELNELINServerSQL.SelectScalar(proInsertWIP, new object[] { dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], 1, LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], imported, dr["tt_StartDateTime"] });
-                                                if (objD2)
+                                                serverResult = PELNELINServerSQL.SelectScalar(proInsertWIP, new object[] { dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], 1, LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], imported, dr["tt_StartDateTime"] });
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}{1}\n", objRet, "Has NO State and createdbyapplicationid columns");
+                                                    traceText = string.Format("{0}{1}\n", traceText, "Has NO State and createdbyapplicationid columns");
                                                 }
                                             }
                                         }
                                         
-                                        if (objW != null)
+                                        if (serverResult != null)
                                         {
-                                            int iWIP = Convert.ToInt32(objW);
-                                            if (objD2)
+                                            int iWIP = Convert.ToInt32(serverResult);
+                                            if (traceEnabled)
                                             {
-                                                objRet = string.Format("{0}Insert status wipid={1}\n", objRet, iWIP);
+                                                traceText = string.Format("{0}Insert status wipid={1}\n", traceText, iWIP);
                                             }
 
                                             if (iWIP > 0)
@@ -366,37 +366,37 @@ namespace GarraLix.Services
                                                     updateWIPCount = PELNELINLocalSQL.ExecuteNonQuery("UPDATE PELNELINTimeTrans SET tt_ParentWIPID = ? WHERE tt_ParentWIPID = ?", new object[] { iWIP, dr["tt_WIPID"] });
                                                 }
 
-                                                if (objD2)
+                                                if (traceEnabled)
                                                 {
-                                                    objRet = string.Format("{0}Updating WIPID in Localdb rows={1}\n", objRet, updateWIPCount);
+                                                    traceText = string.Format("{0}Updating WIPID in Localdb rows={1}\n", traceText, updateWIPCount);
                                                 }
                                             }
 
                                             updateTimesheetTimes = true;
                                         }
-                                        else if (objD2)
+                                        else if (traceEnabled)
                                         {
-                                            objRet = string.Format("{0}Insert status wipid={1}\n", objRet, "NULL - Failed");
+                                            traceText = string.Format("{0}Insert status wipid={1}\n", traceText, "NULL - Failed");
                                         }
                                     }
                                     else if (Convert.ToInt32(dr["tt_Status"]) != 20)
                                     {
                                         GarraLix.Services.Timesheets.debugCheck(40);
-                                        if (objD2)
+                                        if (traceEnabled)
                                         {
-                                            objRet = string.Format("{0}{1}\n", objRet, "Will be updated");
+                                            traceText = string.Format("{0}{1}\n", traceText, "Will be updated");
                                         }
 
-                                        object objW = null;
+                                        object serverResult = null;
                                         if (ShowStateColumns && (Convert.ToInt32(dr["tt_ChargeTypeID"]) == 4 || Convert.ToInt32(dr["tt_ChargeTypeID"]) == 24))
                                         {
                                             if (HasCreatedByApplicationID == 1)
                                             {
-                                                objW = PELNELINServerSQL.SelectScalar(proUpdateWIP + "?@StateID@?@CreatedByApplicationID@", new object[] { dr["tt_WIPID"], "", dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], dr["tt_StartDateTime"], dr["tt_StateID"], CreatedByApplicationID });
+                                                serverResult = PELNELINServerSQL.SelectScalar(proUpdateWIP + "?@StateID@?@CreatedByApplicationID@", new object[] { dr["tt_WIPID"], "", dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], dr["tt_StartDateTime"], dr["tt_StateID"], CreatedByApplicationID });
                                             }
                                             else
                                             {
-                                                objW = PELNELINServerSQL.SelectScalar(proUpdateWIP + "?@StateID@", new object[] { dr["tt_WIPID"], "", dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], dr["tt_StartDateTime"], dr["tt_StateID"] });
+                                                serverResult = PELNELINServerSQL.SelectScalar(proUpdateWIP + "?@StateID@", new object[] { dr["tt_WIPID"], "", dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], dr["tt_StartDateTime"], dr["tt_StateID"] });
                                             }
                                         }
                                         else if (Convert.ToInt32(dr["tt_status"]) == 2)
@@ -422,12 +422,12 @@ namespace GarraLix.Services
                                                         {
                                                             if (Convert.ToInt32(dr["tt_ChargeTypeID"]) == 5 || Convert.ToInt32(dr["tt_ChargeTypeID"]) == 25)
                                                             {
-                                                                objW = PELNELINFxExpense.UpdateServerWipExpense("update", dr, PELNELINLocalSQL, PELNELINServerSQL, this);
-                                                                // Setting objW to null here means the shared result
+                                                                serverResult = PELNELINFxExpense.UpdateServerWipExpense("update", dr, PELNELINLocalSQL, PELNELINServerSQL, this);
+                                                                // Setting serverResult to null here means the shared result
                                                                 // handling below is skipped for this row.
-                                                                if (Convert.ToString(objW) == "OK")
+                                                                if (Convert.ToString(serverResult) == "OK")
                                                                 {
-                                                                    objW = null;
+                                                                    serverResult = null;
                                                                     updateTimesheetTimes = true;
                                                                 }
                                                             }
@@ -441,26 +441,26 @@ namespace GarraLix.Services
                                         }
                                         else if (ExpensesEnabled && (Convert.ToInt32(dr["tt_ChargeTypeID"]) == 5 || Convert.ToInt32(dr["tt_ChargeTypeID"]) == 25))
                                         {
-                                            objW = PELNELINFxExpense.UpdateServerWipExpense("update", dr, PELNELINLocalSQL, PELNELINServerSQL, this);
+                                            serverResult = PELNELINFxExpense.UpdateServerWipExpense("update", dr, PELNELINLocalSQL, PELNELINServerSQL, this);
                                         }
                                         else
                                         {
                                             if (HasCreatedByApplicationID == 1)
                                             {
-                                                objW = PELNELINServerSQL.SelectScalar(proUpdateWIP + "?@CreatedByApplicationID@", new object[] { dr["tt_WIPID"], "", dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], dr["tt_StartDateTime"], CreatedByApplicationID });
+                                                serverResult = PELNELINServerSQL.SelectScalar(proUpdateWIP + "?@CreatedByApplicationID@", new object[] { dr["tt_WIPID"], "", dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], dr["tt_StartDateTime"], CreatedByApplicationID });
                                             }
                                             else
                                             {
-                                                objW = PELNELINServerSQL.SelectScalar(proUpdateWIP, new object[] { dr["tt_WIPID"], "", dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], dr["tt_StartDateTime"] });
+                                                serverResult = PELNELINServerSQL.SelectScalar(proUpdateWIP, new object[] { dr["tt_WIPID"], "", dr["tt_ClientID"], dr["tt_JobID"], dr["tt_ChargeAcID"], dr["tt_ChargeTypeID"], dr["tt_StageID"], dr["tt_Units"], LoginStaffID, TSStaffID, dr["tt_Date"], dr["tt_TSDay"], dr["tt_PostingDate"], dr["tt_Detail"], dr["tt_RateType"], DBNull.Value, DBNull.Value, dr["tt_ParentWIPID"], dr["tt_StartDateTime"] });
                                             }
                                         }
                                         
-                                        if (objW != null)
+                                        if (serverResult != null)
                                         {
-                                            string sWip = Convert.ToString(objW);
-                                            if (objD2)
+                                            string sWip = Convert.ToString(serverResult);
+                                            if (traceEnabled)
                                             {
-                                                objRet = string.Format("{0}Update status wipid={1}\n", objRet, sWip);
+                                                traceText = string.Format("{0}Update status wipid={1}\n", traceText, sWip);
                                             }
 
                                             // Offline flags are cleared only on an "OK" reply. Any
@@ -479,26 +479,26 @@ namespace GarraLix.Services
                                     }
                                     else if (Convert.ToInt32(dr["tt_Status"]) == 20 && Convert.ToInt32(dr["tt_WIPID"]) > 0)
                                     {
-                                        object objW;
+                                        object serverResult;
                                         if (ExpensesEnabled)
                                         {
                                             if (Convert.ToInt32(dr["tt_ChargeTypeID"]) == 5 || Convert.ToInt32(dr["tt_ChargeTypeID"]) == 25)
                                             {
-                                                objW = PELNELINFxExpense.DeleteServerWipExpense(Convert.ToInt32(dr["tt_WIPID"]), PELNELINServerSQL);
+                                                serverResult = PELNELINFxExpense.DeleteServerWipExpense(Convert.ToInt32(dr["tt_WIPID"]), PELNELINServerSQL);
                                             }
                                             else
                                             {
-                                                objW = PELNELINServerSQL.SelectScalar(proDeleteWIP, new object[] { dr["tt_WIPID"] });
+                                                serverResult = PELNELINServerSQL.SelectScalar(proDeleteWIP, new object[] { dr["tt_WIPID"] });
                                             }
                                         }
                                         else
                                         {
-                                            objW = PELNELINServerSQL.SelectScalar(proDeleteWIP, new object[] { dr["tt_WIPID"] });
+                                            serverResult = PELNELINServerSQL.SelectScalar(proDeleteWIP, new object[] { dr["tt_WIPID"] });
                                         }
 
-                                        if (objW != null)
+                                        if (serverResult != null)
                                         {
-                                            if (Convert.ToString(objW) == "OK")
+                                            if (Convert.ToString(serverResult) == "OK")
                                             {
                                                 if (ExpensesEnabled)
                                                 {
@@ -679,7 +679,7 @@ namespace GarraLix.Services
                 }
             }
 
-            return objRet;
+            return traceText;
         }
 
         public void TimesheetCheckForServerUpdates(int timesheetID)

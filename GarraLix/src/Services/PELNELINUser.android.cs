@@ -122,26 +122,26 @@ namespace GarraLix.Services
                         PELNELINGlobal.SetActiveServerConnection(1);
                     }
 
-                    DataSet catSet = PELNELINServerSQL.SelectDataSet("tsp_PELNELINGetPeriodMinimumTime ?@StaffID@?@currentDay@?@DateSelected@", new object[] { TSStaffID, TSLastApproved.AddDays(1), TSLastApproved.AddDays(8) });
+                    DataSet minimumTimeSet = PELNELINServerSQL.SelectDataSet("tsp_PELNELINGetPeriodMinimumTime ?@StaffID@?@currentDay@?@DateSelected@", new object[] { TSStaffID, TSLastApproved.AddDays(1), TSLastApproved.AddDays(8) });
 
                     if (PELNELINGlobal.UsingReplication())
                     {
                         PELNELINGlobal.ResetActiveServerConnection();
                     }
 
-                    if ((catSet != null) && (catSet.Tables.Count == 1) && (catSet.Tables[0].Rows.Count == 1))
+                    if ((minimumTimeSet != null) && (minimumTimeSet.Tables.Count == 1) && (minimumTimeSet.Tables[0].Rows.Count == 1))
                     {
                         int j;
-                        for (j = 0; j < catSet.Tables[0].Columns.Count; j++)
+                        for (j = 0; j < minimumTimeSet.Tables[0].Columns.Count; j++)
                         {
-                            if (System.Convert.ToInt32(catSet.Tables[0].Rows[0][j]) > 0)
+                            if (System.Convert.ToInt32(minimumTimeSet.Tables[0].Rows[0][j]) > 0)
                             {
                                 //At least one has hours
                                 break;
                             }
                         }
                         //If all days added are greater than this point then move forward
-                        if (j < catSet.Tables[0].Columns.Count)
+                        if (j < minimumTimeSet.Tables[0].Columns.Count)
                         {
                             if (!onlineOnly)
                             {

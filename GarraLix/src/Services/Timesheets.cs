@@ -408,7 +408,7 @@ namespace GarraLix.Services
         {
             string rtv = ReceiptFileName;
             byte[] currentFile = null;
-            bool sourceZapped = false;
+            bool currentFileRead = false;
 
             // Throws if ReceiptFileName is null or empty. Length is read when first needed and
             // throws if the file does not exist.
@@ -430,9 +430,9 @@ namespace GarraLix.Services
                         {
                             // The new file is read only once, on the first same-length candidate,
                             // and reused for every later comparison.
-                            if (!sourceZapped)
+                            if (!currentFileRead)
                             {
-                                sourceZapped = true;
+                                currentFileRead = true;
                                 currentFile = File.ReadAllBytes(ReceiptFileName);
                             }
                             byte[] compareFile = File.ReadAllBytes(file);
@@ -968,7 +968,7 @@ namespace GarraLix.Services
         #region Encryption & Decryption
 
         private static PmsCrypt crypt = new PmsCrypt();
-        private static string wisw = "ENCRYPTION_PASSPHRASE_PLACEHOLDER";
+        private static string encryptionPassphrase = "ENCRYPTION_PASSPHRASE_PLACEHOLDER";
 
         public static string GetDecrypted(string data)
         {
@@ -976,7 +976,7 @@ namespace GarraLix.Services
             // plain and encrypted values can live in the same fields.
             if (!string.IsNullOrEmpty(data) && data.Length > 3 && data.Substring(0, 4) == "enc:")
             {
-                return crypt.Decrypt(data.Substring(4), wisw);
+                return crypt.Decrypt(data.Substring(4), encryptionPassphrase);
             }
             return data;
         }
@@ -984,7 +984,7 @@ namespace GarraLix.Services
         public static string GetEncrypted(string data)
         {
             // Null and empty strings are returned as is, without the prefix.
-            return string.IsNullOrEmpty(data) ? data : "enc:" + crypt.Encrypt(data, wisw);
+            return string.IsNullOrEmpty(data) ? data : "enc:" + crypt.Encrypt(data, encryptionPassphrase);
         }
 
         public static void EncryptFile(string sourceFilename, string destinationFilename)

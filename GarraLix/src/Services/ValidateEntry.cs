@@ -271,10 +271,10 @@ namespace GarraLix.Services
             {
                 if (Convert.ToBoolean(currentUser.GetEmpprefOption((int)GarraLix.Interfaces.EmployeePreference.DisableTimesheetSyncBeforeLoad)) == false)
                 {
-                    bool trefresh = currentUser.TimesheetRefreshRequired;
+                    bool savedRefreshRequired = currentUser.TimesheetRefreshRequired;
                     currentUser.TimesheetRefreshRequired = true;
                     currentUser.TimesheetSync(timesheetID);
-                    currentUser.TimesheetRefreshRequired = trefresh;
+                    currentUser.TimesheetRefreshRequired = savedRefreshRequired;
                     doneSync = true;
                 }
             }

@@ -372,10 +372,10 @@ namespace GarraLix.ViewModels
 
                                 // The server sync runs only when validation passed. Any message it
                                 // returns is shown to the user.
-                                var s8rc = Timesheets.CurrentUser.TimesheetSync(Timesheets.CurrentUser.SelectedTimesheet);
-                                if (s8rc.Length > 0)
+                                var syncMessage = Timesheets.CurrentUser.TimesheetSync(Timesheets.CurrentUser.SelectedTimesheet);
+                                if (syncMessage.Length > 0)
                                 {
-                                    PELNELINGlobal.InfoMessage(s8rc);
+                                    PELNELINGlobal.InfoMessage(syncMessage);
                                 }
                             }
                             Timesheets.debugCheck(4);

@@ -561,7 +561,7 @@ namespace GarraLix.ViewModels
         public void CalculateDistance(string[] Locations)
         {
             // Remove blanks in Location list (blank not allow in middle of list)
-            int blanks = 0;
+            int nonBlankCount = 0;
             // Moves every non-blank entry to the front, keeping their order, and blanks the slots
             // they came from. For example ["A", "", "B"] becomes ["A", "B", ""]. This loop runs
             // outside the try block, so Locations must hold at least MapAPILocationCount() entries
@@ -570,12 +570,12 @@ namespace GarraLix.ViewModels
             {
                 if (!string.IsNullOrEmpty(Locations[c]))
                 {
-                    if (c != blanks)
+                    if (c != nonBlankCount)
                     {
-                        Locations[blanks] = Locations[c];
+                        Locations[nonBlankCount] = Locations[c];
                         Locations[c] = "";
                     }
-                    blanks++;
+                    nonBlankCount++;
                 }
             }
             distanceText = "";
