@@ -7,8 +7,6 @@ using Android.Widget;
 using Android.OS;
 using Android.Graphics;
 using Android.Provider;
-using Api = Android.Graphics.Drawables;
-using Api2 = Android.Annotation;
 using Android.Views;
 
 using BelreTor.Fragments;

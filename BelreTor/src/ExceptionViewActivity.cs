@@ -75,8 +75,8 @@ namespace BelreTor
 		{
 			bool result = base.OnCreateOptionsMenu (menu);
 			
-			var stuff1 = menu.Add(1, 1, 1, "Send To Brightway");
-			stuff1.SetShowAsAction(Android.Views.ShowAsAction.WithText|ShowAsAction.Always);
+			var sendMenuItem = menu.Add(1, 1, 1, "Send To Brightway");
+			sendMenuItem.SetShowAsAction(Android.Views.ShowAsAction.WithText|ShowAsAction.Always);
 
 			return result;
 		}

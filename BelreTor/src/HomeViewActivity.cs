@@ -332,12 +332,12 @@ namespace BelreTor
                             }
 
 
-                            catch (Exception dt )
+                            catch (Exception ex )
                             {
                                 // This catch only sees failures outside the single checks, such as
                                 // Toast errors. A second UtcNow probe then shows whether the clock
                                 // itself still works.
-                                ExceptionViewActivity.ShowErrorForm(this, dt.Message + "\nFirst\n" + dt.StackTrace, dt);
+                                ExceptionViewActivity.ShowErrorForm(this, ex.Message + "\nFirst\n" + ex.StackTrace, ex);
                                 try
                                 {
                                     DateTime xdt = DateTime.UtcNow;
@@ -420,12 +420,12 @@ namespace BelreTor
         {
             // The factor is clamped to at least 1, so with a factor of 0 the body font size works
             // out to 14 × 1 = 14.
-            float xxxfactor = 0;
-            if (xxxfactor < 1)
+            float fontScaleFactor = 0;
+            if (fontScaleFactor < 1)
             {
-                xxxfactor = 1;
+                fontScaleFactor = 1;
             }
-            GarraLix.Services.Timesheets.FontSizeBody = 14 * xxxfactor;
+            GarraLix.Services.Timesheets.FontSizeBody = 14 * fontScaleFactor;
 
 
 

@@ -558,17 +558,17 @@ namespace BelreTor
 				erase = appPreferences.GetBoolean("pref_work_off_line", false);
 				if (erase)
 				{
-					if (PELNELINUser.IphoneIsOnline)
+					if (PELNELINUser.DeviceIsOnline)
 					{
-						PELNELINUser.IphoneIsOnline = false;
+						PELNELINUser.DeviceIsOnline = false;
 						NetworkStatusChange ();
 					}
 				}
 				else
 				{
-					if (!PELNELINUser.IphoneIsOnline)
+					if (!PELNELINUser.DeviceIsOnline)
 					{
-						PELNELINUser.IphoneIsOnline = true;
+						PELNELINUser.DeviceIsOnline = true;
 						NetworkStatusChange ();
 					}
 				}

@@ -118,8 +118,8 @@ namespace BelreTor.Fragments
 		{
 			base.OnCreateView(inflater, container, savedInstanceState);
 
-			View InflutedView = inflater.Inflate(Resource.Layout.FXExpense_View, null);
-			LinearLayout viewLayout = InflutedView.FindViewById<LinearLayout>(Resource.Id.linearLayout1);
+			View inflatedView = inflater.Inflate(Resource.Layout.FXExpense_View, null);
+			LinearLayout viewLayout = inflatedView.FindViewById<LinearLayout>(Resource.Id.linearLayout1);
 
 			myDecimalPicker clientCtrl;
 
@@ -179,7 +179,7 @@ namespace BelreTor.Fragments
 				viewLayout.AddView(MyUISeparator.Separator());
 			}
 
-			return InflutedView;
+			return inflatedView;
 		}
 
 	}

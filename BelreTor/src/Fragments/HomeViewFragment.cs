@@ -88,7 +88,7 @@ namespace BelreTor.Fragments
             if ((!string.IsNullOrEmpty(Timesheets.ServerServiceName)) && (string.IsNullOrEmpty(Timesheets.DefaultUserName)))
             {
                 ((Android.App.Activity)ObraVexApplication.CurrentActivity).Title = "Home";
-                VPNReset();
+                ShowLoginFormIfOnline();
             }
 
             return content;
@@ -367,7 +367,7 @@ namespace BelreTor.Fragments
                 {
                     MessageDialog alert = new MessageDialog();
                     alert.Show("User name setting has not been entered.", "Login failure");
-                    VPNReset();
+                    ShowLoginFormIfOnline();
                 }
                 else if (string.IsNullOrEmpty(Timesheets.ServerServiceName))
                 {
@@ -437,7 +437,7 @@ namespace BelreTor.Fragments
                                     "The login details entered are incorrect." +
                                     "\nPlease check your server entry in the ObraVex Settings.",
                                     "Login failure");
-                                VPNReset();
+                                ShowLoginFormIfOnline();
                             }
                             else
                             {
@@ -447,14 +447,14 @@ namespace BelreTor.Fragments
                     }
                 }
             }
-            else if (PELNELINUser.IphoneIsOnline)
+            else if (PELNELINUser.DeviceIsOnline)
             {
                 if (PELNELINUser.UserAuthorised)
                 {
                     MessageDialog alert = new MessageDialog();
                     alert.Show("Please check your ObraVex Settings.", "Login failure");
                 }
-                VPNReset();
+                ShowLoginFormIfOnline();
             }
             else
             {
@@ -485,10 +485,10 @@ namespace BelreTor.Fragments
 
             return userValid;
         }
-        private void VPNReset()
+        private void ShowLoginFormIfOnline()
         {
             // The login form is not opened a second time while it is already showing.
-            if ((PELNELINUser.IphoneIsOnline) && (!ObraVexApplication.LoginFormActive))
+            if ((PELNELINUser.DeviceIsOnline) && (!ObraVexApplication.LoginFormActive))
             {
                 PELNELINGlobal.ShowLoginForm();
             }

@@ -510,25 +510,25 @@ namespace BelreTor.Fragments
 
                 CreateMTDView();
                 int count = da.Count;
-                View ugh;
+                View rowView;
 
                 // Rows are built from the DialogAdapter by hand instead of in a ListView, so they
                 // scroll together with the rest of the screen.
                 for (int i = 0; i < count; i++)
                 {
-                    ugh = da.GetView(i, null, ll);
+                    rowView = da.GetView(i, null, ll);
                     // The row at position 11 gets an orange background. That position follows the
                     // element order in CreateMTDView.
                     if (i == 11)
                     {
-                        ugh.SetBackgroundColor(Android.Graphics.Color.Orange);
+                        rowView.SetBackgroundColor(Android.Graphics.Color.Orange);
                     }
 
                     // A null view is skipped, so a missing row is left out instead of added to the
                     // layout.
-                    if (ugh != null)
+                    if (rowView != null)
                     {
-                        ll.AddView(ugh);
+                        ll.AddView(rowView);
                     }
 
                 }

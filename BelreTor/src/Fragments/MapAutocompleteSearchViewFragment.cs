@@ -114,22 +114,22 @@ namespace BelreTor.Fragments
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView(inflater, container, savedInstanceState);
-			View InflutedView = inflater.Inflate(Resource.Layout.searchDetail, null);//null at the end means don't attach to parent
+			View inflatedView = inflater.Inflate(Resource.Layout.searchDetail, null);//null at the end means don't attach to parent
 			
 			// This empty handler consumes taps so they do not fall through to the view underneath.
-			InflutedView.Click += (s,e) => {
+			inflatedView.Click += (s,e) => {
 				//do nothing, but we need this to effectively kill the bubble down through to the fragment background.
 			};
-			InflutedView.SystemUiVisibility = 0;
+			inflatedView.SystemUiVisibility = 0;
 
-			cancelButton = InflutedView.FindViewById<Button>(Resource.Id.cancelButton);
+			cancelButton = inflatedView.FindViewById<Button>(Resource.Id.cancelButton);
 			cancelButton.Click += (s, e) => {
 				HideKeyboard();
 				Activity.OnBackPressed();
 				};
 
 
-			list = InflutedView.FindViewById<ListView>(Resource.Id.listViewSearchDetail);
+			list = inflatedView.FindViewById<ListView>(Resource.Id.listViewSearchDetail);
 			string[] list_SearchDetailStr = null;
 			// The adapter ignores this array. Its rows and count come from MapDetailsView, and
 			// building it resets that count to zero.
@@ -140,7 +140,7 @@ namespace BelreTor.Fragments
 			// The logo footer is optional, so any failure adding it is ignored and the list still
 			// works.
 			try {
-				var headerListTop = InflutedView.FindViewById<RelativeLayout>(Resource.Id.headerListTop);
+				var headerListTop = inflatedView.FindViewById<RelativeLayout>(Resource.Id.headerListTop);
 
 				var imgView = new ImageView(Activity);
 				imgView.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
@@ -155,7 +155,7 @@ namespace BelreTor.Fragments
 
 
 
-			searchBar = InflutedView.FindViewById<SearchView>(Resource.Id.searchViewSearchDetail);
+			searchBar = inflatedView.FindViewById<SearchView>(Resource.Id.searchViewSearchDetail);
 			searchBar.QueryTextChange += (s, e) => {
 				searchbarText = e.NewText;
 				e.Handled = true;
@@ -179,7 +179,7 @@ namespace BelreTor.Fragments
 			}
 			catch { }
 
-			return InflutedView;
+			return inflatedView;
 		}
 
 		void Search(string searchText, bool cancelKeyboard)

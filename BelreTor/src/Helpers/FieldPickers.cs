@@ -66,7 +66,7 @@ namespace BelreTor.Helpers
                 // duplicate dialog while one is already open.
                 if (prev == null)
                 {
-                    var tranction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
+                    var transaction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
                     ListPickerFragment listdialog = new ListPickerFragment(string.Format("Select {0}", mappedLabel), searchOption, selectedItem,
                         dataModel,
                         (confirmation, selection) =>
@@ -88,7 +88,7 @@ namespace BelreTor.Helpers
 
                         });
 
-                    listdialog.Show(tranction, ColumnNameChanged);
+                    listdialog.Show(transaction, ColumnNameChanged);
                 }
 
             }
@@ -124,7 +124,7 @@ namespace BelreTor.Helpers
             var prev = ObraVexApplication.CurrentActivity.SupportFragmentManager.FindFragmentByTag(ColumnNameChanged);
             if (prev == null)
             {
-                var tranction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
+                var transaction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
                 UIFieldPickerFragment dialog = new UIFieldPickerFragment(txtUIField, "Select Date In Current Timesheet Period", dateStyle, keyValue
                     , (confirmation, selection) =>
                 {
@@ -138,7 +138,7 @@ namespace BelreTor.Helpers
 
                 });
 
-                dialog.Show(tranction, ColumnNameChanged);
+                dialog.Show(transaction, ColumnNameChanged);
             }
         }
     }
@@ -160,7 +160,7 @@ namespace BelreTor.Helpers
             var prev = ObraVexApplication.CurrentActivity.SupportFragmentManager.FindFragmentByTag(ColumnNameChanged);
             if (prev == null)
             {
-                var tranction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
+                var transaction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
                 UIFieldPickerFragment dialog = new UIFieldPickerFragment(txtUIField,
                     "Select Date And Start Time", "dateandtimeintimesheet",
                     keyValue
@@ -173,7 +173,7 @@ namespace BelreTor.Helpers
                     }
                 });
 
-                dialog.Show(tranction, ColumnNameChanged);
+                dialog.Show(transaction, ColumnNameChanged);
             }
         }
     }
@@ -196,7 +196,7 @@ namespace BelreTor.Helpers
             var prev = ObraVexApplication.CurrentActivity.SupportFragmentManager.FindFragmentByTag(ColumnNameChanged);
             if (prev == null)
             {
-                var tranction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
+                var transaction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
                 UIFieldPickerFragment dialog = new UIFieldPickerFragment(txtUIField, 
                     "Select Start Time", "time", keyValue
                     , (confirmation, selection) =>
@@ -208,7 +208,7 @@ namespace BelreTor.Helpers
                     }
                 });
 
-                dialog.Show(tranction, ColumnNameChanged);
+                dialog.Show(transaction, ColumnNameChanged);
             }
         }
     }
@@ -244,7 +244,7 @@ namespace BelreTor.Helpers
             var prev = ObraVexApplication.CurrentActivity.SupportFragmentManager.FindFragmentByTag(ColumnNameChanged);
             if (prev == null)
             {
-                var tranction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
+                var transaction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
                 UIFieldPickerFragment dialog = new UIFieldPickerFragment(txtUIField, 
                     prompt, entryType, keyValue
                     , (confirmation, selection) =>
@@ -257,7 +257,7 @@ namespace BelreTor.Helpers
 
                 });
 
-                dialog.Show(tranction, ColumnNameChanged);
+                dialog.Show(transaction, ColumnNameChanged);
             }
         }
     }
@@ -278,7 +278,7 @@ namespace BelreTor.Helpers
             var prev = ObraVexApplication.CurrentActivity.SupportFragmentManager.FindFragmentByTag(ColumnNameChanged);
             if (prev == null)
             {
-                var tranction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
+                var transaction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
                 UIFieldPickerFragment dialog = new UIFieldPickerFragment(txtUIField,
                     "Enter Decimal Hours", "hours", keyValue
                     , (confirmation, selection) =>
@@ -295,7 +295,7 @@ namespace BelreTor.Helpers
 
                 });
 
-                dialog.Show(tranction, ColumnNameChanged);
+                dialog.Show(transaction, ColumnNameChanged);
             }
         }
     }
@@ -338,7 +338,7 @@ namespace BelreTor.Helpers
                 var prev = ObraVexApplication.CurrentActivity.SupportFragmentManager.FindFragmentByTag(ColumnNameChanged);
                 if (prev == null)
                 {
-                    var tranction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
+                    var transaction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
                     UIFieldPickerFragment dialog = new UIFieldPickerFragment(txtUIField,
                         "Enter Decimal Value", "decimal", GarraLix.Services.Timesheets.DecimalHoursToString(keyValue, "", 3)
                         , (confirmation, selection) =>
@@ -352,7 +352,7 @@ namespace BelreTor.Helpers
 
                         });
 
-                    dialog.Show(tranction, ColumnNameChanged);
+                    dialog.Show(transaction, ColumnNameChanged);
                 }
             }
         }
@@ -392,7 +392,7 @@ namespace BelreTor.Helpers
             var prev = ObraVexApplication.CurrentActivity.SupportFragmentManager.FindFragmentByTag(ColumnNameChanged);
             if (prev == null)
             {
-                var tranction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
+                var transaction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
                 UIFieldPickerFragment dialog = new UIFieldPickerFragment(txtUIField,
                     prompt, entryType, keyValue
                     , (confirmation, selection) =>
@@ -405,7 +405,7 @@ namespace BelreTor.Helpers
 
                 });
 
-                dialog.Show(tranction, ColumnNameChanged);
+                dialog.Show(transaction, ColumnNameChanged);
             }
 
         }
@@ -451,7 +451,7 @@ namespace BelreTor.Helpers
             var prev = ObraVexApplication.CurrentActivity.SupportFragmentManager.FindFragmentByTag(ColumnNameChanged);
             if (prev == null)
             {
-                var tranction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
+                var transaction = ObraVexApplication.CurrentActivity.SupportFragmentManager.BeginTransaction();
                 UIFieldPickerFragment dialog = new UIFieldPickerFragment(txtUIField,
                     prompt, entryType, keyValue
                     , (confirmation, selection) =>
@@ -464,7 +464,7 @@ namespace BelreTor.Helpers
 
                 });
 
-                dialog.Show(tranction, ColumnNameChanged);
+                dialog.Show(transaction, ColumnNameChanged);
             }
 
         }

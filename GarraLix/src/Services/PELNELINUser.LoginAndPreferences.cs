@@ -152,7 +152,7 @@ namespace GarraLix.Services
         private static DataSet serverEmpPrefsDS = null;
 
         public static bool UserAuthorised = false;
-        public static bool IphoneIsOnline = true;
+        public static bool DeviceIsOnline = true;
 
         private static bool canadianWarning = true;
 

@@ -718,7 +718,7 @@ namespace GarraLix.Services
         public static bool TestServerConnect(bool IsWebServiceReachable)
         {
             bool rtv = false;
-            if ((PELNELINUser.IphoneIsOnline) && (!string.IsNullOrEmpty(Timesheets.Settings.ServerURL)))
+            if ((PELNELINUser.DeviceIsOnline) && (!string.IsNullOrEmpty(Timesheets.Settings.ServerURL)))
             {
                 try
                 {

@@ -351,10 +351,10 @@ namespace GarraLix.ViewModels
                     hasChanges = false;
                 }
             }
-            catch (Exception exp)
+            catch (Exception ex)
             {
                 // Any exception returns -1 with the exception text as the error.
-                lastErrorOnSave = exp.Message;
+                lastErrorOnSave = ex.Message;
                 retval = -1;
             }
             finally

@@ -169,10 +169,10 @@ namespace GarraLix.ViewModels
 			indexCount = 0;
 
 			// Returns with dt and the paging key unchanged. The message is shown only when
-			// PELNELINUser.IphoneIsOnline is false.
+			// PELNELINUser.DeviceIsOnline is false.
 			if (searchSource == 1 && !Timesheets.CurrentUser.ConnectedOnline)
 			{
-				if (!PELNELINUser.IphoneIsOnline)
+				if (!PELNELINUser.DeviceIsOnline)
 					PELNELINGlobal.InfoMessage("Server searches are not allowed when you are working off-line");
 				return;
 			}
