@@ -24,14 +24,14 @@ namespace BelreTor
 		private TextView miBackButton;
 		private TextView miRightButton;
 		private ExpNewEntryView dtModel;
-		private float rowHeight = (float)50.0;
-		private float labelWidth = (float)90.0;
-		private float labelMargin = (float)15.0;
-		private float switchTopMargin = (float)10.0;
-		float HeaderRowHeight = (float)70.0;
-		float lineThickness = (float)0.5;
-		float lineMargin = (float)15.0;
-		float lineWidth = (float)1000.0;
+		private float rowHeight = 50f;
+		private float labelWidth = 90f;
+		private float labelMargin = 15f;
+		private float switchTopMargin = 10f;
+		float HeaderRowHeight = 70f;
+		float lineThickness = 0.5f;
+		float lineMargin = 15f;
+		float lineWidth = 1000f;
 
 		private MyUISwitch txtChargeable;
 		private myClientPicker clientPicker;
@@ -279,7 +279,7 @@ namespace BelreTor
 					unitsPicker.SetInitialValue(0);
 					ratePicker.SetInitialValue(0);
 					amountPicker.SetInitialValue(0);
-					dtModel.EXP.CurrencyAmount = (decimal)0.00;
+					dtModel.EXP.CurrencyAmount = 0m;
 					dtModel.EXP.ExpenseID = Convert.ToInt32(Value);
 					SetExpenseAmountView();
 					// The GL list is refreshed for the current job. Since previousJobID equals

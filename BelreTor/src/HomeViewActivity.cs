@@ -356,7 +356,7 @@ namespace BelreTor
                         {
                             // Constructing Timesheets here happens only when no user exists and
                             // the tests were not requested.
-                            Timesheets pmsdh = new Timesheets();
+                            new Timesheets();
                         }
 
                         #endregion
@@ -390,8 +390,7 @@ namespace BelreTor
         /// </summary>
         private int ConvertPixelsToDp(float pixelValue)
         {
-            int dp = (int)((pixelValue) / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)((pixelValue) / Resources.DisplayMetrics.Density);
         }
 
 
@@ -404,12 +403,9 @@ namespace BelreTor
             {
                 base.OnWindowFocusChanged(hasFocus);
             }
-            catch (Exception focusException)
+            catch (Exception)
             {
-                string error = focusException.Message;
             }
-
-            DisplayMetrics dMatrix = Resources.DisplayMetrics;
         }
 
 

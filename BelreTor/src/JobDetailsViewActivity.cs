@@ -219,7 +219,7 @@ namespace BelreTor
                 Button deleteButton = e.View.FindViewById<Button>(Resource.Id.entryDeleteButton);
                 TextView entryTextView = e.View.FindViewById<TextView>(Resource.Id.entryText);
                 LinearLayout.LayoutParams layout = (LinearLayout.LayoutParams)entryTextView.LayoutParameters;
-                layout.Weight = (float)(0.15);
+                layout.Weight = 0.15f;
                 // The negative margin and small weight squeeze the entry text to make room for the
                 // delete button.
                 layout.LeftMargin = -100;

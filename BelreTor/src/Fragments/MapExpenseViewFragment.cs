@@ -320,7 +320,7 @@ namespace BelreTor.Fragments
                     {
                         // Searching is allowed only at row 0 or right after a filled row, so no
                         // gap can form in the stop list.
-                        if (lastRowSelected == 0 || (lastRowSelected > 0 && !string.IsNullOrEmpty(locationDetailsAdapter.dtModel[(int)lastRowSelected - 1])))
+                        if (lastRowSelected == 0 || (lastRowSelected > 0 && !string.IsNullOrEmpty(locationDetailsAdapter.dtModel[lastRowSelected - 1])))
                         {
                             V4.Fragment mapfindlocationFragment = new MapFindLocationsViewFragment(locationDetailsAdapter.route, new MapFindLocationsViewFragment.NotifyChanges(ColumnChangeNotification), "Place");
                             Activity.SupportFragmentManager.BeginTransaction().Replace(Resource.Id.content_frame, mapfindlocationFragment).AddToBackStack(null).Commit();
@@ -333,7 +333,7 @@ namespace BelreTor.Fragments
             editLocationButton.Click += delegate
             {
                 // Editing needs a filled row, since the place is looked up by its address.
-                if (lastRowSelected >= 0 && !string.IsNullOrEmpty(locationDetailsAdapter.dtModel[(int)lastRowSelected]))
+                if (lastRowSelected >= 0 && !string.IsNullOrEmpty(locationDetailsAdapter.dtModel[lastRowSelected]))
                 {
                     V4.Fragment favouritesFragment = new MapFavouritesViewFragment(locationDetailsAdapter.dtModel[lastRowSelected], locationDetailsAdapter.route);
                     Activity.SupportFragmentManager.BeginTransaction().Replace(Resource.Id.content_frame, favouritesFragment).AddToBackStack(null).Commit();
@@ -510,7 +510,7 @@ namespace BelreTor.Fragments
 
                         // When the deleted stop was the last filled one, the selection moves up to
                         // the previous stop.
-                        if (string.IsNullOrEmpty(locationDetailsAdapter.dtModel[(int)lastRowSelected]) && lastRowSelected > 0)
+                        if (string.IsNullOrEmpty(locationDetailsAdapter.dtModel[lastRowSelected]) && lastRowSelected > 0)
                         {
                             lastRowSelected--;
                         }

@@ -248,8 +248,7 @@ namespace BelreTor.Fragments{
 
         private void ProcessRequestedFunction()
         {
-            string pf = function.ToLower();
-            switch (pf)
+            switch (function.ToLower())
             {
                 case "takeapicture":
                     if (IsThereAnAppToTakePictures())

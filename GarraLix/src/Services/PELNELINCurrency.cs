@@ -21,10 +21,10 @@ namespace GarraLix.Services
         private bool messageSent = false;
         private int lastExchangeCurrencyID = -999;
         private DateTime lastExchangeDate = Timesheets.GetLocalTimezoneDate();
-        private decimal lastExchangeRate = (decimal)1;
+        private decimal lastExchangeRate = 1m;
         private DateTime errorExchangeDate = Timesheets.GetLocalTimezoneDate();
-        private decimal errorExchangeRate = (decimal)999;
-        private decimal unknownRate = (decimal)1;
+        private decimal errorExchangeRate = 999m;
+        private decimal unknownRate = 1m;
         private bool dontSendMessage = true;
 
         public PELNELINCurrency()
@@ -136,7 +136,7 @@ namespace GarraLix.Services
         }
         public decimal GetExchangeRate(DateTime incurredDate)
         {
-            decimal exchangeRate = (decimal)1;
+            decimal exchangeRate = 1m;
             // Status 2 (rate missing) still allows a retry on a later date, which resets it to 0.
             // Statuses 1 and -1 always yield a rate of 1.
             if (errorStatus == 0 || errorStatus == 2)

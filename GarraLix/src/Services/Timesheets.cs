@@ -586,23 +586,23 @@ namespace GarraLix.Services
                     case 1: // UnitsandMinutes
                         // Converts hours to time units to two decimals, e.g. 1.5 h with 6-minute
                         // units gives 90 / 6 = 15.00.
-                        rtv = String.Format("{0}{1:f}", signSymbol, Convert.ToDecimal(System.Math.Round(Convert.ToDecimal(d) * 60, 2) / CurrentUser.TimeUnitInMinutes));
+                        rtv = String.Format("{0}{1:f}", signSymbol, System.Math.Round(d * 60, 2) / CurrentUser.TimeUnitInMinutes);
                         break;
                     case 3: // Standard
-                        rtv = String.Format("{0}{1:f}", signSymbol, Convert.ToDecimal(d));
+                        rtv = String.Format("{0}{1:f}", signSymbol, d);
                         break;
                     case 4: // IntegerUnits
                         // Convert.ToInt32 rounds half to even, e.g. 0.25 h with 6-minute units is
                         // 2.5 units and gives 2.
-                        rtv = String.Format("{0}{1}", signSymbol, Convert.ToInt32(Convert.ToDecimal(d) * 60 / CurrentUser.TimeUnitInMinutes));
+                        rtv = String.Format("{0}{1}", signSymbol, Convert.ToInt32(d * 60 / CurrentUser.TimeUnitInMinutes));
                         break;
                     default:
                         // The whole hours come from the value rounded to two decimals, e.g. 7.25
                         // gives i = 7.
-                        int i = Convert.ToInt32(decimal.Truncate(Convert.ToDecimal(decimal.Round(Convert.ToDecimal(d), 2))));
+                        int i = Convert.ToInt32(decimal.Truncate(decimal.Round(d, 2)));
                         // The minutes come from the fractional part, e.g. 0.25 * 60 = 15, so 7.25
                         // formats as 0715 through #00:00 and displays 07:15.
-                        int j = Convert.ToInt32(decimal.Truncate(Convert.ToDecimal(decimal.Round((Convert.ToDecimal(d) - i) * 60, 2))));
+                        int j = Convert.ToInt32(decimal.Truncate(decimal.Round((d - i) * 60, 2)));
                         // A zero or unconvertible amount returns the caller's default instead of
                         // 00:00; TotalHoursToString passes 00:00 for this case.
                         if ((i == 0) && (j == 0))
@@ -1110,10 +1110,9 @@ namespace GarraLix.Services
          */
         public static DateTime NativeDateToDateTime(Java.Util.Date date)
         {
-            long javaTime = (long)date.Time;
             // The result is always DateTimeKind.Utc even when the millisecond value was shifted
             // into another zone by ConvertTimeZone, so callers must treat the Kind as nominal.
-            return new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).Add(TimeSpan.FromMilliseconds(javaTime));
+            return new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).Add(TimeSpan.FromMilliseconds(date.Time));
         }
 
         /*

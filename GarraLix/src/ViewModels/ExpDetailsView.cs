@@ -422,8 +422,7 @@ using GarraLix.Services;
                         {
                             try
                             {
-                                    decimal dTemp = Convert.ToDecimal(dr[totalColumn]);
-                                    retVal += dTemp;
+                                    retVal += Convert.ToDecimal(dr[totalColumn]);
                             }
                             catch { }
                         }
