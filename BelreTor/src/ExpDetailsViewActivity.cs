@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 using Android.App;
 using Android.Content;
@@ -71,7 +70,6 @@ namespace BelreTor
         
         string jobID, clientID, chargeAcID;
         ExpDetailsAdapter expDetailsAdapter;
-        private Dictionary<Button, EventHandler> deleteHandlers = new Dictionary<Button, EventHandler>();
 
         /// <summary>
         /// When another screen has flagged DataUpdated, the cached model is cleared and the list
@@ -587,27 +585,8 @@ namespace BelreTor
                 var btnContainer = (Android.Widget.LinearLayout.LayoutParams)e.View.FindViewById<LinearLayout>(Resource.Id.lo_btndelete).LayoutParameters;
 
                 deleteButton.Visibility = ViewStates.Visible;
-                EventHandler oldDeleteHandler;
-                if (deleteHandlers.TryGetValue(deleteButton, out oldDeleteHandler))
-                {
-                    deleteButton.Click -= oldDeleteHandler;
-                }
-                EventHandler deleteHandler = delegate 
-                { 
-                    // The position is captured when the handler runs, and the row is deleted from
-                    // the model. Reattaching the adapter redraws the list and hides the revealed
-                    // delete buttons.
-                    int tmpPosition = e.Position; 
-                    ((ExpDetailsAdapter)(list.Adapter)).dtModel.DeleteDataRow(tmpPosition); 
-                    list.Adapter = null; 
-                    list.Adapter = expDetailsAdapter;
-                    // The data is flagged as updated so the previous screen reloads its totals
-                    // when shown again.
-                    GarraLix.Services.Timesheets.DataUpdated = true;
-                    UpdateTotals();
-                };
-                deleteHandlers[deleteButton] = deleteHandler;
-                deleteButton.Click += deleteHandler;
+                deleteButton.Click -= deleteButton_Click;
+                deleteButton.Click += deleteButton_Click;
 
                 // Tapping the row again rebinds the list, which hides the delete button.
                 e.View.Click += delegate
@@ -616,6 +595,26 @@ namespace BelreTor
                     list.Adapter = expDetailsAdapter;
                 };
             }
+        }
+
+        void deleteButton_Click(object sender, EventArgs e)
+        {
+            // The row's position is read from the list when the handler runs, and the row is
+            // deleted from the model. Reattaching the adapter redraws the list and hides the
+            // revealed delete buttons.
+            int position = list.GetPositionForView((View)sender);
+            if (position == AdapterView.InvalidPosition)
+            {
+                return;
+            }
+
+            ((ExpDetailsAdapter)(list.Adapter)).dtModel.DeleteDataRow(position); 
+            list.Adapter = null; 
+            list.Adapter = expDetailsAdapter;
+            // The data is flagged as updated so the previous screen reloads its totals
+            // when shown again.
+            GarraLix.Services.Timesheets.DataUpdated = true;
+            UpdateTotals();
         }
 
         public void LoadJobHeaderDetails(View jobDetailsView, DateTime Start, DateTime End)

@@ -227,22 +227,9 @@ namespace BelreTor
                 deleteButton.Visibility = ViewStates.Visible;
 
                 // The delete handler is added once per button view and reads the row position
-                // from the button tag, which each long press updates.
-                bool hasDeleteHandler = deleteButton.GetTag(Resource.Id.entryDeleteButton) != null;
-                deleteButton.SetTag(Resource.Id.entryDeleteButton, e.Position);
-                if (!hasDeleteHandler)
-                deleteButton.Click += delegate
-                {
-                    int position = (int)deleteButton.GetTag(Resource.Id.entryDeleteButton);
-                    ((JobDetailsAdapter)((ListView)list).Adapter).dtModel.DeleteDataRow(position);
-
-                    // Setting the adapter to null and back forces the list to rebuild every row,
-                    // which also resets the widened delete layout.
-                    list.Adapter = null;
-                    list.Adapter = jobDetailsAdapter;
-                    GarraLix.Services.Timesheets.DataUpdated = true;
-                    UpdateTotals();
-                };
+                // from the list when it runs.
+                deleteButton.Click -= deleteButton_Click;
+                deleteButton.Click += deleteButton_Click;
 
                 e.View.Click += delegate
                 {
@@ -250,6 +237,24 @@ namespace BelreTor
                     list.Adapter = jobDetailsAdapter;
                 };
             }
+        }
+
+        void deleteButton_Click(object sender, EventArgs e)
+        {
+            int position = list.GetPositionForView((View)sender);
+            if (position == AdapterView.InvalidPosition)
+            {
+                return;
+            }
+
+            ((JobDetailsAdapter)((ListView)list).Adapter).dtModel.DeleteDataRow(position);
+
+            // Setting the adapter to null and back forces the list to rebuild every row,
+            // which also resets the widened delete layout.
+            list.Adapter = null;
+            list.Adapter = jobDetailsAdapter;
+            GarraLix.Services.Timesheets.DataUpdated = true;
+            UpdateTotals();
         }
 
         public void LoadJobHeaderDetails(View jobDetailsView, DateTime Start, DateTime End)

@@ -10,8 +10,6 @@ namespace Java.Lang
         public Object() { }
         public Object(object value) { this.value = value; }
         public static implicit operator Object(string s) { return s == null ? null : new Object(s); }
-        public static implicit operator Object(int i) { return new Object(i); }
-        public static explicit operator int(Object o) { return (int)o.value; }
         public override string ToString() { return value != null ? value.ToString() : base.ToString(); }
         public void Dispose() { }
     }

@@ -114,10 +114,6 @@ namespace Android.Views
             return null;
         }
 
-        readonly Dictionary<int, Java.Lang.Object> keyedTags = new Dictionary<int, Java.Lang.Object>();
-        public Java.Lang.Object GetTag(int key) { return keyedTags.TryGetValue(key, out Java.Lang.Object tag) ? tag : null; }
-        public void SetTag(int key, Java.Lang.Object tag) { keyedTags[key] = tag; }
-
         public void RequestLayout() { }
         public void SetBackgroundColor(Color color) { BackgroundColor = color; }
         public void SetMinimumWidth(int minWidth) { }
