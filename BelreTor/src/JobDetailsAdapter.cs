@@ -114,8 +114,7 @@ namespace BelreTor
                 detailImg.Tag = detailImg.Drawable;
             if (dtModel.GetColumn(position, "tt_Detail").ToString().Length < 1)
             {
-                ImageView img  = view.FindViewById<ImageView>(Resource.Id.imageView1);
-                img.SetImageResource(Android.Resource.Color.Transparent);
+                detailImg.SetImageResource(Android.Resource.Color.Transparent);
             }
             else if (detailImg.Tag != null)
             {
