@@ -152,6 +152,9 @@ namespace BelreTor
                 }
             }
 
+            // A recycled row keeps the previous row's tick, so it is set from the model each time.
+            view.FindViewById<ImageView>(Resource.Id.CheckBox).SetImageResource(dtModel.Selected(position) ? Resource.Drawable.CheckBoxOn : Resource.Drawable.CheckBoxOff);
+
             TextView ts = view.FindViewById<TextView>(Resource.Id.ApproveDateLine);
             ts.Text = Convert.ToDateTime(dtModel.GetColumn(position, "tt_TSDay")).ToString("ddd dd");
             ts.SetTypeface(null, TypefaceStyle.Normal);
