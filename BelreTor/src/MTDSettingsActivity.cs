@@ -118,7 +118,7 @@ namespace BelreTor
                 if (sharedPreferences != null)
                 {
                     var editor = sharedPreferences.Edit();
-                    editor.PutString("pref_password", password.Value);
+                    editor.PutString("pref_password", GetEncrypted(password.Value));
                     editor.Commit();
                     ObraVexApplication.LoadPreferences();
                 }

@@ -601,7 +601,7 @@ namespace BelreTor
 
 				// load the user name
 				Timesheets.DefaultUserName = appPreferences.GetString("pref_user_name", "");
-				Timesheets.DefaultPassword = appPreferences.GetString("pref_password", "");
+				Timesheets.DefaultPassword = Timesheets.GetDecrypted(appPreferences.GetString("pref_password", ""));
 
 				// Testing builds fill in a default user when none is saved.
 				if (String.IsNullOrEmpty(Timesheets.DefaultUserName) && testingVersion)
