@@ -480,8 +480,12 @@ namespace GarraLix.Database
 
                 WebConnectionOptions(httpClient);
                 string json = ToJSON(pmsInfo);
+                if (PmsServerIO.useEncryptedQueries)
+                    json = ToJSON(crypt.Encrypt(json, encryptionKey));
                 HttpContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
-                HttpResponseMessage response = await httpClient.PostAsync("api/ASTEEWS/ExecuteQuery", content);
+                HttpResponseMessage response = await httpClient.PostAsync(!PmsServerIO.useEncryptedQueries ? "api/ASTEEWS/ExecuteQuery" : "api/ASTEEWS/ExecuteQueryX", content);
+                if (!response.IsSuccessStatusCode)
+                    ExtractResponseErrors(response);
                 HttpContent bodyContent = response.Content;
 
                 String responseFromServer = await bodyContent.ReadAsStringAsync();
@@ -571,6 +575,10 @@ namespace GarraLix.Database
                     result = response.Content.ReadAsStringAsync().Result;
 
                 }
+                else
+                {
+                    ExtractResponseErrors(response);
+                }
                 try
                 {
                     returnValue = (int)JsonConvert.DeserializeObject(result, typeof(int));
@@ -601,6 +609,10 @@ namespace GarraLix.Database
                 if (response.IsSuccessStatusCode)
                 {
                     result = response.Content.ReadAsStringAsync().Result;
+                }
+                else
+                {
+                    ExtractResponseErrors(response);
                 }
                 try
                 {
