@@ -1,7 +1,8 @@
 namespace GarraLix.Interfaces
 {
     /// <summary>
-    /// Names which contract object is being supplied or requested.
+    /// Names which contract object is being supplied or requested. The array in PELNELINInterface is
+    /// sized from GenericData, so GenericData must stay the last member or later slots fall outside it.
     /// </summary>
     public enum InterfaceObject
     {
@@ -10,6 +11,7 @@ namespace GarraLix.Interfaces
         LocalSQL,
         ServerSQL,
         TimesheetUI,
-        TimesheetCaptions
+        TimesheetCaptions,
+        GenericData
     }
 }

@@ -3,20 +3,6 @@ using System;
 namespace GarraLix.Interfaces
 {
     /// <summary>
-    /// The array in PELNELINInterface is sized from GenericData, so GenericData must stay the last
-    /// member or later slots fall outside it.
-    /// </summary>
-    public enum InterfaceObject
-    {
-        LocalSQL,
-        ServerSQL,
-        TimesheetData,
-        TimesheetUser,
-        TimesheetUI,
-        TimesheetCaptions,
-        GenericData
-    }
-    /// <summary>
     /// The backing array is static, so every PELNELINInterface instance reads and writes the same slots;
     /// setting a value through one instance is seen by all.
     /// </summary>
