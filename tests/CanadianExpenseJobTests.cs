@@ -69,7 +69,7 @@ namespace Tests
             string transcript = Run(Marc, "marc2026", Join(NewChargeable, "pick 1", "tap \"Amount\"", "type text_ValueField 113", "button \"OK\"",
                 "tap rightButtonId", "button \"OK\"", "tap rmImageButton1", "file " + receipt, "back", "tap rightButtonId"));
             Assert.Contains("-- dialog \"Expense Entry Errors\" No expense receipts have been attached", transcript);
-            Assert.Contains("-- sent to another app: android.intent.action.VIEW image/jpeg", transcript);
+            Assert.Contains("-- sent to another app: android.intent.action.VIEW image/jpeg \"\" \"\" content://", transcript);
             Assert.Contains("-- toast: Completed Uploading Receipt Files", DeviceRun.LastScreen(transcript));
             string screen = DeviceRun.LastScreen(DeviceRun.Run(device, "tap expensesButton", "row expListView 0", "wait 2000", "row list 0", "tap rmImageButton3"));
             Assert.DoesNotContain("rmImageButton4", screen);

@@ -75,6 +75,8 @@ namespace Android.Content
         public virtual Resources Resources { get { return Resources.Shared; } }
         public virtual PackageManager PackageManager { get { return new PackageManager(); } }
         public virtual string PackageName { get { return Resources.AppNamespace.ToLowerInvariant(); } }
+        // The app's private cache folder, under the device's data folder.
+        public virtual Java.IO.File CacheDir { get { return new Java.IO.File(Directory.CreateDirectory(Path.Combine(Android.App.Application.DataFolder, "cache")).FullName); } }
 
         public virtual Java.Lang.Object GetSystemService(string name)
         {
@@ -141,7 +143,7 @@ namespace Android.Content
     }
 
     [Flags]
-    public enum ActivityFlags { ClearWhenTaskReset = 524288, NewTask = 268435456 }
+    public enum ActivityFlags { GrantReadUriPermission = 1, ClearWhenTaskReset = 524288, NewTask = 268435456 }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
     {

@@ -1,6 +1,7 @@
 // Stand-in for the Android support library v4 (Android.Support.V4.App / .Content / .Widget): FragmentActivity,
 // fragments with their lifecycle, the fragment manager with transactions and a back stack (run at once, so a host
-// sees the result), dialog fragments, permissions (all granted) and the drawer layout.
+// sees the result), dialog fragments, permissions (all granted), the drawer layout and the file provider (content uris
+// for files in the app's cache folder, as the manifest's paths give them).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +19,17 @@ namespace Android.Support.V4.Content
     public class ContextCompat : Java.Lang.Object
     {
         public static Permission CheckSelfPermission(Context context, string permission) { return Permission.Granted; }
+    }
+
+    public class FileProvider : Java.Lang.Object
+    {
+        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
+        {
+            string root = System.IO.Path.GetFullPath(context.CacheDir.Path) + System.IO.Path.DirectorySeparatorChar;
+            string path = System.IO.Path.GetFullPath(file.Path);
+            if (!path.StartsWith(root, StringComparison.Ordinal)) throw new ArgumentException("Failed to find configured root that contains " + path);
+            return Android.Net.Uri.Parse("content://" + authority + "/cache/" + System.Uri.EscapeDataString(path.Substring(root.Length)));
+        }
     }
 }
 

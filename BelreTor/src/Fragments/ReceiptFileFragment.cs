@@ -510,18 +510,18 @@ namespace BelreTor.Fragments{
                         break;
                 }
 
-                string outName = Android.OS.Environment.ExternalStorageDirectory.Path + "/ObraVexFileView" + fileExtension;
+                string outName = Activity.CacheDir.Path + "/ObraVexFileView" + fileExtension;
 
                 Timesheets.DecryptFile(filePath, outName);
 
                 ObraVexApplication.deleteThisFileWhenDetached = outName;
                 File file = new File(outName);
                 file.SetReadable(true);
-                Android.Net.Uri uri = Android.Net.Uri.FromFile(file);
+                Android.Net.Uri uri = Android.Support.V4.Content.FileProvider.GetUriForFile(Activity, Activity.PackageName + ".fileprovider", file);
 
                 Intent intent = new Intent(Intent.ActionView);
                 intent.SetDataAndType(uri, mimeType);
-                intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearWhenTaskReset);
+                intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearWhenTaskReset | ActivityFlags.GrantReadUriPermission);
                 try
                 {
                     Activity.StartActivity(intent);
