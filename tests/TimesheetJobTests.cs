@@ -29,6 +29,13 @@ namespace Tests
         }
 
         [Fact]
+        public void PeriodPickerClosedWithBackOpensAgain()
+        {
+            string screen = SignIn("jane.smith@example.com", "jane2026", "tap timeSheetsButton", "tap pickTimesheetWeek", "back", "tap pickTimesheetWeek");
+            Assert.Contains("-- dialog \"Select Timesheet Period\"", screen);
+        }
+
+        [Fact]
         public void PickedPeriodIsShown()
         {
             string screen = SignIn("jane.smith@example.com", "jane2026", "tap timeSheetsButton", "tap pickTimesheetWeek", "pick 2", "button \"Done\"");

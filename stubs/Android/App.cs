@@ -462,7 +462,7 @@ namespace Android.App
     }
 
     // A dialog on screen until dismissed; a host lists the open ones, presses their buttons and picks their items.
-    public class Dialog : Java.Lang.Object
+    public class Dialog : Java.Lang.Object, IDialogInterface
     {
         static readonly List<Dialog> open = new List<Dialog>();
         public Dialog(Context context) { Context = context; }
@@ -476,12 +476,20 @@ namespace Android.App
         public View View { get; private set; }
         public bool IsShowing { get { lock (open) return open.Contains(this); } }
         public event EventHandler DismissEvent;
+        public event EventHandler CancelEvent;
 
         public void SetContentView(View view) { View = view; }
         public void SetCanceledOnTouchOutside(bool cancel) { }
         public void SetCancelable(bool flag) { }
         public void SetTitle(string title) { Title = title; }
         public void Show() { lock (open) if (!open.Contains(this)) open.Add(this); }
+
+        // Closed without a button (Back): the cancel listeners hear it, then it is dismissed.
+        public void Cancel()
+        {
+            if (IsShowing) CancelEvent?.Invoke(this, EventArgs.Empty);
+            Dismiss();
+        }
 
         public void Dismiss()
         {

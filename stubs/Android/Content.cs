@@ -202,6 +202,8 @@ namespace Android.Content
         }
     }
 
+    public interface IDialogInterface { }
+
     public class DialogClickEventArgs : EventArgs
     {
         public DialogClickEventArgs(int which) { Which = which; }

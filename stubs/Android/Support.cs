@@ -115,6 +115,7 @@ namespace Android.Support.V4.App
         public Dialog Dialog { get; private set; }
 
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState) { return new Dialog(Activity); }
+        public virtual void OnCancel(IDialogInterface dialog) { }
 
         // Adds the fragment under the tag and shows its dialog, holding its view; closing the dialog removes it.
         public void Show(FragmentTransaction transaction, string tag)
@@ -126,6 +127,7 @@ namespace Android.Support.V4.App
         {
             Dialog = OnCreateDialog(null);
             if (View != null) Dialog.SetContentView(View);
+            Dialog.CancelEvent += (sender, e) => OnCancel(Dialog);
             Dialog.DismissEvent += (sender, e) => { if (Added) FragmentManager.BeginTransaction().Remove(this).Commit(); };
             Dialog.Show();
         }

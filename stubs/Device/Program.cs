@@ -122,7 +122,7 @@ namespace Device
                     top.SelectOptionsItem(item);
                     break;
                 case "back":
-                    if (dialog != null) dialog.Dismiss();
+                    if (dialog != null) dialog.Cancel();
                     else top.OnBackPressed();
                     break;
                 case "up": top.SelectHome(); break;

@@ -17,7 +17,7 @@ namespace BelreTor.Fragments
     /// <summary>
     /// Single-choice dialog for picking a timesheet week. The row containing startDate starts
     /// preselected. Done writes the chosen key to the current user's SelectedTimesheet and calls
-    /// callback(1). Cancel calls callback(0).
+    /// callback(1). Cancel, or closing the dialog without a button, calls callback(0).
     /// </summary>
     public class PickTimesheetWeekFragment : Android.Support.V4.App.DialogFragment
     {
@@ -61,6 +61,12 @@ namespace BelreTor.Fragments
             base.OnSaveInstanceState(outState);
             outState.PutLong("startDate", startDate.ToBinary());
             outState.PutLong("endDate", endDate.ToBinary());
+        }
+
+        public override void OnCancel(IDialogInterface dialog)
+        {
+            base.OnCancel(dialog);
+            callback?.Invoke(0);
         }
 
         public override Android.App.Dialog OnCreateDialog(Bundle savedInstanceState)
